@@ -1,0 +1,5 @@
+namespace Game.Battle {
+    public interface IBattleParameters {
+        BattleParametersData parameters { get; }
+    }
+}

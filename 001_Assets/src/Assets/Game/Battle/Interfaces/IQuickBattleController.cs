@@ -1,0 +1,5 @@
+namespace Game.Battle{
+	public enum QuickBattleType {
+		QuickPvp
+	}
+}

@@ -1,0 +1,19 @@
+using Data;
+using Data.GameObjects;
+using GameGUI.Animations;
+using GameGUI.ListView;
+using GameGUI.Other;
+using GameGUI.Widgets;
+using Interfaces.GameGUI;
+using TMPro;
+using UnityEngine;
+
+namespace GameGUI.Windows
+{
+	public class PlayerHeroChange
+	{
+		public PlayerHero heroBefore;
+
+		public PlayerHero heroAfter;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class BattleEditorHelper : MonoBehaviour
+{
+	public int selectedArena = 0;
+}

@@ -1,0 +1,17 @@
+namespace Data.Battle
+{
+    public class BattleTacticExtension
+    {
+        public string TacticName;
+        public int Level = 1;
+        public BattleTactic Tactic = new BattleTactic();
+
+        public BattleTacticExtension() { }
+        public BattleTacticExtension(string tacticName, BattleTactic tactic, int level)
+        {
+            TacticName = tacticName;
+            Level = level;
+            Tactic = tactic;
+        }
+    }
+}

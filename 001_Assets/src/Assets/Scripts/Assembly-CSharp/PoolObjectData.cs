@@ -1,0 +1,4 @@
+public class PoolObjectData
+{
+    public string parentName;
+}

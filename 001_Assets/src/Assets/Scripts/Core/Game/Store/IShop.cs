@@ -1,0 +1,7 @@
+namespace Game.Store
+{
+    public interface IShopItem
+    {
+        void generateItem(StoreEntry data);
+    }
+}

@@ -1,0 +1,12 @@
+namespace GameGUI {
+    public enum BattleInterface : short {
+        PreviewEnemy,
+        PreparePlayerPreviewEnemy,
+        PreparePlayerNoPreviewEnemy,
+
+        Battle,
+        BattleComplete,
+
+        LetterboxMode
+    }
+}

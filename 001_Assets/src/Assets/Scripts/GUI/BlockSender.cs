@@ -1,0 +1,14 @@
+namespace GameGUI {
+    public enum BlockSender {
+        BoosterScreen,
+        ShopModel,
+        ScreenTransition,
+        CameraTransition,
+        QuestAction,
+        BattleScreen,
+        ClanWar,
+        TechTree,
+        Task,
+        ClanEvent
+    }
+}

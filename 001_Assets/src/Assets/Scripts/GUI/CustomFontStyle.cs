@@ -1,0 +1,7 @@
+namespace GameGUI {
+    public enum CustomFontStyle {
+        Normal = 0,
+        SmallCaps = 10,
+        AllCaps = 20
+    }
+}

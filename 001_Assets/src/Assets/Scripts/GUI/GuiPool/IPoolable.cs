@@ -1,0 +1,6 @@
+namespace GameGUI.GuiPool {
+    public interface IPoolable {
+        void OnSpawn();
+        void OnUnspawn();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace GameGUI {
+    public interface ITutorialObject {
+        GameObject gameObject { get; }
+        int objectPriority { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GameGUI {
+    public enum LockReason {
+        Requirement,
+        Temporary,
+        Error
+    } 
+}

@@ -1,0 +1,12 @@
+using Core;
+using SimpleFoundation;
+
+namespace Game.Notifications {
+
+    // IoC
+    public class GameNotificationsServiceInitializer : IServiceInitializer {
+        public void registerServices(IIoC ioc) {
+            ioc.register<IGameNotifications, GameNotifications> ();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameGUI {
+    public enum SplashColorSet {
+        Action,
+        Attention,
+        AttentionExtra,
+        Warning,
+        None,
+        Bonus
+    }
+}

@@ -1,0 +1,8 @@
+namespace GameGUI.TauntMessage
+{
+    public enum Category
+    {
+        defenders,
+        pvp_site
+    }
+}

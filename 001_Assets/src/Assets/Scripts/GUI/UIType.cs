@@ -1,0 +1,7 @@
+namespace GameGUI {
+    public enum UIType {
+        Dialog,
+        Panel,
+        Widget
+    }
+}

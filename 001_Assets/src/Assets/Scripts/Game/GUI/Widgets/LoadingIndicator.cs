@@ -1,0 +1,8 @@
+using GameGUI;
+
+namespace GameGUI
+{
+    public class LoadingIndicator : GUIView
+    {
+    }
+}

@@ -1,0 +1,241 @@
+using System;
+using System.Linq;
+using Data;
+using Facebook.Unity;
+using Game.Cameras;
+using UnityEngine;
+
+public class PlaneCameraController : CameraController
+{
+	#region PlaneCameraController
+	private Position4D _fromPosition;
+	private Position4D _toPosition;
+
+	public void LateUpdate()
+	{
+		if (!isCameraUpdateEnabled)
+			return;
+
+		if (Input.touchCount == 0)
+		{
+			_pinchTouches.Clear();
+			RefreshDragType();
+		}
+
+		if (_dragType == DragType.None)
+		{
+			var offset = CalculateOffset();
+			if (offset.magnitude > 0 || _velocity.magnitude > 0)
+			{
+				var targetPosition = LookAtTarget.position;
+				for (int axis = 0; axis < 3; axis++)
+				{
+					if (CurrentMovementType == MovementType.Elastic && offset[axis] != 0)
+					{
+						float velocity = _velocity[axis];
+						targetPosition[axis] = Mathf.SmoothDamp(targetPosition[axis], targetPosition[axis] - offset[axis],
+							ref velocity, Elasticity, float.PositiveInfinity, Time.deltaTime);
+						_velocity[axis] = velocity;
+					}
+					else if (Inertia)
+					{
+						_velocity[axis] *= Mathf.Pow(DecelerationRate, Time.deltaTime);
+						if (Mathf.Abs(_velocity[axis]) < INERTIA_VELOCITY_TRESHOLD)
+							_velocity[axis] = 0;
+						targetPosition[axis] += _velocity[axis];
+					}
+					else
+					{
+						_velocity[axis] = 0;
+					}
+				}
+				LookAtTarget.position = targetPosition;
+
+				if (_velocity.magnitude > 0 && CurrentMovementType == MovementType.Clamped &&
+				    offset.magnitude > 0)
+				{
+					if (offset.x != 0)
+						_velocity.x = 0;
+					if (offset.z != 0)
+						_velocity.z = 0;
+				}
+			}
+		}
+
+		if (_dragType != DragType.Pinch)
+		{
+			var fovDelta = 0F;
+			if (TargetCamera.fieldOfView < FovMinMaxDefault.x)
+				fovDelta = TargetCamera.fieldOfView - FovMinMaxDefault.x;
+			if (TargetCamera.fieldOfView > FovMinMaxDefault.y)
+				fovDelta = TargetCamera.fieldOfView - FovMinMaxDefault.y;
+
+			if (CurrentMovementType == MovementType.Elastic && fovDelta != 0)
+			{
+				TargetCamera.fieldOfView = Mathf.SmoothDamp(TargetCamera.fieldOfView,
+					TargetCamera.fieldOfView - fovDelta, ref _zoomVelocity, Elasticity, float.PositiveInfinity,
+					Time.deltaTime);
+			}
+		}
+
+		if (CurrentMovementType == MovementType.Clamped)
+		{
+			var position = LookAtTarget.position;
+			position.x = Mathf.Clamp(position.x, CameraBounds.min.x, CameraBounds.max.x);
+			position.z = Mathf.Clamp(position.z, CameraBounds.min.z, CameraBounds.max.z);
+			LookAtTarget.position = position;
+
+			TargetCamera.fieldOfView = Mathf.Clamp(TargetCamera.fieldOfView, FovMinMaxDefault.x, FovMinMaxDefault.y);
+		}
+
+		var pos = LookAtTarget.TransformPoint(LocalOffset);
+		pos.y = LocalOffset.y;
+		TargetCamera.transform.position = pos;
+		TargetCamera.transform.LookAt(LookAtTarget);
+	}
+
+	protected override Vector3 CalculateOffset()
+	{
+		var offset = new Vector3();
+		var factBounds = LookAtTarget.position - this.transform.position;
+
+		if (factBounds.x > CameraBounds.max.x)
+			offset.x = factBounds.x - CameraBounds.max.x;
+		if (factBounds.x < CameraBounds.min.x)
+			offset.x = factBounds.x - CameraBounds.min.x;
+
+		if (factBounds.z > CameraBounds.max.z)
+			offset.z = factBounds.z - CameraBounds.max.z;
+		if (factBounds.z < CameraBounds.min.z)
+			offset.z = factBounds.z - CameraBounds.min.z;
+
+		return offset;
+	}
+
+	protected override void RefreshCamera(float zoomDistanceDelta = 0f)
+	{
+		if (_pinchTouches.Count == 0)
+			return;
+
+		var vPos = _anchoredPos;
+		if (_dragType == DragType.Pinch || Math.Abs(zoomDistanceDelta) > float.Epsilon)
+		{
+			TargetCamera.fieldOfView = _pinchStartFov;
+
+			var planePos1 = GetPlanePos(_pinchTouches[0].position);
+			var planePos2 = GetPlanePos(_pinchTouches[1].position);
+
+			// Find the middle point - this will become our new anchor point when scaling
+			vPos = (planePos1 + planePos2) * .5f;
+
+			float distPos = Vector3.Distance(planePos1, planePos2);
+			var fov = (distPos - _pinchStartDist) * ZoomSensitivity;
+
+			TargetCamera.fieldOfView -= fov;
+
+			var zoomSize = FovMinMaxDefault.y - FovMinMaxDefault.x;
+			// Prevent from zoom out by underscroll
+			if (TargetCamera.fieldOfView < FovMinMaxDefault.x)
+			{
+				TargetCamera.fieldOfView -=
+					RubberDelta(TargetCamera.fieldOfView - FovMinMaxDefault.x, zoomSize, Elasticity);
+			}
+
+			// Prevent form zuum in by overscroll
+			if (TargetCamera.fieldOfView > FovMinMaxDefault.y)
+			{
+				TargetCamera.fieldOfView -=
+					RubberDelta(TargetCamera.fieldOfView - FovMinMaxDefault.y, zoomSize, Elasticity);
+			}
+		}
+		else if (_dragType == DragType.Drag)
+		{
+			vPos = GetPlanePos(_pinchTouches[0].position);
+		}
+
+		if (_dragType != DragType.None)
+		{
+			var diff = (_anchoredPos - vPos);
+			LookAtTarget.position += diff;
+
+			// Fix elasticity after moving
+			var offset = CalculateOffset();
+			if (CurrentMovementType == MovementType.Elastic && offset.magnitude > 0)
+			{
+				var position = LookAtTarget.position;
+				if (offset.x != 0)
+					position.x -= RubberDelta(offset.x, CameraBounds.size.x, Elasticity);
+				if (offset.z != 0)
+					position.z -= RubberDelta(offset.z, CameraBounds.size.z, Elasticity);
+				LookAtTarget.position = position;
+			}
+		}
+	}
+
+	protected override Vector3 GetPlanePos(Vector2 screenPos)
+	{
+		screenPos *= _inputScale;
+		Plane p = new Plane(Plane.up, Plane.position);
+		Ray r = TargetCamera.ScreenPointToRay(screenPos);
+		p.Raycast(r, out var dist);
+		return r.origin + r.direction * dist;
+	}
+
+	public override void animateChangePosition(Position4D newPosition, float time = 1f, Action onAnimateComplete = null,
+		TargetScreenPosition anchor = TargetScreenPosition.Center)
+	{
+		if (cameraAnimated)
+		{
+			TheGame.ioc.getClass<ILog>()
+				.LogError(GetType().ToString(), "camera is already animated!");
+			onAnimateComplete?.Invoke();
+			return;
+		}
+
+		cameraAnimated = true;
+		_onAnimateTranslateComplete = onAnimateComplete;
+		float targetFov;
+		if (anchor == TargetScreenPosition.RightZoomed)
+			targetFov = Mathf.Clamp(
+				FovMinMaxDefault.x + (TargetCamera.fieldOfView - FovMinMaxDefault.x) * .1f,
+				FovMinMaxDefault.x, FovMinMaxDefault.y);
+		else if (anchor == TargetScreenPosition.Zoom)
+			targetFov = newPosition.w;
+		else
+			targetFov = TargetCamera.fieldOfView;
+		Vector3 targetPosition;
+
+		if (anchor == TargetScreenPosition.Zoom)
+			targetPosition = getPosition().toPosition3D().toVector();
+		else if (anchor == TargetScreenPosition.Center)
+			targetPosition = newPosition.toVector();
+		else
+		{
+			var initialFOV = TargetCamera.fieldOfView;
+			TargetCamera.fieldOfView = targetFov;
+			var w = Screen.width;
+			var h = Screen.height;
+			var centerPos = GetPlanePos(new Vector2(w / 2, h / 2));
+			var panelPos = GetPlanePos(new Vector2(w - (w / 4), h / 2));
+			TargetCamera.fieldOfView = initialFOV;
+			var delta = panelPos - centerPos;
+			targetPosition = newPosition.toVector() - delta;
+		}
+
+		var bounds = new Bounds(CameraBounds.center + this.transform.position, CameraBounds.size);
+
+		var protectedPoint = new Vector3(
+			Mathf.Clamp(targetPosition.x, bounds.min.x, bounds.max.x),
+			targetPosition.y,
+			Mathf.Clamp(targetPosition.z, bounds.min.z, bounds.max.z));
+		if (protectedPoint != targetPosition)
+		{
+			TheGame.ioc.getClass<ILog>()
+				.LogError(GetType().ToString(), "position out of bounds!");
+		}
+		StartCoroutine(startTweenWithDelay(time, new Position4D(protectedPoint.x, protectedPoint.y, protectedPoint.z, targetFov)));
+	}
+
+	#endregion
+
+}

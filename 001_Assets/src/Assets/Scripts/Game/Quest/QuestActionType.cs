@@ -1,0 +1,6 @@
+namespace Game.Quest {
+    public enum QuestActionType {
+        client,
+        server
+    }
+}

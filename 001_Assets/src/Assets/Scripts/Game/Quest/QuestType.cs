@@ -1,0 +1,8 @@
+namespace Game.Quest {
+    public enum QuestType {
+        SimpleQuest,
+        SimpleAchievement,
+        AchievementEpisode,
+        AchievementSeries
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game
+{
+    public class LibraryCatalogue
+    {
+        public string dir;
+    }
+}

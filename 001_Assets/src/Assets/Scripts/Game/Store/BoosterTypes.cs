@@ -1,0 +1,9 @@
+namespace Game.Store {
+    public enum BoosterTypes {
+        none,
+        hero,
+        gear,
+        currency,
+        avatar
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game.Store {
+    public enum DropImgEnum {
+        Heroes,
+        Avatars,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game.Store {
+    public enum ShopCategoryStatus {
+        Open,
+        Available,
+        Locked,
+        Cooldown,
+        BuffActive,
+    }
+}

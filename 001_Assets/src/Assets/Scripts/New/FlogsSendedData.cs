@@ -1,0 +1,5 @@
+public class FlogsSendedData
+{
+	public int registerSended;
+	public int startSended;
+}

@@ -1,0 +1,11 @@
+using Core;
+using Game.Quest;
+using Models;
+
+namespace GameGUI.Windows.LevelUp {
+  public class LevelUpModelServiceInitializer : IServiceInitializer {
+    public void registerServices(IIoC ioc) {
+      ioc.register<ISmartFactory<ILevelUpModel>, SmartFactory<ILevelUpModel, LevelUpModel>>();
+    }
+  }
+}

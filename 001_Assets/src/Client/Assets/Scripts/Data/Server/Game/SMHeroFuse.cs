@@ -1,0 +1,15 @@
+namespace Data.Server.Game
+{
+	public class SMHeroFuse : SMBase
+	{
+		public const string CommandName = "hero_fuse";
+		
+		public string id;
+		
+		public SMHeroFuse(string id)
+			: base(CommandName)
+		{
+			this.id = id;
+		}
+	}
+}

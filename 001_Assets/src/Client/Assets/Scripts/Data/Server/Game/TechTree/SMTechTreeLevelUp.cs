@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Data.Server.Game.TechTree
+{
+    public class SMTechTreeLevelUp : SMBase
+    {
+        public const string CommandName = "tech_tree_level_up";
+
+        public Dictionary<string, object> args = new Dictionary<string, object>();
+
+        public SMTechTreeLevelUp(string buffName) : base(CommandName)
+        {
+            args = new Dictionary<string, object>
+            {
+                {"buff", buffName}
+            };
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Data.Server.Game.TechTree
+{
+    public class SMTechTreeUnlockBuff : SMBase
+    {
+        public const string CommandName = "tech_tree_unlock_buff";
+
+        public Dictionary<string, object> args = new Dictionary<string, object>();
+
+        public SMTechTreeUnlockBuff(string buffName) : base(CommandName)
+        {
+            args = new Dictionary<string, object>()
+            {
+                {"buff", buffName}
+            };
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Core;
+using UnityEngine;
+using Platform.Storage;
+using Platform.Library;
+
+namespace Game.TechTree
+{
+	public class TechTreeLibraryServiceInitializer : IServiceInitializer
+	{
+		public void registerServices(IIoC ioc)
+		{
+			ioc.register<ISimpleLibrary<TechTree>, TechTreeLibrary>();
+		}
+	}
+}

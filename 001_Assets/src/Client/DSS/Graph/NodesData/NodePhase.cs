@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace GraphEditor {
+	[NodeProduct(NodeType)]
+	public class NodePhase : Node {
+		public const string NodeType = "phase";
+		public List<QuestRequirements> requirements = new List<QuestRequirements>();
+		public List<QuestRequirements> goals = new List<QuestRequirements>();
+
+		public bool blockInput = false;
+
+        public NodePhase() {
+			nodeType = NodeType;
+		}
+
+		public NodePhase(NodePhase nodePhase) : base(nodePhase) {
+			nodeType = NodeType;
+			requirements = nodePhase.requirements.ConvertAll(x => new QuestRequirements(x));
+			goals = nodePhase.goals.ConvertAll(x => new QuestRequirements(x));
+		}
+
+		public override object Clone() {
+			return new NodePhase(this);
+		}
+	}
+}

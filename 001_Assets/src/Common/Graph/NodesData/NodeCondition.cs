@@ -1,0 +1,17 @@
+namespace GraphEditor {
+	[NodeProduct(NodeType)]
+	public class NodeCondition : NodeAction {
+		const string NodeType = "condition";
+
+		public NodeCondition() {
+		}
+
+		public NodeCondition(NodeCondition nodeCondition) : base(nodeCondition) {
+			nodeType = NodeType;
+		}
+
+		public override object Clone() {
+			return new NodeCondition(this);
+		}
+	}
+}

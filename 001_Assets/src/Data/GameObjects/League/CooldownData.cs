@@ -1,0 +1,8 @@
+using JetBrains.Annotations;
+
+namespace Data.GameObjects.League {
+    [UsedImplicitly]
+    public class CooldownData {
+        public long expired_at;
+    }
+}

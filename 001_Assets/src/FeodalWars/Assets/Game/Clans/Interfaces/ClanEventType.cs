@@ -1,0 +1,7 @@
+namespace Game.Clan.Event {
+    public enum ClanEventType {
+        unknown,
+        quest,
+        boss
+    }
+}

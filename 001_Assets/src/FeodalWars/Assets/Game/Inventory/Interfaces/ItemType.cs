@@ -1,0 +1,11 @@
+namespace Game.Inventory {
+
+    public enum ItemType {
+        ship,
+        buff,
+        booster,
+        igrade,
+        iexp,
+        gem_and_books
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameGUI.TauntMessage
+{
+	public class TauntMessageTemplate
+	{
+		public string category;
+		public string message_id;
+		public string l10n;
+	}
+}

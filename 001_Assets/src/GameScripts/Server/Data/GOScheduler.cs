@@ -1,0 +1,8 @@
+namespace Data.GameObjects
+{
+	public class GOSchedulerEvents
+	{
+		public Coupling coupling;
+        public GOFactionEvent faction; 
+	}
+}

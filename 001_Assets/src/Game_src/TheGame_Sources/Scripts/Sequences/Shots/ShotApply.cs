@@ -1,0 +1,10 @@
+using Game.Sequences;
+using Platform;
+using UnityEngine;
+
+
+[ExecuteInEditMode]
+public class ShotApply : MonoBehaviour
+{
+
+}

@@ -1,0 +1,15 @@
+namespace EZCameraShake
+{
+
+    public enum CameraShakeState
+    {
+		FadingIn,
+
+        FadingOut,
+
+        Sustained,
+
+        Inactive
+    }
+
+}

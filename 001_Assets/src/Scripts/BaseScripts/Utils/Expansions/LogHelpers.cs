@@ -1,0 +1,7 @@
+public enum  LogLevels
+{
+    Debug,
+    Info,
+    Warning,
+    Error
+}

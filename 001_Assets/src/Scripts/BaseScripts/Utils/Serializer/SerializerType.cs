@@ -1,0 +1,15 @@
+namespace Data
+{
+	public interface ISerializer
+	{
+		string serialize(object objectToSerialize);
+		object deserialize(string serializedObject);
+	}
+
+
+	public interface ISerializer<T>
+	{
+		string serialize(T objectToSerialize);
+		T deserialize(string serializedObject);
+	}
+}

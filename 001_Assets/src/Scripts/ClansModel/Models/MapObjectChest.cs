@@ -1,0 +1,21 @@
+using Data.GameObjects.Loot;
+
+namespace Game.MapObjects.Data
+{
+    public class MapObjectChest : MapObject
+    {
+        public State state;
+
+        public MapObjectChest()
+        {
+        }
+        
+        public enum State
+        {
+            Locked,
+            Active,
+            Finished,
+            Waited
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Data.GameObjects.Ships;
+
+namespace Game.MapObjects.Data
+{
+    public class MapObjectPvPShip : MapObjectShip
+    {
+        public PvPShipWrapper shipData;
+
+        public MapObjectPvPShip()
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Data.GameObjects.Ships;
+
+namespace Game.MapObjects.Data
+{
+    public class MapObjectShip : MapObject
+    {
+        public State state;
+
+        public MapObjectShip()
+        {            
+        }
+        
+
+        public enum State
+        {
+            Locked,
+            Active,
+            PreliminaryEnded,
+            Finished
+        }
+    }
+}

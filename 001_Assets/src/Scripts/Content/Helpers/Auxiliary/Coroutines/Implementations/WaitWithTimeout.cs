@@ -1,0 +1,4 @@
+public interface IWaitWithTimeout : ICoroutineInstruction
+{
+    bool timeout { get; }
+}

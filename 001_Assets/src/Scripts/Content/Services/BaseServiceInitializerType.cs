@@ -1,0 +1,7 @@
+namespace Core
+{
+	public interface IServiceInitializer
+	{
+		void registerServices(IIoC ioc);
+	}
+}

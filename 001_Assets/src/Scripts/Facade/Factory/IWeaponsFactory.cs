@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IWeaponsFactory
+{
+	Transform[] createWeapons(string weaponRight, string weaponLeft);
+	ICoroutineResult<Transform[]> createWeaponsAsync(string weapons);
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Game.Battle
+{
+	public class BattleHelper : MonoBehaviour
+	{
+	}
+}

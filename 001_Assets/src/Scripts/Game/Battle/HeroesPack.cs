@@ -1,0 +1,9 @@
+using Data.GameObjects;
+
+namespace Game.Battle
+{
+	public class HeroesPack
+	{
+		public GOHero[] heroes;
+	}
+}

@@ -1,0 +1,15 @@
+using Core;
+using Data.Serialization;
+using Game.Heroes;
+using Platform;
+
+namespace GameGUI.Screens
+{
+    public class HeroCollectionModelReg : IServiceInitializer
+    {
+        public void registerServices(IIoC ioc)
+        {
+            ioc.register<IDefendersScreenModel, DefendersScreenModel>();
+        }
+    }
+}

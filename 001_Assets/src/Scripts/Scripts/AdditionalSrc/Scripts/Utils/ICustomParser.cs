@@ -1,0 +1,7 @@
+namespace Common
+{
+    public interface ICustomParser
+    {
+        object parse(object data);
+    }
+}

@@ -1,0 +1,8 @@
+namespace CinemaDirector
+{
+    internal interface IOptimizable
+    {
+        bool CanOptimize { get; set; }
+        void Optimize();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CinemaDirector.Helpers
+{
+    internal interface IBakeable
+    {
+        void Bake();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Data.Battle
+{
+    public enum DamageType
+    {
+        Base,
+        Mod,
+        Hate,
+        Crit,
+        QTE,
+        Modification
+    }
+}

@@ -1,0 +1,9 @@
+namespace Data.GameObjects.League
+{
+	public enum SeasonStatus
+	{
+		prepared,
+		run,
+		finished
+	}
+}

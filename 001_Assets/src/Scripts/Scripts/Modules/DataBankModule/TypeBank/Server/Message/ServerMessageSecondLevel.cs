@@ -1,0 +1,14 @@
+using Data.GameObjects;
+using Data.Scripts.ShopModule.TypeBank;
+
+namespace Data.Server.Game
+{
+    /// <summary>
+    /// Типы уничтожения и преобразования предметов
+    /// </summary>
+    public enum destoryGearType
+    {
+        gear_destroy,
+        gear_extract
+    }
+}

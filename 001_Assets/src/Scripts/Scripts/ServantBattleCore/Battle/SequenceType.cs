@@ -1,0 +1,26 @@
+public enum SequenceType
+{
+    None,
+    Special,
+    SpecialDeath,
+    SpecialDefend,
+    SpecialDefendDeath,
+    Hit,
+    Defend,
+    DefendDeath,
+    Dodge,
+    DodgeDefend,
+    Stun,
+    StunDefend,
+    Fatality,
+    FatalityDefend,
+    FreeAttack,
+    FreeDefend,
+    FreeDefendDeath,
+    Poison,
+    PoisonDeath,
+    PoisonDefend,
+    PoisonDefendDeath,
+    AmbushPlayer,
+    AmbushEnemy
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TransactionAnimatorHelper : MonoBehaviour
+{
+	public float transactionAmount;
+	public Vector3 newPosition;
+}

@@ -1,0 +1,7 @@
+namespace Game.Quest
+{
+	public class FailAction : BaseActionData
+	{
+		public override QuestActionType actionType { get { return QuestActionType.server; } }
+	}
+}

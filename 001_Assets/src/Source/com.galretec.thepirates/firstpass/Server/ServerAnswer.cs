@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Server
+{
+    public class ServerAnswer
+    {
+        public bool error;
+
+        public string errorType;
+
+        public List<object> eventList;
+
+        public ServerAnswer(List<object> eventsList, bool isError, string errorType = null)
+        {
+            error = isError;
+            this.errorType = errorType;
+            eventList = eventsList;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public static class StoreVendorCheckHelper
+{
+	public static bool checkOfficialVendorStore()
+	{
+		if (Application.installMode != ApplicationInstallMode.Store)
+		{
+			return false;
+		}
+
+		return true;
+	}
+}

@@ -1,0 +1,5 @@
+using GameGUI.Windows;
+
+public class BossViewWindow : BossView
+{
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace GameGUI.Chat
+{
+    [Serializable]
+    public class IgnoreRooms
+    {
+        public List<string> rooms = new List<string>();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GameGUI.Windows
+{
+    public interface IGUIBattleAttackConfirm
+    {
+        void confirmAttack(Action callback);
+    }
+}

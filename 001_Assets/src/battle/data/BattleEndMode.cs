@@ -1,0 +1,10 @@
+namespace GameGUI.Windows
+{
+    public enum BattleEndMode
+    {
+        Continue,
+        Retry,
+        NextBattle,
+        Claim
+    }
+}

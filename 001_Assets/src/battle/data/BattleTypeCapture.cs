@@ -1,0 +1,8 @@
+namespace GameGUI.Windows
+{
+    public enum BattleTypeCapture
+    {
+        battle,
+        capture
+    }
+}

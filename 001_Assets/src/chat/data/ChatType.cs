@@ -1,0 +1,8 @@
+namespace GameGUI.Windows.Chat
+{
+    public enum ChatType
+    {
+        General,
+        Request
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameGUI.Windows.Clan
+{
+    public enum ImageType
+    {
+        Background,
+        BackColor,
+        Emblem,
+        EmblemColor
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameGUI.Windows.Clan
+{
+    public enum StashState
+    {
+        normal,
+        filled,
+        empty
+    }
+}

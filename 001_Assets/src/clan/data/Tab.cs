@@ -1,0 +1,11 @@
+namespace GameGUI.Windows.Clan
+{
+    public enum Tab
+    {
+        Members,
+        Request,
+        Candidates,
+        Activity,
+        Stash
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameGUI.Windows.Gear
+{
+    public enum GearMode
+    {
+        inventory,
+        item,
+        craft,
+        recipe
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameGUI.Windows.HeroCollection
+{
+    public enum Tabs
+    {
+        Mercs,
+        Collected,
+        Locked
+    }
+}

@@ -1,0 +1,10 @@
+namespace GameGUI.Windows.HeroInfo
+{
+    public enum HeroInfoLayout
+    {
+        hero,
+        gear,
+        gems,
+        skillbooks
+    }
+}

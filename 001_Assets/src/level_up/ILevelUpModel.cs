@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace GameGUI.Windows.LevelUp
+{
+    public interface ILevelUpModel
+    {
+        List<UnlockItemInfo> unlockNames(int level);
+    }
+}

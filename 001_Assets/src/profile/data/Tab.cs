@@ -1,0 +1,11 @@
+namespace GameGUI.Windows.Profile
+{
+    public enum Tab
+    {
+        General,
+        PvE,
+        PvP,
+        Clan,
+        Defenders_Ship
+    }
+}

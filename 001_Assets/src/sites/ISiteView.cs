@@ -1,0 +1,7 @@
+namespace GameGUI.Windows.Sites
+{
+    public interface ISiteView
+    {
+        void setData(object data);
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameGUI.Widgets
+{
+    public interface ISimpleProgressBar
+    {
+        float firstValue { set; get; }
+
+        float secondValue { set; get; }
+    }
+}
