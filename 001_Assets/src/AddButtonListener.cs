@@ -1,4 +1,3 @@
-using GameServices.Player;
 using UnityEngine;
 using UnityEngine.UI;
 

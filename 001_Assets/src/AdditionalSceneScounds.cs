@@ -1,6 +1,4 @@
-using GameServices.Player;
 using UnityEngine;
-using GameGUI.Sound;
 
 namespace GameGUI.Other
 {

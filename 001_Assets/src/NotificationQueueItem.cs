@@ -3,7 +3,6 @@ using System.Collections;
 using Core;
 using Game;
 using Game.Store;
-using Resources;
 using GameGUI.Chat;
 using GameGUI.Windows;
 using GameGUI.Windows.Sites;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game;
-using Game.SceneObjects;
 using Platform;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.Reactive;
-using GameServices.Player;
 
 using Game.Quest;
 using GameGUI.Windows;

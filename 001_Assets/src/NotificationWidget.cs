@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using Core;
-using Game.Model;
-using Resources;
 using UnityEngine;
 using UnityEngine.UI;
 

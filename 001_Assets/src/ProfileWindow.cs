@@ -14,12 +14,9 @@ using GameGUI.Windows.Clan;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
-using DG.Tweening;
 using Battle;
 
 using GameGUI.Windows.Chat;
-using Platform.GameBalance;
-using TbsFramework.Units;
 using TMPro;
 using Common;
 

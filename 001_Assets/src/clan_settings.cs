@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Common;
 using Platform.Storage;
-using Game.Analytics;
 
 public class ClanSettings
 {

@@ -2,7 +2,6 @@ using Core;
 using Common;
 using Platform;
 using Platform.Storage;
-using Platform.Json;
 using Data.GameObjects;
 
 namespace Game.Mission

@@ -2,10 +2,8 @@ using System;
 using Core;
 using Platform;
 using Data.GameObjects;
-using Platform.Json;
 using Common;
 using Server;
-using Game.Scheduler;
 
 
 namespace Game.Mission

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Data.GameObjects;
-using Data.GameObjects.Hero;
 using Game;
 using Game.Auxiliary;
 using Game.Quest;

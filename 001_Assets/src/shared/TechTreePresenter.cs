@@ -3,7 +3,6 @@ using Data;
 using System;
 using System.Collections.Generic;
 using GameGUI;
-using GameGUI.Windows.DialogBoxes;
 using GameGUI.Windows.TechTree;
 using UnityEngine;
 using Data.GameObjects;

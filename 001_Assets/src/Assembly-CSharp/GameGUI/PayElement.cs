@@ -3,8 +3,6 @@ using Data;
 using Data.GameObjects;
 using Game;
 using Game.Auxiliary;
-using Game.Config;
-using GameGUI.DI;
 using GameGUI.Windows;
 using Platform;
 using Server.Auxiliary;

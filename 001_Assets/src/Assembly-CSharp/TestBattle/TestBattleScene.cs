@@ -5,8 +5,6 @@ using Common;
 using Game;
 using Game.Battle;
 using Game.Battle.Modification;
-using Game.Gear;
-using UI.Misc;
 using UnityEngine;
 using UnityEngine.UI;
 using Data.GameObjects;

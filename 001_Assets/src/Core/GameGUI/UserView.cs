@@ -1,11 +1,9 @@
-using app.User.Profile;
 using Common;
 using Core;
 using Data.GameObjects;
 using Game;
 using GameGUI.Carousel;
 using GameGUI.Windows;
-using GameGUI.Windows.Personnel;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

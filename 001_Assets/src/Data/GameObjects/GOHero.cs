@@ -5,9 +5,7 @@ using Data;
 using GameGUI.Windows.Gear;
 using Game;
 using Game.Auxiliary;
-using GameServerProtocol;
 using JetBrains.Annotations;
-using MiniJSON;
 using UnityEngine;
 
 namespace Data.GameObjects {

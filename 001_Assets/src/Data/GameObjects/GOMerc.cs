@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Common;
 using Game.Auxiliary;
 using JetBrains.Annotations;
-using MiniJSON;
 using UnityEngine;
 
 namespace Data.GameObjects {

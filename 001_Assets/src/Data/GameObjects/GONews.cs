@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game.Auxiliary;
-using GameServerProtocol;
 
 namespace Data.GameObjects
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameServerProtocol.JsonData;
 
 namespace Data.GameObjects
 {

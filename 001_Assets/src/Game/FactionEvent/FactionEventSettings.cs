@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Common;
 using Data;
 using Game.Auxiliary;
-using Player.Charms;
 using Server;
 
 namespace Game.FactionEvent

@@ -2,11 +2,8 @@ using Core;
 using Data;
 using Game.MapObjects.Data;
 using Game.MapObjects.Library;
-using Data.Info;
-using GameMath;
 using Platform.Storage;
 using UnityEngine;
-using Beacon = Game.MapObjects.Data.Beacon;
 
 namespace Game.MapObjects
 {

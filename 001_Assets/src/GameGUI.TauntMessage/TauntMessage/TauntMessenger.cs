@@ -6,15 +6,12 @@ using Data.GameObjects;
 using Facebook.Unity;
 using Game;
 using Game.Stat;
-using GameGUI.Popup;
 using Platform;
-using UI.FlashMessages;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityObject = UnityEngine.Object;
-using ModestTree;
 
 namespace GameGUI.TauntMessage
 {

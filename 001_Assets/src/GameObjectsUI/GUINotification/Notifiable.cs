@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Platform;
-using TheGame.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

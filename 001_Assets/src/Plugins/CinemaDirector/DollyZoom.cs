@@ -1,7 +1,6 @@
 using UnityEngine;
 using CinemaDirector;
 using DarkTonic.MasterAudio;
-using Game.UI.Dialogs.BattleLogDialog;
 
 [ExecuteInEditMode]
 [CutsceneItem("Other", "Dolly Zoom", CutsceneItemGenre.GlobalItem)]

@@ -3,7 +3,6 @@ using Core;
 using Game;
 using GameGUI;
 using Data;
-using GameGUI.Tutorial;
 
 namespace CinemaDirector
 {

@@ -1,25 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Serialization;
 using Core;
 using Data;
 using Data.GameObjects.Clan;
-using Data.GameObjects.Quest;
-using Data.GameObjects.User;
 using Data.Server;
 using Server;
-using Server.Storage;
-using Data.Server.Quests;
-using Data.Server.Economy;
 using System.Linq;
-using Data.GameObjects.Content;
-using Server.GameObjects;
-using Data.GameObjects.Missions;
-using Data.Server.User;
-using Server.Library;
-using Data.Server.FB;
-using Platform.Library.ClientUnity.ObjectSerialization;
 using Data.Server.Clan;
 
 public class ClansLibrary : UserInfoLoader<GOClanInfo>, IClansLibrary

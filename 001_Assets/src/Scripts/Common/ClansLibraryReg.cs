@@ -1,9 +1,7 @@
 using UnityEngine;
 using Core;
-using Common.Serialization;
 using Common;
 using Game;
-using Platform.Library.ClientUnity.ObjectSerialization;
 
 public class ClansLibraryReg: IServiceInitializer
 {

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using Common;
-using Data.GameObjects.Loot;
-using Data.GameObjects.Ships;
 using Game;
 using Game.Mission;
 using Game.MapObjects.Data;
 using GameGUI.Windows.Clan;
-using GameGUI.Windows.Hangar;
 using UnityEngine;
 
 public class ChestsSettings

@@ -11,7 +11,6 @@ using Game.Store;
 using Game.Inventory;
 using Game.Auxiliary;
 
-using GameGUI.Auxiliary;
 using GameGUI.Widgets;
 
 using Core;

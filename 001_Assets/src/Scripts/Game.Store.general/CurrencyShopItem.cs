@@ -10,8 +10,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using Platform.Ads.Datas;
-using BottomMenu.Datas;
 
 
 

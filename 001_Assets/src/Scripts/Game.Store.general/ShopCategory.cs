@@ -8,7 +8,6 @@ using Data.GameObjects;
 using TMPro;
 
 using GameGUI;
-using GameGUI.Auxiliary;
 using GameGUI.Other;
 
 using Game.Inventory;
@@ -18,7 +17,6 @@ using Game.Quest;
 
 using UnityEngine;
 using UnityEngine.UI;
-using BottomMenu.Datas;
 
 namespace Game.Store
 {

@@ -3,18 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GameGUI.Sound;
 using Common;
-using Core.ReactiveValues;
 using Data.GameObjects;
 using Game;
 using Game.Quest;
 using Game.Inventory;
 using Platform;
 using Core;
-using GameGUI.GOExtensions;
 using System.Linq;
-using Flurry;
 
 namespace GameGUI.Screens
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Data.GameObjects;
-using GameGUI.Heroes;
 using Game;
 using Platform;
 using Data;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Data.GameObjects;
-using GameGUI.Downloads;
-using GameGUI.Heroes;
 using GameGUI.Other;
 using Platform;
 using Core;

@@ -1,6 +1,4 @@
 using Core;
-using Data.Serialization;
-using Game.Heroes;
 using Platform;
 
 namespace GameGUI.Screens

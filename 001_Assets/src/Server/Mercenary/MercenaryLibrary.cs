@@ -1,10 +1,8 @@
 using Platform;
 using Platform.Storage;
-using Platform.Json;
 using Common;
 using Data.GameObjects;
 using Core;
-using Game.Scheduler;
 using Server;
 
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Data.GameObjects;
 
-using Platform.Json;
 
 namespace Game.Mercenary
 {

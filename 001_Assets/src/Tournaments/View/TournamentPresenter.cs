@@ -8,7 +8,6 @@ using Data.GameObjects.Tournament;
 using Game;
 using Game.Battle;
 using Game.HeroCollection;
-using Game.PvP.Tournaments;
 
 using GameGUI.Notification;
 

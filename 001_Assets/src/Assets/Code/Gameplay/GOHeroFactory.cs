@@ -1,6 +1,5 @@
 using Data.GameObjects;
 using Game.Gear;
-using Game.HeroManagement;
 using GameGUI.Windows.Gear;
 using System;
 using System.Collections.Generic;

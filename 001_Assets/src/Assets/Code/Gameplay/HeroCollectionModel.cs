@@ -1,10 +1,8 @@
 using Core;
 using Data;
 using Data.GameObjects;
-using Game.HeroManagement;
 using UnityEngine;
 using Common;
-using Data.JsonConfigs;
 
 namespace Game.HeroCollection
 {

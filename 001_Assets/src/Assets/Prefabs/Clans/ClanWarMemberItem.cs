@@ -1,14 +1,10 @@
 using Data;
 using Data.GameObjects.Clan;
 using GameGUI.Windows.Clan;
-using GameGUI.Windows.Personnel;
-using app.User;
-using app.User.Profile;
 using Common;
 using Core;
 using Data.GameObjects;
 using Data.Settings;
-using GameGUI.Carousel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,9 +5,7 @@ using Common;
 using UnityEngine;
 using Platform;
 using Data;
-using Zenject;
 using DarkTonic.MasterAudio;
-using GarraZo.Shared.Core.Utils;
 
 [ExecuteInEditMode]
 public class HeroController : MonoBehaviour

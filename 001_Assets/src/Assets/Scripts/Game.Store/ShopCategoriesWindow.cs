@@ -7,7 +7,6 @@ using Game.Quest;
 using Game.Requirements;
 
 using GameGUI;
-using GameGUI.Auxiliary;
 using GameGUI.Notification;
 
 using System;

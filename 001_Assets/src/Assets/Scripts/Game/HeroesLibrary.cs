@@ -4,7 +4,6 @@ using System.IO;
 using Common;
 using Data.GameObjects;
 using Game.Auxiliary;
-using GameGUI.Quests.Objectives;
 
 namespace Game
 {

@@ -1,4 +1,3 @@
-using com.FDT.Common;
 using UnityEngine;
 
 public class RainController : MonoBehaviour

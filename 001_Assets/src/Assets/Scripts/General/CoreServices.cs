@@ -5,8 +5,6 @@ using Game;
 using Game.Stat;
 using Game.Store;
 using Platform;
-using Platform.Json;
-using Platform.Log;
 using Platform.SocialStuff;
 using Platform.Storage;
 using Platform.Store;

@@ -4,7 +4,6 @@ using Common;
 using Platform;
 using Platform.Storage;
 using Core;
-using Utils;
 
 namespace Game.TechTree
 {

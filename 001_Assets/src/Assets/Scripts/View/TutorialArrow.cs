@@ -5,9 +5,7 @@ using Data;
 using Game.Inventory;
 using StringInject;
 using TMPro;
-using UI;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 
 

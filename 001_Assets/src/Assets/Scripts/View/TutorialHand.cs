@@ -4,10 +4,7 @@ using Data;
 using Game;
 using Game.Battle;
 using Platform;
-using Platform.Models;
-using UI;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Data.GameObjects;
 using Game;
-using Game.Model;
 using Game.Quest;
 using GameGUI;
 using GameGUI.Notification;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Common;
 using Data.GameObjects;
 using Game;
-using Game.Model;
 using GameGUI.Windows.TreasureHunt;
 
 namespace GameGUI.Notification

@@ -2,7 +2,6 @@ using Core;
 using Game;
 using Platform.Storage;
 using Platform;
-using Hints;
 using Game.Auxiliary;
 using Data;
 

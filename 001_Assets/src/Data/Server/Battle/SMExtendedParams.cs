@@ -1,5 +1,4 @@
 using Game.Battle;
-using LightJson;
 using System.Collections.Generic;
 
 namespace Data.Server.Battle

@@ -3,17 +3,12 @@ using System.Reflection;
 using Core;
 using Platform;
 using Game;
-using Game.PandasHelp;
 using Server;
 using Common;
 using System;
 using Data;
 using Data.Server;
-using Common.Serialization;
 using Platform.Storage;
-using Game.Inventory.Interfaces;
-using Game.BattleModes;
-using Game.EventsModule;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

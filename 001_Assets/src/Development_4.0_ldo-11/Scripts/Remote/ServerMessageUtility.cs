@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Serialization;
 using Core;
 using Game.Auxiliary;
 using Game.Mission;
-using Game.Quests;
 using UnityEngine;
-using LogType = Core.LogType;
 
 namespace Server
 {

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using Core;
 using Data;
 using Data.GameObjects;
-using Data.Info;
 using Game.MapObjects.Data;
 using Game.Mission;
-using GameGUI.Windows.Mission;
 using Platform.Storage;
 using UnityEngine;
 

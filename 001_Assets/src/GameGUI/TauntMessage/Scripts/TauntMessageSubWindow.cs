@@ -1,7 +1,6 @@
 using System;
 using Game;
 using GameGUI.ListView;
-using Interfaces.GameGUI;
 using UnityEngine;
 using UnityEngine.UI;
 

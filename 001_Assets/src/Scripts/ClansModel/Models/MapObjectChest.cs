@@ -1,4 +1,3 @@
-using Data.GameObjects.Loot;
 
 namespace Game.MapObjects.Data
 {

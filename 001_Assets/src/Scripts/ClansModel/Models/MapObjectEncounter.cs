@@ -1,5 +1,3 @@
-using Data.GameObjects.Loot;
-using Data.GameObjects.Ships;
 using Server;
 
 namespace Game.MapObjects.Data

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Data.GameObjects.Loot;
-using Data.GameObjects.Ships;
 
 namespace Game.MapObjects.Data
 {

@@ -1,4 +1,3 @@
-using Data.GameObjects.Ships;
 
 namespace Game.MapObjects.Data
 {

@@ -2,7 +2,6 @@ using Data.Battle;
 using Data.GameObjects;
 using GraphEditor;
 using Platform;
-using Platform.NodeEditor;
 using Platform.Storage;
 using System.Collections.Generic;
 using System.IO;

@@ -14,14 +14,11 @@ using System.Linq;
 
 using UnityEngine;
 using UnityEngine.UI;
-using Core.Extensions;
 using Common;
 using Game.Store;
-using GameGUI.Constants;
 using GameGUI.Sorting;
 using GameGUI.Widgets;
 using GameGUI.Windows.Gear;
-using Gui;
 using Platform;
 
 namespace GameGUI.Windows.HeroCollection

@@ -9,7 +9,6 @@ using Game.Quest;
 using Game.Sequences;
 using Game.Stat;
 using System;
-using Game.Services;
 
 namespace Game.Battle
 {

@@ -9,7 +9,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Game.Quest;
 using Platform;
-using Hints;
 
 
 namespace GameGUI.Windows.DailyReward

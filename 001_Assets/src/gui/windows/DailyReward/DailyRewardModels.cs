@@ -7,7 +7,6 @@ using Core;
 using Game;
 using Game.Auxiliary;
 using Game.Quest;
-using Server.Common;
 using Common;
 using System.Collections.Generic;
 using Server;

@@ -1,6 +1,5 @@
 using Common;
 using Helpers;
-using Game.Marketing;
 
 namespace GameGUI.Windows.DailyReward
 {

@@ -11,7 +11,6 @@ using Game.Clan.Event;
 using Game.Mission;
 using GameGUI.Windows.Clan;
 using GameGUI.Notification;
-using GameGUI.Prefabs;
 using UnityEngine;
 
 namespace GameGUI.Windows

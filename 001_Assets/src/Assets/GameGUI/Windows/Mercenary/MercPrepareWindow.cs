@@ -8,7 +8,6 @@ using Game.Mercenary;
 using GameGUI.Carousel;
 using GameGUI.Other;
 using Helpers;
-using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

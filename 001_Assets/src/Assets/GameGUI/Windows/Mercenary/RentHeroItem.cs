@@ -1,7 +1,6 @@
 using System;
 using Data.GameObjects;
 using GameGUI.Windows.Chat;
-using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 

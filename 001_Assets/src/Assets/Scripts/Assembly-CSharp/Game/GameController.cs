@@ -18,14 +18,12 @@ using Data.Server.Game;
 using Data.Settings;
 
 using GameGUI;
-using GameGUI.Offers;
 using GameGUI.ScreenManagement;
 using GameGUI.Widgets;
 using GameGUI.Notification;
 using GameGUI.Screens;
 
 using Game;
-using Game.Missions;
 using Game.Stat;
 using Game.Store;
 using Game.Quest;
@@ -42,9 +40,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Configuration = Data.Settings.PiratesServerSettings.Configuration;
 using GameGUI.Other;
-using GameGUI.Furnace;
 using GameGUI.Windows.VIPStatus;
-using Game.BankSystem;
 using Firebase.Analytics;
 using Platform.SocialStuff;
 using Platform.AssetBundles;

@@ -8,7 +8,6 @@ using Game;
 using Game.Auxiliary;
 using Game.NewsFeed;
 using Server;
-using SimpleFoundation;
 
 namespace GameGUI.Windows.NewsFeed {
     // Регистрация

@@ -1,5 +1,4 @@
 using Core;
-using SimpleFoundation;
 
 namespace Game.Notifications {
 

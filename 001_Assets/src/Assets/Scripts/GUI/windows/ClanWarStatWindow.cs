@@ -4,7 +4,6 @@ using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
 using GameGUI.Windows.Clan.War;
-using GameObjectExtensions = Common.GameObjectExtensions;
 
 namespace GameGUI.Windows
 {

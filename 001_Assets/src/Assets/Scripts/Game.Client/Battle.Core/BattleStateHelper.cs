@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Data.GameObjects;
-using Data.Models;
-using Game.Battle.DataModel;
 using Game.Battle.Generator;
-using Game.GameData.Upgrading;
 
 namespace Game.Battle {
 	public static class BattleStateHelper {

@@ -9,7 +9,6 @@ using Game;
 using Game.Auxiliary;
 using Game.Gear;
 using Game.Inventory;
-using GameGUI.Utils;
 using Server;
 
 

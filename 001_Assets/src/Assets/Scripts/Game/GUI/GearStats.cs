@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Data;
-using Game.Gear;
 using GameGUI;
 using GameGUI.Windows.HeroInfo;
 using JetBrains.Annotations;

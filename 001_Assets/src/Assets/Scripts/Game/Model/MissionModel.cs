@@ -5,13 +5,7 @@ using Data;
 using Data.GameObjects;
 using Data.Server;
 using Data.Server.Mission;
-using FMod;
 using Game.Auxiliary;
-using Game.Missions;
-using Game.Scripting;
-using Game.Scripting.States;
-using Game.Skirmishes;
-using ServerTimeModel;
 using Server;
 using UnityEngine;
 

@@ -3,12 +3,8 @@ using Core;
 using Data;
 using Game.MapObjects;
 using Game.MapObjects.Data;
-using Game.MapObjects.Interactable;
 using Game.MapObjects.Library;
-using zBase.Common;
-using zUnityModules;
 using System.Collections.Generic;
-using GameMap;
 
 namespace Game.Mission
 {

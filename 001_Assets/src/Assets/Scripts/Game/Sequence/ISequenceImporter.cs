@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Game.Launch;
 
 namespace Game.Sequences {
     public interface ISequenceImporter {

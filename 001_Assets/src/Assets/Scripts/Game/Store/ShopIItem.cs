@@ -12,7 +12,6 @@ using GameGraphics;
 using Data.GameObjects;
 using Game.Auxiliary;
 using Server;
-using Game.Content;
 using GameGUI.Widgets;
 
 namespace Game.Store

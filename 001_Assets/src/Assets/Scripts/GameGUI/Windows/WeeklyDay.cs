@@ -1,7 +1,6 @@
 using System;
 using Common;
 using Data.GameObjects;
-using GameDataEditor;
 using GameGUI;
 using Platform;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Game.Auxiliary;
 using Game.MapObjects.Data;
 using Game.Quest;
 using Game.Requirements;
-using GameDataEditor;
 using GameGUI.Notification;
 using Platform;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Game;
 using Game.Auxiliary;
 using Game.Quest;
 using Data.GameObjects;
-using Data.Units;
 using Platform;
 using TMPro;
 using UnityEngine;

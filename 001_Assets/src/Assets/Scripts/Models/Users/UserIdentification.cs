@@ -5,7 +5,6 @@ using Core;
 
 using Data;
 using Data.Server;
-using Data.Server.UserState;
 
 using Platform;
 

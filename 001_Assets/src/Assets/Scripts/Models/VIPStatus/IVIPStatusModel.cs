@@ -6,7 +6,6 @@ using Core;
 using Data;
 using Data.GameObjects;
 using Data.Server;
-using Data.Server.VIPStatus;
 
 using Server;
 

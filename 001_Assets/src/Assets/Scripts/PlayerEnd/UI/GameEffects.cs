@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Data;
-using Facebook.MiniJSON;
 using Game.SceneObjects;
 using GameGUI;
-using JsonFx.Json;
 using Platform;
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using DG.Tweening;
 using TMPro;
 using Game;
 

@@ -1,7 +1,6 @@
 using GameGUI;
 using Platform;
 using SceneObjects;
-using Tutorial;
 using UnityEngine;
 
 namespace Game {

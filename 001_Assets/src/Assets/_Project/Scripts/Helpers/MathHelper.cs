@@ -1,4 +1,3 @@
-using Core.StateMachine.Payloads;
 using System;
 using System.Globalization;
 using System.Text.RegularExpressions;

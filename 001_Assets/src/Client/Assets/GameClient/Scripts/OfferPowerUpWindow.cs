@@ -5,7 +5,6 @@ using Common;
 
 using Data.GameObjects;
 
-using DG.Tweening;
 
 using Game;
 using Game.Auxiliary;

@@ -12,7 +12,6 @@ using Helpers;
 using UnityEngine;
 using UnityEngine.Events;
 
-using GuiControllers.Widgets;
 
 namespace GameGUI
 {

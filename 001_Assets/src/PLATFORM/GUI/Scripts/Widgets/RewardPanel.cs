@@ -10,9 +10,7 @@ using Game.Gear;
 using Game.Inventory;
 using Game.Store;
 using Platform;
-using Tooltip;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Type = Tooltip.Type;
 
 namespace GameGUI

@@ -1,14 +1,11 @@
 using Core;
-using Core.Multiplayer;
 using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
 using Data.Settings;
 using Game;
 using Game.Clan.ClanWar;
-using Game.GameMode;
 using GameGUI;
-using GameGUI.Action;
 using GameGUI.Notification;
 using GameGUI.Windows;
 using GameGUI.Windows.Clan;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using Data.GameObjects;
-using Data.Scripts.DataBankModule.TypeBank.Server;
 using Game.Cameras;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Data.GameObjects;
 using UnityEngine;
-using Text = Platform.Library.ClientUtils.TextUtils;
 using Data.Battle;
 using System;
 

@@ -5,7 +5,6 @@ using Game.Auxiliary;
 using Game.Stat;
 using Data.GameObjects;
 using GameGUI;
-using GameGUI.GUIFunctions;
 using GameGUI.Other;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using Game.Stat;
 using Platform;
 using UnityEngine;
 using UnityEngine.UI;
-using Platform.Social;
 
 namespace GameGUI
 {

@@ -8,7 +8,6 @@ using Game.Mission;
 using Game.TreasureHunt.Event;
 using Server;
 using Game.Stat;
-using Game.Stat.FieldsGroup;
 
 namespace GameGUI.Windows.TreasureHunt {
     public class TreasureHuntPresenter {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Core;
 using Data.Server;
 using Game;
-using Platform.Notifications;
 using Server.Rpc;
 using Thirdparty;
 using Game.Stat;

@@ -3,11 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
-using Interfaces.GameGUI;
 using Game.Auxiliary;
 using GameGUI.Other;
 using Data.GameObjects;
-using GameGUI.GUIFunctions;
 
 namespace GameGUI.Windows.Gear
 {

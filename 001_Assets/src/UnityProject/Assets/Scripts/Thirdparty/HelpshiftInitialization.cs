@@ -2,7 +2,6 @@ using System;
 using Core;
 using Helpshift;
 using Platform;
-using Platform.Notifications;
 using UnityEngine;
 
 public class HelpshiftInitialization : MonoBehaviour

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.GameGUI.Windows;
 using Core;
 using Data;
 using Data.GameObjects;
@@ -10,7 +9,6 @@ using Game.Quest;
 using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.Widgets;
-using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Data.GameObjects;
 using Data.GameObjects.Clan;
 using Game;
 using Game.Auxiliary;
-using Game.ContentInfo;
 using Game.Quest;
 using GameGUI.Carousel;
 using GameGUI.Panels.Transition;

@@ -6,11 +6,8 @@ using Data.GameObjects;
 using Game;
 using Game.Auxiliary;
 using GameGUI.Animations;
-using GameGUI.GameplayBattle.Presenters;
 using GameGUI.ListView;
 using GameGUI.Widgets;
-using Interfaces.GameGUI;
-using Settings.EndGame;
 using UnityEngine;
 using UnityEngine.UI;
 

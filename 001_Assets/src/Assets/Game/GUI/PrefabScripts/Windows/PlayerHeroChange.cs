@@ -4,7 +4,6 @@ using GameGUI.Animations;
 using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.Widgets;
-using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 

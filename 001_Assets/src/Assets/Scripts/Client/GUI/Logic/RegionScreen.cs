@@ -4,7 +4,6 @@ using Game;
 using Platform;
 using GameGUI.Windows;
 using GameGUI.Windows.LevelUp;
-using GameGUI.Windows.RegionComplete;
 using GameGUI.Windows.VIPStatusLevelUp;
 using Core;
 using Game.Offers;

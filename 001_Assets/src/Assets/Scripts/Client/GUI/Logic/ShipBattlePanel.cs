@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Data.GameObjects.Clan;
-using Game.Battles;
 using Data;
 using Common;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Game;
 using Game.Requirements;
-using GameGUI.Coloring;
 using GameGUI.Other;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using Data.GameObjects;
 using Game;
 using Game.Quest;
 using GameGUI.Animations;
-using GUI.GameGUI;
 using Server;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Platform.Library;
 using Platform.Storage;
 
 namespace Game

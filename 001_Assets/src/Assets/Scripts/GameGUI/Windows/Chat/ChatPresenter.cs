@@ -5,7 +5,6 @@ using Core;
 using Game.Stat;
 using GameGUI.Windows.Chat;
 using Data.GameObjects.Clan;
-using Server.RewardSystem;
 using Data.GameObjects.Chat;
 using Game.Chat;
 using GameGUI.Windows.Clan;

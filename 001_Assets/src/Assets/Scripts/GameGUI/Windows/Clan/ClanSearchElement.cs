@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using GameGUI;
 using Data.GameObjects.Clan;
 using Data.GameObjects;
-using SimpleJSON;
 
 public class ClanSearchElement : ClanElement {
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GenericCollections;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
 using System;

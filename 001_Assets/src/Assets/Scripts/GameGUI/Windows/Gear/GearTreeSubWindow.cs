@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using Common;
 using Data.GameObjects;
-using Game.Gear;
 using Game.Inventory;
-using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using View.Emblems.Unpack;
 
 namespace GameGUI.Windows.Gear {
 	public class GearTreeSubWindow : MonoBehaviour, IGUISpecialized {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Data.GameObjects;
-using GameGUI.Carousel;
 using Game;
 using StringInject;
 using UnityEngine;

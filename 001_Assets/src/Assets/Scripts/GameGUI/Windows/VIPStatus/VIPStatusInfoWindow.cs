@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Data.GameObjects;
-using GameGUI.Carousel;
 using Game;
 using Game.HeroCollection;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Data.GameObjects;
 using Game;
-using Game.BalanceSettings.Parts;
 using UnityEngine;
 using UnityEngine.UI;
 using Common;

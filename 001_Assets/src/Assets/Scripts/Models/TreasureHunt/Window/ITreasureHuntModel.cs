@@ -16,7 +16,6 @@ using Game.TreasureHunt.Event;
 using Server;
 using Server.Auxiliary;
 
-using CommonUtility = Common.Utils;
 
 #endregion
 

@@ -1,10 +1,8 @@
 using GameGUI;
-using GameGUI.BattlePanels;
 using GameGUI.Windows;
 using Game.Battle;
 using Core;
 using Data.Server.Battle;
-using Core.VersionChecking;
 using System;
 
 public abstract class GUITimerBattleMediator:GUIBaseBattleMediator, IGUIBattleAttackConfirm

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.VersionChecking;
 using Data.Server.Battle;
 using Game;
 using Game.Auxiliary;
 using Game.Battle;
-using Game.Effects;
 using Game.Mission;
 using Game.Stat;
 using Server.Auxiliary;

@@ -5,7 +5,6 @@ using Data;
 using Data.GameObjects;
 using GameGUI.ListView;
 using GameGUI.Other;
-using GameGUI.Tooltip;
 using GameGUI.Widgets;
 using Platform;
 using TMPro;
@@ -13,10 +12,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Common;
 using Core;
-using Feats;
 using Game.Auxiliary;
 using Game.Battle;
-using Platform.UIWidget;
 
 namespace GameGUI.Windows
 {

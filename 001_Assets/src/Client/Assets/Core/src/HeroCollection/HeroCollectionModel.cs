@@ -5,7 +5,6 @@ namespace Game.HeroCollection
     using System.Linq;
     using Common;
     using Data.GameObjects;
-    using Data.GameObjects.library;
     using Data.Server.Game;
     using Data.Server;
     using Game.Auxiliary;

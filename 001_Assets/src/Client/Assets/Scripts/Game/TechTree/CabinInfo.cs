@@ -5,7 +5,6 @@ using TMPro;
 using Game.Cameras;
 using GameGUI;
 using GameGUI.Windows.TechTree;
-using SceneObjects;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Platform.Storage;
-using Platform.Library;
 
 namespace Game.TechTree
 {

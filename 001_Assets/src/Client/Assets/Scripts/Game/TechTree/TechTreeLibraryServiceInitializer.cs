@@ -1,7 +1,6 @@
 using Core;
 using UnityEngine;
 using Platform.Storage;
-using Platform.Library;
 
 namespace Game.TechTree
 {

@@ -4,7 +4,6 @@ using Common;
 using Data.GameObjects;
 using Data.Server.Game;
 using Game;
-using Game.Avatar;
 using Game.Auxiliary;
 using GameGUI.Windows;
 using StringInject;

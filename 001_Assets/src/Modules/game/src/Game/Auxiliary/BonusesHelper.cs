@@ -5,7 +5,6 @@ using Data.GameObjects;
 using Game.Auxiliary;
 using Game.TechTree;
 using Game.VIPStatus;
-using Game.VIPStatus.Windows;
 using UnityEngine;
 using GameGUI.Windows;
 

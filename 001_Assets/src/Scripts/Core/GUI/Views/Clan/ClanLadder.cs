@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Data.GameObjects.Clan;
-using Common.ArrayUtils;
 using GameGUI.Carousel;
 using UnityEngine;
 using UnityEngine.UI;

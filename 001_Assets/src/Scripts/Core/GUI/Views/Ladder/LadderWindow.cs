@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
 using UnityEngine;
-using Common.ArrayUtils;
 using UnityEngine.UI;
 
 namespace GameGUI.Windows.Ladder

@@ -4,7 +4,6 @@ using Game.Auxiliary;
 using UnityEngine;
 using StringInject;
 using System.Collections.Generic;
-using Game.Gear;
 
 namespace GameGUI.Windows.Gear
 {

@@ -1,10 +1,6 @@
-using Services;
 using UnityEngine;
 using UnityEngine.UI;
 using GameGUI;
-using Zenject;
-using GameGUI.ListView.ItemsListView;
-using Game.UI;
 namespace Game.Quest
 {
 	[ActionAttribute("check_click_trigger")]

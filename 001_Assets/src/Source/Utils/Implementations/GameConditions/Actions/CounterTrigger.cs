@@ -1,4 +1,3 @@
-using Services;
 using GameGUI;
 using Data.GameObjects;
 

@@ -1,8 +1,6 @@
-using Services;
 using GameGUI;
 using Data.GameObjects;
 using System.Linq;
-using World;
 
 namespace Game.Quest
 {

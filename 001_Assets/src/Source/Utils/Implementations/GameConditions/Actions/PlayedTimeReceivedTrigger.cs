@@ -1,4 +1,3 @@
-using Services;
 
 namespace Game.Quest
 {

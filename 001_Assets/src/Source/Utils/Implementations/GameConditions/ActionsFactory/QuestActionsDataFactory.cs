@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Common;
-using Game.UI;
 
 namespace Game.Quest
 {

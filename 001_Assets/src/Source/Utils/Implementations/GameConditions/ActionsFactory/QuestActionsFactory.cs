@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Common;
-using Game.UI;
 
 namespace Game.Quest
 {

@@ -1,11 +1,8 @@
 using Common;
 using Data;
-using Game.Timer;
 using Server;
 using Data.Server;
 using Data.Server.Game;
-using Platform.TimeSynchronization;
-using Game.PlayerStates;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

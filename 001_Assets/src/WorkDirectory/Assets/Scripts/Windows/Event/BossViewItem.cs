@@ -1,5 +1,4 @@
 using System;
-using GameGUI.Euipment;
 using GameGUI.Windows;
 using UnityEngine;
 using UnityEngine.UI;

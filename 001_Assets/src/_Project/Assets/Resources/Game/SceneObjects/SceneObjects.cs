@@ -1,6 +1,5 @@
 using Game.Cameras;
 using GameGUI;
-using GameGUI.Windows.ShipBattle;
 using GameGUI.Animations;
 using Platform;
 using UnityEngine;

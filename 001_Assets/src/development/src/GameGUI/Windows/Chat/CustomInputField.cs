@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.TextCore;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

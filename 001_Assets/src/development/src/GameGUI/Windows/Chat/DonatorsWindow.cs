@@ -6,7 +6,6 @@ using GameGUI.Windows.Clan;
 using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
-using DG.Tweening;
 
 namespace GameGUI.Windows.Chat
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.TextCore;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Data.GameObjects.Chat;

@@ -2,7 +2,6 @@ using Common;
 using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
-using Game.Analytics;
 using GameGUI;
 using GameGUI.Windows.Clan;
 using System;

@@ -4,7 +4,6 @@ using Game;
 using Core;
 using Data.GameObjects;
 using Common;
-using Game.Analytics;
 using GameGUI.Windows.Clan;
 
 public class RequestHeroCompleteWaiter : GameModeWatcherInstance

@@ -7,7 +7,6 @@ using GameGUI.Windows.Clan;
 using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
-using DG.Tweening;
 using TMPro;
 using Platform;
 

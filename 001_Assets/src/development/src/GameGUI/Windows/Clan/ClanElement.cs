@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Common;
 using Game;
 using GameGUI;
-using GameGUI.Tutorial;
 
 /// <summary>
 /// Visual element of one clan

@@ -2,11 +2,9 @@ using Controls;
 using Data;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
-using Data.GameObjects.War;
 using System;
 using System.Collections.Generic;
 using Game;
-using Game.UI.Dialogs;
 using GameGUI;
 using GameGUI.Windows.Clan;
 

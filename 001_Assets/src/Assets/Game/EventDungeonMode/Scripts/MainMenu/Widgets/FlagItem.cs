@@ -1,6 +1,5 @@
 using GameGUI;
 using GameGUI.Windows.Clan;
-using I2.Loc;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System;
-using Data.GameObjects.QuestManager;
 using Game.Auxiliary;
 using UnityEngine;
 using UnityEngine.UI;

@@ -21,7 +21,6 @@ using GameGUI.Windows.Clan;
 using GameGUI.Windows.TreasureHunt;
 using GameGUI.Windows.Tournament;
 using Platform;
-using Scheduler;
 
 
 namespace GameGUI.Windows.NewsFeed

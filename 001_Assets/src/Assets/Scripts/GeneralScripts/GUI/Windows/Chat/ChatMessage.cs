@@ -10,7 +10,6 @@ using Data.GameObjects;
 using Data.GameObjects.Chat;
 using Data.GameObjects.Clan;
 using Game.Auxiliary;
-using GameGUI.Windows.Carousel;
 using TMPro;
 
 namespace GameGUI.Windows.Chat

@@ -7,7 +7,6 @@ using Data.GameObjects.Chat;
 using Game;
 using Game.Auxiliary;
 using Game.Chat;
-using Game.Dialogs;
 using GameGUI.Widgets;
 using Server;
 using TMPro;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GameGUI;
 using GameGUI.Windows;
 using GameGUI.Windows.Clan;
-using Authorization;
 using Battle;
 using Common;
 using Core;
@@ -14,7 +13,6 @@ using Game.Battle;
 using Game.Clan.Event;
 using Game.Stat;
 using Game.Stat.StatFieldsName;
-using UnityExtensions;
 
 public class GUIBossMediator : GUITimerBattleMediator
 {

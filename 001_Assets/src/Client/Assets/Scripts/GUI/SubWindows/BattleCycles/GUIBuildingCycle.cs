@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Authorization;
 using Common;
 using Core;
 using Data.GameObjects;
@@ -17,7 +16,6 @@ using GameGUI;
 using GameGUI.Windows;
 using Server;
 using Server.Auxiliary;
-using UnityExtensions;
 
 public class GUIBuildingMediator : GUIBaseBattleMediator
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Authorization;
 using Battle;
 using Common;
 using Core;
@@ -15,7 +14,6 @@ using Game.Stat.StatFieldsName;
 using GameGUI;
 using GameGUI.Windows;
 using UnityEngine;
-using UnityExtensions;
 
 public class GUIClanWarMediator : GUITimerBattleMediator
 {

@@ -3,7 +3,6 @@ using Data.GameObjects;
 using Game;
 using Platform;
 using GameGUI.Chat;
-using GameGUI.Popups;
 using GameGUI.Windows.Chat;
 using GameGUI.Windows.HeroCollection;
 using GameGUI.Carousel;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using GameGUI;
-using GameGUI.Battle.Scene;
 using GameGUI.Panels.Transition;
 
 namespace GameGUI.Windows.Mercenary

@@ -10,7 +10,6 @@ using Data.GameObjects.Clan;
 using Server;
 using Core;
 using Game.Auxiliary;
-using Core.Db.Configs.InAppPurchases;
 
 namespace GameGUI.Windows.Clan
 {

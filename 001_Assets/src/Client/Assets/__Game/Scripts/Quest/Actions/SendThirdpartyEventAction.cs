@@ -1,10 +1,7 @@
 using Core;
-using Core.StateMachine.Impl;
 using Data;
 using Data.Server.Game;
-using Game.Windows;
 using GameGUI.ScreenManagement;
-using GameGUI.Tutorial;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;

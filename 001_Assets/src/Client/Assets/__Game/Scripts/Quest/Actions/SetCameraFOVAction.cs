@@ -1,9 +1,7 @@
 namespace Game.Quest
 {
     using Data;
-    using Data.Server.Catalogue;
     using Game.Cameras;
-    using GameServicesHelper;
     using System;
     using UnityEngine;
     using UnityEngine.AI;

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using Core;
 using Data;
-using Data.Server.Catalogue;
 using Game.Store;
 using GameGUI;
 using GameGUI.Windows;
-using GameServicesHelper;
 using UnityEngine;
 
 namespace Game.Quest

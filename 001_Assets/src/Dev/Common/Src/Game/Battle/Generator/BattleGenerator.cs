@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Data.GameObjects;
-using Src.Data;
-using Src.Game.Helpers;
 using Game.Battle.Modification;
 using Data.Battle;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Game.HeroCollection;
 using Game.Mercenary;
 using Data;
 using Data.GameObjects;
-using Game.Event;
 using Game.Auxiliary;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using GameGUI.Other;
 using GameGUI.Widgets;
 using UnityEngine;
 using UnityEngine.UI;
-using Mode = Game.Avatar.AvatarTemplate.Mode;
 
 namespace GameGUI.Windows.Profile
 {

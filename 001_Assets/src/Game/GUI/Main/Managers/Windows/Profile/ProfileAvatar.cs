@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using Mode = Platform.Social.SocialNetworkName;
 
 namespace GameGUI.Windows.Profile
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Data;
 using Data.GameObjects;
-using Data.GameObjects.GO_View;
-using Data.GameObjects.InventoryItems;
 using Game;
 using Game.Auxiliary;
 using GameGUI.Other;

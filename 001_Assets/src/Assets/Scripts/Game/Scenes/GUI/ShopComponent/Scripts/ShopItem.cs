@@ -10,15 +10,12 @@ using GameGUI;
 using GameGUI.Other;
 using GameGUI.Widgets;
 using Platform;
-using Platform.Game.GUI;
 using Server;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using GameGUI.Bank;
 using Object = UnityEngine.Object;
-using GameObjectExtensions = GameGUI.GameObjectExtensions;
 using Game.Inventory;
 
 namespace Game.Store {

@@ -1,6 +1,5 @@
 using Core;
 using Game.Quest;
-using Models;
 
 namespace GameGUI.Windows.LevelUp {
   public class LevelUpModelServiceInitializer : IServiceInitializer {

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using Common;
-using Common.Service.Log;
 using Data;
 using Data.GameObjects;
 using Game;
 using Game.PvP.Building;
-using Game.PvP.Tournaments;
 using Game.Quest;
 using Game.Requirements;
 using Game.Ship;
-using Models;
 
 namespace GameGUI.Windows.LevelUp {
   #region ViewModels

@@ -4,7 +4,6 @@ using Data.GameObjects;
 
 using UnityEngine;
 using UnityEngine.UI;
-using Game.Merc;
 
 namespace GameGUI.Windows.Mercenary {
   public class MarketHeroCard : MonoBehaviour, ICarouselItem<MarketHeroGO> {

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using GameGUI.Windows.Chat;
 using GameGUI.Notification;
 using Game.TechTree;
-using Game.BonusesHelper;
 using Game.Auxiliary;
 
 namespace GameGUI.Windows.TechTree

@@ -1,13 +1,11 @@
 using GameGUI;
 using Core;
 using UnityEngine;
-using GameServerCore;
 using System.Collections;
 using Data.GameObjects;
 using Data;
 using GameGUI.Windows;
 using System.Collections.Generic;
-using Platform.Analitics;
 using Facebook.Unity;
 using SceneObjects;
 using Game;

@@ -1,13 +1,11 @@
 using System;
 using Core;
-using GameServerCore;
 using UnityEngine;
 using GameGUI.Windows;
 using Game.Battle;
 using Data;
 using GameGUI;
 using Game.Mission;
-using Platform.Analitics;
 using Facebook.Unity;
 using Data.GameObjects;
 using Firebase.Analytics;

@@ -1,16 +1,12 @@
 using UnityEngine;
 using Core;
-using Game.Coherence;
 using Data;
 using GameGUI.Windows;
-using Platform.Analitics;
-using GameServerCore;
 using Facebook.Unity;
 using Game;
 using Data.GameObjects;
 using Game.Battle;
 using System;
-using GameGUI.Tutorial;
 using Game.Mission;
 using Firebase.Analytics;
 

@@ -1,14 +1,10 @@
 using GameGUI.ScreenManagement;
 using Common;
-using GameGUI.Tooltips;
 using GameGUI.Windows;
 using UnityEngine;
 using Core;
-using Game.Coherence;
 using Data;
 using GameGUI;
-using GameServerCore;
-using Platform.Analitics;
 using Facebook.Unity;
 using Data.GameObjects;
 using Game;

@@ -1,6 +1,5 @@
 using Core;
 using System;
-using GameServerCore;
 using UnityEngine;
 using Game.Mission;
 using System.Linq;

@@ -1,11 +1,7 @@
-using Core.Extensions;
 using Core;
 using System;
-using Game.PDE.Screens;
-using GameGUI.Battle;
 using Game.Battle;
 using UnityEngine;
-using GameServerCore;
 using Firebase.Analytics;
 
 namespace Game.Quest

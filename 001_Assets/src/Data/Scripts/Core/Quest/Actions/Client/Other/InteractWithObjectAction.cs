@@ -1,5 +1,4 @@
 using Core;
-using GameServerCore;
 using System;
 using UnityEngine;
 using Game;

@@ -1,10 +1,7 @@
 using UnityEngine;
 using Core;
-using Game.Coherence;
 using Data;
 using GameGUI.Windows;
-using Platform.Analitics;
-using GameServerCore;
 using Facebook.Unity;
 using Game;
 using Data.GameObjects;

@@ -5,7 +5,6 @@ using Data;
 using Data.GameObjects;
 using Game;
 using Game.Sequences;
-using GameServerCore;
 using Platform;
 
 namespace Game.Quest

@@ -1,5 +1,4 @@
 using Data.GameObjects;
-using Data.Scripts.ShopModule.TypeBank;
 
 namespace Data.Server.Game
 {

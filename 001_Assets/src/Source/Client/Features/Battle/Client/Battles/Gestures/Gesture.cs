@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.Sheduler;
 using Data.Battle;
 using GameGUI;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Core;
-using Core.Sheduler;
 using Data;
 
 namespace Game.Battle

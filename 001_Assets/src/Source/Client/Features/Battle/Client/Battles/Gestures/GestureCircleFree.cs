@@ -1,4 +1,3 @@
-using Core.Sheduler;
 using Game.Battle;
 using UnityEngine;
 

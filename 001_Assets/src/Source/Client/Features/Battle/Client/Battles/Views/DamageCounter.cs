@@ -1,5 +1,4 @@
 using Core;
-using Core.Sheduler;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -10,11 +10,8 @@ using Game.Auxiliary;
 using Game.Quest;
 using Game.Stat;
 using Server.Auxiliary;
-using Server.Constants;
 using Data.GameObjects;
-using Game.Hero.Leveling;
 using Core;
-using Core.Log;
 
 public class GUIEditorMediator : GUIBaseBattleMediator
 {

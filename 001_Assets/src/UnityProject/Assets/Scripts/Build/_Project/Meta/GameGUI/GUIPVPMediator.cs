@@ -1,11 +1,9 @@
 using Core;
 using Data.GameObjects;
 using Data.GameObjects.Tournament;
-using Data.Server.Auxiliary;
 using Data.Server.Battle;
 using Game;
 using Game.Battle;
-using Game.PvP.Tournaments;
 using GameGUI;
 using GameGUI.Windows;
 using GameGUI.Windows.Tournament;

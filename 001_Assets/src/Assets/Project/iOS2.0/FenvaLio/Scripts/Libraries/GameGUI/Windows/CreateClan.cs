@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using I2.Loc;
 using GameGUI.Windows.Clan;
 using Game.Clan.ClanWar;
 using Data.Server.Clan;

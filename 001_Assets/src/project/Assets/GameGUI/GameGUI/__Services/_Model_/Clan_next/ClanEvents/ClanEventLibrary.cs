@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core;
 using Data.GameObjects;
 using Data.GameObjects.Clan;
-using Data.GameObjects.Clan.ClanEvents;
 using Platform.Storage;
 
 namespace Game.Clan.Event

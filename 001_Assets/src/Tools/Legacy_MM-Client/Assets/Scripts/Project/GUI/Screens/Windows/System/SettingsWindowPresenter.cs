@@ -4,14 +4,10 @@ using System.Linq;
 using Core;
 using Data;
 using Data.Settings;
-using Data.ShopBonuses;
-using Data.UserPreference;
 using Game;
 using Game.Store;
-using GameGUI.Components;
 using GooglePlayGames;
 using Platform;
-using Platform.Notifications;
 using Platform.SocialStuff;
 
 namespace GameGUI.Windows

@@ -4,12 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using Data;
-using GameGUI.Input;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Game.Store;
-using Game.Audio;
 using Platform;
 using TMPro;
 

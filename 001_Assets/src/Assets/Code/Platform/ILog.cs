@@ -1,0 +1,14 @@
+/// <summary>
+/// Журнал игры: сообщения с тегом источника
+/// </summary>
+public interface ILog
+{
+	void Log(string tag, string message);
+	void Log(LogLevels level, string tag, string message);
+	void LogFormat(string tag, string format, params object[] args);
+	void LogFormat(LogLevels level, string tag, string format, params object[] args);
+	void LogError(string tag, string message);
+	void LogErrorFormat(string tag, string format, params object[] args);
+
+	void shutdown();
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Platform
+{
+	public interface IPlatformTime
+	{
+		DateTime now { get; }
+		DateTime nowUtc { get; }
+	}
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+
+namespace Platform
+{
+	/// <summary>
+	/// Журнал игры поверх Debug: отдаёт себя как ILog
+	/// </summary>
+	public class LogFactory : Core.IClassFactory<ILog>, ILog
+	{
+		private bool _shutdown;
+
+		public object create()
+		{
+			return this;
+		}
+
+		public void Log(string tag, string message)
+		{
+			Log(LogLevels.Debug, tag, message);
+		}
+
+		public void Log(LogLevels level, string tag, string message)
+		{
+			if (_shutdown)
+			{
+				return;
+			}
+
+			string line = string.Format("[{0}] {1}", tag, message);
+			switch (level)
+			{
+				case LogLevels.Error:
+					Debug.LogError(line);
+					break;
+				case LogLevels.Warning:
+					Debug.LogWarning(line);
+					break;
+				default:
+					Debug.Log(line);
+					break;
+			}
+		}
+
+		public void LogFormat(string tag, string format, params object[] args)
+		{
+			Log(LogLevels.Debug, tag, string.Format(format, args));
+		}
+
+		public void LogFormat(LogLevels level, string tag, string format, params object[] args)
+		{
+			Log(level, tag, string.Format(format, args));
+		}
+
+		public void LogError(string tag, string message)
+		{
+			Log(LogLevels.Error, tag, message);
+		}
+
+		public void LogErrorFormat(string tag, string format, params object[] args)
+		{
+			Log(LogLevels.Error, tag, string.Format(format, args));
+		}
+
+		public void shutdown()
+		{
+			_shutdown = true;
+		}
+	}
+}

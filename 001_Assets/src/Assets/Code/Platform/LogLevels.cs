@@ -1,0 +1,6 @@
+public enum LogLevels
+{
+	Debug,
+	Warning,
+	Error
+}

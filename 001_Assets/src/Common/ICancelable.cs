@@ -1,0 +1,4 @@
+public interface ICancelable
+{
+	void cancel();
+}

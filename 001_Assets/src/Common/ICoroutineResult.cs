@@ -1,0 +1,7 @@
+/// <summary>
+/// Инструкция ожидания с результатом
+/// </summary>
+public interface ICoroutineResult<out T> : ICoroutineInstruction
+{
+	T result { get; }
+}

@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine: placeholder objects that stand for prefabs and scene objects that are not there.
+// A component added to a placeholder object gets its null serialized references filled with blank objects of their types.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Placeholders
+	{
+		const int MaxDepth = 4;
+		const int MaxObjectsPerFill = 3000;
+		static int _budget = -1;
+
+		internal static GameObject create(string name)
+		{
+			GameObject go = new GameObject(name);
+			go._placeholder = true;
+			Engine.toRectTransform(go);
+			return go;
+		}
+
+		internal static void fill(Component c)
+		{
+			GameObject go = c.gameObject;
+			if (go._fillDepth >= MaxDepth) return;
+			bool top = _budget < 0;
+			if (top) _budget = MaxObjectsPerFill;
+			try
+			{
+				for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || !typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+						if (!ReferenceEquals(f.GetValue(c), null) || _budget <= 0) continue;
+						Object value = blank(f.FieldType, f.Name, go);
+						if (!ReferenceEquals(value, null)) f.SetValue(c, value);
+					}
+			}
+			finally { if (top) _budget = -1; }
+		}
+
+		// A loaded scriptable object (settings...): its null serialized references to assets get blank assets, those to
+		// prefabs (GameObject or component fields) placeholder prefabs.
+		internal static void fillAsset(ScriptableObject so)
+		{
+			for (Type t = so.GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || !typeof(Object).IsAssignableFrom(ft)) continue;
+					if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || !ReferenceEquals(f.GetValue(so), null)) continue;
+					Object value = null;
+					if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+					{
+						GameObject prefab = create(f.Name);
+						prefab._asset = true;
+						prefab._scene = null;
+						Type concrete = ft == typeof(GameObject) ? null : concreteComponent(ft);
+						value = ft == typeof(GameObject) ? prefab : concrete == null ? null : prefab.GetComponent(concrete);
+					}
+					else if (!ft.IsAbstract && ft != typeof(Object) && !typeof(ScriptableObject).IsAssignableFrom(ft)) value = asset(ft, f.Name);
+					if (!ReferenceEquals(value, null)) f.SetValue(so, value);
+				}
+		}
+
+		static Object blank(Type type, string name, GameObject owner)
+		{
+			if (type == typeof(GameObject)) return child(owner, name);
+			if (typeof(Component).IsAssignableFrom(type))
+			{
+				Type concrete = concreteComponent(type);
+				return concrete == null ? null : child(owner, name).GetComponent(concrete);
+			}
+			if (type.IsAbstract || type == typeof(Object)) return null;
+			return asset(type, name);
+		}
+
+		static GameObject child(GameObject owner, string name)
+		{
+			_budget--;
+			GameObject go = create(name);
+			go._fillDepth = owner._fillDepth + 1;
+			go.transform.SetParent(owner.transform, false);
+			return go;
+		}
+
+		// A blank asset (sprite, material, font, scriptable object...) named after where it stands.
+		internal static Object asset(Type type, string name)
+		{
+			Object o = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Cloner.create(type);
+			o.name = name;
+			return o;
+		}
+
+		static readonly Dictionary<Type, Type> _concrete = new Dictionary<Type, Type>();
+
+		// The type itself when it can be added, else for an abstract stand-in type a concrete subclass from the stand-ins
+		// (TMP_Text -> TextMeshProUGUI, Graphic -> Image...); none for the game's own abstract types.
+		internal static Type concreteComponent(Type type)
+		{
+			if (type.ContainsGenericParameters) return null;
+			if (!type.IsAbstract) return type;
+			if (type.Assembly != typeof(Object).Assembly) return null;
+			if (_concrete.TryGetValue(type, out Type found)) return found;
+			foreach (Type t in Engine.loadableTypes(type.Assembly))
+			{
+				if (t.IsAbstract || t.ContainsGenericParameters || !type.IsAssignableFrom(t)) continue;
+				if (found == null || (t.Name.EndsWith("UGUI") && !found.Name.EndsWith("UGUI")) || (t.Name == "Image" && found.Name != "Image")) found = t;
+			}
+			return _concrete[type] = found;
+		}
+	}
+}
