@@ -139,7 +139,14 @@ public class HomeThread : MonoBehaviour, IHomeThreadHelper
 			.SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 			.Where(method => method.IsDefined(attribute, false)))
 		{
-			method.Invoke(null, null);
+			try
+			{
+				method.Invoke(null, null);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+			}
 		}
 	}
 }

@@ -16,12 +16,18 @@ namespace Core
 
 		/// <summary>
 		/// Создать класс: параметры конструктора берутся из parameters (по типу), затем из контейнера.
-		/// MonoBehaviour создаётся на своём объекте, который живёт между сценами.
+		/// Компонент берётся с объекта сцены, где он уже есть, иначе создаётся на своём объекте, который живёт между сценами.
 		/// </summary>
 		public static object instantiateWithDependencies(IIoC ioc, Type type, params object[] parameters)
 		{
 			if (typeof(Component).IsAssignableFrom(type))
 			{
+				UnityEngine.Object existing = UnityEngine.Object.FindObjectOfType(type);
+				if (existing != null)
+				{
+					return injectProperties(ioc, existing);
+				}
+
 				GameObject holder = new GameObject(type.Name);
 				UnityEngine.Object.DontDestroyOnLoad(holder);
 				return injectProperties(ioc, holder.AddComponent(type));

@@ -1,13 +1,17 @@
 using System;
 using System.Linq;
 using Core;
+using Platform;
 using UnityEngine;
 
 /// <summary>
-/// Точка входа: строит контейнер сервисов из всех IServiceInitializer сборки и запускает HomeThread
+/// Точка входа: строит контейнер сервисов из всех IServiceInitializer сборки и создаёт постоянный объект
+/// с компонентами, которые живут всю игру (HomeThread, планировщик, менеджер бандлов)
 /// </summary>
 public static class TheGame
 {
+	public const string PermanentObjectName = "PermanentGameObjects";
+
 	public static IoC ioc { get; private set; }
 
 	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
@@ -22,6 +26,7 @@ public static class TheGame
 			((IServiceInitializer)Activator.CreateInstance(type)).registerServices(ioc);
 		}
 
-		ioc.getClass<IHomeThreadHelper>();
+		GameObject permanent = new GameObject(PermanentObjectName, typeof(HomeThread), typeof(GameSchedulerHelper), typeof(ResourceManagerGameObject));
+		UnityEngine.Object.DontDestroyOnLoad(permanent);
 	}
 }

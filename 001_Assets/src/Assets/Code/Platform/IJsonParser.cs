@@ -1,0 +1,6 @@
+/// <summary>
+/// Разбор JSON (тот же, что IJsonToDictionary)
+/// </summary>
+public interface IJsonParser : IJsonToDictionary
+{
+}

@@ -1,0 +1,9 @@
+namespace GameGraphics
+{
+	public enum Quality
+	{
+		Low,
+		Medium,
+		High
+	}
+}

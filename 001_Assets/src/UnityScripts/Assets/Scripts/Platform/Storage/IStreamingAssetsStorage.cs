@@ -1,0 +1,9 @@
+namespace Platform.Storage
+{
+	/// <summary>
+	/// Файлы StreamingAssets сборки
+	/// </summary>
+	public interface IStreamingAssetsStorage : IStorage
+	{
+	}
+}
