@@ -172,6 +172,10 @@ namespace Game.Quest
 			{
 				field.SetValue(currentData, parseFloat(setData));
 			}
+			else if (field.FieldType == typeof(int))
+			{
+				field.SetValue(currentData, Convert.ToInt32(setData));
+			}
 			else if (field.FieldType == typeof(List<GraphEditor.Loot>))
 			{
 				field.SetValue(currentData, new List<GraphEditor.Loot>());
@@ -196,7 +200,7 @@ namespace Game.Quest
 
 		private bool parseAsBool(object data)
 		{
-			return (int)data == 1 ? true : false;
+			return Convert.ToInt32(data) == 1 ? true : false;
 		}
 
 		private object parseAsEnum(object data, Type enumType)

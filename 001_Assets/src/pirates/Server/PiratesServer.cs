@@ -230,7 +230,7 @@ namespace Server
                     if(connectionStateCallback != null){
                         connectionStateCallback(false, message.name);      //first param now = false if connection slow
                     }
-                });
+                }, null);
             }
 
             Action<ServerAnswer> answerReceiverCustom = answer =>
@@ -318,7 +318,7 @@ namespace Server
             {
                 if (onSlow != null)
                     onSlow();
-            });
+            }, null);
 
             sendMessage(message, x =>
             {
@@ -342,16 +342,16 @@ namespace Server
         {
             object serverTime;
             if (isMainServer && serverData.TryGetValue("srv_time", out serverTime))
-                _serverTime.updateKnownServerTime((int) serverTime);
+                _serverTime.updateKnownServerTime(Convert.ToInt64(serverTime));
 
             MessageTask messageTask = null;
             
             object json_cmd_id;
             object id = null;
             
-            if (serverData.TryGetValue("cmd_id", out json_cmd_id) && ((int) json_cmd_id) != 0)
+            if (serverData.TryGetValue("cmd_id", out json_cmd_id) && Convert.ToInt32(json_cmd_id) != 0)
             {
-                id = (int)json_cmd_id;
+                id = Convert.ToInt32(json_cmd_id);
                 _eventsRouter.TryGetValue(id, out messageTask);
             }
             
@@ -506,7 +506,7 @@ namespace Server
             {
                 instance = INSTANCE_ID.ToString(),
                 mobile = 1,
-                main = type == ServerType.Main ? 1 : 0
+                main = isMainServer ? 1 : 0
             };
             _connection.authenticate(_connectionParameters.id, _authToken, extra);
         }

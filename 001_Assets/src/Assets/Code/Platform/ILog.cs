@@ -3,7 +3,7 @@
 /// </summary>
 public interface ILog
 {
-	void Log(string tag, string message);
+	void Log(string tag, string message, bool withStackTrace = false);
 	void Log(LogLevels level, string tag, string message);
 	void LogFormat(string tag, string format, params object[] args);
 	void LogFormat(LogLevels level, string tag, string format, params object[] args);

@@ -14,9 +14,9 @@ namespace Platform
 			return this;
 		}
 
-		public void Log(string tag, string message)
+		public void Log(string tag, string message, bool withStackTrace = false)
 		{
-			Log(LogLevels.Debug, tag, message);
+			Log(LogLevels.Debug, tag, withStackTrace ? message + "\n" + System.Environment.StackTrace : message);
 		}
 
 		public void Log(LogLevels level, string tag, string message)

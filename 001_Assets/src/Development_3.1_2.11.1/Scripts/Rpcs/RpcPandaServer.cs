@@ -78,6 +78,15 @@ namespace Server.Rpc
 				});
 			return signal;
 		}
+
+		public ICoroutineInstruction socialAuthentication(PandaRegistrationContext data, Action<SocialApplication> result, Action<string> error)
+		{
+			var signal = new WaitForSignal();
+			this.error = null;
+			_rpcPanda.socialAuthentication(data, reply => { socialApplicationReply = reply; result(reply); signal.signal(); },
+				e => { this.error = e; error(e); signal.signal(); });
+			return signal;
+		}
 	}
 
 	public class RpcPandaServer : IRpcPandaServer

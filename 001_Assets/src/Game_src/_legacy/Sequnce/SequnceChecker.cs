@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Game.Sequences;
+using Platform;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -32,6 +32,22 @@ namespace Server.Auxiliary
         
         public Action<float> onProgress { get; set; }
 
+        public int retryCount { get; set; }
+
+        public bool isError { get { return filesWithError != null && filesWithError.Count > 0; } }
+
+        public List<BulkDownloaderTask> fill(List<BulkDownloaderTask> tasks)
+        {
+            _filledTasks = tasks.FindAll(task => task != null && shouldUpdate(task, NoFolders));
+            return _filledTasks;
+        }
+
+        public ICoroutineInstruction launch()
+        {
+            _retries = new Dictionary<string, int>();
+            return downloadAsync(_filledTasks, NoFolders);
+        }
+
         public void Dispose()
         {
             _resourceDownloader.onTaskDone -= onFileDownloadedHandler;
@@ -184,6 +200,15 @@ namespace Server.Auxiliary
 
         private void onFileFailedHandler(string fileNameOnServer)
         {
+            var failed = _filesList == null ? null : findTaskByName(_filesList, fileNameOnServer);
+            int retries = 0;
+            if (_retries != null) _retries.TryGetValue(fileNameOnServer, out retries);
+            if (failed != null && _retries != null && retries < retryCount)
+            {
+                _retries[fileNameOnServer] = retries + 1;
+                _resourceDownloader.addTask(failed.serverBaseDirectory, failed.fileName, failed.fileName, failed.fileRevision);
+                return;
+            }
             processIncomingFile(fileNameOnServer, true);
         }
 
@@ -223,6 +248,9 @@ namespace Server.Auxiliary
         private List<BulkDownloaderTask> _filesList;
         
         private int _totalFiles;
+        private List<BulkDownloaderTask> _filledTasks;
+        private Dictionary<string, int> _retries;
+        private static readonly Dictionary<string, string> NoFolders = new Dictionary<string, string>();
         private Object syncObject = new object();
     }
 }

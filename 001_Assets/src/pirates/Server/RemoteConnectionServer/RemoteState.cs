@@ -132,7 +132,7 @@ namespace Server
                     _log.Log(LogTag, "Reconnecting...");
                     _client.connect(_host, _port);
                 }
-            });
+            }, null);
         }
 
         protected void put(Dictionary<string, object> data)

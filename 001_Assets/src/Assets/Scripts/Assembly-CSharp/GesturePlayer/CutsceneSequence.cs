@@ -87,7 +87,8 @@ public class SequenceFilterHero : SequenceShotHero
     public enum FilterType
     {
         OnlyFor,
-        Exclude
+        Exclude,
+        NamedOrEmpty
     }
 
     public SequenceFilterHero.FilterType filterType;

@@ -90,7 +90,7 @@ public class AsyncHttpRequest {
 		return string.Join (separator, aStrings);
 	}
 
-	public static AsyncHttpRequest makeRequest(string url, Fields fields, bool isGetMethod, Action<AsyncHttpRequest, int, string> callback) {
+	public static AsyncHttpRequest makeRequest(string url, Fields fields = null, bool isGetMethod = true, Action<AsyncHttpRequest, int, string> callback = null) {
 		string query = (fields == null) ? string.Empty: serializeFields(fields);
 		Method method = isGetMethod ? Method.GET : Method.POST;
 		if (isGetMethod && !string.IsNullOrEmpty(query)) {

@@ -46,7 +46,7 @@ namespace Server
 
         public void shutdown()
         {
-            _log.Log(LogTag, _logTag, "Shutdown.");
+            _log.Log(LogTag, _logTag + " Shutdown.");
             _routeTable = null;
         }
 
@@ -66,7 +66,7 @@ namespace Server
                     var routKey = handlerAttribute.messageName ?? methodInfo.Name;
                     if (_routeTable.ContainsKey(routKey))
                     {
-                        _log.LogError(LogTag, _logTag, string.Format("Can't add method '{0}' for message name '{1}'! Route table already have the method with the same name!", 
+                        _log.LogError(LogTag, _logTag + " " + string.Format("Can't add method '{0}' for message name '{1}'! Route table already have the method with the same name!", 
                             methodInfo.Name, routKey));
                         return;
                     }
@@ -90,7 +90,7 @@ namespace Server
         {
             if (!message.ContainsKey("name"))
             {
-                _log.LogError(LogTag, _logTag, "Message doesn't have a name!");
+                _log.LogError(LogTag, _logTag + " Message doesn't have a name!");
                 return;
             }
 
@@ -108,7 +108,7 @@ namespace Server
                 {
                     if (_showWarnings)
                     {
-                        _log.LogError(LogTag, _logTag, string.Format("Can't find the handler for the message '{0}'!", requestedName));
+                        _log.LogError(LogTag, _logTag + " " + string.Format("Can't find the handler for the message '{0}'!", requestedName));
                     }
                     return;
                 }

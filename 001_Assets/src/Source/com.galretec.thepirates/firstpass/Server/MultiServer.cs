@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
+using Platform.Notifications;
 using Data.Server;
 using Game;
 using Server.Rpc;
@@ -40,6 +41,7 @@ namespace Server
         private string _authToken;
         public string authToken { get { return _authToken; } }
         public string userId { get; private set; }
+        public UnityEngine.NetworkReachability systemNetworkType { get { return UnityEngine.Application.internetReachability; } }
 
         private SocialApplication _socialAppReply;
 

@@ -10,7 +10,7 @@ namespace Server
 
         public List<object> eventList;
 
-        public ServerAnswer(List<object> eventsList, bool isError, string errorType = null)
+        public ServerAnswer(List<object> eventsList, bool isError = false, string errorType = null)
         {
             error = isError;
             this.errorType = errorType;

@@ -1,5 +1,6 @@
 using System;
 using Core;
+using Platform.Notifications;
 using Helpshift;
 using Platform;
 using UnityEngine;

@@ -33,6 +33,7 @@ namespace Server.Auxiliary
         public Action<string> onTaskDone { get; set; }
         public Action<string> onTaskFailed { get; set; }
         public bool downloadAsyncFailed { get; set; }
+        public string lastError { get; private set; }
 
         public void Dispose()
         {
@@ -160,23 +161,24 @@ namespace Server.Auxiliary
                 {
                     if (onTaskDone != null)
                     {
-                        onTaskDone((string)x);
+                        onTaskDone(fileNameOnServer);
                     }
-                }, fileNameOnServer);
+                });
             }
         }
 
         private void invokeOnTaskFailed(string fileNameOnServer)
         {
+            lastError = string.Format("Error downloading '{0}'", fileNameOnServer);
             if (onTaskFailed != null)
             {
                 _homeThread.execute(x =>
                 {
                     if (onTaskFailed != null)
                     {
-                        onTaskFailed((string)x);
+                        onTaskFailed(fileNameOnServer);
                     }
-                }, fileNameOnServer);
+                });
             }
         }
 

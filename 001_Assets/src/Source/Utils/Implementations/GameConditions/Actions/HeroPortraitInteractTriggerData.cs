@@ -1,6 +1,6 @@
 using System;
 using GameGUI;
-using GameGUI.ListView.ItemsListView;
+using static GameGUI.ListView.ItemsListView;
 
 namespace Game.Quest
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core;
+using Platform.Notifications;
 using Data;
 using Data.Settings;
 using Game;
