@@ -10,6 +10,7 @@ namespace Initializers
 		{
 			ioc.register<ISmartFactory<INetworkClient>, SmartFactory<INetworkClient, TcpClientZE>>();
 			ioc.register<IServer, MultiServer>();
+			ioc.register<Platform.Notifications.INotificationCenter, Platform.Notifications.NotificationCenter>();
 			ioc.register<IServerTime, PiratesServerTime>();
 			ioc.register<IAsyncHttpClient, AsyncHttpClient>();
 			ioc.register<IResourceDownloader, ResourceDownloader>();
