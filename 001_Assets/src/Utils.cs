@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Common
@@ -326,5 +327,39 @@ namespace Common
         }
 
         #endregion
+
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source.ToArray())
+                action(item);
+        }
+
+        // уничтожить экземпляры материалов рендереров объекта (перед его удалением или заменой)
+        public static void ClearMaterials(this UnityEngine.GameObject gameObject)
+        {
+            foreach (var renderer in gameObject.GetComponentsInChildren<UnityEngine.Renderer>(true))
+            {
+                foreach (var material in renderer.materials)
+                    UnityEngine.Object.Destroy(material);
+            }
+        }
+
+        // LinkedList как стек: вершина - последний элемент
+        public static void Push<T>(this LinkedList<T> stack, T item)
+        {
+            stack.AddLast(item);
+        }
+
+        public static T Peek<T>(this LinkedList<T> stack)
+        {
+            return stack.Last.Value;
+        }
+
+        public static T Pop<T>(this LinkedList<T> stack)
+        {
+            T item = stack.Last.Value;
+            stack.RemoveLast();
+            return item;
+        }
     }
 }

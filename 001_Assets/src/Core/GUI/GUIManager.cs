@@ -5,7 +5,7 @@ using System.Linq;
 using Common;
 using Core;
 using GameGUI.Panels.Transition;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 using UnityEngine;
 
 namespace GameGUI

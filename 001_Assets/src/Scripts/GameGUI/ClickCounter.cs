@@ -69,7 +69,7 @@ namespace GameGUI
 
             if (_currentCheckRunSingleClick == null)
             {
-                _currentCheckRunSingleClick = _scheduler.instance.schedule(DOUBLE_CLICK_INTERVAL, checkRunSingleClick);
+                _currentCheckRunSingleClick = _scheduler.instance.schedule(DOUBLE_CLICK_INTERVAL, checkRunSingleClick, null);
             }
         }
 
@@ -94,7 +94,7 @@ namespace GameGUI
                 wasHeld = false;
                 if (onHold != null && _checkRunHolding == null)
                 {
-                    _checkRunHolding = _scheduler.instance.schedule(holdTime, checkRunHolding);
+                    _checkRunHolding = _scheduler.instance.schedule(holdTime, checkRunHolding, null);
                 }
                 _holdStart = DateTime.Now;
             }

@@ -29,7 +29,7 @@ namespace GameGUI.Other
       return this;
     }
 
-    public void lockMe(Component nameChangeTarget = null, Transform lockedButtonParent = null, string lockedText = null, Image[] desaturate = null, LockableContainer.LockReason reason = LockableContainer.LockReason.Error)
+    public void lockMe(Component nameChangeTarget = null, Transform lockedButtonParent = null, string lockedText = null, Image[] desaturate = null, LockReason reason = LockReason.Error)
     {
       ILocalization localization = TheGame.ioc.getClass<ILocalization>(false);
       if (lockedText != null && lockedText.Contains("/"))
@@ -77,7 +77,7 @@ namespace GameGUI.Other
       this._lockButton.onClick.AddListener((UnityAction) (() => action()));
     }
 
-    private void lockMeInner(Component nameChangeTarget, Transform lockedButtonParent, string lockedText, Image[] desaturate, LockableContainer.LockReason reason)
+    private void lockMeInner(Component nameChangeTarget, Transform lockedButtonParent, string lockedText, Image[] desaturate, LockReason reason)
     {
       if ((UnityEngine.Object) nameChangeTarget != (UnityEngine.Object) null)
         this._containerName = this._containerName ?? new NameChanger(nameChangeTarget);
@@ -101,12 +101,12 @@ namespace GameGUI.Other
         gameObject.SetActive(locked);
     }
 
-    private void refreshLockedButton(Transform lockedButtonParent, string lockedText, LockableContainer.LockReason reason)
+    private void refreshLockedButton(Transform lockedButtonParent, string lockedText, LockReason reason)
     {
       SceneUtils.disableDestroy<Button>(ref this._lockButton);
       if ((UnityEngine.Object) lockedButtonParent == (UnityEngine.Object) null)
         return;
-      this._lockButton = GUIUtils.createButton(reason != LockableContainer.LockReason.Error ? (reason != LockableContainer.LockReason.Temporary ? GUIConstant.ButtonWarning : GUIConstant.ButtonRecharge) : GUIConstant.ButtonLocked, lockedText);
+      this._lockButton = GUIUtils.createButton(reason != LockReason.Error ? (reason != LockReason.Temporary ? GUIConstant.ButtonWarning : GUIConstant.ButtonRecharge) : GUIConstant.ButtonLocked, lockedText);
       GUIUtils.defaults(this._lockButton, lockedButtonParent, null);
     }
   }

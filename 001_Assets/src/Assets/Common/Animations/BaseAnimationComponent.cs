@@ -36,7 +36,7 @@ namespace GameGUI.Animations {
                         if (this != null) {
                             initTween(from, to, easeType);
                         }
-                    });
+                    }, null);
             }
         }
 

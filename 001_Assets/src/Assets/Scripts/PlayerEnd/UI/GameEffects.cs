@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Data;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 using GameGUI;
 using Platform;
 using UnityEngine;
@@ -72,7 +72,7 @@ public class GameEffects: IGameEffects
             onFadeOut?.Invoke();
             return;
         }
-        fader.faderScreen.fadeOut( duration: duration ?? FaderDuration, onComplete: () => {
+        fader.faderScreen.fadeOut( time: duration ?? FaderDuration, onComplete: () => {
             unblockInput( sender: BlockSender.ScreenTransition );
             onFadeOut?.Invoke();
         } );
@@ -86,7 +86,7 @@ public class GameEffects: IGameEffects
             return;
         }
         fader.faderScreen.fadeMode = FadeMode.Simple;
-        fader.faderScreen.setFade(value);
+        fader.faderScreen.setFade(value, false);
     }
 
     public void letterboxing( float time = 0.5f, bool showText = true, Action onComplete = null){

@@ -27,6 +27,7 @@ namespace Data.GameObjects
         public string type;
         public Dictionary<string, OptionState> options;
         public int is_last_chance;
+        public bool is_buyed;
         public OfferDataClient client;
 
         public long ends_at

@@ -30,7 +30,12 @@ namespace Data.GameObjects
 		/// <summary>
 		/// фри атака
 		/// </summary>
-		FreeAttack
+		FreeAttack,
+
+		/// <summary>
+		/// особое умение
+		/// </summary>
+		Special
 	}
 
 	#endregion
@@ -243,7 +248,12 @@ namespace Data.GameObjects
 		/// <summary>
 		/// Влюблен
 		/// </summary>
-		in_love = 5
+		in_love = 5,
+
+		/// <summary>
+		/// Закрыт
+		/// </summary>
+		locked = 6
 	}
 	#endregion
 

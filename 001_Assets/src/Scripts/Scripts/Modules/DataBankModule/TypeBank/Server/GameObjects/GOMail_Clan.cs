@@ -81,7 +81,8 @@ namespace Data.GameObjects.Clan
 	{
 		prepared,
 		battle,
-		finish
+		finish,
+		search
 	}
 
 	public enum ClanWarType

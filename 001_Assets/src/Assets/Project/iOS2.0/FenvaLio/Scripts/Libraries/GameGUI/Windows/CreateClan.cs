@@ -9,6 +9,7 @@ using GameGUI.Widgets;
 using Data;
 using Game.Clan;
 using Data.GameObjects.Clan;
+using Game.Auxiliary;
 
 namespace GameGUI.Windows.Clan
 {

@@ -1,0 +1,7 @@
+public enum HeroRole
+{
+	Neutral,
+	Attacker,
+	Defender,
+	Dead
+}

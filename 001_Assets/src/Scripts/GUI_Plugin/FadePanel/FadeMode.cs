@@ -1,0 +1,7 @@
+// Вид затемнения экрана (FadePanelElement): простое или виньеткой; сложное затемнение - виньетка
+public enum FadeMode
+{
+	Simple,
+	Vignette,
+	Complex = Vignette,
+}

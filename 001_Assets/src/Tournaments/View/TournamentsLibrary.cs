@@ -1,0 +1,22 @@
+using Core;
+using Platform.Storage;
+
+namespace Game.PvP.Tournaments
+{
+	public class TournamentsLibraryServiceInitializer : IServiceInitializer
+	{
+		public void registerServices(IIoC ioc)
+		{
+			ioc.register<ISimpleLibrary<TournamentTemplate>, TournamentsLibrary>();
+		}
+	}
+
+	public class TournamentsLibrary : SimpleLibrary<TournamentTemplate>
+	{
+		private const string TemplatesFilePath = "tournaments.json";
+
+		public TournamentsLibrary(ILog log, ISimpleDiskStorage simpleStorage) : base(log, simpleStorage, TemplatesFilePath)
+		{
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Data.GameObjects;
+
+namespace Game.Gear
+{
+	/// <summary>
+	/// Шаблон предмета снаряжения (снаряжение, камень, книга умений) по уровням (тирам)
+	/// </summary>
+	public class GearTemplate
+	{
+		public GOInventoryType type;
+		/// <summary>уровень (тир) : данные уровня</summary>
+		public Dictionary<string, TierData> tier;
+	}
+}
