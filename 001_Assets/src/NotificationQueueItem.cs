@@ -14,7 +14,6 @@ using GameGUI.Windows.DailyReward;
 using GameGUI.Windows.League;
 using TMPro;
 using UnityEngine;
-using ILog = Platform.ILog;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using GameGUI.Windows.Clan;

@@ -1,5 +1,5 @@
 using Game;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 using GameGraphics;
 using UnityEngine;
 

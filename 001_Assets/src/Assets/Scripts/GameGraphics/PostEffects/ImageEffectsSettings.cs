@@ -1,6 +1,5 @@
 using Core;
 using UnityEngine;
-using Game = GameServices.Game;
 
 namespace GameGraphics.PostEffects
 {

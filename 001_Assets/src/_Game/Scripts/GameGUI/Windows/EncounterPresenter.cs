@@ -6,7 +6,7 @@ using Game;
 using Game.Auxiliary;
 using Game.Mission;
 using Game.Quest;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 
 namespace GameGUI.Windows
 {

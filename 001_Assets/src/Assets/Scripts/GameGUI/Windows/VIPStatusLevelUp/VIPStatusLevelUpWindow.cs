@@ -5,7 +5,7 @@ using Game;
 using UnityEngine;
 using UnityEngine.UI;
 using Common;
-using Game.VIPStatus.VIPStatusSettings;
+using static Game.VIPStatus.VIPStatusSettings;
 using StringInject;
 
 namespace GameGUI.Windows.VIPStatusLevelUp

@@ -4,7 +4,7 @@ using Data.Settings;
 using Game;
 using Game.Auxiliary;
 using Game.Quest;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 using GameGUI.Animations;
 using GameGUI.ListView;
 using GameGUI.TauntMessage;

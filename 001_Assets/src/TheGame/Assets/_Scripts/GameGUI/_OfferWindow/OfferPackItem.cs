@@ -5,7 +5,7 @@ using Data;
 using System;
 using Data.GameObjects;
 using Game;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 
 public class OfferPackItem: GameGUI.GUIView
 {

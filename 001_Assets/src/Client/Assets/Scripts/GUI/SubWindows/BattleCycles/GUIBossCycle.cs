@@ -12,7 +12,7 @@ using Game.Auxiliary;
 using Game.Battle;
 using Game.Clan.Event;
 using Game.Stat;
-using Game.Stat.StatFieldsName;
+using static Game.Stat.StatFieldsName;
 
 public class GUIBossMediator : GUITimerBattleMediator
 {

@@ -11,7 +11,7 @@ using Game.Auxiliary;
 using Game.Battle;
 using Game.PvP.Building;
 using Game.Stat;
-using Game.Stat.StatFieldsName;
+using static Game.Stat.StatFieldsName;
 using GameGUI;
 using GameGUI.Windows;
 using Server;

@@ -10,7 +10,7 @@ using Game.Auxiliary;
 using Game.Battle;
 using Game.Clan.ClanWar;
 using Game.Stat;
-using Game.Stat.StatFieldsName;
+using static Game.Stat.StatFieldsName;
 using GameGUI;
 using GameGUI.Windows;
 using UnityEngine;

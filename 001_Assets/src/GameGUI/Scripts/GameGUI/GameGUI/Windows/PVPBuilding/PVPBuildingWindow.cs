@@ -8,7 +8,7 @@ using Game.MapObjects.Labels;
 using Game.PvP;
 using Game.PvP.Building;
 using Game.Quest;
-using Game.SceneObjects;
+using static Game.SceneObjects;
 using GameGUI.Animations;
 using GameGUI.ListView;
 using GameGUI.Other;

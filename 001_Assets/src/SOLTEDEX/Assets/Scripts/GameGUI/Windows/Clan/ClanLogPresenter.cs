@@ -4,7 +4,6 @@ using System.Linq;
 using Core;
 using Game;
 using Server;
-using ILog = Core.ILog;
 
 namespace GameGUI.Windows.Clan
 {

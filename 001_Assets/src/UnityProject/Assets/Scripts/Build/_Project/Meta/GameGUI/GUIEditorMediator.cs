@@ -1,7 +1,7 @@
 using Data.Server.Battle;
 using Game;
 using Game.Battle;
-using Game.Battle.TestBattle;
+using static Game.Battle.TestBattle;
 using Game.Mission;
 using GameGUI;
 using System;

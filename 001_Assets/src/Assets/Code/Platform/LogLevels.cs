@@ -1,6 +1,0 @@
-public enum LogLevels
-{
-	Debug,
-	Warning,
-	Error
-}
