@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// JSON в словари (Dictionary&lt;string, object&gt;, List&lt;object&gt;, string, long, double, bool) и обратно
+/// JSON в словари (Dictionary&lt;string, object&gt;, List&lt;object&gt;, string, int, long, double, bool) и обратно
 /// </summary>
 public interface IJsonToDictionary
 {

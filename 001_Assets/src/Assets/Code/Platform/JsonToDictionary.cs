@@ -40,7 +40,12 @@ namespace Platform
 				case JsonValueKind.String:
 					return element.GetString();
 				case JsonValueKind.Number:
+					int small;
 					long integer;
+					if (element.TryGetInt32(out small))
+					{
+						return small;
+					}
 					return element.TryGetInt64(out integer) ? (object)integer : element.GetDouble();
 				case JsonValueKind.True:
 					return true;
