@@ -22,7 +22,7 @@ namespace Common
             '+', '-', '='
         };
 
-        public static string getFieldName(string sourceFieldName)
+        public static string getFieldName(this string sourceFieldName)
         {
             return sourceFieldName.Length > 0 && commands.Contains(sourceFieldName[0]) ? sourceFieldName.Substring(1) : sourceFieldName;
         }
@@ -34,7 +34,7 @@ namespace Common
             return commands.Contains(sourceFiedName[0]);
         }
 
-        public static MergeCommand getMergeCommand(string sourceFieldName)
+        public static MergeCommand getMergeCommand(this string sourceFieldName)
         {
             var command = MergeCommand.Merge;
             if (sourceFieldName.Length > 0 && commands.Contains(sourceFieldName[0]))

@@ -69,7 +69,7 @@ namespace GameGUI.Notification
 				yield break;
 			}
 			
-			bkg.rectTransform.setWidth(bkgLayoutElement.minWidth);
+			bkg.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, bkgLayoutElement.minWidth);
 		}
 	}
 }

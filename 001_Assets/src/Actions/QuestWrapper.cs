@@ -33,7 +33,7 @@ namespace Game.Quest
 		
 		protected virtual string searchNode(Func<GOPlayerQuestNode, bool> predicate)
 		{
-			return quest.nodes.executeUntil((pair) => predicate(pair.Value)).Key;
+			return quest.nodes.find((pair) => predicate(pair.Value)).Key;
 		}
 		
 		public virtual QuestType type

@@ -116,7 +116,7 @@ namespace Game.Quest
 		
 		public static void showWeekly(Game.MapObjects.Data.MapObjectWeekly data)
 		{
-			if(data.state == WeeklyState.SELECT)
+			if(data.state == Game.MapObjects.Data.MapObjectWeekly.State.Locked)
 			{
 				var presenter = IoCHelper.instantiate<GameGUI.Windows.WeeklyPresenter>();
 				presenter.init(data);

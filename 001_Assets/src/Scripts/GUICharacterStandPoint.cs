@@ -36,7 +36,7 @@ public class GUICharacterStandPoint : MonoBehaviour, IDragHandler
         hero.transform.localPosition = Vector3.zero;
         hero.transform.localRotation = Quaternion.identity;
         hero.transform.localScale = Vector3.one;
-        hero.playAnimation(time: time, type: type);
+        hero.playAnimation(animationCurrentTime: time, type: type);
     }
 
     public void replaceHeroAnimated(HeroController newHero, bool moveLeft, HeroController.HeroType? type = null)
@@ -58,7 +58,7 @@ public class GUICharacterStandPoint : MonoBehaviour, IDragHandler
         _scheduler.instance.schedule((int)(DisappearTime * 1000), delegate
         {
             heroSave.gameObject.disableDestroy();
-        });
+        }, null);
 
         hero.transform.localPosition = moveLeft ? leftPos : rightPos;
         iTween.MoveTo(hero.gameObject, iTween.Hash("position", Vector3.zero, "time", DisappearTime, 

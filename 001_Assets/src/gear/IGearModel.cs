@@ -15,7 +15,7 @@ namespace GameGUI.Windows.Gear
         List<GearWrapper> wrapHeroGems(GOHero hero);
         List<GearWrapper> wrapHeroSkillBooks(GOHero hero);
         void excludeExistAbility(ref List<GearWrapper> books, GOHero playerHero);
-        GearWrapper wrapGear(GearData data, int slot, bool withStatus);
+        GearWrapper wrapGear(GearData data, int slot = -1, bool withStatus = false);
         GearStatus gearStatus(List<GearWrapper> gear, int gearLevel);
         List<GearWrapper> inventory(GOInventoryType gear_type);
         List<GOHero> suitableHeroes(GearWrapper wrapper);

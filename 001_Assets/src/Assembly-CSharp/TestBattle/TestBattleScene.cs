@@ -1,4 +1,5 @@
 using System;
+using Game.Gear;
 using System.Collections.Generic;
 using System.Linq;
 using Common;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Common;
 using Data.GameObjects;
 using GameGUI.Other;
 using Platform;

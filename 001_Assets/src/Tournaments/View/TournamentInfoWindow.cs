@@ -16,7 +16,7 @@ using GameGUI.ListView;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GUITimerSettings = GameGUI.TimeView.GUITimerSettings;
+using GUITimerSettings = GameGUI.GUITimerSettings;
 using GameGUI.Screens;
 
 namespace GameGUI.Windows.Tournament

@@ -8,6 +8,7 @@ using Data.GameObjects.Tournament;
 using Game;
 using Game.Battle;
 using Game.HeroCollection;
+using Game.PvP.Tournaments;
 
 using GameGUI.Notification;
 
@@ -124,7 +125,7 @@ namespace GameGUI.Windows.Tournament
 			if (windowToClose.isLoaded())
 			{
 				windowToClose.onClosed -= shutdown;
-				windowToClose.close(instantly: true, destroyContent: false);
+				windowToClose.close(true, false);
 			}
 
 			if (!windowToShow.isLoaded())

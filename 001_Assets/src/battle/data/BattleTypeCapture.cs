@@ -3,6 +3,7 @@ namespace GameGUI.Windows
     public enum BattleTypeCapture
     {
         battle,
-        capture
+        capture,
+        replay
     }
 }

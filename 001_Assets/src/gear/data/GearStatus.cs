@@ -5,6 +5,7 @@ namespace GameGUI.Windows.Gear
         None = 0,
         CraftableNow = 1,
         Obtained = 2,
-        Equipped = 3
+        Equipped = 3,
+        Locked = 4
     }
 }

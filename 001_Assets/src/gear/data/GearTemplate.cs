@@ -9,6 +9,8 @@ namespace Game.Gear
 	public class GearTemplate
 	{
 		public GOInventoryType type;
+		/// <summary>фракция, для которой предмет (сортировка инвентаря, сумки фракций)</summary>
+		public GOHeroFaction faction;
 		/// <summary>уровень (тир) : данные уровня</summary>
 		public Dictionary<string, TierData> tier;
 	}

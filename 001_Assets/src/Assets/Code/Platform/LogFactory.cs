@@ -14,16 +14,24 @@ namespace Platform
 			return this;
 		}
 
+		// true - пишутся только ошибки
+		public bool mute { get; set; }
+
 		public void Log(string tag, string message, bool withStackTrace = false)
 		{
-			Log(LogLevels.Debug, tag, withStackTrace ? message + "\n" + System.Environment.StackTrace : message);
+			Log(LogLevels.Debug, tag, message, withStackTrace);
 		}
 
-		public void Log(LogLevels level, string tag, string message)
+		public void Log(LogLevels level, string tag, string message, bool withStackTrace = false)
 		{
-			if (_shutdown)
+			if (_shutdown || (mute && level != LogLevels.Error))
 			{
 				return;
+			}
+
+			if (withStackTrace)
+			{
+				message = message + "\n" + System.Environment.StackTrace;
 			}
 
 			string line = string.Format("[{0}] {1}", tag, message);
@@ -51,9 +59,9 @@ namespace Platform
 			Log(level, tag, string.Format(format, args));
 		}
 
-		public void LogError(string tag, string message)
+		public void LogError(string tag, string message, params object[] args)
 		{
-			Log(LogLevels.Error, tag, message);
+			Log(LogLevels.Error, tag, args.Length > 0 ? string.Format(message, args) : message);
 		}
 
 		public void LogErrorFormat(string tag, string format, params object[] args)

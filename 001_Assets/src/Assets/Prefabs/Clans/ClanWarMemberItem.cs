@@ -5,6 +5,7 @@ using Common;
 using Core;
 using Data.GameObjects;
 using Data.Settings;
+using GameGUI.Carousel;
 using UnityEngine;
 using UnityEngine.UI;
 

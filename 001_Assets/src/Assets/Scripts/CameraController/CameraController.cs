@@ -143,7 +143,7 @@ public abstract class CameraController : MonoBehaviour, Game.Cameras.IPlayerCame
         IQualityManager qualityManager = TheGame.ioc.getClass<IQualityManager>();
         if (qualityManager != null && qualityManager.settings != null && qualityManager.settings.CurrentSettings != null)
         {
-            GraphicsSettings settings = qualityManager.settings.CurrentSettings;
+            GraphicsSettings.Data settings = qualityManager.settings.CurrentSettings;
             if (settings.GeneralDownsample == GraphicsSettings.GeneralDownsample.Downsample2x2)
             {
                 _inputScale = 0.5f;
@@ -294,7 +294,7 @@ public abstract class CameraController : MonoBehaviour, Game.Cameras.IPlayerCame
         _toPosition = null;
     }
 
-    protected IEnumerator startTweenWithDelay( float time, Data.Position4D toPosition, bool clearSavedPosition )
+    protected IEnumerator startTweenWithDelay( float time, Data.Position4D toPosition, bool clearSavedPosition = false )
     {
         _pinchTouches.Clear();
         RefreshDragType();
@@ -349,7 +349,7 @@ public abstract class CameraController : MonoBehaviour, Game.Cameras.IPlayerCame
 
         cameraAnimated = false;
 
-        _eventDispatcher.instance.executeEventImmediately("camera_animation_complete");
+        _eventDispatcher.instance.executeEventImmediately("camera_animation_complete", null);
     }
 
     public void setPosition(Data.Position4D position)

@@ -89,9 +89,9 @@ public class DivisionElement : ClanElement
 				{
 					Tooltip.Settings settings = new Tooltip.Settings(clanWarTextButton.gameObject,
 					 warData.status == ClanWarBattleState.battle ?
-					 warData.side == ClanWarSideType.attacker ? "clan_in_war_attacker" : "clan_in_war_defender" :
+					 warData.side == ClanWarSide.attackers ? "clan_in_war_attacker" : "clan_in_war_defender" :
 					 warData.status == ClanWarBattleState.prepared ?
-					 warData.side == ClanWarSideType.attacker ? "clan_in_prepare_attacker" : "clan_in_prepare_defender" : string.Empty);
+					 warData.side == ClanWarSide.attackers ? "clan_in_prepare_attacker" : "clan_in_prepare_defender" : string.Empty);
 
 					settings.preTimerInjection = string.IsNullOrEmpty(warData.targetName) ? " " : warData.targetName;
 
@@ -149,7 +149,7 @@ public class DivisionElement : ClanElement
 			}
 			return;
 		}
-		if (warState == ClanWarState.unavailable)
+		if (warState == ClanWarState.not_available)
 		{
 			clanWarAttackButton.gameObject.SetActive(false);
 			clanWarText.gameObject.SetActive(false);

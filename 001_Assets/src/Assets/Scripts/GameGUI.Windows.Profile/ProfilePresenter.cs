@@ -422,52 +422,52 @@ namespace GameGUI.Windows.Profile
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvE.Encounters item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvE.Pie.Encounters item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvE.Special item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvE.Pie.Special item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvP.PvPBuilding item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvP.Pie.PvPBuilding item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvP.Tournament item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvP.Pie.Tournament item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvP.PvPShip item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvP.Pie.PvPShip item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfilePvP.ClanWars item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfilePvP.Pie.ClanWars item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfileClan.EventData item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfileClan.Pie.EventData item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfileClan.BossData item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfileClan.Pie.BossData item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfileClan.WarData item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfileClan.Pie.WarData item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }
 
-        public static Chart toChart(this Data.GameObjects.ProfileDefenders.PieItem item, Color color, string name)
+        public static Chart toChart(this Data.GameObjects.ProfileDefenders.Pie.PieItem item, Color color, string name)
         {
             return new Chart(color, item.value, name, item.info.toChartDetail(name));
         }

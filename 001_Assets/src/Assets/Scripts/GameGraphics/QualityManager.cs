@@ -146,7 +146,7 @@ namespace GameGraphics
 
         private void overrideAndroidGraphicsSettings(GraphicsSettings.Data currentSettings)
         {
-            if (Screen.dpi > 330.0f && currentSettings.GeneralDownsample == GraphicsSettings.GeneralDownsample.NoDownsample)
+            if (Screen.dpi > 330.0f && currentSettings.GeneralDownsample == GraphicsSettings.GeneralDownsample.Native)
             {
                 currentSettings.GeneralDownsample = GraphicsSettings.GeneralDownsample.Downsample2x2;
             }

@@ -26,6 +26,7 @@ namespace Initializers
 			ioc.register<ISmartFactory<IMissionModel>, SmartFactory<IMissionModel, MissionModel>>();
 			ioc.register<IGameModel, GameModel>();
 			ioc.register<IGameController, GameController>();
+			ioc.register<IGameModeWatcher, GameModeWatcher>();
 			ioc.register<ISceneObjects, SceneObjects>();
 			ioc.register<IInteractChecker, InteractChecker>();
 			ioc.register<IHeroesLibrary, HeroesLibrary>();

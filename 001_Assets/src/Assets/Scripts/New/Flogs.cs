@@ -5,9 +5,15 @@ using Game;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public static class Flogs {
+public class Flogs {
 
     private const string SenderName = "FlogsSender";
+
+    public static readonly Flogs Instance = new Flogs();
+
+    public void appLaunched() {
+        SendErrorToFlog("AppLaunched");
+    }
 
     public static void SendErrorToFlog(string errorType, params string[] additionalData) {
         var platformStuff = TheGame.ioc.getClass<IPlatformStuff>(false);

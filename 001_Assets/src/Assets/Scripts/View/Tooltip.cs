@@ -5,6 +5,7 @@ using Data;
 using Data.GameObjects;
 using Game;
 using Game.Inventory;
+using Platform;
 using StringInject;
 using TMPro;
 using UnityEngine;

@@ -18,7 +18,8 @@ namespace GameGUI
       Top,
       Bottom,
       Left,
-      Right
+      Right,
+      Auto
     }
     
     public enum HandAnimation

@@ -39,7 +39,7 @@ namespace GameGUI
 
             _loading.SetActive(!serverActive);
             _iconImage.gameObject.SetActive(serverActive);
-            _iconImage.color = _iconImage.color.alphaTo(_isEnabled.Value ? 1f : DisableAlpha);
+            _iconImage.color = GUIUtils.alphaTo(_iconImage.color, _isEnabled.Value ? 1f : DisableAlpha);
             return true;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using Game;
 using GameGUI.ListView;
+using Interfaces.GameGUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -30,7 +30,12 @@ namespace Game.MapObjects.Data
             HasMainQuest,
             HasHardMode,
             HasSideQuest,
-            Finished
+            Finished,
+            // имена состояний из другой версии
+            Default = HasMainQuest,
+            HardModeActive = HasHardMode,
+            ExtraActive = HasSideQuest,
+            Closed = Finished
         }
     }
 }

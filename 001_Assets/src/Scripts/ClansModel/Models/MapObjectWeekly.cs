@@ -14,7 +14,14 @@ namespace Game.MapObjects.Data
             Locked,
             Active,
             PreliminaryEnded,
-            Finished
+            Finished,
+            // имена состояний из других версий
+            Disabled = Locked,
+            Default = Active,
+            UnlockedNotStarted = Active,
+            Over = PreliminaryEnded,
+            Closed = Finished,
+            InProgress = Finished
         }
     }
 }

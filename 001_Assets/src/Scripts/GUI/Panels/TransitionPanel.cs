@@ -47,6 +47,7 @@ namespace GameGUI.Panels.Transition
 		private readonly LazyInjection<IPlayerState> _playerState = new LazyInjection<IPlayerState>();
 		private readonly LazyInjection<IGUIAnimation> _guiAnimation = new LazyInjection<IGUIAnimation>();
 		private readonly LazyInjection<IEventDispatcher> _eventDispatcher = new LazyInjection<IEventDispatcher>();
+		private readonly LazyInjection<IGUIManager> guiManager = new LazyInjection<IGUIManager>();
 
 		private TabButton _activeTab;
 		private Sprite[] _buttonIcons;

@@ -6,15 +6,8 @@ namespace GameGUI {
 	// Шрифты для группы языков (GUISettings.fontLocalizationSettings): какие шрифты ставить текстам и во сколько раз менять размер
 	[Serializable]
 	public class FontsLocalizationSettingsGroup {
-		// замена шрифта: текстам со шрифтом from - шрифт с именем toName
-		[Serializable]
-		public class FontPair {
-			public Font from;
-			public string toName;
-		}
-
 		public List<string> locals = new List<string>();
-		public List<FontPair> fontPairs = new List<FontPair>();
+		public List<FontsLocalizationPair> fontPairs = new List<FontsLocalizationPair>();
 		public string defaultFont;
 		public string font_TMPro;
 		public string font_TMPro_resource;

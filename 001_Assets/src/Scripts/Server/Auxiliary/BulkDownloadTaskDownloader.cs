@@ -32,7 +32,7 @@ namespace Server.Auxiliary
 				yield break;
 			}
 
-			if (remoteTaskUrl == _settings.serverConfiguration.resourceRevisions)
+			if (_settings.serverConfiguration.resourceRevisions.ContainsValue(remoteTaskUrl))
 			{
 				versionsResult = BulkDownloaderTaskParser.deserialize(request.resultBody);
 				if (versionsResult == null)
@@ -40,7 +40,7 @@ namespace Server.Auxiliary
 					yield break;
 				}
 			}
-			else if (remoteTaskUrl == _settings.serverConfiguration.resourceChecksums)
+			else if (_settings.serverConfiguration.resourceChecksums.ContainsValue(remoteTaskUrl))
 			{
 				checksumsResult = ResourceVerifierTaskParser.deserialize(_settings, request.resultBody);
 				if (checksumsResult == null)

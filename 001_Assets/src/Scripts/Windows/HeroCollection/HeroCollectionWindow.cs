@@ -38,6 +38,7 @@ namespace GameGUI.Windows.HeroCollection
         private List<HeroCollectionCarouselHeroPortrait> _contentItems = new List<HeroCollectionCarouselHeroPortrait>();
         private readonly LazyInjection<IGUIAnimation> _guiAnimation = new LazyInjection<IGUIAnimation>();
         private readonly LazyInjection<IEventDispatcher> _eventDispatcher = new LazyInjection<IEventDispatcher>();
+        private readonly LazyInjection<IGUIManager> guiManager = new LazyInjection<IGUIManager>();
         private List<PlayerHero> _prevList = new List<PlayerHero>();
 
         private Carousel<PlayerHero> _carousel;
@@ -133,7 +134,7 @@ namespace GameGUI.Windows.HeroCollection
             {
                 if (data != carouselItem.Data)
                 {
-                    carouselItem.heroPortrait.updateGear(carouselItem.Data, updateName: false, updateLevel: false);
+                    carouselItem.heroPortrait.updateGear(carouselItem.Data);
                 }
             }
         }
@@ -539,7 +540,7 @@ namespace GameGUI.Windows.HeroCollection
             });
             
             if (withMovingArrow != null)
-                target.sync(withMovingArrow.GetComponent<Animator>());
+                target.sync(withMovingArrow.GetComponent<Animator>(), 0);
         }
 
         private void onlyElementInteractiveEvent(object value)

@@ -4,6 +4,7 @@ namespace Game.Battle {
 
     using Data.Battle;
     using Data.GameObjects;
+    using GameGUI;
 
 
 

@@ -14,11 +14,15 @@ namespace Game.PvP.Building
 		/// <summary>Здание, которое заменяет это (следующее по улучшению)</summary>
 		public string inheritor;
 		public List<Requirement> requirements;
+		/// <summary>Арена боя за здание</summary>
+		public string battle_arena;
+		/// <summary>Цена боя за здание</summary>
+		public RecompenseHelper battle_price;
 		/// <summary>Награда владельцу за период rewards_duration</summary>
 		public RecompenseHelper rewards;
 		/// <summary>Период начисления награды, секунды</summary>
-		public long rewards_duration;
+		public int rewards_duration;
 		/// <summary>На сколько секунд сдвигает таймер награды победа в бою за здание</summary>
-		public long skip_time;
+		public int skip_time;
 	}
 }

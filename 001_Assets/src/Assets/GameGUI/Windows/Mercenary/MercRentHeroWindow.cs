@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Common;
 using Data.GameObjects;
 using GameGUI.Carousel;
+using Interfaces.GameGUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -674,7 +674,7 @@ public class GameController : IGameController
                 }
             }
 
-            yield return jsonHttpClient.get(string.Format("https://{0}/meta", backend), new Dictionary<string, string> { { "version", clientVersion } });
+            yield return jsonHttpClient.get(string.Format("{0}://{1}/meta", new Uri(_settings.serverConfigurations.routerUrl).Scheme, backend), new Dictionary<string, string> { { "version", clientVersion } });
 
             response = jsonHttpClient.result;
 
@@ -712,6 +712,8 @@ public class GameController : IGameController
                 Game.Stat.InitStatHelper.sendEvent(Game.Stat.InitStatHelper.InitStep.run_step_server_app_id_check, "status/pd", "fail", "error/s", "010");
                 yield break;
             }
+
+            _settings.serverConfiguration = serverSettings;
         }
 
         {
@@ -902,6 +904,8 @@ public class GameController : IGameController
 
             _dispatcher.executeEvent("mission_loaded");
 
+            _server.socialAuthentication(application => _server.connect(), error => onAuthenticationFailed(error));
+
             Flogs.Instance.appLaunched();
 
             _ioc.getClass<ISendStartEvent>().send();
@@ -948,7 +952,7 @@ public class GameController : IGameController
             yield break;
         }
 
-        yield return jsonHttpClient.get(string.Format("https://{0}/meta", backend), new Dictionary<string, string> { { "version", clientVersion } });
+        yield return jsonHttpClient.get(string.Format("{0}://{1}/meta", new Uri(_settings.serverConfigurations.routerUrl).Scheme, backend), new Dictionary<string, string> { { "version", clientVersion } });
 
         result = jsonHttpClient.result;
 

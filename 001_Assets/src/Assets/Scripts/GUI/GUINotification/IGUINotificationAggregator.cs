@@ -13,6 +13,8 @@ namespace GameGUI.Notification
 
         QuestNew = 20,
         QuestFinished = 21,
+        QuestDailyReward = 22,
+        EventQuestFinished = 23,
 
         AchievementFinished = 30,
 
@@ -57,6 +59,7 @@ namespace GameGUI.Notification
 
         TreasureHuntReward = 132,
         NewsFeed = 134,
+        FactionEventReward = 135,
         MercsNew = 136,
         EventHeroTask = 138,
     }

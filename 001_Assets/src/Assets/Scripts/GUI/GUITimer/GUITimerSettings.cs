@@ -70,6 +70,19 @@ namespace GameGUI {
             return new GUITimerSettings(null, text, Mode.Period, start.ToUniversalTime(), period);
         }
 
+        // текстовое поле - Text или TextMeshProUGUI
+        public static GUITimerSettings fromDuration(UnityEngine.Component text, long seconds) {
+            return new GUITimerSettings(text as Text, text as TextMeshProUGUI, Mode.Countdown, DateTime.UtcNow.AddSeconds(seconds));
+        }
+
+        public static GUITimerSettings fromStop(UnityEngine.Component text, long stopTime) {
+            return new GUITimerSettings(text as Text, text as TextMeshProUGUI, Mode.Countdown, UnixEpoch.AddSeconds(stopTime));
+        }
+
+        public static GUITimerSettings fromIncrementDuration(UnityEngine.Component text, DateTime start, long period) {
+            return new GUITimerSettings(text as Text, text as TextMeshProUGUI, Mode.Period, start.ToUniversalTime(), period);
+        }
+
         public GUITimerSettings apply(TimeSpanFormatFunc format, Action onComplete = null) {
             this.format = format;
             this.onComplete = onComplete;

@@ -54,7 +54,7 @@ namespace GameGUI.Windows.Clan
 						if (onClanWarStart != null)
 							onClanWarStart(_currentTime);
 						close(true, true);
-					});
+					}, true);
                 }
 				else
                 {

@@ -1,4 +1,5 @@
 using System;
+using Game.Gear;
 using System.Collections.Generic;
 using Data;
 using GameGUI;

@@ -74,7 +74,7 @@ namespace Game.Mission
 
 			var path = currentMissionEventPath;
 
-			_log.Log (LogLevels.Debug, LogTag, "Shutdown.", false);
+			_log.Log (LogLevels.Debug, LogTag, "Shutdown.");
 
 			_gameModel.onDataChanged.removeEventListener (path + ".encounter", onEncounterChanged);
 			_gameModel.onDataChanged.removeEventListener (path + ".active_episodes", onEpisodesChangedHandler);

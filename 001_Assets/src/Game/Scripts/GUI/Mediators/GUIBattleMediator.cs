@@ -229,7 +229,7 @@ public abstract class GUIBaseBattleMediator : GUIMediator
         for (int i = 0; i < activeBuffs.Count; i++)
         {
             var buff = techTree.getBuff(activeBuffs[i]);
-            if (buff.playerBuffData.status == BuffStatusType.Inactive)
+            if (buff.playerBuffData.status == TechTreeBuffStatus.locked)
             {
                 continue;
             }

@@ -1,4 +1,5 @@
 using Data.GameObjects;
+using Game;
 using Game.Auxiliary;
 using Game.Store;
 using System.Collections.Generic;
@@ -123,10 +124,10 @@ namespace GameGUI.Windows.FactionEvent
                         // Its not a good sollution, but i dont know how to close warning properly
                         if (_guiManager.currentWindow is SimpleWarningWindow)
                         {
-                            _guiManager.currentWindow.close(notifyBackEvent: true, force: true);
+                            _guiManager.currentWindow.close(true);
                         }
 
-                        MessageBoxWindow.showMessage("dialog/treasure_hunt/event_over_message", _view.close);
+                        MessageBoxWindow.showMessage("dialog/treasure_hunt/event_over_message", _view.close, false);
                     }
                     else
                     {

@@ -11,7 +11,7 @@ using Game.Inventory;
 using Game.Store;
 using Platform;
 using UnityEngine;
-using Type = Tooltip.Type;
+using Type = GameGUI.Tooltip.Type;
 
 namespace GameGUI
 {

@@ -49,7 +49,7 @@ namespace GameGUI
                 {
                     locker = locker ?? new LockableContainer();
                     locker.init(new[] { _lock.gameObject });
-                    locker.lockMe(lockReason: reason);
+                    locker.lockMe(reason: reason);
                 }
 
                 public void unlockMe()
@@ -57,7 +57,7 @@ namespace GameGUI
                     locker.unlockNotNull();
                 }
                 
-                public void init(string buttonName, Action onClick, bool isEven, Func<bool> isShown = null)
+                public void init(string buttonName, Action onClick, bool isEven = false, Func<bool> isShown = null)
                 {
                     if (_label != null)
                     {

@@ -3,7 +3,7 @@ using System;
 
 public interface IScheduler : Core.ITicktackable
 {
-    ISchedulerTask schedule(int millisecondsFromNow, Action<object> method, object parameter);
+    ISchedulerTask schedule(int millisecondsFromNow, Action<object> method, object parameter = null);
 
     void reset(ISchedulerTask task, int timeout);
     void remove(ISchedulerTask task);

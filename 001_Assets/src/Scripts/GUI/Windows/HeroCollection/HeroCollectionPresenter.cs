@@ -55,7 +55,7 @@ namespace GameGUI.Windows.HeroCollection
 			updateInventoryButtonEnabled();
 			_view.show();
 			
-			if(playerState.state.getGlobalFlag(Quest.GlobalFlags.shop_lock))
+			if(playerState.state.getGlobalFlag(Game.Quest.GlobalFlags.shop_lock))
 				_view.getHeroActive = false;
 			
 			_view.onShow += (x) =>

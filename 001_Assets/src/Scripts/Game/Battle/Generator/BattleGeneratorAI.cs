@@ -17,9 +17,9 @@ namespace Game.Battle.Generator
 
 		private float _attackProbability;
 
-		private readonly Platform.Library.ClientUnityHelper.ILog _log;
+		private readonly ILog _log;
 
-		public BattleGeneratorAI(Platform.Library.ClientUnityHelper.ILog log)
+		public BattleGeneratorAI(ILog log)
 		{
 			_log = log;
 		}

@@ -72,7 +72,7 @@ namespace GameGUI.Windows.TreasureHunt {
 
             for (int i = 0; i < Data.data.team.Count; i++) {
                 var t = Data.data.team[i];
-                var tmpPortIcon = _portratePrefab.gameObject.InstantiateInParent<HeroSmallPortrait>(_team);
+                var tmpPortIcon = _portratePrefab.gameObject.InstantiateInParent<HeroSmallPortrait>(_team.transform);
                 var id = t.id;
                 var arr = id.Split(':');
                 if(arr.Length > 1)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using UnityEngine;
+using GameGUI.Carousel;
 using System.Collections;
 
 namespace GameGUI.Windows.TreasureHunt {

@@ -6,6 +6,7 @@ using System.Linq;
 using Game.Auxiliary;
 using GameGUI.Other;
 using Data.GameObjects;
+using Interfaces.GameGUI;
 
 namespace GameGUI.Windows.Gear
 {

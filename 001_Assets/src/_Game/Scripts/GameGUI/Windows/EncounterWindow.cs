@@ -6,6 +6,7 @@ using Game;
 using Game.Auxiliary;
 using Game.Mission;
 using Game.Quest;
+using GameGUI;
 using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.Widgets;

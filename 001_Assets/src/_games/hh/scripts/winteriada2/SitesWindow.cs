@@ -75,7 +75,7 @@ namespace GameGUI.Windows.Sites
 		public void replace(IList<SiteWrapper> data)
 		{
 			loadingActive = data == null || data.Count <= 0;
-			_sitesViewModel.replace(data);
+			_sitesViewModel.replace(data == null ? null : new List<SiteWrapper>(data));
 			_sitesViewModel.refresh();
 		}
 

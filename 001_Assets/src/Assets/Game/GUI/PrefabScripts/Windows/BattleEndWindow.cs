@@ -5,6 +5,7 @@ using Data;
 using Data.GameObjects;
 using Game;
 using Game.Auxiliary;
+using Game.Battle;
 using GameGUI.Animations;
 using GameGUI.ListView;
 using GameGUI.Widgets;
@@ -140,7 +141,7 @@ namespace GameGUI.Windows
 
 		public void setButtons(BattleEndMode battleEndMode)
 		{
-			_closeButton.gameObject.SetActive(battleEndMode == BattleEndMode.Request || battleEndMode == BattleEndMode.Retry || battleEndMode == BattleEndMode.NextBattle);
+			_closeButton.gameObject.SetActive(battleEndMode == BattleEndMode.Continue || battleEndMode == BattleEndMode.Retry || battleEndMode == BattleEndMode.NextBattle);
 			_claimButton.gameObject.SetActive(battleEndMode == BattleEndMode.Claim);
 			string text = (battleEndMode == BattleEndMode.Retry || battleEndMode == BattleEndMode.NextBattle) ? "exit" : "continue";
 			GetComponent<GUILocalized>().translate(text, _closeButton.GetComponentInChildren<Text>());

@@ -1,4 +1,5 @@
 using System;
+using Game.Auxiliary;
 using System.Collections.Generic;
 using Data.Server;
 using Data.GameObjects;
@@ -15,10 +16,12 @@ namespace Server.Auxiliary
         event Action onLevelUp;
         event Action<long, long> onExperienceChanged;
         event Action<PlayerWealth, PlayerWealth> onRecompenseChanged;
+        event Action onRegionCompleted;
 
         RecompenseHelper totalPending { get; }
         Queue<LevelUpHandle> levelUpHandlers { get; }
         List<BoosterWrapper> boosterHandlers { get; }
+        Queue<Game.Quest.QuestWrapper> regionCompletionHandlers { get; }
 
         void sendWithDeferredAccrue(SMBase message, Action<RecompenseHandle> onDone, Action<string> onError, bool filterResponse = true);
         void sendWithDeferredAccrue(SMBase message, Action<Dictionary<string, object>, RecompenseHandle> onDone, Action<string> onError, bool filterResponse = true);

@@ -1,4 +1,5 @@
 using System;
+using Game.Auxiliary;
 
 namespace Server.Auxiliary
 {

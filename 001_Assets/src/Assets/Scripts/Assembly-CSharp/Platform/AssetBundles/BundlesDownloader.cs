@@ -20,6 +20,7 @@ namespace Platform.AssetBundles
         public event Action<string, float, bool, bool> onProgress;
 
         public bool isError{ get; private set;}
+        public bool isLoaded { get { return _loadedBundles.Count > 0 && _remainTaskCount == 0; } }
         public List<string> filesToLoad { get; private set; }
         public List<string> downloadedFiles { get; private set; }
 

@@ -5,6 +5,7 @@ using Platform;
 using GameGUI.Windows;
 using GameGUI.Windows.LevelUp;
 using GameGUI.Windows.VIPStatusLevelUp;
+using GameGUI.Windows.RegionComplete;
 using Core;
 using Game.Offers;
 using Data;

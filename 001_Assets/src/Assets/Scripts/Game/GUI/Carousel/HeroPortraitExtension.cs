@@ -111,7 +111,7 @@ public class HeroPortraitExtension : MonoBehaviour, ICarouselItem<PlayerHero>
 
         heroPortrait.setOnParentParams(Rect, layoutElement);
 
-        if (hero.status == HeroState.Available)
+        if (hero.status == GOHeroStatus.available)
         {
             heroPortrait.reInitWeight();
         }

@@ -55,7 +55,7 @@ public class ClanSearchElement : ClanElement {
         });      
         
 
-        string key = data.clanInfo.type == Clan_Type.opened ? "join" : "request";
+        string key = data.clanInfo.type == ClanType.tpublic ? "join" : "request";
         guiLocalized.translate(key, buttonText);
     }
 

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using Game.Gear;
 using Common;
 using Data.GameObjects;
 using Game.Inventory;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Interfaces.GameGUI;
 
 namespace GameGUI.Windows.Gear {
 	public class GearTreeSubWindow : MonoBehaviour, IGUISpecialized {

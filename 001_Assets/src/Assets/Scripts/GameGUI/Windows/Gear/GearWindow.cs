@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Game.Gear;
 using Common;
 using System.Linq;
 using Data;
@@ -9,6 +10,7 @@ using GameGUI.ListView;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Interfaces.GameGUI;
 
 namespace GameGUI.Windows.Gear {
   public class GearWindow : GUIDialog {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Data.GameObjects;
+using GameGUI.Carousel;
 using Game;
 using StringInject;
 using UnityEngine;
@@ -104,7 +105,7 @@ namespace GameGUI.Windows.TreasureHunt
                 _timerText.gameObject.SetActive(true);
                 _guiTimer.instance.createUpdateTimer(
                     Settings.fromStop(_timerText, timeLeft)
-                    .apply(stop: (time => string.Format("{0}", TimeFormatter.formatTimeLong(time))))
+                    .apply((time => string.Format("{0}", TimeFormatter.formatTimeLong(time))))
                 );
             }
             else

@@ -123,7 +123,7 @@ namespace GameGUI.Notification
 
             if (_notifiables.ContainsKey(listener))
             {
-                _log.LogError(LogTag, "the '{0}' Notifiable is subscribing again!", listener.name);
+                _log.LogErrorFormat(LogTag, "the '{0}' Notifiable is subscribing again!", listener.name);
                 _notifiables[listener] = notificationList;
             }
             else

@@ -190,7 +190,7 @@ namespace Game.HeroCollection
             var goldBeforeUpgrade = player.wealth.gold;
             var heroExpBeforeUpgrade = player.heroes.by_id[heroId].exp;
             
-            _clientWithUI.sendWithUIBlock(new SMHeroUpgrade(heroId), (command, userMessage) =>
+            _clientWithUI.sendWithUIBlock(new SMHeroUpgrade(heroId, false), (command, userMessage) =>
             {
                 var heroTemplate = _heroesLibrary.heroById(heroId);
                 var playerHero = player.heroes.by_id[heroId];
@@ -203,7 +203,7 @@ namespace Game.HeroCollection
                     heroExpBeforeUpgrade - playerHero.exp,
                     goldBeforeUpgrade - player.wealth.gold);
                 
-            });
+            }, null);
         }
 
         public void enhance(string heroId, Recompense currency)
@@ -222,7 +222,7 @@ namespace Game.HeroCollection
                 sendHeroUpgrade(heroId, heroTemplate.rarity.ToString(), playerHero.l, "enhance",
                     premium: premBeforeUpgrade - player.wealth.premium);
                 
-            });
+            }, null);
         }
 
         public void skipRecover(string heroId)
@@ -400,7 +400,7 @@ namespace Game.HeroCollection
         private void sendHeroUpgrade(string heroId, string heroRarity, int heroLvl, string reason,
             int? heroValue = null, int? gold = null, int? premium = null)
         {
-            var ev = new StatEvent(StatEventType.hero_upgrade);
+            var ev = new StatEvent(StatEventType.hero_upgrade, null);
             
             ev.customFields.Add(new EventField("hero_id", EventFieldType.pd16, heroId));
             ev.customFields.Add(new EventField("hero_rarity", EventFieldType.pd, heroRarity));

@@ -32,6 +32,7 @@ namespace Data.Settings {
         public bool blood_active = true;
         public bool googlePlayAskAuth = true;
 		public string locale;
+        public string abVersion;
 
         public GameSettingsLocal() {}
 
@@ -46,6 +47,7 @@ namespace Data.Settings {
                                              blood_active = this.blood_active,
                                              googlePlayAskAuth = this.googlePlayAskAuth,
 											 locale = this.locale,
+                                             abVersion = this.abVersion,
                                          };
         }
     }

@@ -250,12 +250,12 @@ namespace GameGUI
         }
 
         #region Button colors
-        public static ColorBlock colorBlockBackground(float normalAlpha, float pressedAlpha)
+        public static ColorBlock colorBlockBackground(float normalAlpha = 0f, float pressedAlpha = 0.5f)
         {
             return colorBlock(GUIUtils.alphaTo(Color.black, normalAlpha), GUIUtils.alphaTo(Color.white, pressedAlpha));
         }
 
-        public static ColorBlock colorBlockContent(float normalAlpha, float pressedAlpha)
+        public static ColorBlock colorBlockContent(float normalAlpha = 1f, float pressedAlpha = 0.5f)
         {
             return colorBlock(GUIUtils.alphaTo(Color.white, normalAlpha), GUIUtils.alphaTo(Color.black, pressedAlpha));
         }

@@ -84,15 +84,6 @@ namespace GameGUI
 			public Color MemberRankColor;
 		}
 
-		// цвета редкости героя
-		[Serializable]
-		public class RarityColorSet
-		{
-			public GOHeroRarity rarity;
-			public Color textColor;
-			public Color rarityBackColor;
-		}
-
 		// длительность анимации изменения значения: по проценту изменения, в пределах
 		[Serializable]
 		public class DurationParameters
@@ -117,13 +108,13 @@ namespace GameGUI
 		public AbilityColors abilityColors = new AbilityColors();
 		public ClanColors clanColors = new ClanColors();
 		public AnimationSettings animation = new AnimationSettings();
-		public List<RarityColorSet> rarityColorSets = new List<RarityColorSet>();
+		public List<RarityColors> rarityColorSets = new List<RarityColors>();
 		public List<LabelColorSet> vipRibbonColors = new List<LabelColorSet>();
 		public List<FontsLocalizationSettingsGroup> fontLocalizationSettings = new List<FontsLocalizationSettingsGroup>();
 
-		public RarityColorSet rarityColors(GOHeroRarity rarity)
+		public RarityColors rarityColors(GOHeroRarity rarity)
 		{
-			return rarityColorSets.Find(set => set.rarity == rarity) ?? new RarityColorSet { rarity = rarity };
+			return rarityColorSets.Find(set => set.rarity == rarity) ?? new RarityColors { rarity = rarity };
 		}
 	}
 }

@@ -186,7 +186,7 @@ namespace GameGUI
 		}
 
 		// один общий экземпляр материала на несколько элементов: первый вызов создаёт копию, следующие её ставят
-		public static void materialSingleCopy(Graphic graphic, ref Material material)
+		public static void materialSingleCopy(this Graphic graphic, ref Material material)
 		{
 			if (material == null)
 				material = new Material(graphic.material);
@@ -215,7 +215,7 @@ namespace GameGUI
 		}
 
 		// встряхнуть замок при попытке открыть закрытое
-		public static void shakeLock(GameObject target)
+		public static void shakeLock(this GameObject target)
 		{
 			iTween.Stop(target);
 			iTween.ShakePosition(target, iTween.Hash("x", 10f, "time", 0.5f, "islocal", true, "ignoretimescale", true));
@@ -224,7 +224,7 @@ namespace GameGUI
 
 		#region colors
 		// "RRGGBB" или "RRGGBBAA", можно с '#'
-		public static Color hexToColor(string hex)
+		public static Color hexToColor(this string hex)
 		{
 			hex = hex.TrimStart('#');
 			byte r = byte.Parse(hex.Substring(0, 2), NumberStyles.HexNumber);
@@ -240,7 +240,7 @@ namespace GameGUI
 			return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
 		}
 
-		public static Color alphaTo(Color color, float alpha)
+		public static Color alphaTo(this Color color, float alpha)
 		{
 			color.a = alpha;
 			return color;

@@ -1,3 +1,5 @@
+using Data.GameObjects;
+using Platform;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -29,6 +31,25 @@ namespace GameGUI
 				labelTMPro.text = text;
 
 			return button;
+		}
+
+		// материал - копия (Clone/Instance), которую можно уничтожить
+		public static bool checkMaterialIsCloneOrInstance(this Material material)
+		{
+			return GOUtils.checkMaterialIsCloneOrInstance(material);
+		}
+
+		// материал портрета по редкости героя: эпическим - свой материал с маской подсветки <спрайт>_highlight
+		public static void setRarityMaterial(Image image, GOHeroRarity rarity, string spritesFolder)
+		{
+			bool epic = rarity == GOHeroRarity.epic;
+			image.material = Object.Instantiate(epic ? GUIConstant.Materials.portraitEpic : GUIConstant.Materials.portrait);
+			if (epic)
+			{
+				string path = GUIConstant.spritePathBundles(spritesFolder, image.sprite.name + "_highlight");
+				var mask = TheGame.ioc.getClass<IResourceManager>().getResource<Texture>(path);
+				image.material.SetTexture(ShaderCachedProperties._MaskTex, mask);
+			}
 		}
 	}
 }

@@ -130,6 +130,14 @@ namespace GameGUI.Windows.Ladder
             }
         }
 
+        public override ICarouselItem<GOClanMeta> Create(RectTransform parent)
+        {
+            var item = clanPrefub.gameObject.InstantiateInParent<ClanLadderElement>(parent, false);
+            item.SetEnvironment(_isDaily);
+            _clans.Add(item);
+            return item;
+        }
+
         public void setInfo(GOClanMeta profile)
         {
             var dup = GUIUtils.dupe(clanPrefub);

@@ -136,6 +136,14 @@ namespace GameGUI.Windows.Ladder
             }
         }
 
+        public override ICarouselItem<GOUserInfoWrapper> Create(RectTransform parent)
+        {
+            var item = userPrefab.gameObject.InstantiateInParent<PlayerLadderElement>(parent, false);
+            item.SetEnvironment(_playerState.instance.id, _isDaily);
+            _playerList.Add(item);
+            return item;
+        }
+
         public void setInfo(GOUserInfoWrapper profile)
         {
             var dup = GUIUtils.dupe(userPrefab);

@@ -1,4 +1,5 @@
 using System;
+using Game.Gear;
 using Data.GameObjects;
 using Game.Auxiliary;
 using UnityEngine;

@@ -77,6 +77,11 @@ namespace Platform.Storage
 			return combinePath(sourcePath, pathToAppend);
 		}
 
+		public static List<string> filesTree(this IWritableStorage storage)
+		{
+			return filesTree(storage, storage.writablePath);
+		}
+
 		public static List<string> filesTree(this IWritableStorage storage, string path)
 		{
 			List<string> result = new List<string>();

@@ -274,7 +274,7 @@ namespace GameGUI
 				onBattleClose();
 		}
 
-		public void toggleUI(Data.Battle.BattleInterface type)
+		public void toggleUI(BattleInterface type)
 		{
 			_log.instance.LogFormat(LogTag, "switching interface to '{0}'", type);
 			bool isPlacement = type == BattleInterface.Placement || type == BattleInterface.PreparePlayerPreviewEnemy || type == BattleInterface.PreparePlayerNoPreviewEnemy;
@@ -521,7 +521,7 @@ namespace GameGUI
 			portrait.setEnhancement(hero.EnhanceLevel, hero.Rarity);
 			portrait.setLevel(hero.Level);
 			portrait.setRarity(hero.Rarity);
-            if (portrait != null && hero.Side == Data.GameObjects.HeroSide.LeftSide) // ally hero?
+            if (portrait != null && hero.Side == Data.GameObjects.HeroSide.Player) // ally hero?
             {
                 portrait.onButtonClick += () => 
 				{

@@ -298,7 +298,7 @@ namespace GameGUI.Windows.Clan.Ladder
         {
             if (_listWindow != null && _listWindow.currentTab == Tabs.Clans)
             {
-                _listWindow.close(withoutAnimation: true, finish: true);
+                _listWindow.close(true, false);
                 showClanLadder();
             }
         }

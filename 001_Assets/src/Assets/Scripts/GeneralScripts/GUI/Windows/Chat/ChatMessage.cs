@@ -104,7 +104,7 @@ namespace GameGUI.Windows.Chat
         private Tooltip.Settings tooltipSettings;
         private long             _selfUserId;
         private RoomType         _roomType;
-        private DonateStatus     currentDonateStatus = DonateStatus.donate;
+        private DonateStatus     currentDonateStatus = DonateStatus.possible;
         
         public void Awake()
         {
@@ -644,7 +644,7 @@ namespace GameGUI.Windows.Chat
             }
 
             currentDonateStatus = data.donateStatus;
-            _donateSprite.sprite = currentDonateStatus == DonateStatus.donate ? GUIConstant.ButtonAction
+            _donateSprite.sprite = currentDonateStatus == DonateStatus.possible ? GUIConstant.ButtonAction
                 : GUIConstant.ButtonLocked;
         }
 
@@ -687,7 +687,7 @@ namespace GameGUI.Windows.Chat
         {
             if (!isOurMsg)
             {
-                if (data.requestMessage.donateStatus == DonateStatus.donate)
+                if (data.requestMessage.donateStatus == DonateStatus.possible)
                 {
                     if (_onDonateHero != null)
                     {

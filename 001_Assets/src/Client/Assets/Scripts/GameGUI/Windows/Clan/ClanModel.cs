@@ -239,7 +239,7 @@ namespace GameGUI.Windows.Clan
 
 			_eventDispatcher.executeEventImmediately("person_status_chan_change", ClanGOHelper.isPlayerInClan);
 
-			_usersLibrary.getUsers((GOUserInfoWrapper user) =>{}, keys: new string[]{_playerState.id});
+			_usersLibrary.getUsers((GOUserInfoWrapper user) =>{}, null, false, false, _playerState.id);
 		}
 
 		[UserStateHandler("clan.members")]

@@ -5,7 +5,7 @@ using Data;
 using Game;
 using Game.Stat;
 using GameGUI;
-using SceneObjects;
+using static Game.SceneObjects;
 using UnityEngine;
 
 namespace Game.Quest

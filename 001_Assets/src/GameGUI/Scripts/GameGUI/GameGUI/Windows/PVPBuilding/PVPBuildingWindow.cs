@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Common;
 using Core;
+using Data;
 using Data.GameObjects;
 using Game;
 using Game.Auxiliary;
@@ -14,6 +15,7 @@ using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.TauntMessage;
 using GameGUI.Widgets;
+using Interfaces.GameGUI;
 using Platform;
 using StringInject;
 using TMPro;
@@ -368,7 +370,7 @@ namespace GameGUI.Windows.PVPBuilding
 			GetComponent<AnimatorController>().removeGroup("HeroPortraitGroup");
 			if (previous.Count == 0)
 			{
-				data.replace(current);
+				data.replace(new List<GOHero>(current));
 				data.refresh(false);
 			}
 			else

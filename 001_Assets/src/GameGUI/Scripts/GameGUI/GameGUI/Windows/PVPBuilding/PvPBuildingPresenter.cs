@@ -116,7 +116,7 @@ namespace GameGUI.Windows.PVPBuilding
 			});
 		}
 
-		public void updatePreviewPage(string command)
+		public void updatePreviewPage(string command = null)
 		{
 			var buildingWrapper = _model.lastState;
 			var userIsOwner = buildingWrapper.userIsOwner;

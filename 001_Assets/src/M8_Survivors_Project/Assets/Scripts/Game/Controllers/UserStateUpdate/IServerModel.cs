@@ -1,9 +1,9 @@
 namespace Game
 {
     /// <summary>
-    /// Модель, которая получает данные от сервера (см. ServerModel).
+    /// Модель, которая получает данные от сервера (см. ServerModel); Dispose отписывает её от сервера.
     /// </summary>
-    public interface IServerModel
+    public interface IServerModel : System.IDisposable
     {
     }
 }

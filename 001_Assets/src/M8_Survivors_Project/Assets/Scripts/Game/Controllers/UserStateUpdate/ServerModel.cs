@@ -55,6 +55,9 @@ namespace Game
             _server.onDispatched += onServerDispatched;
         }
 
+        /// <summary>Событие сервера меняет состояние игрока: ещё не разобрано</summary>
+        public event Action<Dictionary<string, object>> onBeforeStateChanged;
+
         /// <summary>Событие сервера, изменившее состояние игрока, разобрано</summary>
         public event Action<Dictionary<string, object>> onAfterStateChanged;
 
@@ -116,6 +119,11 @@ namespace Game
             if (user == null)
             {
                 return;
+            }
+
+            if (onBeforeStateChanged != null)
+            {
+                onBeforeStateChanged(message);
             }
 
             foreach (var change in changedTracks(user))

@@ -280,7 +280,7 @@ namespace GameGUI.Notification
 			}
 			
 			var type = quest.template.hasTag(QuestTags.daily_reward) ? NotificationType.QuestDailyReward
-				: quest.type == QuestType.quest
+				: quest.type == QuestType.SimpleQuest
 					? NotificationType.QuestFinished
 					: NotificationType.EventQuestFinished;
 

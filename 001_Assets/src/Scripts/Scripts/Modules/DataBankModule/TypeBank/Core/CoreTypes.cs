@@ -14,8 +14,8 @@ namespace Core
 	{
 		string logTag { get; set; }
 
-		void executeEvent(string eventName, object parameter);
-		void executeEventImmediately(string eventName, object parameter);
+		void executeEvent(string eventName, object parameter = null);
+		void executeEventImmediately(string eventName, object parameter = null);
 
 		System.IDisposable addEventListener(string eventName, System.Action<object> handler);
 		void removeEventListener(string eventName, System.Action<object> handler);

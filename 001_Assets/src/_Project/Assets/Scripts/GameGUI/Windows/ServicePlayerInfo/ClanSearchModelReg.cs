@@ -4,6 +4,7 @@ using Data.Server.Clan;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common;
 
 namespace GameGUI.Windows.Clan
 {

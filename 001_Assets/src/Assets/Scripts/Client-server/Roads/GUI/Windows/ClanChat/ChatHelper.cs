@@ -78,7 +78,7 @@ namespace GameGUI.Windows.Chat
                                 TheGame.ioc.getClass<IUsersLibrary>().getUsers((user) =>
                                 {
                                     msg.banUserName = user.data.name;
-                                }, userIds: new string[] { msg.banUserId });
+                                }, null, false, false, msg.banUserId);
                             }
                             else if (p == "duration")
                             {

@@ -7,7 +7,7 @@ using Data;
 using GameGUI.Windows;
 using System.Collections.Generic;
 using Facebook.Unity;
-using SceneObjects;
+using static Game.SceneObjects;
 using Game;
 using Platform;
 using Firebase.Analytics;

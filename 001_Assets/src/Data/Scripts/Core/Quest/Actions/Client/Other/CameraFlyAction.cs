@@ -8,7 +8,7 @@ using Data;
 using Platform;
 using Game.Battle;
 using Game.Cameras;
-using SceneObjects;
+using static Game.SceneObjects;
 using Firebase.Analytics;
 
 namespace Game.Quest

@@ -4,6 +4,7 @@ using Data.GameObjects.Tournament;
 using Data.Server.Battle;
 using Game;
 using Game.Battle;
+using Game.PvP.Tournaments;
 using GameGUI;
 using GameGUI.Windows;
 using GameGUI.Windows.Tournament;

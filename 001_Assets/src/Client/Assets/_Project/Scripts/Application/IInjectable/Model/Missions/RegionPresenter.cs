@@ -46,8 +46,8 @@ namespace Game.Mission
 		readonly LazyInjection<IEventHeroTaskModel> _eventHeroTaskModel = new LazyInjection<IEventHeroTaskModel>();
 		[SerializeField]	Boss _bossLabelPrefab;
 		[SerializeField]	Chest _chestLabelPrefab;
-		[SerializeField]	Ship _shipLabelPrefab;
-		[SerializeField] PvPShip _pvpShipLabelPrefab;
+		[SerializeField]	MapObjects.Labels.Ship _shipLabelPrefab;
+		[SerializeField] MapObjects.Labels.PvPShip _pvpShipLabelPrefab;
 		[SerializeField]	Encounter _encounterLabelPrefab;
 		[SerializeField]	PvPBuilding _pvpBuildingLabelPrefab;
 		[SerializeField]	Weekly _weeklyLabelPrefab;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Core;
 using Data;
+using Data.GameObjects;
 using Data.Server.Battle;
 using Game;
 using Game.PvP.Building;

@@ -361,7 +361,7 @@ namespace Game.Clan.ClanWar
                 
 			if (this._playerState.state.clan.wars == null)
 			{
-				this._eventDispatcher.executeEvent("clan_war_state_change", isInWar);
+				this._eventDispatcher.executeEvent("clan_war_state_change", new object[] { isInWar });
 				return;
 			}
 
@@ -383,7 +383,7 @@ namespace Game.Clan.ClanWar
 						(int)(Common.Utils.dateTimeToUnixTimeStamp(end) - serverTime.serverOffset - Common.Utils.dateTimeToUnixTimeStamp(serverTime.now));
 				}
 
-				if (pair.Value.status == ClanWarStatus.preparation)
+				if (pair.Value.status == ClanWarStatus.prepared)
 				{
 					this._warId = pair.Key;
 					isInWar = true;
@@ -425,7 +425,7 @@ namespace Game.Clan.ClanWar
 					_clansLibrary.instance.getClans(() => { }, new[] { enemyClan });
 			}
 
-			this._eventDispatcher.executeEvent("clan_war_state_change", isInWar, isBattle, cancelTimeLeft,  warSummaryTime, isAttacker, enemyClan);
+			this._eventDispatcher.executeEvent("clan_war_state_change", new object[] { isInWar, isBattle, cancelTimeLeft,  warSummaryTime, isAttacker, enemyClan });
 		}
 
 		public enum ClanWarSide

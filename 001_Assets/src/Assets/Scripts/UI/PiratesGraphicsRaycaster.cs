@@ -1,0 +1,11 @@
+using UnityEngine.UI;
+
+namespace GameGUI
+{
+	/// <summary>
+	/// Рейкастер интерфейса кают корабля (ставится вместо GraphicRaycaster на холст каюты)
+	/// </summary>
+	public class PiratesGraphicsRaycaster : GraphicRaycaster
+	{
+	}
+}

@@ -1,0 +1,89 @@
+using System.Text;
+using GameGUI.Carousel;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameGUI
+{
+	// Помощники виджетов: римские цифры тиров, копии материалов, отметка выбора, ширина заголовка по тексту
+	public static partial class GUIUtils
+	{
+		private const float TitleSidePadding = 40f;
+
+		private static readonly int[] RomanValues = { 1000, 900, 500, 400, 100, 90, 50, 40, 10, 9, 5, 4, 1 };
+		private static readonly string[] RomanDigits = { "M", "CM", "D", "CD", "C", "XC", "L", "XL", "X", "IX", "V", "IV", "I" };
+
+		// 1 -> "I", 4 -> "IV", 12 -> "XII"
+		public static string ToRoman(this int number)
+		{
+			var result = new StringBuilder();
+			for (int i = 0; i < RomanValues.Length; i++)
+			{
+				while (number >= RomanValues[i])
+				{
+					result.Append(RomanDigits[i]);
+					number -= RomanValues[i];
+				}
+			}
+			return result.ToString();
+		}
+
+		// отметка выбора карточки (параметр аниматора success)
+		public static void toggleSuccess(this GameObject target, bool success)
+		{
+			target.GetComponent<Animator>().SetBool("success", success);
+		}
+
+		// ширина подложки заголовка по ширине текста (не меньше minWidth)
+		public static void updateTitleSize(RectTransform back, Component title, float minWidth = 0f)
+		{
+			float width = Mathf.Max(minWidth, preferredWidth(title) + 2f * TitleSidePadding);
+			back.sizeDelta = new Vector2(width, back.sizeDelta.y);
+		}
+
+		// прокрутка стоит, пока над портретом открыто меню; портрет с меню (menuSize) сдвигается в видимую область
+		public static void freezeScrollOnPortrait(GameObject portrait, CarouselScroller scroll, bool collected, Vector2 menuSize)
+		{
+			scroll.StopMovement();
+			scroll.Locked = true;
+
+			var view = (RectTransform)scroll.transform;
+			float y = view.InverseTransformPoint(portrait.transform.position).y;
+			float top = view.rect.yMax - menuSize.y / 2f;
+			float bottom = view.rect.yMin + menuSize.y / 2f;
+			float shift = y > top ? top - y : (y < bottom ? bottom - y : 0f);
+			scroll.Content.anchoredPosition += new Vector2(0f, shift);
+		}
+
+		private static float preferredWidth(Component content)
+		{
+			var text = content as Text;
+			if (text != null)
+				return text.preferredWidth;
+
+			var textPro = content as TMP_Text;
+			if (textPro != null)
+				return textPro.preferredWidth;
+
+			var group = content as HorizontalOrVerticalLayoutGroup;
+			if (group == null)
+				return 0f;
+
+			float width = group.padding.left + group.padding.right;
+			int count = 0;
+			foreach (Transform child in group.transform)
+			{
+				if (!child.gameObject.activeSelf)
+					continue;
+				var childText = (Component)child.GetComponent<Text>() ?? child.GetComponent<TMP_Text>();
+				if (childText != null)
+					width += preferredWidth(childText);
+				count++;
+			}
+			if (count > 1)
+				width += group.spacing * (count - 1);
+			return width;
+		}
+	}
+}
