@@ -110,7 +110,7 @@ namespace Game.Store
 
         if (data.wrapper.subscription.isActive)
         {
-          setTimerData(data.wrapper.subscription.subscription.expired_at, _localization.instance.localizedOrKey("dialog/shop/item/subscription/timer"), _localization.instance.localizedOrKey("dialog/shop/item/subscription/renewal_waiting"), trimming: true);
+          setTimerData(data.wrapper.subscription.subscription.expired_at, _localization.instance.localizedOrKey("dialog/shop/item/subscription/timer"), _localization.instance.localizedOrKey("dialog/shop/item/subscription/renewal_waiting"), showDays: true);
           if (!data.wrapper.subscription.isClaimable)
           {
             setCooldownData(data.wrapper.subscription.subscription.nextAccure + (_serverTime.instance.serverOffset - _serverTime.instance.clientOffset), 86400);

@@ -162,7 +162,7 @@ namespace Game.Store
     public void lockMe(string btnLockedState, LockReason reason)
     {
       locker = locker ?? new LockableContainer();
-      locker.imageLock(_background);
+      locker.imageLock(new Image[] { _background });
       _titleImg.color = GUIConstant.ColorPaltry;
       _frameImg.color = GUIConstant.ColorPaltry;
       _guiLocalized.translate(btnLockedState, _claimEmptyText);

@@ -16,7 +16,7 @@ namespace GameGUI.Windows.DailyReward
 {
 	public struct DailyRewardWrapper
 	{
-		public DailyReward data;
+		public Data.GameObjects.DailyReward data;
 		public DailyRewardTemplate template;
 		public QuestWrapper quest;
 		public string id;

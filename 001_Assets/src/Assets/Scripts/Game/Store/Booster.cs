@@ -7,15 +7,15 @@ namespace Game.Store
 	/// </summary>
 	public class Booster
 	{
-		public class Client
+		public class Client : ProductClient
 		{
-			/// <summary>Сундук, который показывается вместо этого</summary>
-			public string imitate;
 			/// <summary>Уровень (тир) предметов в сундуке</summary>
 			public int available_item_tiers;
 		}
 
 		public string product_id;
+		/// <summary>Цена во внутриигровой валюте</summary>
+		public Game.Auxiliary.RecompenseHelper price;
 		public BoosterTypes type;
 		/// <summary>События, в которые сундук продаётся</summary>
 		public List<string> event_id;

@@ -10,6 +10,7 @@ namespace Game.Store {
         tech_points,
         cash_back,
         subscription,
-        avatars
+        avatars,
+        unique
     }
 }

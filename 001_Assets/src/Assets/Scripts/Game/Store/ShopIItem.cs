@@ -340,7 +340,7 @@ namespace Game.Store
                 dropChance.name = itemName;
 
                 string dropCount = string.Format("{0}-{1}", min + bonus, max + bonus);
-                dropChance.set(rarity, dropCount, item.Value, isAvatar ? DropImgEnum.Avatar : DropImgEnum.Card);
+                dropChance.set(rarity, dropCount, item.Value, isAvatar ? DropImgEnum.Avatars : DropImgEnum.Heroes);
                 dropChance.gameObject.SetActive(true);
 
                 chances[rarity] = dropChance;

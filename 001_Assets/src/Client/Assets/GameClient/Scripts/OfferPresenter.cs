@@ -100,7 +100,7 @@ namespace GameGUI
                     {
                         ShowPackView(storeScreenModel, products, isAutoOpen);
                     }
-                }
+                }, null
             );
         }
 

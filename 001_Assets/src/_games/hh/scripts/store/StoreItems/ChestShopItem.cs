@@ -179,7 +179,7 @@ namespace Game.Store
 			buyButton.transform.parent.gameObject.SetActive(!claimable);
 			claimButton.gameObject.SetActive(claimable);
 
-			setTimerData(cooldownStop, _timerFormat);
+			setTimerData(cooldownStop, _timerFormat, null);
 		}
 
 		private void moveGlow(Data.Position2D pos)

@@ -754,7 +754,7 @@ namespace Game.Store {
 				dropChance.name = itemName;
                 var amountString = string.Format("{0}-{1}", minAmount + dropCount, maxAmount + dropCount);
 
-                dropChance.set(rarity, amountString, kvp.Value, isAvatar ? DropImgEnum.COLLECTION : DropImgEnum.SHOP);
+                dropChance.set(rarity, amountString, kvp.Value, isAvatar ? DropImgEnum.Avatars : DropImgEnum.Heroes);
 				dropChance.gameObject.SetActive(true);
 				rarityToCardDrop[rarity] = dropChance;
 			}

@@ -4,6 +4,7 @@ using Data;
 using Data.GameObjects;
 using Game;
 using Game.PvP.Building;
+using Game.PvP.Tournaments;
 using Game.Quest;
 using Game.Requirements;
 using Game.Ship;

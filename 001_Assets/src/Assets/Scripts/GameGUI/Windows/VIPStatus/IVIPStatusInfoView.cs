@@ -1,0 +1,12 @@
+namespace GameGUI.Windows.VIPStatus
+{
+	/// <summary>
+	/// Окно VIP-статуса: уровни статуса и их бонусы
+	/// </summary>
+	public interface IVIPStatusInfoView : IGUIView
+	{
+		void init(string titleLocalization);
+		void setData(VIPStatusInfo data);
+		void updateData();
+	}
+}
