@@ -32,6 +32,7 @@ namespace GameGUI.Notification
 			ShopSubscription,
 			TreashureHuntStart,
 			TreashureHuntFinish,
+			FactionEventFinish,
 		}
 
 		public Type type;

@@ -134,7 +134,7 @@ namespace Game.TechTree
 				{
 					entityValue = _playerState.state.level;
 				}
-				if (req.checkRequirement(entityValue))
+				if (RequirementsHelper.checkRequirement(req, entityValue))
 				{
 					completedReqs.Add(req.entity.ToString());
 				}

@@ -281,7 +281,7 @@ namespace Game.Mission
 			{
 				startMissionOnServer(data.parentId, regionMissionId, delegate
 				{
-					_gameEffects.showFader(show: false, null, delegate
+					_gameEffects.showFader(false, null, delegate
 					{
 						_screenManager.setScreen(regionMissionId);
 					}, !_screenManager.checkScreenEnvironmentLoaded(regionMissionId));

@@ -8,6 +8,7 @@ using Data.GameObjects;
 using Game;
 using Game.Quest;
 using Game.Inventory;
+using Game.Auxiliary;
 using Platform;
 using Core;
 using System.Linq;
@@ -78,7 +79,7 @@ namespace GameGUI.Screens
 				
 				var tutorialFinished = _playerState.state.getGlobalFlag(GlobalFlags.tutorial_finished);
 				if (tutorialFinished)
-					_guiManager.openPreviousScreen(nameof(BattleScreen));
+					_guiManager.openPreviousScreen(new[] { nameof(BattleScreen) });
 				else
 					_gameEffects.showFader(true, null, _view.close);
 
@@ -94,7 +95,7 @@ namespace GameGUI.Screens
 			_gameEffects.unblockInput(BlockSender.BoosterScreen);
 			_view.onAskClose += () =>
 			{
-				_guiManager.openPreviousScreen(nameof(BattleScreen));
+				_guiManager.openPreviousScreen(new[] { nameof(BattleScreen) });
 			};
 			_view.continueButtonState = "continue";
 			_view.onCardEventContinue += _view.startCardsAnimation;

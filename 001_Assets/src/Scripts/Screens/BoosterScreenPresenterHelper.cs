@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Data;
+using Game.Store;
 using System;
 
 namespace GameGUI.Screens

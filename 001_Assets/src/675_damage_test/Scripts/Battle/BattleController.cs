@@ -805,7 +805,7 @@ namespace Game.Battle {
 		void shotEnd(SequenceShotBase endedShot) {
 			_heroesManager.hideAllHeroes();
 			if (_gesture != null) {
-				_battleView.gestureManager.endGestureTime();
+				_battleView.gestureManager.endGestureTime(null);
 			}
 		}
 
@@ -1362,7 +1362,7 @@ namespace Game.Battle {
 
 		void hideGesture() {
 			if (_gesture != null) {
-				_battleView.gestureManager.endGestureTime();
+				_battleView.gestureManager.endGestureTime(null);
 			}
 		}
 
@@ -1660,7 +1660,7 @@ namespace Game.Battle {
 		}
 
 		public void sendStat(BattleResult result, bool isBattleStart = false) {
-			StatEvent sevent = new StatEvent(StatEventType.battle_data);
+			StatEvent sevent = new StatEvent(StatEventType.battle_data, null);
 			GOHero[] heroes = _battleModel.getHeroes();
 			GOHero[] playerHeroes = Array.FindAll(heroes, hero => hero.Side == HeroSide.Player);
 			GOHero[] enemyHeroes = Array.FindAll(heroes, hero => hero.Side == HeroSide.Enemy);

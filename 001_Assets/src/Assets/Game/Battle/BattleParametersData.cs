@@ -24,6 +24,15 @@ namespace Game.Battle {
 
         public float fatalityChance;
 
+        // выбор цели и способностей ИИ (BattleGeneratorAI)
+        public float attackProbability;
+        public float maxProbability;
+        public float randomAbilityChance;
+        public int heroesCountForAOEAbility;
+        public float probAoeSingle;
+        public float probBuffAttack;
+        public float randomRepeatAbilityChance;
+
         public List<int> suspend_time = new List<int>();
         public List<int> suspend_count = new List<int>();
 

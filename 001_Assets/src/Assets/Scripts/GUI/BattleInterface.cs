@@ -7,6 +7,8 @@ namespace GameGUI {
         Battle,
         BattleComplete,
 
-        LetterboxMode
+        LetterboxMode,
+
+        Placement
     }
 }

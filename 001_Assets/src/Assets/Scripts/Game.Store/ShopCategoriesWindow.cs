@@ -2,6 +2,7 @@ using Core;
 
 using Data.GameObjects;
 
+using Game.Auxiliary;
 using Game.Inventory;
 using Game.Quest;
 using Game.Requirements;

@@ -126,7 +126,7 @@ public class SceneObject : GlobalMapInputRedirect, IPointerClickHandler
         {
             parentName = transform.parent.name,
             position = new Position4D(transform.position.x, transform.position.y, transform.position.z, transform.eulerAngles.y),
-            lastDestination = GetComponent<ShipAgent>().currentDestination
+            lastDestination = (Position3D)GetComponent<ShipAgent>().currentDestination
         };
     }
 

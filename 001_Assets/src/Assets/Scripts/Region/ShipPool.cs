@@ -1,5 +1,6 @@
 using Common;
 using Data;
+using Game;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;

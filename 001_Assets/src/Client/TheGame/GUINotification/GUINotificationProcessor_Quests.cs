@@ -120,7 +120,7 @@ namespace GameGUI.Notification
                                 
                                 var data = new NotificationQueueItemData
 				{
-					type = achievement ? NotificationQueueItemData.Type.AchievementFinished : NotificationQueueItemData.Type.QuestFinished,
+					type = achievement ? NotificationQueueItemData.Type.Achievement : NotificationQueueItemData.Type.Quest,
 					id = questId
 				};
 				if (questCount > 1) 

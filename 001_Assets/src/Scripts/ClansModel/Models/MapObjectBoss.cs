@@ -23,6 +23,10 @@ namespace Game.MapObjects.Data
             Active,
             Finished,
             Cooldown,
+            // имена состояний из другой версии
+            Default = Active,
+            Open = Available,
+            Closed = NotExisting
         }
 	}
 }

@@ -14,7 +14,9 @@ namespace Game.MapObjects.Data
             Locked,
             Active,
             Finished,
-            Waited
+            Waited,
+            // имена состояний из другой версии
+            Closed = Locked
         }
     }
 }

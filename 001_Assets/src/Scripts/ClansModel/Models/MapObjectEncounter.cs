@@ -32,7 +32,11 @@ namespace Game.MapObjects.Data
             OnCooldown,
             Active,
             Finished,
-            FinishedInvisible
+            FinishedInvisible,
+            // имена состояний из другой версии
+            ActiveOrNone = Active,
+            FinishedOnly = Finished,
+            Closed = Locked
         }
     }
 

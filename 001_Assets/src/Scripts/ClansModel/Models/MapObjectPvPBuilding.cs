@@ -16,6 +16,10 @@ namespace Game.MapObjects.Data
             Locked = 0,
             Active = 1,
             UserIsOwner = 2,
+            // имена состояний из другой версии
+            Unknown = Locked,
+            Default = Active,
+            Captured = UserIsOwner
         }
     }
 }

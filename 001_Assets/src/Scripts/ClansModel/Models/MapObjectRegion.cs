@@ -35,7 +35,8 @@ namespace Game.MapObjects.Data
             Default = HasMainQuest,
             HardModeActive = HasHardMode,
             ExtraActive = HasSideQuest,
-            Closed = Finished
+            Closed = Finished,
+            Non = Invisible
         }
     }
 }

@@ -15,7 +15,10 @@ namespace Game.MapObjects.Data
             Locked,
             Active,
             PreliminaryEnded,
-            Finished
+            Finished,
+            // имена состояний из другой версии
+            Default = Active,
+            Closed = Locked
         }
     }
 }

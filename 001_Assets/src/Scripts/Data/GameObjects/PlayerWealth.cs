@@ -1,3 +1,5 @@
+using Game.Auxiliary;
+
 namespace Data.GameObjects
 {
 	/// <summary>
@@ -12,6 +14,28 @@ namespace Data.GameObjects
 		public int autobattle_points;
 		public int clan_points;
 		public int tech_points;
+
+		/// <summary>
+		/// Валюты без ещё не начисленной награды
+		/// </summary>
+		public PlayerWealth minus(RecompenseHelper pending)
+		{
+			if (pending == null)
+			{
+				return (PlayerWealth)MemberwiseClone();
+			}
+
+			return new PlayerWealth
+			{
+				gold = gold - pending.gold,
+				premium = premium - pending.premium,
+				vip_points = vip_points - pending.vip_points,
+				battle_points = battle_points - pending.battle_points,
+				autobattle_points = autobattle_points - pending.autobattle_points,
+				clan_points = clan_points - pending.clan_points,
+				tech_points = tech_points - pending.tech_points
+			};
+		}
 
 		public override bool Equals(object obj)
 		{

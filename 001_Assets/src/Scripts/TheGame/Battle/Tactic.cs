@@ -77,7 +77,7 @@ namespace Game.Battle
             }
             if (_tacticData.Tactic.SelfDamagePercent != null)
             {
-                Damage damage = new Damage(_log);
+                Damage damage = new Damage(_log, null, null);
                 float selfDamage = attackerGoHero.CurrentHealth * _tacticData.Tactic.SelfDamagePercent[_tacticData.Level - 1];
                 if (attackerGoHero.CurrentHealth - selfDamage > 1)
                 {

@@ -374,7 +374,7 @@ namespace Game.Battle
 		{
 			if (step.turnSide == HeroSide.Enemy && step.SpecialName == "attack" && step.ActionType == SequenceType.Defend && _aiTactics.Count > 0)
 			{
-				int aiTacticIndex = battleGenerator.getAITactic(_aiTactics.Count);
+				int aiTacticIndex = battleGenerator.getAITactic(_aiTactics.Count, false);
 				if (aiTacticIndex > -1)
 				{
 					BattleTactic aiTactic = _aiTactics[aiTacticIndex].Tactic;

@@ -32,7 +32,8 @@ namespace Game.Battle {
         Freeattack,
         Special,
         QTESuccess,
-        QTEFail
+        QTEFail,
+        BattleGroundObject
     }
 
 

@@ -21,10 +21,16 @@ namespace Game.PvP.Building
 			string inheritedBuildingId;
 			library.find(buildingTemplate => buildingTemplate.inheritor == buildingId, out inheritedBuildingId);
 
-			var data = building != null ? building.building_data : null;
-			var userIsOwner = data != null && data.owner != null && data.owner.id == playerState.playerId;
+			var userIsOwner = building != null && building.userIsOwner(playerState);
 
 			return new PvPBuildingWrapper(buildingId, template, building, inheritedBuildingId, userIsOwner);
+		}
+
+		// владеет ли игрок зданием
+		public static bool userIsOwner(this PvPBuildingState building, IPlayerState playerState)
+		{
+			var data = building.building_data;
+			return data != null && data.owner != null && data.owner.id == playerState.playerId;
 		}
 	}
 }

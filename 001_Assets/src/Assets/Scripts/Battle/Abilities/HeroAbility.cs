@@ -80,7 +80,7 @@ namespace Game.Battle.Generator
             if (abilityEnemiesCount() == AbilityEnemiesCount.Single)
             {
                 GOHero anotherHero = _hero.HeroBuffs.Provoker;
-                if (anotherHero == null || _abilityData.AbilityType == AbilityType.Buff)
+                if (anotherHero == null || _abilityData.AbilityType == AbilityType.Active)
                     anotherHero = getEnemy(side);
                 heroes.Add(anotherHero);
             }

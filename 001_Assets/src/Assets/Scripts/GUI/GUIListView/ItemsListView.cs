@@ -26,6 +26,10 @@ namespace GameGUI.ListView {
         public event Action<object, GameObject> onSetData;
         // объект пункта получил новые данные вместо прежних (было, стало, объект)
         public event Action<object, object, GameObject> onResetData;
+        // объект пункта, добавленного моделью (onAdded), создан и поставлен на место
+        public event Action<GameObject> onAdded;
+        // пункт удаляется моделью: объект отдаётся слушателю (он сам его уберёт), без слушателя - уничтожается
+        public event Action<GameObject> onRemoving;
 
         // выбор префаба для данных; по умолчанию - первый
         public Func<GameObject[], object, GameObject> prefabSelection;
@@ -69,8 +73,8 @@ namespace GameGUI.ListView {
 
             var eventModel = _viewModel as IItemsListViewEventModel;
             if (eventModel != null) {
-                eventModel.onAdded += onAdded;
-                eventModel.onRemoving += onRemoving;
+                eventModel.onAdded += onModelAdded;
+                eventModel.onRemoving += onModelRemoving;
                 eventModel.onRefreshed += onRefreshed;
             }
         }
@@ -83,8 +87,8 @@ namespace GameGUI.ListView {
 
             var eventModel = _viewModel as IItemsListViewEventModel;
             if (eventModel != null) {
-                eventModel.onAdded -= onAdded;
-                eventModel.onRemoving -= onRemoving;
+                eventModel.onAdded -= onModelAdded;
+                eventModel.onRemoving -= onModelRemoving;
                 eventModel.onRefreshed -= onRefreshed;
             }
         }
@@ -111,20 +115,27 @@ namespace GameGUI.ListView {
                 destroyItem(pair.Value);
         }
 
-        private void onAdded(object data, int index) {
+        private void onModelAdded(object data, int index) {
             var go = createItem(data);
             index = Mathf.Clamp(index, 0, _items.Count);
             _items.Insert(index, new KeyValuePair<object, GameObject>(data, go));
             go.transform.SetSiblingIndex(index);
+
+            if (onAdded != null)
+                onAdded(go);
         }
 
-        private void onRemoving(object data) {
+        private void onModelRemoving(object data) {
             int index = _items.FindIndex(pair => Equals(pair.Key, data));
             if (index < 0)
                 return;
 
-            destroyItem(_items[index].Value);
+            var go = _items[index].Value;
             _items.RemoveAt(index);
+            if (onRemoving != null)
+                onRemoving(go);
+            else
+                destroyItem(go);
         }
 
         private void onRefreshed(object was, object now, int index) {

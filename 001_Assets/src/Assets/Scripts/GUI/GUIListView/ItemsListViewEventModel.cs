@@ -48,6 +48,13 @@ namespace GameGUI.ListView {
                 onRefreshed(was, now, index);
         }
 
+        // элемент изменился на месте: вид перерисовывает только его
+        public void refresh(T item) {
+            int index = _current.IndexOf(item);
+            if (index >= 0 && onRefreshed != null)
+                onRefreshed(item, item, index);
+        }
+
         // новые данные по одному: совпавшие (по equals) заменяются, лишние удаляются, новые добавляются
         public void replace(List<T> items, Func<T, T, bool> equals = null) {
             if (equals == null)

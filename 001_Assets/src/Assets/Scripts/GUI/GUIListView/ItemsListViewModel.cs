@@ -33,6 +33,10 @@ namespace GameGUI.ListView {
             return _current[i];
         }
 
+        public T getItem(Predicate<T> predicate) {
+            return _current.Find(predicate);
+        }
+
         public List<T> getItems() {
             return new List<T>(_current);
         }

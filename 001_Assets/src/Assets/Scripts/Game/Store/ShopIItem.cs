@@ -16,16 +16,6 @@ using GameGUI.Widgets;
 
 namespace Game.Store
 {
-    public class StoreEntry
-    {
-        public string itemId;
-        public ProductWrapper wrapper;
-        public ProductCategory category;
-        public float layoutSpacing;
-        public bool isAvailableOnStart;
-        public bool isRealBuy;
-    }
-
     public abstract class ShopIItem:
         GUIView,
         ILockableView,
@@ -140,7 +130,7 @@ namespace Game.Store
 
             unlockMe();
             clearEffect();
-            if (_quality.instance.quality != GraphicsQuality.Low && _image != null)
+            if (_quality.instance.quality != Quality.Low && _image != null)
             {
                 _effect = GUIUtils.applyBundledEffect(_resourceManager.instance, _image.transform, "Shop/Effects", Data.itemId);
             }

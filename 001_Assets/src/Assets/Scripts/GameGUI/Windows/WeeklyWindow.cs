@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using GameGUI.ListView;
 using GameGUI.Other;
@@ -117,7 +118,7 @@ namespace GameGUI.Windows
                 _enemiesList.gameObject.SetActive(false);
                 return;
             }
-            _enemiesList.viewModel = new ItemsListViewModel<GOHero>(enemies);
+            _enemiesList.viewModel = new ItemsListViewModel<GOHero>(new List<GOHero>(enemies));
             _enemiesList.gameObject.SetActive(true);
         }
 

@@ -252,7 +252,7 @@ namespace Game.Store
             _log.LogError(LogTag, error);
         }
 
-        public void getStoreItems(ProductCategory category, Action<IList<ProductWrapper>> onDone, Action onError)
+        public void getStoreItems(ProductCategory category, Action<IList<ProductWrapper>> onDone, Action onError = null)
         {
             switch (category)
             {
@@ -474,7 +474,7 @@ namespace Game.Store
                     var reward = ServerMessageUtility.rewardFromUser(userMessage);
                     onRecompense(reward);
                 }
-            });
+            }, onError);
         }
 
         public void restore(Action<RecompenseHelper> onComplete = null)

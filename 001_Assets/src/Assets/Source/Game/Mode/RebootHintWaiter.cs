@@ -1,6 +1,6 @@
 using GameGUI;
 using Platform;
-using SceneObjects;
+using static Game.SceneObjects;
 using UnityEngine;
 
 namespace Game {

@@ -66,7 +66,7 @@ namespace GameGUI
             }
         }
 
-        public void showView(Types type, bool isAutoOpen)
+        public void showView(Types type, bool isAutoOpen = false)
         {
             if (type == Types.Auto)
             {

@@ -107,7 +107,7 @@ namespace GameGUI.Windows.FactionEvent
                         }
                     }
                     updateRewards();
-                });
+                }, null);
 
                 _offerProducts.Add(dict);
             }

@@ -34,19 +34,20 @@ namespace Game
 			_gameModeWatcher.add(this);
 		}
 
-		// выполнить сразу, если момент уже пришёл, иначе встать в очередь
-		public void runWhenPossible()
+		// выполнить сразу, если момент уже пришёл (true), иначе встать в очередь (false)
+		public bool runWhenPossible()
 		{
 			if (disposed || !needUpdates())
-				return;
+				return false;
 
 			if (momentCame())
 			{
 				onMomentCame();
-				return;
+				return true;
 			}
 
 			_gameModeWatcher.add(this);
+			return false;
 		}
 
 		// зовёт IGameModeWatcher для каждого ожидателя из очереди; true, если ожидатель отработал

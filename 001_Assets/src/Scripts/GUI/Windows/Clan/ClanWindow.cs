@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
+using Data;
 using Data.GameObjects.Clan;
 
 // Class definition

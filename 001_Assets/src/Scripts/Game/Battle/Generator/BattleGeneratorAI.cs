@@ -47,9 +47,9 @@ namespace Game.Battle.Generator
 		{
 			if (_nextEnemy != null)
 			{
-				var enemy = _nextEnemy;
+				var nextEnemy = _nextEnemy;
 				_nextEnemy = null;
-				return enemy;
+				return nextEnemy;
 			}
 
 			if (enemies == null || enemies.Length == 0)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using Core;
 using Data;
@@ -125,7 +126,7 @@ namespace GameGUI.Windows
                 enemiesList.gameObject.SetActive(false);
                 return;
             }
-            enemiesList.viewModel = new ItemsListViewModel<GOHero>(enemies);
+            enemiesList.viewModel = new ItemsListViewModel<GOHero>(new List<GOHero>(enemies));
             enemiesList.gameObject.SetActive(true);
         }
 

@@ -115,7 +115,7 @@ namespace GameGUI.Notification
 
                 var notificationQueueItemData = new NotificationQueueItemData
                 {
-                    type = isAchievement ? NotificationQueueItemData.Type.QuestAchievementFinished : NotificationQueueItemData.Type.QuestFinished,
+                    type = isAchievement ? NotificationQueueItemData.Type.Achievement : NotificationQueueItemData.Type.Quest,
                     id = id
                 };
 
@@ -288,8 +288,8 @@ namespace GameGUI.Notification
                 var notificationQueueItemData = new NotificationQueueItemData
                 {
                     type = clanEvent.template.type == Game.Clan.Event.ClanEventType.boss
-                        ? NotificationQueueItemData.Type.ClanBossCompleted
-                        : NotificationQueueItemData.Type.ClanEventCompleted,
+                        ? NotificationQueueItemData.Type.ClanBossFinished
+                        : NotificationQueueItemData.Type.ClanEventFinished,
                     id = clanEvent.ident
                 };
                 enqueue(notificationQueueItemData);

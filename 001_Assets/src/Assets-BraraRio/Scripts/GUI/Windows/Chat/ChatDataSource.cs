@@ -19,6 +19,7 @@ namespace GameGUI.Windows.Chat
 		ChatType _currentType;
 
 		public event Action OnUpdate;
+		public event Action OnDataUpdate;
 		public event Action<int,ExtraType> OnShowExtraSpace;
 
 		public ChatDataSource()

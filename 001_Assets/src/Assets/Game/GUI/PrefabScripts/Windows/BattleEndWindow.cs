@@ -9,6 +9,7 @@ using Game.Battle;
 using GameGUI.Animations;
 using GameGUI.ListView;
 using GameGUI.Widgets;
+using Interfaces.GameGUI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -174,7 +175,7 @@ namespace GameGUI.Windows
 		protected override void Awake()
 		{
 			base.Awake();
-			heroesList.onSetData = (Action<object, GameObject>)Delegate.Combine(heroesList.onSetData, (Action<object, GameObject>)delegate(object data, GameObject go)
+			heroesList.onSetData += delegate(object data, GameObject go)
 			{
 				PlayerHeroChange heroChange = data as PlayerHeroChange;
 				HeroPortrait portrait = go.GetComponent<HeroPortrait>();
@@ -183,7 +184,7 @@ namespace GameGUI.Windows
 				portrait.interactable = false;
 				portrait.initFromCast(heroChange.heroBefore, HeroPortrait.HeroPortraitSize.Medium);
 				portrait.animateAppear();
-			});
+			};
 			_claimButton.onClick.AddListener(delegate
 			{
 				_closeButton.gameObject.SetActive(value: true);

@@ -17,6 +17,8 @@ namespace Data.Battle
 		public GOHeroAbility PassiveAbility;
 		public bool IsCrit;
 		public bool IsRageChange;
+		/// <summary>Исход QTE свободной атаки (null - QTE не было)</summary>
+		public bool? isQTEWin;
 
 		/// <summary>
 		/// В этом шаге кто-то погибает

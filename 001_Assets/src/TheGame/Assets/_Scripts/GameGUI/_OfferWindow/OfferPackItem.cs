@@ -2,9 +2,11 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Data;
+using Common;
 using System;
 using Data.GameObjects;
 using Game;
+using GameGUI;
 using static Game.SceneObjects;
 
 public class OfferPackItem: GameGUI.GUIView
@@ -104,7 +106,7 @@ public class OfferPackItem: GameGUI.GUIView
             prevHero.exp = data.exp;
             if (data.l > 0)
                 prevHero.status = GOHeroStatus.available;
-            prevHero.goHero = _goHeroFactory.instance.getHero(_heroName, prevHero.l);
+            prevHero.goHero = _goHeroFactory.instance.getHero(_heroName, prevHero.l, 0);
 
             prevExp = data.exp;
             maxLevelExp = heroDescriptor.levels[data.level + 1].exp - heroDescriptor.levels[data.level].exp;
@@ -116,7 +118,7 @@ public class OfferPackItem: GameGUI.GUIView
             _heroesLibrary.instance.calculateLevel(_heroName, ref newHero.l, ref newHero.exp);
 
             newHero.status = GOHeroStatus.available;
-            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l);
+            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l, 0);
             if (newHero.level != data.level)
                 isLevelUp = true;
         }
@@ -126,20 +128,20 @@ public class OfferPackItem: GameGUI.GUIView
             prevHero.id = _heroName;
             prevHero.l = 0;
             prevHero.exp = 0;
-            prevHero.goHero = _goHeroFactory.instance.getHero(_heroName, prevHero.l);
+            prevHero.goHero = _goHeroFactory.instance.getHero(_heroName, prevHero.l, 0);
 
             newHero = new PlayerHero();
             newHero.id = _heroName;
             newHero.l = 0;
             newHero.exp = newExp;
-            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l);
+            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l, 0);
 
             maxLevelExp = heroDescriptor.levels[prevHero.level + 1].exp - heroDescriptor.levels[prevHero.level].exp;
 
             _heroesLibrary.instance.calculateLevel(_heroName, ref newHero.l, ref newHero.exp);
 
             newHero.status = GOHeroStatus.available;
-            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l);
+            newHero.goHero = _goHeroFactory.instance.getHero(_heroName, newHero.l, 0);
             if (newHero.level != prevHero.level)                            
                 isLevelUp = true;               
           }

@@ -131,7 +131,7 @@ namespace GameGUI
               {
                   _packItems.Clear();
                   close();
-              });            
+              }, error => TheGame.ioc.getClass<ILog>().LogError("OfferPackWindow", error));            
         }
 
         public virtual void onPurchaseComplete(string packItem)

@@ -125,6 +125,12 @@ namespace GameGUI
 			}
 		}
 
+		// новый раунд: ни у кого ещё нет роли в ходе
+		public void animateNewTurn()
+		{
+			animateNewTurn(-1, new int[0]);
+		}
+
 		public void animateNewTurn(int attackerId, int[] defenderIds)
 		{
 			for (int i = 0; i < _portraits.Count; i++)

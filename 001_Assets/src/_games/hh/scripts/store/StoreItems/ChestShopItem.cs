@@ -96,7 +96,7 @@ namespace Game.Store
 				_descriptionText.text = _localization.instance.localizedOrKey(global::Data.LocPath.Item.Description(Inventory.ItemType.booster, data.itemId));
 			}
 
-			updateChances(data.wrapper);
+			updateChances(data.wrapper, false);
 
 			GUIUtils.updateEpicCopy(_nameText);
 			GUIUtils.updateEpicCopy(_descriptionText);

@@ -11,7 +11,7 @@ namespace Game.Battle.Modification
 		protected HeroSide _side;
 		protected bool _isWin;
 
-		public NoLiveEnd(HeroSide side, bool isWin)
+		public NoLiveEnd(HeroSide side, bool isWin = false)
 		{
 			_side = side;
 			_isWin = isWin;

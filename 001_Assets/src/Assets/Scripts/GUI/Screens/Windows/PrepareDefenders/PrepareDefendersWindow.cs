@@ -236,7 +236,7 @@ public class PrepareDefendersWindow : GUIDialog, IItemClickedListener, IItemDoub
 			else if (nextWeight < startWeight)
 				difficulty = Game.Battle.BattleDifficulty.Easy;
 			else
-				difficulty = Game.Battle.BattleDifficulty.Medium;
+				difficulty = Game.Battle.BattleDifficulty.Normal;
 
 			_newWeight.color = GUIConstant.DifficultyColors[(int)difficulty];
 		}

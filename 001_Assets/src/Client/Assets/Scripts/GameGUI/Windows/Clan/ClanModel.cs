@@ -407,7 +407,7 @@ namespace GameGUI.Windows.Clan
 					{
 						var history = _playerState.state.clan.join_request_history;
 
-						if(history.ContainsKey(clan.clanInfo.id.ToString()) && clan.clanInfo.type == ClanType.tprivate)
+						if(history.ContainsKey(clan.clanInfo.id.ToString()) && clan.clanInfo.type == Data.GameObjects.Clan.ClanType.tprivate)
 						{
 							var reason = history[clan.clanInfo.id.ToString()];
 							clan.joinState = reason.status == RequestStatus.reject ? JoinReason.not_pass_ladder : JoinReason.request_exists;
@@ -537,7 +537,7 @@ namespace GameGUI.Windows.Clan
 					requestInfo = new GOClanRequestInfo()
 					{
 						id = item.user_id,
-						status = item.status == 0 ? RequestStatus.request_fail : (RequestStatus)(int)item.status
+						status = item.status == 0 ? RequestStatus.fail : (RequestStatus)(int)item.status
 					},
 					user = new GOUserInfoWrapper()
 					{
@@ -586,7 +586,7 @@ namespace GameGUI.Windows.Clan
 
 			foreach(var item in invites)
 			{
-				if(item.Value.status == InviteStatus.wait_player)
+				if(item.Value.status == RequestStatus.open)
 					ids.Add(item.Key);
 			}
 

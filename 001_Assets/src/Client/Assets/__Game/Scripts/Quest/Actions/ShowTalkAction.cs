@@ -79,7 +79,7 @@ namespace Game.Quest
             }
 
 
-            if (PlaneCameraController.instance == null)
+            if (SceneObjectInstance<PlaneCameraController>.instance == null)
             {
                 actionEnd();
                 return;

@@ -582,7 +582,7 @@ namespace Game.Battle.Generator {
         private BattleStep stunnedTurn() {
             BattleStep step = new BattleStep();
             step.ActionType =
-                (int)_currentHero.Side == (int)HeroSide.Player ? SequenceType.StunnedDefend : SequenceType.Stunned;
+                (int)_currentHero.Side == (int)HeroSide.Player ? SequenceType.StunDefend : SequenceType.Stun;
 
             BattleStepHero battleHero = new BattleStepHero();
             battleHero.Id = getHeroId(_currentHero);
@@ -1026,7 +1026,7 @@ namespace Game.Battle.Generator {
                 float _damage = rage.calculateRage(
                     step.ActionType.ToString().Contains(SequenceType.Special.ToString()),
                     battleHero.Damage.fullDamage,
-                    battleHero.Damage.getDamageByTypes(DamageType.Special),
+                    battleHero.Damage.getDamageByTypes(DamageType.Base),
                     _turnId,
                     tempHero.Level,
                     (int)hero.Rarity

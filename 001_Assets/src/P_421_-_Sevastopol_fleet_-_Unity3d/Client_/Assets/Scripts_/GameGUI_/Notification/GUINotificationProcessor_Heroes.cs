@@ -128,7 +128,7 @@ namespace GameGUI.Notification
 					claimHeroTasks = claimHeroTasks ?? new List<string>();
 					claimHeroTasks.Add(key);
 				}
-				else if (task.status == HeroTaskData.Status.inProgress)
+				else if (task.status == HeroTaskData.Status.open)
 				{
 					newHeroTasks = newHeroTasks ?? new List<string>();
 					newHeroTasks.Add(key);

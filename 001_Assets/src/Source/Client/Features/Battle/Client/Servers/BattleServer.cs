@@ -45,7 +45,7 @@ public class BattleServer : ServerModel, IBattleServer
                 _battleId = getBattleId(userMessage);
 
                 if (onDone != null) onDone(userMessage);
-            });
+            }, null);
     }
 
     public virtual void requestBattleASYNC(string type, SMBattlePreviewParams battleData, System.Action<Dictionary<string, object>> onDone)

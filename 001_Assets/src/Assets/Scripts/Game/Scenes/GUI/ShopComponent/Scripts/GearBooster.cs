@@ -10,7 +10,7 @@ namespace Game.Store
 	/// <summary>
 	/// Сундук со снаряжением в магазине: картинка сундука и уровень (тир) предметов в нём
 	/// </summary>
-	public class GearBooster : MonoBehaviour
+	public partial class GearBooster : MonoBehaviour
 	{
 		private const string TierLocalePath = "dialog/shop/item/gear_booster/tier";
 

@@ -98,8 +98,7 @@ namespace GameGUI.Windows.League {
               return string.Format(
                 TheGame.ioc.getClass<Data.ILocalization>().localizedOrKey("clans/league/season_timer"),
                 TimeFormatter.formatTimeShortTimer(time));
-            }),
-          null, null);
+            }));
       } else {
         _guiTimer.instance.tryRemoveTimer(timerText);
         timerText.gameObject.SetActive(false);

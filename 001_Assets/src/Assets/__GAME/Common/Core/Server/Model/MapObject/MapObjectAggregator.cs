@@ -5,6 +5,7 @@ using Dict = System.Collections.Generic.Dictionary<string, object>;
 using System.Linq;
 using Common;
 using Core;
+using Data;
 using Data.GameObjects;
 using Game.MapObjects.Data;
 using Game.Mission;
@@ -475,7 +476,7 @@ namespace Game.MapObjects
 
             MapObjectBoss.State state = eventState == ClanEventWrapper.ClanEventState.activated ? MapObjectBoss.State.Default
                 : eventState == ClanEventWrapper.ClanEventState.finished ? MapObjectBoss.State.Finished
-                : eventState == ClanEventWrapper.ClanEventState.prepared ? MapObjectBoss.State.Open
+                : eventState == ClanEventWrapper.ClanEventState.available ? MapObjectBoss.State.Open
                 : eventState == ClanEventWrapper.ClanEventState.cooldown ? MapObjectBoss.State.Cooldown
                 : MapObjectBoss.State.Closed;
 
@@ -721,13 +722,13 @@ namespace Game.MapObjects
 
             if (!Utils.tryCast<MapObjectShip>(mapObject, item =>
                     item.state = !_playerState.state.getGlobalFlag(GlobalFlags.ships_enabled) ? MapObjectShip.State.Closed :
-                    wrapper.state == LevelObjectWrapper.State.Closed ? MapObjectShip.State.Closed :
+                    wrapper.state == LevelObjectWrapper.State.Locked ? MapObjectShip.State.Closed :
                     wrapper.state == LevelObjectWrapper.State.Active ? MapObjectShip.State.Default : MapObjectShip.State.Finished) &&
                 !Utils.tryCast<MapObjectChest>(mapObject, item =>
-                    item.state = wrapper.state == LevelObjectWrapper.State.Closed ? MapObjectChest.State.Closed :
+                    item.state = wrapper.state == LevelObjectWrapper.State.Locked ? MapObjectChest.State.Closed :
                     wrapper.state == LevelObjectWrapper.State.Active ? MapObjectChest.State.Active : MapObjectChest.State.Finished) &&
                 !Utils.tryCast<MapObjectBoss>(mapObject, item =>
-                    item.state = wrapper.state == LevelObjectWrapper.State.Closed ? MapObjectBoss.State.Closed :
+                    item.state = wrapper.state == LevelObjectWrapper.State.Locked ? MapObjectBoss.State.Closed :
                     wrapper.state == LevelObjectWrapper.State.Active ? MapObjectBoss.State.Default : MapObjectBoss.State.Finished) )
             {
                 _log.LogErrorFormat(LogTag, "unknown type '{0}' in statusFromWrapper()", mapObject.GetType().Name);

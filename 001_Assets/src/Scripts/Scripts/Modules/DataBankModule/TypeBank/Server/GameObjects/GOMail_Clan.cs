@@ -29,7 +29,8 @@ namespace Data.GameObjects.Clan
 		war_finish,
 		war_start,
 		salary,
-		season_finish
+		season_finish,
+		event_finish
 	}
 
 	public enum ClanMemberRank
@@ -114,7 +115,9 @@ namespace Data.GameObjects.Clan
 		powerfailed,
 		ratingpowerfailed,
 		reject,
-		clanInWar
+		clanInWar,
+		not_pass_ladder,
+		request_exists
 	}
 
 	public enum RequestStatus

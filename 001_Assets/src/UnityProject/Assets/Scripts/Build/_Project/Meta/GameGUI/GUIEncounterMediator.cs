@@ -46,9 +46,9 @@ public class GUIEncounterMediator : GUIBaseBattleMediator
     {
         get
         {
-            return _encounterModel.isExtraEncounter ? BattleType.ExtraPvE
-                : _encounterModel.isHardMode ? BattleType.HardPvE
-                : BattleType.PvE;
+            return _encounterModel.isExtraEncounter ? BattleType.SideEncounter
+                : _encounterModel.isHardMode ? BattleType.HardModeEncounter
+                : BattleType.MainEncounter;
         }
     }
 

@@ -302,7 +302,7 @@ namespace Game.Mission
 			}
 			var players = model.getPlayersData();
 			var keys = new List<string>(players.Keys);
-			var clan = model.getClanData();
+			model.getClanData();
 			var users = TheGame.ioc.getClass<IUsersLibrary>();
 			users.getUsers(false, true, keys.ToArray());
 			_guiManager.instance.openScreen<ShipBattle>();

@@ -37,6 +37,9 @@ namespace GameGUI.Windows
             NoCurrency,
             NoCurrencyPremium,
             NoCurrencyGold,
+            NoPremiumAndGold,
+            NoGoldAndPremium,
+            NoGoldOrPremium,
             BuyShip,
             LeaveConversation,
             LockUserChat,
@@ -169,6 +172,27 @@ namespace GameGUI.Windows
                         StoreHelper.showStore(ProductCategory.gold);
                     };
                     translateDescriptionAndOk(ResourceType.NoCurrency, redirectDialog);
+                    break;
+                case ResourceType.NoPremiumAndGold:
+                    uiAction = () =>
+                    {
+                        StoreHelper.showStore(ProductCategory.premium);
+                    };
+                    translateDescriptionAndOk(errorType, redirectDialog);
+                    break;
+                case ResourceType.NoGoldAndPremium:
+                    uiAction = () =>
+                    {
+                        StoreHelper.showStore(ProductCategory.gold);
+                    };
+                    translateDescriptionAndOk(errorType, redirectDialog);
+                    break;
+                case ResourceType.NoGoldOrPremium:
+                    uiAction = () =>
+                    {
+                        StoreHelper.showAnyCategoryStore();
+                    };
+                    translateDescriptionAndOk(errorType, redirectDialog);
                     break;
                 case ResourceType.BuyShip:
                     translateDescriptionAndOk(ResourceType.BuyShip, redirectDialog, parameters.pathinjections);

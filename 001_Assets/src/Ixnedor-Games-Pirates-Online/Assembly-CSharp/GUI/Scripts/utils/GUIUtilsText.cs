@@ -1,0 +1,66 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameGUI
+{
+	// Обрезка текста под размер, видимость в прокрутке, готовность диалога к действию
+	public static partial class GUIUtils
+	{
+		private const string CutEnding = "...";
+
+		// обрезает текст с многоточием, чтобы он влез по ширине: в заданную ширину эталона (LayoutElement),
+		// иначе в ширину эталонного прямоугольника, иначе в свою; additionalCut - сколько ещё отнять
+		public static void CutTextWidth(this Text text, float additionalCut, RectTransform etalon = null, LayoutElement etalonLayout = null)
+		{
+			float width;
+			if (etalonLayout != null && etalonLayout.preferredWidth > 0f)
+				width = etalonLayout.preferredWidth;
+			else if (etalon != null)
+				width = etalon.rect.width;
+			else
+				width = text.rectTransform.rect.width;
+			width -= additionalCut;
+
+			string full = text.text;
+			if (text.preferredWidth <= width)
+				return;
+
+			for (int length = full.Length - 1; length >= 0; length--)
+			{
+				text.text = full.Substring(0, length) + CutEnding;
+				if (text.preferredWidth <= width)
+					break;
+			}
+		}
+
+		// обрезает текст с многоточием, чтобы он влез по высоте своего прямоугольника
+		public static void CutTextHeight(Text text)
+		{
+			float height = text.rectTransform.rect.height;
+			string full = text.text;
+			if (text.preferredHeight <= height)
+				return;
+
+			for (int length = full.Length - 1; length >= 0; length--)
+			{
+				text.text = full.Substring(0, length) + CutEnding;
+				if (text.preferredHeight <= height)
+					break;
+			}
+		}
+
+		// лежит ли прямоугольник элемента целиком внутри видимой области прокрутки
+		public static bool include(RectTransform viewport, RectTransform rect)
+		{
+			Rect outer = worldRect(viewport);
+			Rect inner = worldRect(rect);
+			return outer.Contains(inner.min) && outer.Contains(inner.max);
+		}
+
+		// диалог на экране и прошло безопасное время после показа (как для кнопки "назад" в GUIManager)
+		public static bool checkActiveDialog(IGUIDialog dialog)
+		{
+			return dialog != null && dialog.isActive && dialog.safeTimer.isSafe;
+		}
+	}
+}
