@@ -92,9 +92,23 @@ public class DontWait : ICoroutineInstruction
 /// <summary>
 /// Инструкция, которая ожидает сигнала об ошибке.
 /// </summary>
-public class WaitForSignalWithError : WaitForSignal
+public class WaitForSignalWithError : WaitForSignal, IWaitWithTimeout
 {
     public bool error;
+
+    public WaitForSignalWithError() {}
+
+    public WaitForSignalWithError(bool signalled)
+    {
+        if (signalled)
+        {
+            signal(false);
+        }
+    }
+
+    public bool timeout { get { return false; } }
+
+    public bool success { get { return ready && !error; } }
 
     public virtual void signal(bool error)
     {

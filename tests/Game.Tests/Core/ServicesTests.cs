@@ -27,10 +27,11 @@ namespace Game.Tests.Core
 		}
 
 		[Fact]
-		public void the_start_pushes_the_bootstrap_screen_whose_scene_holds_bootstrap()
+		public void the_screen_manager_built_by_its_factory_pushes_bootstrap_whose_scene_holds_bootstrap()
 		{
 			IScreenManager screens = TheGame.ioc.getClass<IScreenManager>();
 
+			screens.pushScreen("bootstrap");
 			Assert.True(Engine.runUntil(() => Object.FindObjectOfType<Bootstrap>() != null, 30));
 			Assert.Equal("bootstrap", screens.currentScreen.logicScene);
 

@@ -580,7 +580,7 @@ namespace GameGUI
             {
                 var dialogsNode = currentScreen.dialogsStack.Last;
                 if (dialogsNode.Value != null && dialogsNode.Value.isLoaded())
-                    dialogsNode.Value.close(immediate: true, force: true);
+                    dialogsNode.Value.close(force: true, withAnimation: false);
                 else
                     currentScreen.dialogsStack.RemoveLast();
             }

@@ -17,5 +17,8 @@ namespace Platform
 		string getDeviceModel();
 		string getIPAddress();
 		void unloadUnusedAssets(bool gcCollect = false);
+		bool isReady();
+		bool readyBinding();
+		LocalizationSource getLocalizationSource();
 	}
 }

@@ -99,6 +99,23 @@ namespace Platform
 			Resources.UnloadUnusedAssets();
 		}
 
+		// платформе нечего ждать при запуске: она готова сразу
+		public bool isReady()
+		{
+			return true;
+		}
+
+		public bool readyBinding()
+		{
+			return isReady();
+		}
+
+		public LocalizationSource getLocalizationSource()
+		{
+			SystemLanguage language = Application.systemLanguage;
+			return language == SystemLanguage.English || languageToLocale(language) != getDefaultLocale() ? LocalizationSource.Device : LocalizationSource.Default;
+		}
+
 		public int randomIndex(int maximum)
 		{
 			return _random.Next(maximum);

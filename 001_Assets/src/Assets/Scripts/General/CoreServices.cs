@@ -29,6 +29,8 @@ namespace Initializers
 			ioc.register<IStorage, ResourceLoader>();
 			ioc.register<IWritableStorage, WritableStorage>();
 			ioc.register<IPlatformStuff, PlatformStuff>();
+			ioc.register<IScreenshotController, ScreenshotController>();
+			ioc.register<ICoordinatesConvertor, CoordinatesConvertor>();
 			ioc.register<ISimpleDiskStorage, SimpleDiskStorage>();
 			ioc.register<ISimpleResourcesStorage, SimpleResourcesStorage>();
 			ioc.register<ILog>(new LogFactory());
@@ -47,6 +49,9 @@ namespace Initializers
 			ioc.register<Platform.App.IApplicationBehaviour, Platform.App.ApplicationBehaviour>();
 			ioc.register<IStat, Stat>();
 			ioc.register<IStatDataAggregator, StatDataAggregator>();
+			ioc.register<ISendStartEvent, SendStartEvent>();
+			ioc.register<ISndStat, SndStat>();
+			ioc.register<IExtendStat, ExtendStat>();
 		}
 	}
 }

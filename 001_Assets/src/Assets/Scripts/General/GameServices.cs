@@ -13,6 +13,7 @@ using Game.Quest;
 using Game.Sequences;
 using Game.Ship;
 using GameGUI;
+using GameGUI.Other;
 using GameGUI.ScreenManagement;
 using GameGUI.TauntMessage;
 using Server;
@@ -26,6 +27,7 @@ namespace Initializers
 			ioc.register<ISmartFactory<IMissionModel>, SmartFactory<IMissionModel, MissionModel>>();
 			ioc.register<IGameModel, GameModel>();
 			ioc.register<IGameController, GameController>();
+			ioc.register<ISplashScreenPartModel, SplashScreenPartModel>();
 			ioc.register<IGameModeWatcher, GameModeWatcher>();
 			ioc.register<ISceneObjects, SceneObjects>();
 			ioc.register<IInteractChecker, InteractChecker>();

@@ -174,7 +174,7 @@ public class RemoteStatePirates : RemoteState
     [ServerMessageHandler("emulateResume")]
     public void onEmulateResume(Dictionary<string, object> data)
     {
-        GameController gameController = (GameController) TheGame.ioc.getClass<IGameController>(false);
+        IGameController gameController = TheGame.ioc.getClass<IGameController>(false);
         gameController.restoreConnectionAfterResume();
     }
 

@@ -10,6 +10,8 @@ namespace Platform
 	{
 		string lastLoadedBundlePath { get; }
 		string error { get; }
+		Dictionary<string, string> bundleResources { get; }
+		Dictionary<string, string> localResourceRevisions { get; }
 
 		void clearCache();
 		T getResource<T>(string path) where T : UnityEngine.Object;

@@ -8,6 +8,7 @@ namespace Platform
 	public class ResourceManager : IResourceManager
 	{
 		private const string LogTag = "ResourceManager";
+		private const string BundleResourcesPath = "bundle_resources";
 
 		private string[] SpriteFileExtensions = { "tga", "psd", "png", "jpg" };
 		private string[] AnimationFileExtensions = { "anim", "fbx" };
@@ -21,6 +22,30 @@ namespace Platform
 
 		public string lastLoadedBundlePath { get; private set; }
 		public string error { get; private set; }
+
+		// ревизии данных, уже скачанных в этой сессии: папка -> ревизия
+		public Dictionary<string, string> localResourceRevisions { get; } = new Dictionary<string, string>();
+
+		// контрольные суммы данных, лежащих в сборке (Resources/bundle_resources: строки "путь сумма"), или null
+		public Dictionary<string, string> bundleResources
+		{
+			get
+			{
+				TextAsset list = Resources.Load<TextAsset>(BundleResourcesPath);
+				if (list == null)
+				{
+					return null;
+				}
+
+				var result = new Dictionary<string, string>();
+				foreach (string line in list.text.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					string[] pathAndChecksum = line.Split(' ');
+					result[pathAndChecksum[0]] = pathAndChecksum[1];
+				}
+				return result;
+			}
+		}
 
 		private ResourceManagerGameObject resourceManagerGO
 		{

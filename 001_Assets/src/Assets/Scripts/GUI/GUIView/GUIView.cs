@@ -16,6 +16,11 @@ namespace GameGUI
 		private bool _isClosed;
 		private GUILocalized _localization;
 
+		// менеджер окон и экранов для наследников
+		protected readonly LazyInjection<IGUIManager> guiManager = new LazyInjection<IGUIManager>();
+		// загрузчик окон, панелей и виджетов для наследников
+		protected readonly LazyInjection<IGUILoader> guiLoader = new LazyInjection<IGUILoader>();
+
 		// готов, когда отработал Start; наследники добавляют свои условия и зовут TryReady()
 		public virtual bool isReady { get { return _started; } }
 

@@ -21,6 +21,8 @@ namespace GameGUI.Other
 		public TextMeshProUGUI progressBarLabel;
 		public TextMeshProUGUI downloadedSize;
 		public Canvas helpButtonCanvas;
+		// на экране сообщение сервера об ошибке: обновление текстов его не стирает
+		public bool isErrorNewMessage;
 
 		[SerializeField] private GameObject _hintTextContainer;
 		[SerializeField] private TextMeshProUGUI _hintText;
@@ -86,7 +88,10 @@ namespace GameGUI.Other
 					? new List<string>()
 					: new List<string>(hintFilter(hintLocales));
 			setLastHintShown();
-			progressBarLabel.text = _localization.instance.localizedOrKey("loading/empty");
+			if (!isErrorNewMessage)
+			{
+				progressBarLabel.text = _localization.instance.localizedOrKey("loading/empty");
+			}
 
 			if (_hintTextContainer.activeSelf)
 			{

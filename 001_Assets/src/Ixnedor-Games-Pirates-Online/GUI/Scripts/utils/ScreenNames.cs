@@ -8,7 +8,7 @@ namespace GameGUI
         public const string BoosterScreen = "BoosterScreen";
         public const string BattleScreen = "BattleScreen";
 
-        public static bool isMission(string currentScreenName)
+        public static bool isMission(this string currentScreenName)
         {
             return currentScreenName.StartsWith("sc_region");
         }

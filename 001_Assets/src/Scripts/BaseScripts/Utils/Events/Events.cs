@@ -55,6 +55,7 @@ namespace Game
 		void reset();
 
         void restartTheGame(bool isHardReconnect, string reasone, int suspendTime = 0);
+        void restoreConnectionAfterResume();
 
 		/// <summary>
 		/// Завершает работу игры

@@ -21,6 +21,7 @@ namespace Data
 		private readonly IWritableStorage _downloaded;
 		private readonly IStorage _local;
 		private readonly IJsonToDictionary _jsonToDictionary;
+		private readonly IPlatformStuff _platform;
 		private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
 
 		public Localization(ILog log, IWritableStorage downloaded, IStorage local, IJsonToDictionary jsonToDictionary, IPlatformStuff platform)
@@ -29,6 +30,7 @@ namespace Data
 			_downloaded = downloaded;
 			_local = local;
 			_jsonToDictionary = jsonToDictionary;
+			_platform = platform;
 			currentLocale = platform.getCurrentLocale();
 			update();
 		}
@@ -92,6 +94,23 @@ namespace Data
 			{
 				onLocaleChanged();
 			}
+		}
+
+		// язык из аккаунта игрока на сервере (isGameIdInteractionRequired); notifyGameModel - сообщить о смене языка
+		public void setLocale(string locale, bool notifyGameModel, bool isGameIdInteractionRequired, bool forceLocal = false)
+		{
+			setLocale(locale, forceLocal, notifyGameModel);
+		}
+
+		// тексты перечитываются, когда скачаны данные
+		public void initLanguageModelUpdate()
+		{
+			update();
+		}
+
+		public void setLocalizationSource(LocalizationSource source)
+		{
+			setLocale(source == LocalizationSource.Device ? _platform.getCurrentLocale() : _platform.getDefaultLocale());
 		}
 
 		public void update(bool forceLocal = false)

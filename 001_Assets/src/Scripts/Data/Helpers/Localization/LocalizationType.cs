@@ -22,6 +22,9 @@ namespace Data
 		bool extractLocalizedStringFromMsg(string msg, out string result);
 
 		void setLocale(string locale, bool forceLocal = false, bool fireEvent = true);
+		void setLocale(string locale, bool notifyGameModel, bool isGameIdInteractionRequired, bool forceLocal = false);
 		void update(bool forceLocal = false);
+		void initLanguageModelUpdate();
+		void setLocalizationSource(Platform.LocalizationSource source);
 	}
 }

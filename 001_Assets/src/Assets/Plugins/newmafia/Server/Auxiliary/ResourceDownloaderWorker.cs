@@ -9,6 +9,7 @@ namespace Server.Auxiliary
         public string serverBaseDirectory;
         public int fileRevision;
         public int fileSize;
+        public string fileChecksum;
 
         public BulkDownloaderTask()
         {}
@@ -19,6 +20,7 @@ namespace Server.Auxiliary
             serverBaseDirectory = task.serverBaseDirectory;
             fileRevision        = task.fileRevision;
             fileSize            = task.fileSize;
+            fileChecksum        = task.fileChecksum;
         }
     }
     
@@ -95,6 +97,11 @@ namespace Server.Auxiliary
         public static List<BulkDownloaderTask> filterStartWith(List<BulkDownloaderTask> tasks, string pathStartsWith)
         {
             return filter(tasks, (task) => task.fileName.StartsWith(pathStartsWith));
+        }
+
+        public static BulkDownloaderTask first(List<BulkDownloaderTask> tasks, System.Func<BulkDownloaderTask, bool> predicate)
+        {
+            return tasks.Find(task => predicate(task));
         }
 
         public static List<BulkDownloaderTask> filter(List<BulkDownloaderTask> tasks, System.Func<BulkDownloaderTask, bool> predicate)

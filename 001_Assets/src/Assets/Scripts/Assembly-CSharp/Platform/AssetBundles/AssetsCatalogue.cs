@@ -58,6 +58,11 @@ namespace Platform.AssetBundles
             return null;
         }
 
+        public BundlesCatalogue getCurrentCatalogue()
+        {
+            return _catalogue;
+        }
+
         public List<string> bundlesForLevel(string level)
         {
             int index = _catalogue.levels.IndexOf(level);

@@ -13,5 +13,6 @@ namespace Platform
 		void read();
 		string getBundle(string level, string bundle);
 		List<string> bundlesForLevel(string level);
+		AssetBundles.BundlesCatalogue getCurrentCatalogue();
 	}
 }

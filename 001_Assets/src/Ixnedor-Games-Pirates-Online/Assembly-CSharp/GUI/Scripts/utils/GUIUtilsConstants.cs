@@ -16,10 +16,10 @@ namespace GameGUI
 		}
 
 		// стандартная кнопка (GUIConstant.ButtonPrefabPath) с фоном sprite и надписью text
-		public static Button createButton(Sprite sprite, string text)
+		public static ButtonExtended createButton(Sprite sprite, string text)
 		{
 			var prefab = Resources.Load<GameObject>(GUIConstant.ButtonPrefabPath);
-			var button = Object.Instantiate(prefab).GetComponent<Button>();
+			var button = Object.Instantiate(prefab).GetComponent<ButtonExtended>();
 			button.GetComponent<Image>().sprite = sprite;
 
 			var label = button.GetComponentInChildren<Text>(true);

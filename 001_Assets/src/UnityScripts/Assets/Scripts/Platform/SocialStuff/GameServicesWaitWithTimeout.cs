@@ -15,6 +15,8 @@ namespace Platform.SocialStuff
 
 		public bool timeout { get; set; }
 
+		public bool success { get { return !timeout; } }
+
 		public bool ready
 		{
 			get

@@ -1,4 +1,5 @@
 public interface IWaitWithTimeout : ICoroutineInstruction
 {
     bool timeout { get; }
+    bool success { get; }
 }

@@ -1,0 +1,10 @@
+namespace Game.Stat
+{
+	/// <summary>
+	/// Расширенные поля статистики (устройство), которые добавляются, когда платформа готова
+	/// </summary>
+	public interface IExtendStat
+	{
+		void setReady();
+	}
+}

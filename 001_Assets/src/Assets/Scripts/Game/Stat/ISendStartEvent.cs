@@ -1,0 +1,10 @@
+namespace Game.Stat
+{
+	/// <summary>
+	/// Событие статистики о начале сессии игры
+	/// </summary>
+	public interface ISendStartEvent
+	{
+		void send();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Game.Stat
+{
+	/// <summary>
+	/// Статистика настроек звука игрока
+	/// </summary>
+	public interface ISndStat
+	{
+		void send();
+	}
+}
