@@ -64,7 +64,7 @@ public class Flogs {
 
         form.AddField("log", log);
 
-        var url = "https://flogs.example/addlog?" + UnityEngine.Random.Range(0f, 1f);
+        var url = TheGame.ioc.getClass<Core.ISettings>().serviceSettings.flogsServer + "/addlog?" + UnityEngine.Random.Range(0f, 1f);
 
         var obj = new GameObject(SenderName);
         var sender = obj.AddComponent<FlogsSender>();

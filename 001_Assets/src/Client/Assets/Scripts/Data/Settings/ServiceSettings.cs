@@ -7,5 +7,6 @@ namespace Data.Settings
 	{
 		public string appsflyerDevKey;
 		public string googlePublicKey;
+		public string flogsServer;
 	}
 }
