@@ -33,6 +33,9 @@ namespace GameGUI.Notification
 			TreashureHuntStart,
 			TreashureHuntFinish,
 			FactionEventFinish,
+			FactionEventStart,
+			FactionEventGoalDone,
+			FactionEventMilestoneDone,
 		}
 
 		public Type type;

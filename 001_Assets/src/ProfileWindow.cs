@@ -513,7 +513,7 @@ namespace GameGUI.Windows.Profile
             var labelNoClan = _localized.localized("dialog/profile/no_clan");
             _clanName.text = labelNoClan;
 
-            string region = Platform.PhoneUtility.getRegion();
+            string region = PhoneUtility.getRegion();
             var clanCountries = TheGame.ioc.instantiateWithDependencies<ClanCountries>();
             if (!isMe || string.IsNullOrEmpty(region) || !clanCountries.countries.Contains(region))
                 region = "WW";

@@ -34,7 +34,7 @@ namespace Common
 		}
 
 		// два старших ненулевых разряда: "1d 2h", "3m 15s"
-		public static string formatTimeLong(TimeSpan span)
+		public static string formatTimeLong(this TimeSpan span)
 		{
 			List<KeyValuePair<Unit, long>> parts = split(span);
 			if (parts.Count == 0)

@@ -49,6 +49,7 @@ namespace Game.Requirements
 			stash_value,
 			treasure_hunt_max_level,
 			tech_tree_level,
+			cmd_level,
 		}
 
 		public enum Token

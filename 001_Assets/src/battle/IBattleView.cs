@@ -14,7 +14,7 @@ namespace GameGUI.Windows
 
         void battleType(string type, string id);
 
-        void setRewards(Game.Auxiliary.RecompenseHelper rewards, Game.Auxiliary.RecompenseHelper rewardAdditional);
+        void setRewards(Game.Auxiliary.RecompenseHelper rewards, Game.Auxiliary.RecompenseHelper rewardAdditional = null);
 
         void setEnemies(GOHero[] enemies);
 

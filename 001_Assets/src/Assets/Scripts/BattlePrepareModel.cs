@@ -224,8 +224,8 @@ namespace GameGUI.Windows
 
             inventoryHeroesModel.replace(ownerInventory);
 
-            teamHeroesModel.refresh(isEmpty: false);
-            inventoryHeroesModel.refresh(isEmpty: false);
+            teamHeroesModel.refresh(forceUpdate: false);
+            inventoryHeroesModel.refresh(forceUpdate: false);
         }
     }
 }

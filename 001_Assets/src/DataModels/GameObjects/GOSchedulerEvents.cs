@@ -6,6 +6,7 @@ namespace Data.GameObjects
     public class SchedulerEvents
     {
         public Coupling coupling;
+        public GOFactionEvent faction;
         public Dictionary<string, Coupling> currentCoupling = new Dictionary<string, Coupling>();
 
         public SchedulerEvents()

@@ -34,7 +34,7 @@ namespace GameGUI
 		[SerializeField] private Interfaces.GameGUI.WindowSpecialized _winSpecialized;
 		private Interfaces.GameGUI.WindowSpecialized _winSpec;
 
-		[SerializeField] private Image _topIcon;
+		[SerializeField] protected Image _topIcon;
 		[SerializeField] private Image _background;
 		[SerializeField] private Image _backIcon;
 

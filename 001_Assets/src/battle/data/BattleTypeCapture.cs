@@ -4,6 +4,9 @@ namespace GameGUI.Windows
     {
         battle,
         capture,
-        replay
+        replay,
+        // надпись кнопки боя за PvP-здание: без гарнизона / с гарнизоном
+        FREE,
+        DEFAULT
     }
 }

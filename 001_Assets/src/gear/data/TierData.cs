@@ -46,5 +46,9 @@ namespace Game.Gear
 		/// <summary>Умения, которые даёт книга</summary>
 		public Dictionary<string, GOHeroTemplateAbility> skill;
 		public Craft craft;
+		/// <summary>Цена снятия (камня/книги) с героя</summary>
+		public RecompenseHelper extract_price;
+		/// <summary>Цена уничтожения надетого</summary>
+		public RecompenseHelper destroy_price;
 	}
 }

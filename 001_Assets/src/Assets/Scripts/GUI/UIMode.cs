@@ -23,6 +23,27 @@ namespace GameGUI {
 
         Not_Pause_On_Screen = 8192,
 
+        SideMenu = 16384,
+        ChatButton = 32768,
+        TopPanel = 65536,
+        TopLeftPanel = 131072,
+        CrownButton = 262144,
+        RaidsButton = 524288,
+        ClanButton = 1048576,
+        SoundButtons = 2097152,
+        MusicButtons = 4194304,
+        ExitButton = 8388608,
+        DebugButton = 16777216,
+
+        Dialog = 33554432,
+        NOT_ESCAPE = 67108864,
+        MINIMIZE = 134217728,
+
+        // all UI-element flags
+        All = Ship | Top_Experience | Top_ToGlobalMap | Top_Currency | Bottom_Transition | Offers | Global_Buttons |
+            ShipBattle_Panel | SideMenu | ChatButton | TopPanel | TopLeftPanel | CrownButton | RaidsButton |
+            ClanButton | SoundButtons | MusicButtons | ExitButton | DebugButton,
+
         Labels_Panels = Ship | Top_Experience | Top_ToGlobalMap | 
             Top_Currency | Bottom_Transition, //992,
 

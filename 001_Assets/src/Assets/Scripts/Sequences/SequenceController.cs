@@ -188,7 +188,7 @@ namespace Game.Sequences {
 			}
 		}
 
-		public void stopShotwithDelay(float delay) {
+		public void stopShotwithDelay(float delay = 0f) {
 			_scheduler.schedule((int) (delay * 1000), (object cutscene) => {
 				string cutsceneName = cutscene as string;
 				if (_currentCutscene.name == cutsceneName) {
@@ -257,7 +257,7 @@ namespace Game.Sequences {
 			});
 		}
 
-		public void prepareSlowmo (bool isSlowmo, bool isFreeAttack = false) {
+		public void prepareSlowmo (bool isSlowmo = true, bool isFreeAttack = false) {
 			Utils.executeForAll (_currentCutscene.GetComponentsInChildren<CinemaDirector.TimeScaleCurveAction> (true), delegate(CinemaDirector.TimeScaleCurveAction slowmo) {
 				bool isActive = isSlowmo;
 				if (isFreeAttack && slowmo.isQTESlowmo) {

@@ -46,7 +46,7 @@ namespace GameGUI
 			}
 		}
 
-		public void setSelected(bool toSelected)
+		public virtual void setSelected(bool toSelected)
 		{
 			if(toSelected)
 			{

@@ -21,6 +21,8 @@ namespace GameGUI
 {
 	public class StatsPanel : GUIView, IPrioritizedSorting
 	{
+		public static StatsPanel instance { get { return GUICanvasGlobalContainer.instance.statsPanel; } }
+
 		[SerializeField] GameObject _profile;
 		[SerializeField] Button _profileButton;
 		[SerializeField] Button _experienceButton;
@@ -278,7 +280,7 @@ namespace GameGUI
 			string playerImageId = _profileModel.instance.avatarIdToImageId(playerProfile.avatar);
 			if (_avatar.sprite == null || _avatar.sprite.name != playerImageId)
 			{
-				_avatar.sprite = playerImageId.getAvatar();
+				_avatar.sprite = GUIConstant.getAvatar(playerImageId);
 			}
 
 			_nickName.text = playerProfile.name;
@@ -288,7 +290,7 @@ namespace GameGUI
 			if (ladder.Any(x => x == _playerState.instance.id))
 			{
 				int place = ladder.IndexOf(_playerState.instance.id);
-				_decorAvatar.sprite = place.getAvatarDecor();
+				_decorAvatar.sprite = GUIConstant.getAvatarDecor(place);
 				_decorAvatar.gameObject.SetActive(true);
 			}
 			else

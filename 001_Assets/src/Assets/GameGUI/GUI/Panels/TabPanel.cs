@@ -18,6 +18,8 @@ namespace GameGUI
 
 		public event Action<int> onSelected;
 
+		public int count { get { return _tabs.Count; } }
+
 		public int current
 		{
 			get

@@ -335,7 +335,7 @@ namespace GameGUI.Windows.Mercenary
         public void lockMe(string lockedText, LockReason reason)
         {
             locker = locker ?? new LockableContainer();
-            locker.init(null, _send.transform.gameObject);
+            locker.init(null, new[] { _send.transform.gameObject });
             locker.lockMe(this, _send.transform.parent, lockedText, null, reason);
         }
         

@@ -42,7 +42,7 @@ namespace GameGUI.Windows.Events
 
 			_collectionModel = collectionModel;
 			_eventHeroTaskModel = eventHeroTaskModel;
-			_model = modelFactory.create();
+			_model = modelFactory.create() as IBattlePrepareModel;
 		}
 
 		public void openEventHeroTask()

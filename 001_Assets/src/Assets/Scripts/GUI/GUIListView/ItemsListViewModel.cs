@@ -41,6 +41,10 @@ namespace GameGUI.ListView {
             return new List<T>(_current);
         }
 
+        public List<T> getItems(Predicate<T> predicate) {
+            return _current.FindAll(predicate);
+        }
+
         public bool has(Predicate<T> predicate) {
             return _current.Exists(predicate);
         }

@@ -25,7 +25,8 @@ namespace Game.Stat
             BattlePvPBuiding,
             BattleClanWar,
             BattleTreasureHunt,
-            BattleHeroStamina
+            BattleHeroStamina,
+            UserInfo
         }
 
         public static class Pd

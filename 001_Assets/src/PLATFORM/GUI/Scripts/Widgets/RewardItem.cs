@@ -48,6 +48,21 @@ namespace GameGUI
 
         public RectTransform textRect { get { return _text.rectTransform; } }
 
+        private string _value;
+        private string _additional;
+        private Color? _additionalTextColor;
+
+        // цвет добавки " +N" в тексте количества
+        public Color additionalTextColor
+        {
+            get { return _additionalTextColor ?? _text.color; }
+            set
+            {
+                _additionalTextColor = value;
+                showValue();
+            }
+        }
+
         public void init(Sprite sprite, int siblingIndex, string itemId, string tierId, Tooltip.Type tooltipType, Visual visual, Background background)
         {
             this.itemId = itemId;
@@ -82,14 +97,24 @@ namespace GameGUI
         public void update(int value, string format, int additional)
         {
             string shown = GUIUtils.formatNumber(value);
-            text = string.IsNullOrEmpty(format) ? shown : string.Format(format, shown);
-            if (additional != 0)
-                text += " +" + GUIUtils.formatNumber(additional);
+            update(string.IsNullOrEmpty(format) ? shown : string.Format(format, shown), additional);
         }
 
         public void update(string value, int additional)
         {
-            text = additional != 0 ? value + " +" + GUIUtils.formatNumber(additional) : value;
+            _value = value;
+            _additional = additional != 0 ? " +" + GUIUtils.formatNumber(additional) : null;
+            showValue();
+        }
+
+        private void showValue()
+        {
+            if (_value == null)
+                return;
+            if (_additional == null)
+                text = _value;
+            else
+                text = _value + (_additionalTextColor.HasValue ? GUIUtils.colorize(_additional, GUIUtils.colorToHex(_additionalTextColor.Value)) : _additional);
         }
 
         public void showTier(int tier)

@@ -12,7 +12,7 @@ namespace GameGUI.Windows.TreasureHunt
 	/// <summary>
 	/// Модель Охоты за сокровищами: состояние события игрока (state.thunt), запуск охоты, журнал, награда.
 	/// </summary>
-	public interface ITreasureHuntModel : IServerModel, IDisposable
+	public interface ITreasureHuntModel : IServerModel, IRequirementExtractor, IDisposable
 	{
 		event Action onDataUpdate;
 		event Action onMissionDataUpdate;

@@ -104,7 +104,7 @@ namespace GameGUI.Windows
             
             _view.close(true);
             
-            RegionPresenter.instance.interact(_encounterId);
+            SceneObjects.RegionPresenter.instance.interact(_encounterId);
         }
     }
 }

@@ -123,7 +123,7 @@ namespace GameGUI.Windows.NewsFeed
 
         private Color announcementColor
         {
-            get { return GUIConstant.settings.rarityColors[2].experienceBarFillColor; }
+            get { return GUIConstant.settings.rarityColors(GOHeroRarity.rare).experienceBarFillColor; }
         }
 
         private Color newsColor
@@ -138,7 +138,7 @@ namespace GameGUI.Windows.NewsFeed
 
         private Color winColor
         {
-            get { return GUIConstant.settings.rarityColors[3].rarityBackColor; }
+            get { return GUIConstant.settings.rarityColors(GOHeroRarity.legendary).rarityBackColor; }
         }
 
         private Color rewardColor

@@ -23,7 +23,7 @@ namespace Server.Auxiliary
         List<BoosterWrapper> boosterHandlers { get; }
         Queue<Game.Quest.QuestWrapper> regionCompletionHandlers { get; }
 
-        void sendWithDeferredAccrue(SMBase message, Action<RecompenseHandle> onDone, Action<string> onError, bool filterResponse = true);
+        void sendWithDeferredAccrue(SMBase message, Action<RecompenseHandle> onDone, Action<string> onError = null, bool filterResponse = true);
         void sendWithDeferredAccrue(SMBase message, Action<Dictionary<string, object>, RecompenseHandle> onDone, Action<string> onError, bool filterResponse = true);
     }
 }

@@ -217,7 +217,7 @@ namespace Server.Auxiliary
             _statsNeedUpdate = false;
 		}
 
-        public void sendWithDeferredAccrue(SMBase message, Action<RecompenseHandle> onDone, Action<string> onError, bool filterResponse = true)
+        public void sendWithDeferredAccrue(SMBase message, Action<RecompenseHandle> onDone, Action<string> onError = null, bool filterResponse = true)
         {
             sendWithDeferredAccrue(message, (userMessage, handle) => onDone(handle), onError, filterResponse);
         }

@@ -45,7 +45,7 @@ namespace GameGUI.Windows
 			_view.fightButtonActive = enemies != null && enemies.Length > 0;
 			_view.setCaptainVisible(visible: false);
 			_view.setEnemies(enemies);
-			_view.setRewards(BonusesHelper.addBonuses(rewards, added: false));
+			_view.setRewards(BonusesHelper.addBonuses(rewards, roundToTen: false));
 			_view.GetComponent<Transform>().name += $" ({type})";
 			_view.show();
 		}

@@ -7,6 +7,7 @@ using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.Widgets;
 using TMPro;
+using Quest = Game.Quest;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -86,7 +87,7 @@ namespace GameGUI.Windows
 				_enemiesList.gameObject.SetActive(value: false);
 				return;
 			}
-			_enemiesList.viewModel = new ItemsListViewModel<GOHero>(enemies);
+			_enemiesList.viewModel = new ItemsListViewModel<GOHero>(new System.Collections.Generic.List<GOHero>(enemies));
 			_enemiesList.gameObject.SetActive(value: true);
 		}
 
@@ -97,7 +98,7 @@ namespace GameGUI.Windows
 
 		private ProfileView createProfileView()
 		{
-			ProfileView profileView = guiLoader.instance.loadWidget<ProfileView>(captainGameObject.transform.parent, createInstance: false);
+			ProfileView profileView = guiLoader.instance.loadWidget<ProfileView>(captainGameObject.transform.parent);
 			profileView.transform.SetSiblingIndex(captainGameObject.transform.GetSiblingIndex() + 1);
 			profileView.init();
 			return profileView;
@@ -146,7 +147,7 @@ namespace GameGUI.Windows
 			base.Awake();
 			bool tutorialFinished = TheGame.ioc.getClass<IPlayerState>().state.getGlobalFlag(Quest.GlobalFlags.tutorial_finished);
 			_closeButton.gameObject.SetActive(tutorialFinished);
-			_enemiesList.onSetData = (Action<object, GameObject>)Delegate.Combine(_enemiesList.onSetData, (Action<object, GameObject>)delegate(object data, GameObject go)
+			_enemiesList.onSetData += delegate(object data, GameObject go)
 			{
 				HeroPortrait component = go.GetComponent<HeroPortrait>();
 				component.initFromCast(data, HeroPortrait.HeroPortraitSize.Medium);
@@ -159,7 +160,7 @@ namespace GameGUI.Windows
 				{
 					component.interactable = false;
 				}
-			});
+			};
 			_fightButton.onClick.AddListener(delegate
 			{
 				if (this.onAttack != null)

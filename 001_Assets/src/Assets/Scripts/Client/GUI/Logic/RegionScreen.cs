@@ -9,6 +9,7 @@ using GameGUI.Windows.RegionComplete;
 using Core;
 using Game.Offers;
 using Data;
+using Data.GameObjects;
 
 namespace GameGUI
 {
@@ -127,7 +128,7 @@ namespace GameGUI
                 buttonType = MessageBoxWindow.ButtonsType.OkCancel
             };
 
-            SimpleWarningWindow.show(messageBoxParams, onYesExit: _gameController.instance.quit);
+            SimpleWarningWindow.show(messageBoxParams, _gameController.instance.quit);
         }
     }
 }

@@ -93,7 +93,7 @@ namespace GameGUI
 			var portraitButton = _portrait.GetComponent<ButtonExtended>();
 			portraitButton.onClick.AddListener(_infoWindow.toggleDescription);
 			GUIUtils.dupe(HeroPortraitExperience.prefab()).init(_portrait);
-			GUIUtils.dupe(HeroPortraitStamina.prefab()).init(_portrait, withRegainTime: false, refreshInterval: 4f);
+			GUIUtils.dupe(HeroPortraitStamina.prefab()).init(_portrait, false, 4f);
 
 			Transform childPointTransform = _arenaPoints.findChild(getVisualSceneName());
 

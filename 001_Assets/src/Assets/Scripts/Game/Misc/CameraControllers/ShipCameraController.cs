@@ -8,6 +8,8 @@ using UnityEngine;
 public class ShipCameraController : CameraController
 {
 	#region ShipCameraController
+	private static ShipCameraController _instance;
+	public static ShipCameraController instance { get { return _instance != null ? _instance : (_instance = Platform.SceneUtils.objectOfType<ShipCameraController>()); } }
 	public Action onRestore;
 	[SerializeField] private Camera additionalUICamera;
 	[SerializeField] private Vector3 additionalRotationMin;

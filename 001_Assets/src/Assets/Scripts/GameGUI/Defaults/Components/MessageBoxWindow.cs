@@ -119,7 +119,7 @@ namespace GameGUI
             showWith(parameters);
         }
 
-        public static void showMessage(string messageLocale, Action onOK, bool showCancel)
+        public static void showMessage(string messageLocale, Action onOK, bool showCancel = false)
         {
             Params parameters = new Params {descriptionLocale = messageLocale, onOK = onOK,
               buttonType = showCancel ? ButtonsType.OkCancel : ButtonsType.Ok};

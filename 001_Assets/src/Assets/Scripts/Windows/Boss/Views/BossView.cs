@@ -143,7 +143,7 @@ namespace GameGUI.Windows
                 return;
             }
 
-		    _enemiesList.viewModel = new ItemsListViewModel<GOHero>(enemies);
+		    _enemiesList.viewModel = new ItemsListViewModel<GOHero>(new List<GOHero>(enemies));
             _enemiesList.gameObject.SetActive(true);
         }
         

@@ -72,14 +72,14 @@ namespace Game.TechTree
 			animator.SetBool(AnimatorUpdated, _updatedState);
 			animator.SetTrigger(AnimatorInit);
 
-			ShipCameraController.instance.onRestore += removeSelect;
+			SceneObjects.ShipCamera.instance.onRestore += removeSelect;
 		}
 
 		private void OnDestroy()
 		{
-			if (ShipCameraController.instance != null)
+			if (SceneObjects.ShipCamera.instance != null)
 			{
-				ShipCameraController.instance.onRestore -= removeSelect;
+				SceneObjects.ShipCamera.instance.onRestore -= removeSelect;
 			}
 		}
 
@@ -140,9 +140,9 @@ namespace Game.TechTree
 
 		private void cabinClicked()
 		{
-			Position4D cameraPos = new Position4D((Position3D)cabinButton.transform.position, ShipCameraController.instance.FovMinMaxDefault.x);
+			Position4D cameraPos = new Position4D((Position3D)cabinButton.transform.position, SceneObjects.ShipCamera.instance.FovMinMaxDefault.x);
 
-			ShipCameraController.instance.animateChangePosition(cameraPos, 0.5f, delegate()
+			SceneObjects.ShipCamera.instance.animateChangePosition(cameraPos, 0.5f, delegate()
 			{
 				if (onCabinClick != null)
 				{

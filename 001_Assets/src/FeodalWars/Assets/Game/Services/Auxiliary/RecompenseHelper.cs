@@ -111,6 +111,43 @@ namespace Game.Auxiliary
 		}
 
 		/// <summary>
+		/// Задаёт значение валюты данного типа
+		/// </summary>
+		public void byType(Recompense type, int value)
+		{
+			switch (type)
+			{
+				case Recompense.gold:
+					gold = value;
+					break;
+				case Recompense.premium:
+					premium = value;
+					break;
+				case Recompense.vip_points:
+					vip_points = value;
+					break;
+				case Recompense.exp:
+					exp = value;
+					break;
+				case Recompense.battle_points:
+					battle_points = value;
+					break;
+				case Recompense.autobattle_points:
+					autobattle_points = value;
+					break;
+				case Recompense.clan_points:
+					clan_points = value;
+					break;
+				case Recompense.clan_rating:
+					clan_rating = value;
+					break;
+				case Recompense.tech_points:
+					tech_points = value;
+					break;
+			}
+		}
+
+		/// <summary>
 		/// Умножает валюты, отмеченные в mask ненулевым значением, на coef
 		/// </summary>
 		public RecompenseHelper multiply(float coef, RecompenseHelper mask, RoundStrategy strategy)

@@ -94,7 +94,7 @@ namespace GameGUI.Screens
 		{
 			subWindow.SetActive(show);
 			_messageSubWindowButton.gameObject.SetActive(!show);
-			StatsPanel.instance.currencyVisible = !show;
+			global::Game.SceneObjects.StatsPanel.instance.currencyVisible = !show;
 			TryReady();
 		}
 

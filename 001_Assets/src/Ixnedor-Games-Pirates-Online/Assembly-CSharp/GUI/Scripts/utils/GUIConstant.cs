@@ -22,6 +22,12 @@ namespace GameGUI
             MessageBoxWindow = 100,
         }
 
+        // индекс в HeadersColors
+        public enum HeaderType
+        {
+            Window = 1,
+        }
+
         public const string BundlesSpritesPath = "Sprites";
         public const string ResourcesSpritesPath = "GUI/Sprites";
         public const string ButtonPrefabPath = "GUI/Button";
@@ -241,7 +247,7 @@ namespace GameGUI
             }
         }
 
-        public static float animationDuration(float changePercent)
+        public static float animationDuration(this float changePercent)
         {
             var parameters = settings.animation.durationParameters;
             return Mathf.Clamp(changePercent / parameters.percentPerSecond,

@@ -143,9 +143,20 @@ namespace GameGUI
 			rect.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Vertical, size.y);
 		}
 
+		public static void setWidth(this RectTransform rect, float width)
+		{
+			rect.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Horizontal, width);
+		}
+
 		public static void setHeight(RectTransform rect, float height)
 		{
 			rect.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Vertical, height);
+		}
+
+		// позиция из данных (x, y) - якорная позиция картинки
+		public static void setAnchoredPosition(Graphic graphic, Data.Position2D pos)
+		{
+			graphic.rectTransform.anchoredPosition = pos.toVector();
 		}
 
 		// пересчитать раскладку: группа перевключается, как после изменения; recursive - и вложенные группы
@@ -170,6 +181,24 @@ namespace GameGUI
 		{
 			rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0.5f, 0.5f);
 			rect.anchoredPosition = Vector2.zero;
+		}
+
+		// левый нижний угол элемента в точке position от левого нижнего угла родителя
+		public static void positionCorner(RectTransform rect, Vector2 position)
+		{
+			rect.anchorMin = rect.anchorMax = rect.pivot = Vector2.zero;
+			rect.anchoredPosition = position;
+		}
+
+		// левый нижний угол элемента от левого нижнего угла экрана (корневого канваса), в единицах канваса
+		public static Vector2 getScreenPosition(RectTransform rect)
+		{
+			Transform canvas = rect.GetComponentInParent<Canvas>().rootCanvas.transform;
+			Vector3[] corners = new Vector3[4];
+			Vector3[] canvasCorners = new Vector3[4];
+			rect.GetWorldCorners(corners);
+			((RectTransform) canvas).GetWorldCorners(canvasCorners);
+			return canvas.InverseTransformPoint(corners[0]) - canvas.InverseTransformPoint(canvasCorners[0]);
 		}
 
 		// пересекаются ли прямоугольники элементов на экране
@@ -302,6 +331,15 @@ namespace GameGUI
 		public static Sprite getBundledSprite(this IResourceManager resourceManager, string folder, string spriteName)
 		{
 			return resourceManager.getResource<Sprite>(BundlesSpritesPath + "/" + folder + "/" + spriteName);
+		}
+
+		// эффект из бандла (Sprites/<folder>/<name>) поверх parent; null, если у предмета эффекта нет
+		public static ParticleAnimator applyBundledEffect(this IResourceManager resourceManager, Transform parent, string folder, string effectName)
+		{
+			var prefab = resourceManager.getResource<GameObject>(BundlesSpritesPath + "/" + folder + "/" + effectName);
+			if (prefab == null)
+				return null;
+			return UnityEngine.Object.Instantiate(prefab, parent, false).GetComponent<ParticleAnimator>();
 		}
 		#endregion
 

@@ -51,5 +51,11 @@ namespace GameGUI
 				image.material.SetTexture(ShaderCachedProperties._MaskTex, mask);
 			}
 		}
+
+		// аватар (спрайт из GUIConstant.getAvatar) в текстуру _AvatarTex материала иконки
+		public static void setMaterialAvatar(Material material, string avatar)
+		{
+			material.SetTexture(ShaderCachedProperties._AvatarTex, GUIConstant.getAvatar(avatar).texture);
+		}
 	}
 }

@@ -8,6 +8,12 @@ namespace GameGUI
 	{
 		private const string CutEnding = "...";
 
+		// перевод текста локализатором окна (GUILocalized выше по иерархии)
+		public static Text translate(this Text text, params object[] pathInjections)
+		{
+			return text.GetComponentInParent<GUILocalized>().translate(text, pathInjections);
+		}
+
 		// обрезает текст с многоточием, чтобы он влез по ширине: в заданную ширину эталона (LayoutElement),
 		// иначе в ширину эталонного прямоугольника, иначе в свою; additionalCut - сколько ещё отнять
 		public static void CutTextWidth(this Text text, float additionalCut, RectTransform etalon = null, LayoutElement etalonLayout = null)

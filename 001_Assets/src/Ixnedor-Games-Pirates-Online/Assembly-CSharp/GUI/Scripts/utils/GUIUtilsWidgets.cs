@@ -42,6 +42,12 @@ namespace GameGUI
 			back.sizeDelta = new Vector2(width, back.sizeDelta.y);
 		}
 
+		// цвет подложки заголовка
+		public static void updateTitleColor(Image back, Color color)
+		{
+			back.color = color;
+		}
+
 		// прокрутка стоит, пока над портретом открыто меню; портрет с меню (menuSize) сдвигается в видимую область
 		public static void freezeScrollOnPortrait(GameObject portrait, CarouselScroller scroll, bool collected, Vector2 menuSize)
 		{

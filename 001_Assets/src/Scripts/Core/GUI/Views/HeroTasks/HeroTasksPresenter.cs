@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Data.GameObjects;
 using Game.Auxiliary;
 using Game.Notifications;
 using GameGUI.Notification;
@@ -146,7 +147,7 @@ namespace GameGUI.Windows.HeroTask
             {
                 var task = tasks[i];
 
-                if (task.data.status != Data.GameObjects.HeroTaskStatus.inProgress || task.data.ending_at < 0)
+                if (task.data.status != Data.GameObjects.HeroTaskData.Status.run || task.data.ending_at < 0)
                 {
                     continue;
                 }

@@ -37,6 +37,12 @@ namespace GameGUI
 			set { _rectTransform.sizeDelta = new Vector2(value, _rectTransform.sizeDelta.y); }
 		}
 
+		// герб клана (в бою скрыт, пока нет данных о кланах)
+		public bool setLogoVisible
+		{
+			set { _avatar.gameObject.SetActive(value); }
+		}
+
 		// false - у игрока нет клана: имя клана не показывается (окно пишет своё "нет клана")
 		public bool initEmptyClanName
 		{

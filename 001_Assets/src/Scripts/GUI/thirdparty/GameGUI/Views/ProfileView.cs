@@ -306,6 +306,12 @@ namespace GameGUI
 			_mapIcon = isMap;
 		}
 
+		// без размера: аватар остается размера префаба
+		public void init()
+		{
+			_mapIcon = false;
+		}
+
 		public void setEmpty()
 		{
 			string avatarId = "ava_missing_1";

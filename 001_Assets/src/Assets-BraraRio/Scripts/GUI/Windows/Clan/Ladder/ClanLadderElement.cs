@@ -57,7 +57,7 @@ public class ClanLadderElement : ClanElement
 		{
 			if (onItemClick != null) onItemClick(data.id);
 		});
-		string key =  data.type == ChatType.open ? "join" : "request";
+		string key =  data.type == ClanType.tpublic ? "join" : "request";
 		guiLocalized.translate(key, buttonText);
 	}
 		

@@ -31,6 +31,13 @@ namespace Data.GameObjects.Clan
         public Dictionary<string, League.CooldownData> cooldowns = new Dictionary<string, League.CooldownData>();
         public League.WarData war;
 
+        // поля клана для рейтинга (ClanLadderElement)
+        public string id => clanInfo.id;
+        public int user_count => clanInfo.size;
+        public int? min_power => clanInfo.min_power;
+        public int min_rating => clanInfo.min_rating;
+        public ClanType type => clanInfo.type;
+
         public GOClanMeta() { }
 
         public GOClanMeta(GOClanInfo _clanInfo)

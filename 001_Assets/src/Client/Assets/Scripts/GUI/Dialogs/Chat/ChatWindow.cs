@@ -503,7 +503,7 @@ namespace GameGUI.Windows.Chat
             _currentChannel = channelId;
             _chatView.currentRoom = type;
             _requestView.currentRoom = type;
-            _muteChanelBtn.gameObject.SetActive(type == RoomType.common || type == RoomType.region ||
+            _muteChanelBtn.gameObject.SetActive(type == RoomType.@global || type == RoomType.region ||
                                                 type == RoomType.clan || type == RoomType.noob);
             _requestBtn.gameObject.SetActive(type == RoomType.clan);
             _filters.gameObject.SetActive(type == RoomType.clan);

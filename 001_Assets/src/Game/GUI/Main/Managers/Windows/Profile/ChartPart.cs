@@ -99,7 +99,7 @@ namespace GameGUI.Windows.Profile
         _chartMaterial.SetFloat("_Progress" + _sharedPartIndex, magic);
     }
 
-    public void toggleSelected(int partsCount, bool selected)
+    public void toggleSelected(int partsCount, bool selected = true)
     {
       _partsCount = partsCount;
       var scale = selected ? SelectedScale : 0;

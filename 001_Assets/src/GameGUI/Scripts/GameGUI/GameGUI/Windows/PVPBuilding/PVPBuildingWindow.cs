@@ -350,7 +350,7 @@ namespace GameGUI.Windows.PVPBuilding
 		{
 			if (_infoSubWindow != null)
 			{
-				StatsPanel.instance.currencyVisible = !_infoSubWindow.activeSelf;
+				global::Game.SceneObjects.StatsPanel.instance.currencyVisible = !_infoSubWindow.activeSelf;
 			}
 		}
 

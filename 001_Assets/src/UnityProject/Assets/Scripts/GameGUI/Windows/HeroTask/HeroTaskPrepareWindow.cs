@@ -99,7 +99,7 @@ namespace GameGUI.Windows.HeroTask {
                 onAttack();
             });
 
-            _tabPanel = TabPanel.createAfterDivider(gameObject).init(tab =>
+            _tabPanel = TabPanel.createAfterDivider(gameObject).init<BattlePrepareWindow.Tabs>(tab =>
                 _inventoryModel.has(hero => HeroTasksPresenter.meetsTabAndRequirement(tab, hero, wrapper.data) && !hero.isHire() && hero.status != GOHeroStatus.serve &&
                     tab != BattlePrepareWindow.Tabs.Mercs));
             _tabPanel.currentTab = BattlePrepareWindow.Tabs.Effective;
@@ -215,7 +215,7 @@ namespace GameGUI.Windows.HeroTask {
             portrait.initFromCast(hero, HeroPortrait.HeroPortraitSize.Small);
 
             // unblock raycast on portrait area for click
-            go.GetComponent<RectTransform>().fillParent();
+            GUIUtils.fillParent(go.GetComponent<RectTransform>());
 
             // animate
             go.GetComponent<Animator>().enabled = false;
@@ -352,7 +352,7 @@ namespace GameGUI.Windows.HeroTask {
 
         public void lockMe(string lockedText, LockReason reason) {
             locker = locker ?? new LockableContainer();
-            locker.init(null, _startButton.gameObject);
+            locker.init(null, new[] { _startButton.gameObject });
             locker.lockMe(this, _startButton.transform.parent, lockedText, null, reason);
         }
 

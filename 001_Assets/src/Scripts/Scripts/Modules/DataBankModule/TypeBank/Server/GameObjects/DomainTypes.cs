@@ -253,7 +253,14 @@ namespace Data.GameObjects
 		/// <summary>
 		/// Закрыт
 		/// </summary>
-		locked = 6
+		locked = 6,
+
+		/// <summary>
+		/// Нанят (наёмник)
+		/// </summary>
+		hire = 7,
+
+		casted = 8
 	}
 	#endregion
 
@@ -270,7 +277,12 @@ namespace Data.GameObjects
 
 		gear_gem = 2,
 
-		gear_skillbook = 4
+		gear_skillbook = 4,
+
+		// руны: камни снаряжения и книги умений
+		gear_rune = gear_gem,
+		spell_rune = gear_skillbook,
+		gem_inventory = gear_rune | spell_rune
     }
     #endregion
     #region news

@@ -51,7 +51,10 @@ namespace Data.GameObjects
 
 		no_mercenaries = 5,
 
-		mercenaries_send_nobody = 6
+		mercenaries_send_nobody = 6,
+
+		//рынка нет среди рынков сервера
+		withoutHero = 7
     }
 
 	public enum MercError
