@@ -91,5 +91,27 @@ namespace GameGUI
 				width += group.spacing * (count - 1);
 			return width;
 		}
+
+		// копии текста (слои того же текста внутри него, для эффекта) повторяют его строку; visible - показывать ли их
+		public static void updateEpicCopy(TMP_Text text, bool visible = true)
+		{
+			foreach (TMP_Text copy in text.GetComponentsInChildren<TMP_Text>(true))
+			{
+				if (copy != text)
+				{
+					copy.text = text.text;
+					copy.gameObject.SetActive(visible);
+				}
+			}
+		}
+
+		// остановить частицы эффекта
+		public static void stop(this ParticleAnimator effect)
+		{
+			foreach (ParticleSystem particles in effect.GetComponentsInChildren<ParticleSystem>(true))
+			{
+				particles.Stop();
+			}
+		}
 	}
 }
