@@ -59,6 +59,23 @@ namespace Game.Tests.Core
 		}
 
 		[Fact]
+		public void the_home_thread_forwards_suspend_resume_and_quit_to_the_application_behaviour()
+		{
+			Platform.App.IApplicationBehaviour application = TheGame.ioc.getClass<Platform.App.IApplicationBehaviour>();
+			List<string> events = new List<string>();
+			application.onSuspend += () => events.Add("suspend");
+			application.onResume += () => events.Add("resume");
+			application.onQuit += () => events.Add("quit");
+			Engine.frame();
+
+			Engine.pause(true);
+			Engine.pause(false);
+			Application.Quit();
+
+			Assert.Equal(new[] { "suspend", "resume", "quit" }, events);
+		}
+
+		[Fact]
 		public void settings_come_from_the_resources_files_and_keep_defaults_for_missing_keys()
 		{
 			ISettings settings = TheGame.ioc.getClass<ISettings>();
