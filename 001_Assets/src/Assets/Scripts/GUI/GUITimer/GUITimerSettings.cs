@@ -23,7 +23,7 @@ namespace GameGUI {
         public Text text { get; private set; }
         public TextMeshProUGUI textTMPro { get; private set; }
         public TimeSpanFormatFunc format { get; private set; }
-        public Action onComplete { get; private set; }
+        public Action onComplete { get; set; }
 
         private GUITimerSettings(Text text, TextMeshProUGUI textTMPro, Mode mode, DateTime time, long period = 0) {
             this.text = text;

@@ -68,5 +68,11 @@ namespace GameGUI
 		{
 			return dialog != null && dialog.isActive && dialog.safeTimer.isSafe;
 		}
+
+		// "gold" -> "Gold"
+		public static string firstToUpper(this string value)
+		{
+			return string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
+		}
 	}
 }
