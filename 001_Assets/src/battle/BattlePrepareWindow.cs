@@ -108,7 +108,7 @@ namespace GameGUI.Windows
 			set
 			{
 				_battlePrice = value;
-				_battlePriceText.text = formatPrice(value);
+				_battlePriceText.text = RecompenseHelper.amountsText(value);
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace GameGUI.Windows
 			set
 			{
 				_autobattlePrice = value;
-				_autoBattlePriceText.text = formatPrice(value);
+				_autoBattlePriceText.text = RecompenseHelper.amountsText(value);
 			}
 		}
 
@@ -365,29 +365,6 @@ namespace GameGUI.Windows
 		public void unlockMe()
 		{
 			locker.unlockNotNull();
-		}
-
-		private static string formatPrice(RecompenseHelper price)
-		{
-			var result = new StringBuilder();
-			if (price == null)
-			{
-				return string.Empty;
-			}
-			foreach (Recompense type in Enum.GetValues(typeof(Recompense)))
-			{
-				if (type == Recompense.none)
-				{
-					continue;
-				}
-				int value = price.byType(type);
-				if (value != 0)
-				{
-					if (result.Length > 0) result.Append(' ');
-					result.Append(value);
-				}
-			}
-			return result.ToString();
 		}
 
 		private static string formatBuffs(Dictionary<string, float> buffs)

@@ -90,8 +90,8 @@ public class TacticsWindow : GUIDialog, ILockableView
 		autobattleButton.gameObject.SetActive(isAutoBattleVisible && isAutobattle);
 		autobattleLockButton.gameObject.SetActive(isAutoBattleVisible && !isAutobattle);
 
-		_battlePriceText.text = priceText(battlePrice);
-		_autobattlePriceText.text = priceText(autobattlePrice);
+		_battlePriceText.text = RecompenseHelper.amountsText(battlePrice);
+		_autobattlePriceText.text = RecompenseHelper.amountsText(autobattlePrice);
 	}
 
 	public void setBattleButtonText(BattleTypeCapture type)
@@ -163,22 +163,5 @@ public class TacticsWindow : GUIDialog, ILockableView
 	public void unlockMe()
 	{
 		locker.unlockNotNull();
-	}
-
-	private static string priceText(RecompenseHelper price)
-	{
-		if (price == null)
-		{
-			return string.Empty;
-		}
-		var parts = new List<string>();
-		foreach (Recompense type in Enum.GetValues(typeof(Recompense)))
-		{
-			if (type != Recompense.none && price.byType(type) != 0)
-			{
-				parts.Add(price.byType(type).ToString());
-			}
-		}
-		return string.Join(" ", parts.ToArray());
 	}
 }

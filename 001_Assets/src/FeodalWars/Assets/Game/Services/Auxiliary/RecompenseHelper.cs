@@ -216,6 +216,26 @@ namespace Game.Auxiliary
 			return result;
 		}
 
+		/// <summary>
+		/// Ненулевые количества валют через пробел ("" для null) - цена на кнопке
+		/// </summary>
+		public static string amountsText(RecompenseHelper price)
+		{
+			if (price == null)
+			{
+				return string.Empty;
+			}
+			var parts = new List<string>();
+			foreach (Recompense type in Enum.GetValues(typeof(Recompense)))
+			{
+				if (type != Recompense.none && price.byType(type) != 0)
+				{
+					parts.Add(price.byType(type).ToString());
+				}
+			}
+			return string.Join(" ", parts);
+		}
+
 		public override string ToString()
 		{
 			var builder = new StringBuilder();
