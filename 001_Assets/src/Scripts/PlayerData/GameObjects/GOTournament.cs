@@ -57,6 +57,8 @@ namespace Data.GameObjects.Tournament
 	{
 		public long start;
 		public TournamentDataRewardsHelper rewards;
+		public int status;
+		public Dictionary<string, GOTournamentUser> users;
 	}
 
 	public class GOTournamentReward

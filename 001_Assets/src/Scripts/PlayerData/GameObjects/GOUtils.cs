@@ -83,6 +83,11 @@ namespace Data.GameObjects
 			return TournamentStatus.Disabled;
 		}
 
+		public static TournamentStatus statused(this GOTournamentAvalible data)
+		{
+			return (TournamentStatus)data.status;
+		}
+
 		public static bool tournamentActive(this GOTournaments tournaments, string id)
 		{
 			return tournaments.statused(id) == TournamentStatus.Active;

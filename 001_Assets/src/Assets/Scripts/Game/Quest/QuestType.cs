@@ -3,6 +3,7 @@ namespace Game.Quest {
         SimpleQuest,
         SimpleAchievement,
         AchievementEpisode,
-        AchievementSeries
+        AchievementSeries,
+        daily
     }
 }

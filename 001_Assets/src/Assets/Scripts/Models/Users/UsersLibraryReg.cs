@@ -90,6 +90,14 @@ public class UsersLibrary : UserInfoLoader<GOUserInfoWrapper>, IUsersLibrary
         getData(onComplete, reqInfo, strongUpdate, dataId);
     }
 
+    /// <summary>
+    /// Готовность кэша к сессии: true, если в нём уже есть пользователи
+    /// </summary>
+    public bool prepare()
+    {
+        return users.users_info.Count > 0;
+    }
+
     public ProfileStatus getUserOnlineStatus(string userId)
     {
         return (ProfileStatus)(_playerState.id == userId ? 0 : (users.users_info.ContainsKey(userId) ? (int)users.users_info[userId].status : 1));

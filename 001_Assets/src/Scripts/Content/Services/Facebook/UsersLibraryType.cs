@@ -18,5 +18,7 @@ public interface IUsersLibrary
 
     void clear();
 
+    bool prepare();
+
     ProfileStatus getUserOnlineStatus(string userId);
 }
