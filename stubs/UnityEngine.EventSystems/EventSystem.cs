@@ -1,4 +1,6 @@
-// Stand-in for Unity UI (UnityEngine.EventSystems.EventSystem): holds the selected object; no input, the pointer is over nothing.
+// Stand-in for Unity UI (UnityEngine.EventSystems.EventSystem): holds the selected object; no input, the pointer is over nothing; raycasters hit what lies under a point.
+using System.Collections.Generic;
+
 namespace UnityEngine.EventSystems
 {
 	public class EventSystem : UIBehaviour
@@ -9,7 +11,15 @@ namespace UnityEngine.EventSystems
 		public bool IsPointerOverGameObject() { return false; }
 	}
 
+	// A raycaster adds the objects under the pointer, topmost first.
 	public abstract class BaseRaycaster : UIBehaviour
 	{
+		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject { get; set; }
+		public BaseRaycaster module;
 	}
 }

@@ -1,4 +1,5 @@
 // Stand-in for Unity UI layout (LayoutElement, LayoutGroup, ContentSizeFitter, RectMask2D, GraphicRaycaster): hold their settings; no layout pass.
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -47,5 +48,17 @@ namespace UnityEngine.UI
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
-	public class GraphicRaycaster : BaseRaycaster { }
+	// Hits the active graphics under the canvas whose rect holds the pointer (screen points read as world points), later siblings on top.
+	public class GraphicRaycaster : BaseRaycaster
+	{
+		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+		{
+			Graphic[] graphics = GetComponentsInChildren<Graphic>();
+			for (int i = graphics.Length - 1; i >= 0; i--)
+			{
+				if (graphics[i].isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(graphics[i].rectTransform, eventData.position))
+					resultAppendList.Add(new RaycastResult { gameObject = graphics[i].gameObject, module = this });
+			}
+		}
+	}
 }

@@ -233,7 +233,7 @@ namespace Game.Mission
 
 		private void onClick(Game.MapObjects.Data.MapObjectShip data)
 		{
-			GUIShipMediator gUIShipMediator = IoCHelper.instantiate<GUIShipMediator>();
+			GUIBattleMediator gUIShipMediator = IoCHelper.instantiate<GUIBattleMediator>();
 			gUIShipMediator.initBattle(BattleType.PvPShip, data.parentId, data.id, new BattleFlowParameters());
 		}
 

@@ -1,24 +1,17 @@
 using Core;
-using Data;
-using GameGUI;
-using GameGUI.Animations;
-using Platform;
-using Platform.Storage;
 using UnityEngine;
 
 namespace Game.Tests.Utilities
 {
-	/// <summary>The start, plus the two GuiServices registrations these jobs need (GuiServices is left out of the build until GUIManager compiles).</summary>
+	/// <summary>The start, run until the bootstrap scene's Bootstrap.Start has reset the home thread and asked the game controller to connect.</summary>
 	public static class GameStart
 	{
 		public static IIoC run()
 		{
 			Engine.start(typeof(TheGame).Assembly);
-			IIoC ioc = TheGame.ioc;
-			ioc.register<IGUIAnimation, GUIAnimation>();
-			ioc.register<IGUITimer, GUITimer>();
+			Engine.runUntil(() => Object.FindObjectOfType<Bootstrap>() != null);
 			Engine.frame();
-			return ioc;
+			return TheGame.ioc;
 		}
 	}
 }

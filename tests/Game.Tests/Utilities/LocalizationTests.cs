@@ -19,6 +19,7 @@ namespace Game.Tests.Utilities
 			_storage = _ioc.getClass<IWritableStorage>();
 			_storage.writeText("localization/en_US.json", "{\"dialog\":{\"ok\":\"OK\",\"reward\":{\"title\":\"Loot\"}},\"gold\":\"Gold\"}");
 			_storage.writeText("localization/ru_RU.json", "{\"dialog\":{\"ok\":\"Да\"}}");
+			_ioc.getClass<ILocalization>().update();
 		}
 
 		public void Dispose()

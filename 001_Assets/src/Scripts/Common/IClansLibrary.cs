@@ -12,7 +12,7 @@ public interface IClansLibrary
 
     void getClans(Action onComplete, params string[] dataId);
 
-    void removeRequest(Action<GOClanInfo> onComplete, string[] dataId);
+    void removeRequest(Action<GOClanInfo> onComplete, params string[] dataId);
 
     void clear();
 }

@@ -59,7 +59,7 @@ public class ImageEffects : MonoBehaviour
 		}
 	}
 
-	public Texture ApplyEffect(Texture source, TextureEffect effect)
+	public Texture2D ApplyEffect(Texture2D source, TextureEffect effect)
 	{
 		return source;
 	}

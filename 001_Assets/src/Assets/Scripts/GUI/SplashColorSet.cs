@@ -5,6 +5,8 @@ namespace GameGUI {
         AttentionExtra,
         Warning,
         None,
-        Bonus
+        Bonus,
+        Red,
+        Green
     }
 }

@@ -1,5 +1,7 @@
 namespace GameGUI {
     public enum UIMode {
+        // no bits: nothing added when or-ed with other flags
+        none = 0,
         None = 1,
 
         Blur = 2,

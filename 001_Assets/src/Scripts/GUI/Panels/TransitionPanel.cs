@@ -11,6 +11,7 @@ using GameGUI.Notification;
 using GameGUI.Screens;
 using GameGUI.Windows;
 using GameGUI.Windows.Clan;
+using GameGUI.Windows.Clan.Ladder;
 using GameGUI.Windows.Ladder;
 using GameGUI.Windows.League;
 using GameGUI.Windows.Quests;

@@ -48,6 +48,7 @@ namespace Game.Battle
 		public TournamentResult tournamentResult { get; set; }
 		public BuildingResult buildingResult { get; set; }
 		public BossResult bossResult { get; set; }
+		public BattleResultExtendedParams extended_params { get; set; } = new BattleResultExtendedParams();
 		public RecompenseHandle resultRecompense{ get; set;}
 
         //stat data

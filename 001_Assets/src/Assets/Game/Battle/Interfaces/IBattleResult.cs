@@ -21,5 +21,6 @@ namespace Game.Battle {
         TournamentResult tournamentResult { get; set; }
         BuildingResult buildingResult { get; set; }
         BossResult bossResult { get; set; }
+        BattleResultExtendedParams extended_params { get; }
     }
 }

@@ -768,6 +768,15 @@ namespace GameGUI.Windows.HeroInfo
             _gearLayout.gameObject.SetActive(_currentLayout == HeroInfoLayout.gear);
         }
 
+        // копия слоя снаряжения с прежними предметами (уровня gearLevel - 1) под слоем, где появляются новые; убирается при смене героя
+        private void showGearFusingCopy(int gearLevel)
+        {
+            SceneUtils.disableDestroy(_gearLayoutCopy);
+            _gearLayoutCopy = Instantiate(_gearLayout, _gearLayout.parent);
+            _gearLayoutCopy.name = _gearLayout.name + "_" + (gearLevel - 1);
+            _gearLayoutCopy.SetSiblingIndex(_gearLayout.GetSiblingIndex());
+        }
+
         private void loadHeroGems(GOHero after, GOHero before = null)
         {
             if (_playerHero == null || _playerHero.isLocked() || (_playerHero != null && _playerHero.isHire()))

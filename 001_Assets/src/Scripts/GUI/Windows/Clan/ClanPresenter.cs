@@ -190,7 +190,7 @@ namespace GameGUI.Windows.Clan
         private void showClanLog()
         {
             var presenter = Core.IoCHelper.instantiate<ClanLogPresenter>();
-            presenter.setFilter(Data.GameObjects.Clan.ClanLogFilter.clan_event_log);
+            presenter.setFilter(ClanLogFilter.clan_event_log);
 
 
         }

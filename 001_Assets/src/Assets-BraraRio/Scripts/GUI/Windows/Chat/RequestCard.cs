@@ -36,11 +36,11 @@ public class RequestCard : MonoBehaviour
 		GUIUtils.dupe(_portraitExperiencePrefab).init(heroPortrait);
 		heroPortrait.initFrom(hero);
 		heroPortrait.setRarity(hero.goHero.Rarity);
-		heroPortrait.hideGear();
+		heroPortrait.toggleGear(false);
 
 		if (hero.status == GOHeroStatus.on_duty || hero.status == GOHeroStatus.recovery)
 		{
-			heroPortrait.colorize(Color.white);
+			heroPortrait.colorize(Color.white, 1f);
 		}
 
 		heroPortrait.GetComponent<ButtonExtended>().onClick.AddListener(() =>

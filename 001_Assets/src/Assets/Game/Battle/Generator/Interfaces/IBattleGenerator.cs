@@ -17,6 +17,7 @@ namespace Game.Battle.Generator {
         event Action<BattleStep> onPreAttack;
         event Action<BattleStep> onPostAttack;
         event Action<int, Damage> onAdditionalDamage;
+        event Action<string, string> onExtraCounter;
 
         float attackProbability { get; }
         int prevPoisonedHeroId { get; }

@@ -18,6 +18,9 @@ namespace GameGUI
         protected readonly List<TData> _data = new List<TData>();
         protected readonly List<ICarouselItem<TData>> _items = new List<ICarouselItem<TData>>();
 
+        // прокрутка дошла до конца содержимого (подгрузить следующую страницу)
+        public Action swapEnd;
+
         public Carousel(CarouselScroller scroller, ICarouselFactory<TData> factory,
             Action<ICarouselItem<TData>> onItemShown = null, Action<ICarouselItem<TData>> onItemHidden = null,
             int cellSize = 1)
@@ -27,6 +30,7 @@ namespace GameGUI
             _onItemShown = onItemShown;
             _onItemHidden = onItemHidden;
             _cellSize = Math.Max(1, cellSize);
+            _scroller.onValueChanged.AddListener(onScroll);
         }
 
         public List<TData> data { get { return _data; } }
@@ -150,6 +154,14 @@ namespace GameGUI
             Vector2 size = itemSize();
             int row = Mathf.Clamp(index, 0, Math.Max(0, _items.Count - 1)) / _cellSize;
             _scroller.scrollOffset = row * (_scroller.isVertical ? size.y : size.x);
+        }
+
+        // по вертикали конец - низ (y = 0), по горизонтали - правый край (x = 1)
+        private void onScroll(Vector2 position)
+        {
+            bool atEnd = _scroller.isVertical ? position.y <= 0f : position.x >= 1f;
+            if (atEnd && _items.Count > 0 && swapEnd != null)
+                swapEnd();
         }
 
         private Vector2 itemSize()

@@ -54,7 +54,7 @@ namespace GameGUI.Windows
 
 		private void onClaim()
 		{
-			TheGame.ioc.getClass<IGameEffects>().blockInput(false, true, blockSender: BlockSender.ClanEvent);
+			TheGame.ioc.getClass<IGameEffects>().blockInput(false, true, sender: BlockSender.ClanEvent);
 			_clanEventsModel.claimEventReward("quest");
 		}
 
@@ -212,7 +212,7 @@ namespace GameGUI.Windows
 
 			_view.setMembers(_memberList);
 			_view.setBackColor(clanEvent.state == ClanEventWrapper.ClanEventState.finished && clanEvent.getStageId() > 0 ? GUIConstant.ColorAction : (clanEvent.state == ClanEventWrapper.ClanEventState.finished && clanEvent.getStageId() == 0 ? GUIConstant.ColorWarning : GUIConstant.ColorInfo));
-			TheGame.ioc.getClass<IGameEffects>().unblockInput(blockSender: BlockSender.ClanEvent);
+			TheGame.ioc.getClass<IGameEffects>().unblockInput(sender: BlockSender.ClanEvent);
 
 			_view.updateButtons(clanEvent.state == ClanEventWrapper.ClanEventState.finished && clanEvent.getStageId() > 0, clanEvent.state == ClanEventWrapper.ClanEventState.finished && clanEvent.getStageId() == 0);
 			_view.updateImagePosition(clanEvent.state != ClanEventWrapper.ClanEventState.finished);

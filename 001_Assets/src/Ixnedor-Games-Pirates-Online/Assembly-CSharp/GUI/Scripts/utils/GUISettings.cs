@@ -110,6 +110,8 @@ namespace GameGUI
 		public AnimationSettings animation = new AnimationSettings();
 		public List<RarityColors> rarityColorSets = new List<RarityColors>();
 		public List<LabelColorSet> vipRibbonColors = new List<LabelColorSet>();
+		// цвета плашек-лент по SplashColorSet (по порядку значений)
+		public List<LabelColorSet> splashColors = new List<LabelColorSet>();
 		public List<FontsLocalizationSettingsGroup> fontLocalizationSettings = new List<FontsLocalizationSettingsGroup>();
 
 		public RarityColors rarityColors(GOHeroRarity rarity)

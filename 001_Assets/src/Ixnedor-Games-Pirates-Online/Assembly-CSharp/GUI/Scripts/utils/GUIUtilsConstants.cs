@@ -1,4 +1,5 @@
 using Data.GameObjects;
+using Game.Auxiliary;
 using Platform;
 using TMPro;
 using UnityEngine;
@@ -56,6 +57,29 @@ namespace GameGUI
 		public static void setMaterialAvatar(Material material, string avatar)
 		{
 			material.SetTexture(ShaderCachedProperties._AvatarTex, GUIConstant.getAvatar(avatar).texture);
+		}
+
+		// плашка-лента цвета colorSet (GUISettings.splashColors): своя копия материала ленты
+		public static void setRibbonMaterial(Image ribbon, SplashColorSet colorSet)
+		{
+			if (!ribbon.material.checkMaterialIsCloneOrInstance())
+				ribbon.material = UnityEngine.Object.Instantiate(GUIConstant.Materials.ribbonBack);
+
+			if (GUIConstant.settings.splashColors.Count > (int)colorSet)
+			{
+				LabelColorSet colors = GUIConstant.settings.splashColors[(int)colorSet];
+				ribbon.material.SetColor(ShaderCachedProperties._StrokeColor, colors.strokeColor);
+				ribbon.material.SetColor(ShaderCachedProperties._ShieldColor, colors.shieldColor);
+			}
+		}
+
+		// награда в окне предложения: картинка в масштабе из GUIConstant.BoosterScale по id награды (премиум - большой пачкой, если bigPremPack)
+		public static void setParametersRewardItemsOffer(RewardItem item, RewardCustomParams parameters)
+		{
+			string key = item.type == Recompense.premium && parameters.bigPremPack ? "premium_big" : item.itemId;
+			float scale;
+			if (parameters.useImageScale && GUIConstant.BoosterScale.TryGetValue(key, out scale))
+				item.image.transform.localScale = Vector3.one * scale;
 		}
 	}
 }

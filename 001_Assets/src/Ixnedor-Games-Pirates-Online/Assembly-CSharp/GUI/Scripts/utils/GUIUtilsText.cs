@@ -74,5 +74,12 @@ namespace GameGUI
 		{
 			return string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
 		}
+
+		// длительность из настроек ("d.hh:mm:ss" или "hh:mm:ss") в секундах; 0, если не разобрать
+		public static long lightConvertDate(string duration)
+		{
+			System.TimeSpan span;
+			return System.TimeSpan.TryParse(duration, System.Globalization.CultureInfo.InvariantCulture, out span) ? (long)span.TotalSeconds : 0;
+		}
 	}
 }

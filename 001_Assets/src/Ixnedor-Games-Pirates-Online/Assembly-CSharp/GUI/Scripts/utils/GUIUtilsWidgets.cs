@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Text;
 using GameGUI.Carousel;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace GameGUI
@@ -43,7 +46,7 @@ namespace GameGUI
 		}
 
 		// цвет подложки заголовка
-		public static void updateTitleColor(Image back, Color color)
+		public static void updateTitleColor(this Image back, Color color)
 		{
 			back.color = color;
 		}
@@ -112,6 +115,60 @@ namespace GameGUI
 			{
 				particles.Stop();
 			}
+		}
+
+		// сколько элементов размера item помещается от начала прокрутки до её середины
+		public static int getCenterElementNumber(CarouselScroller scroll, RectTransform item)
+		{
+			return Mathf.FloorToInt(viewLength(scroll) / 2f / itemLength(scroll, item));
+		}
+
+		// после прокрутки к элементу (начало вида на getCenterElementNumber элементов раньше) - его середина в середину вида, в пределах содержимого
+		public static void scrollInitCallback(CarouselScroller scroll, RectTransform item)
+		{
+			float view = viewLength(scroll);
+			float step = itemLength(scroll, item);
+			float offset = scroll.scrollOffset + (getCenterElementNumber(scroll, item) + 0.5f) * step - view / 2f;
+			float content = scroll.isVertical ? scroll.Content.rect.height : scroll.Content.rect.width;
+			scroll.scrollOffset = Mathf.Clamp(offset, 0f, Mathf.Max(0f, content - view));
+		}
+
+		private static float viewLength(CarouselScroller scroll)
+		{
+			Rect view = ((RectTransform)scroll.transform).rect;
+			return scroll.isVertical ? view.height : view.width;
+		}
+
+		private static float itemLength(CarouselScroller scroll, RectTransform item)
+		{
+			return scroll.isVertical ? item.rect.height : item.rect.width;
+		}
+
+		// указатель над объектом, который подходит под match (попадания всех включённых raycasters)
+		public static bool isPointerOver(List<BaseRaycaster> raycasters, Func<GameObject, bool> match)
+		{
+			var eventData = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+			var hits = new List<RaycastResult>();
+			foreach (BaseRaycaster raycaster in raycasters)
+			{
+				if (raycaster.isActiveAndEnabled)
+					raycaster.Raycast(eventData, hits);
+			}
+			return hits.Exists(hit => match(hit.gameObject));
+		}
+
+		// указатель над target или его потомком
+		public static bool isPointerOver(List<BaseRaycaster> raycasters, GameObject target)
+		{
+			return isPointerOver(raycasters, go => go.transform.IsChildOf(target.transform));
+		}
+
+		// материал картинки показывает один канал текстуры (0 - r, 1 - g, 2 - b, 3 - a): маска _ColorMask, как у героев
+		public static void channelize(Image image, int channel)
+		{
+			Color mask = Color.clear;
+			mask[channel] = 1f;
+			image.material.SetColor(ShaderCachedProperties._ColorMask, mask);
 		}
 	}
 }

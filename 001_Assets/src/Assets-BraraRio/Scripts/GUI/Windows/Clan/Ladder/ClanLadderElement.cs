@@ -24,8 +24,8 @@ public class ClanLadderElement : ClanElement
 	bool _lockedJoin;
 	string _joinFailedReason;
 
-	public event Action<int> onJoinClick;
-	public event Action<int> onItemClick;
+	public event Action<string> onJoinClick;
+	public event Action<string> onItemClick;
 	public event Action onNeedRefresh;
 
 	public override void SetData(GOClanMeta data)

@@ -482,7 +482,7 @@ namespace GameGUI.Windows.Chat
             {
                 GUITimerSettings settings =
                     GUITimerSettings.fromIncrementDuration(_timeText, serverDateTime, 3600L);
-                timer.createUpdateTimer(settings.apply(TimeFormatter.formatTimeLeft, null, null));
+                timer.createUpdateTimer(settings.apply(TimeFormatter.formatTimeLeft, null));
             }
         }
 

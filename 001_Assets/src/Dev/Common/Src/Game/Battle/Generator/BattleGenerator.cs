@@ -26,6 +26,7 @@ namespace Game.Battle.Generator {
         public event Action<BattleStep> onPostAttack;
 
         public event Action<int, Damage> onAdditionalDamage;
+        public event Action<string, string> onExtraCounter;
 
 
         private const string LogTag = "BattleGenerator";

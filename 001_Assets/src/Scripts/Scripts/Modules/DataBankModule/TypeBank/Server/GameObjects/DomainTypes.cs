@@ -260,7 +260,10 @@ namespace Data.GameObjects
 		/// </summary>
 		hire = 7,
 
-		casted = 8
+		casted = 8,
+
+		// в хранилище
+		storage = 9
 	}
 	#endregion
 

@@ -127,7 +127,8 @@ namespace Data.GameObjects.Clan
 		reject = 3,
 		candidate = 1,
 		fail = 4,
-		expired = 5
+		expired = 5,
+		removed = 6
 	}
 
 	public enum RequestType

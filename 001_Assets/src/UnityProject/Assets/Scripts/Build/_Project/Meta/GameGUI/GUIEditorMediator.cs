@@ -2,6 +2,7 @@ using Data.Server.Battle;
 using Game;
 using Game.Battle;
 using static Game.Battle.TestBattle;
+using BattleSettings = Game.Battle.TestBattle.BattleSettings;
 using Game.Mission;
 using GameGUI;
 using System;

@@ -293,7 +293,7 @@ namespace GameGUI.Windows.Clan
 
             foreach (var hero in _playerState.state.heroes.by_id)
             {
-                if (hero.Value.exp >= 0 && hero.Value.goHero.ExpToLevelUp > hero.Value.exp && hero.Value.status != HeroStatus.storage)
+                if (hero.Value.exp >= 0 && hero.Value.goHero.ExpToLevelUp > hero.Value.exp && hero.Value.status != GOHeroStatus.storage)
                 {
                     heroList.Add(hero.Value.copy());
                 }
@@ -507,7 +507,7 @@ namespace GameGUI.Windows.Clan
                 return DonateStatus.cardOnRequest;
             }
 
-            if (playerHero.status == HeroStatus.storage || (playerHero.goHero.ExpToLevelUp <= playerHero.exp && playerHero.goHero.Level != _heroesLib.maximumHeroLevel) || playerHero.exp == 0)
+            if (playerHero.status == GOHeroStatus.storage || (playerHero.goHero.ExpToLevelUp <= playerHero.exp && playerHero.goHero.Level != _heroesLib.maximumHeroLevel) || playerHero.exp == 0)
             {
                 freeCard = 0;
                 return DonateStatus.haventCard;
