@@ -5,6 +5,7 @@
 //                                                            "resourceChecksums"}}} (GameController; the client asks https, this is plain http)
 //   POST /social/application                              -> the sign-in reply read by RpcPandaServer (social.AUTH, social.user.id, ..)
 //   GET  /files/<path>                                    -> a file of the "files" folder beside the world file, or 404
+//                                                            (the meta lists every file there when the world lists none)
 using System;
 using System.IO;
 using System.Net;
@@ -131,9 +132,9 @@ namespace GameServer
 			}
 			urls["lobbyServer"] = baseUrl;
 			urls["fileServer"] = baseUrl + "/files";
-			if (urls["resourceRevisions"] == null)
+			if (urls["resourceRevisions"] == null || ((JsonObject) urls["resourceRevisions"]).Count == 0)
 			{
-				urls["resourceRevisions"] = new JsonObject();
+				urls["resourceRevisions"] = fileRevisions();
 			}
 			if (urls["resourceChecksums"] == null)
 			{
@@ -162,6 +163,23 @@ namespace GameServer
 				});
 				return result;
 			}
+		}
+
+		// every file of the files folder (its path under the folder), at revision 1: the game's data to download
+		private JsonObject fileRevisions()
+		{
+			JsonObject revisions = new JsonObject();
+			if (Directory.Exists(_filesFolder))
+			{
+				string root = Path.GetFullPath(_filesFolder);
+				string[] files = Directory.GetFiles(root, "*", SearchOption.AllDirectories);
+				Array.Sort(files, StringComparer.Ordinal);
+				foreach (string file in files)
+				{
+					revisions[Path.GetRelativePath(root, file).Replace(Path.DirectorySeparatorChar, '/')] = "1";
+				}
+			}
+			return revisions;
 		}
 
 		private void file(HttpListenerContext context, string relative)

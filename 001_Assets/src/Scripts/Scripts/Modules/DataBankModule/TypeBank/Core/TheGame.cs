@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// Точка входа: строит контейнер сервисов из всех IServiceInitializer сборки и создаёт постоянный объект
-/// с компонентами, которые живут всю игру (HomeThread, планировщик, менеджер бандлов)
+/// с компонентами, которые живут всю игру (HomeThread, планировщик, менеджер бандлов) и глобальным канвасом интерфейса
 /// </summary>
 public static class TheGame
 {
@@ -28,5 +28,6 @@ public static class TheGame
 
 		GameObject permanent = new GameObject(PermanentObjectName, typeof(HomeThread), typeof(GameSchedulerHelper), typeof(ResourceManagerGameObject));
 		UnityEngine.Object.DontDestroyOnLoad(permanent);
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUI/" + nameof(GameGUI.GUICanvasGlobalContainer)), permanent.transform).GetComponent<GameGUI.GUICanvasGlobalContainer>();
 	}
 }
