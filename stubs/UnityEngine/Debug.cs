@@ -39,7 +39,7 @@ namespace UnityEngine
 		static void write(LogType type, object message)
 		{
 			string text, stack = "";
-			if (message is Exception e) { text = e.GetType().FullName + ": " + e.Message; stack = e.StackTrace ?? ""; }
+			if (message is Exception e) { text = e.GetType().FullName + ": " + e.Message; stack = e.InnerException != null ? e.ToString() : e.StackTrace ?? ""; }
 			else text = message == null ? "Null" : message.ToString();
 			string line = type + ": " + text;
 			if (type == LogType.Log) Console.WriteLine(line);

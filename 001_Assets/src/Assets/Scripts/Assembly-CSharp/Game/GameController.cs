@@ -1148,6 +1148,7 @@ public class GameController : IGameController
         _ioc.remove<IBoosterScreenModel>();
 
         _ioc.forAll<ISimpleLibrary>(library => library.update());
+        _assetsCatalogue.read();
         _localization.update();
         _gameModel.loadGameData();
     }
