@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.SceneManagement.SceneManager): no scene files; a loaded scene is a placeholder holding
-// one root object named after the scene, with the MonoBehaviour whose class has the scene's name (matched exactly, then ignoring case).
+// one root object named after the scene, with the MonoBehaviour whose class has the scene's name (matched exactly, then ignoring case;
+// a region scene sc_region_<n> holds the region screen, see Engine.NamedScenes).
 using System;
 using UnityEngine;
 

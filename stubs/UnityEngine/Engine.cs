@@ -606,7 +606,8 @@ namespace UnityEngine
 			return _objects.FindAll(go => !go._destroyed && go._scene == scene && go.transform._parent == null);
 		}
 
-		// Loads a placeholder scene: one root object named after the scene, holding the MonoBehaviour whose class has the scene's name.
+		// Loads a placeholder scene: one root object named after the scene, holding the MonoBehaviour whose class has the scene's name
+		// (or, for the few scenes named otherwise, the script that NamedScenes gives).
 		internal static SceneData loadScene(string name, bool additive)
 		{
 			if (!additive) foreach (SceneData s in _scenes.ToArray()) unloadScene(s);
@@ -617,8 +618,8 @@ namespace UnityEngine
 			try { root = new GameObject(name); }
 			finally { _registerScene = null; }
 			root._placeholder = true;
-			Type script = sceneScript(name);
-			if (script != null) root.AddComponent(script);
+			foreach (Type script in sceneScripts(name))
+				if (script != null) root.AddComponent(script);
 			return scene;
 		}
 
@@ -628,6 +629,21 @@ namespace UnityEngine
 			foreach (GameObject go in rootObjects(scene)) destroyNow(go);
 			scene.loaded = false;
 			_scenes.Remove(scene);
+		}
+
+		// The game's scenes whose name is not their scripts': a region scene (sc_region_<n>, the region mission's id) holds the
+		// region's screen, named after the scene as the game's region screens are, and the region's presenter.
+		static readonly KeyValuePair<System.Text.RegularExpressions.Regex, string[]>[] NamedScenes =
+		{
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter"}),
+		};
+
+		static IEnumerable<Type> sceneScripts(string name)
+		{
+			foreach (KeyValuePair<System.Text.RegularExpressions.Regex, string[]> named in NamedScenes)
+				if (named.Key.IsMatch(name))
+					return Array.ConvertAll(named.Value, sceneScript);
+			return new[] { sceneScript(name) };
 		}
 
 		static Type sceneScript(string name)

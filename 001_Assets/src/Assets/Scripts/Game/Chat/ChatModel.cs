@@ -79,7 +79,7 @@ namespace Game.Chat
             {
                 if (_remoteChatStorage == null)
                 {
-                    _remoteChatStorage = _gameModel.instance.localLoad<RemoteChatStorage>(StorageFileName);
+                    _remoteChatStorage = _gameModel.instance.localLoad<RemoteChatStorage>(StorageFileName) ?? new RemoteChatStorage();
                 }
                 return _remoteChatStorage;
             }

@@ -13,6 +13,12 @@ using Server;
 
 
 namespace GameGUI.Windows.Gear {
+    public class GearModelServiceInitializer : Core.IServiceInitializer {
+        public void registerServices(Core.IIoC ioc) {
+            ioc.register<IGearModel, GearModel>();
+        }
+    }
+
     public class GearModel : Game.ServerModel, IGearModel {
         private const string GearInventoryPath = "inventory.by_type.gear";
 

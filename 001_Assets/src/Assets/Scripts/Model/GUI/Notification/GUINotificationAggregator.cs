@@ -11,6 +11,14 @@ using Server;
 
 namespace GameGUI.Notification
 {
+    public class GUINotificationAggregatorServiceInitializer : Core.IServiceInitializer
+    {
+        public void registerServices(Core.IIoC ioc)
+        {
+            ioc.register<IGUINotificationAggregator, GUINotificationAggregator>();
+        }
+    }
+
     public class GUINotificationAggregator : IGUINotificationAggregator, IDisposable
     {
         private const string LogTag = "GUINotificationAggregator";
