@@ -1,0 +1,103 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Core;
+using GameGUI;
+using UnityEngine;
+
+namespace Game.Tests.Utilities
+{
+	/// <summary>
+	/// The server stand-in in its own process on free ports of this machine, and the start run against it: the settings'
+	/// router points at the stand-in before the first frame, as a configuration would.
+	/// </summary>
+	public sealed class ServerStart : IDisposable
+	{
+		public const string FirstRegion = "sc_region_1";
+
+		private readonly Process _server;
+
+		public ServerStart()
+		{
+			port = freePorts();
+			string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+			string configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+			string server = Path.Combine(root, "stubs/GameServer/bin", configuration, "net10.0/GameServer.dll");
+			ProcessStartInfo info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1}", server, port))
+			{
+				UseShellExecute = false,
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			_server = Process.Start(info);
+			string ready = _server.StandardOutput.ReadLine();
+			if (ready == null || !ready.StartsWith("listening"))
+				throw new InvalidOperationException("the server stand-in did not start: " + ready);
+
+			Engine.start(typeof(TheGame).Assembly);
+			ioc = TheGame.ioc;
+			ioc.getClass<ISettings>().serverConfigurations.routerUrl = "http://127.0.0.1:" + port;
+		}
+
+		public int port { get; private set; }
+
+		public IIoC ioc { get; private set; }
+
+		/// <summary>Frames until the condition holds, giving the network its time; false after the timeout.</summary>
+		public bool runUntil(Func<bool> condition, int seconds = 30)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (DateTime.Now < end)
+			{
+				if (condition())
+					return true;
+				Engine.frame();
+				Thread.Sleep(1);
+			}
+			return condition();
+		}
+
+		/// <summary>The start, from Bootstrap to the first region screen.</summary>
+		public bool toFirstRegion()
+		{
+			IGUIManager gui = ioc.getClass<IGUIManager>();
+			return runUntil(() => gui.currentScreen != null && gui.currentScreen.name == FirstRegion);
+		}
+
+		public void Dispose()
+		{
+			_server.StandardInput.Close();
+			if (!_server.WaitForExit(3000))
+				_server.Kill();
+			Engine.reset();
+		}
+
+		// a port P with P + 1 free too (HTTP and TCP of the stand-in)
+		private static int freePorts()
+		{
+			while (true)
+			{
+				TcpListener first = new TcpListener(IPAddress.Loopback, 0);
+				first.Start();
+				int port = ((IPEndPoint) first.LocalEndpoint).Port;
+				try
+				{
+					TcpListener second = new TcpListener(IPAddress.Loopback, port + 1);
+					second.Start();
+					second.Stop();
+					return port;
+				}
+				catch (SocketException)
+				{
+				}
+				finally
+				{
+					first.Stop();
+				}
+			}
+		}
+	}
+}
