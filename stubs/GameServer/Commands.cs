@@ -20,7 +20,19 @@ namespace GameServer
 		}
 	}
 
-	public class Commands
+	/// <summary>Marks a handler of Commands for the message of that name</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public class MessageAttribute : Attribute
+	{
+		public readonly string name;
+
+		public MessageAttribute(string name)
+		{
+			this.name = name;
+		}
+	}
+
+	public partial class Commands
 	{
 		private const int ChatChunkSize = 100; // Data.GameObjects.Chat.ServerMessage.ChunkSize
 
@@ -51,6 +63,15 @@ namespace GameServer
 				{"send_message", sendChatMessage},
 				{"get_history", getChatHistory},
 			};
+			// handlers of an area, in partial files of this class: methods marked [Message("name")]
+			foreach (System.Reflection.MethodInfo method in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+			{
+				MessageAttribute message = (MessageAttribute) Attribute.GetCustomAttribute(method, typeof(MessageAttribute));
+				if (message != null)
+				{
+					_handlers[message.name] = (Func<JsonObject, Reply>) method.CreateDelegate(typeof(Func<JsonObject, Reply>), this);
+				}
+			}
 		}
 
 		/// <summary>Names answered by a handler (reads of the world come on top)</summary>

@@ -7,7 +7,8 @@
 //   P     HTTP: lobby (get_backends), router, meta, social/application sign-in, files (default P = 8650,
 //         the port named by the client's Resources/Settings/server_configurations.json);
 //   P + 1 TCP game connection (Game, Chat and UserInfo roles alike): JSON objects ended by a zero byte.
-// The world is read from --world (default: world.json beside the program); what requests change is kept in memory
+// The world is read from --world (default: world.json beside the program), with the parts of its "world" folder merged in;
+// what requests change is kept in memory
 // for the life of the process, the file is not written.
 // Prints "listening on 127.0.0.1:P" when ready; stops when stdin closes, on Ctrl+C (SIGINT) or SIGTERM.
 using System;

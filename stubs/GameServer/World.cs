@@ -22,8 +22,24 @@ namespace GameServer
 
 		public static World load(string path)
 		{
-			JsonObject root = JsonNode.Parse(File.ReadAllText(path), null, new System.Text.Json.JsonDocumentOptions { CommentHandling = System.Text.Json.JsonCommentHandling.Skip, AllowTrailingCommas = true }).AsObject();
+			JsonObject root = parse(path);
+			// the parts of the world kept by area in the "world" folder beside it are merged in, in name order
+			string parts = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), "world");
+			if (Directory.Exists(parts))
+			{
+				string[] files = Directory.GetFiles(parts, "*.json");
+				Array.Sort(files, StringComparer.Ordinal);
+				foreach (string file in files)
+				{
+					apply(root, parse(file));
+				}
+			}
 			return new World(root);
+		}
+
+		private static JsonObject parse(string path)
+		{
+			return JsonNode.Parse(File.ReadAllText(path), null, new System.Text.Json.JsonDocumentOptions { CommentHandling = System.Text.Json.JsonCommentHandling.Skip, AllowTrailingCommas = true }).AsObject();
 		}
 
 		/// <summary>Id of the one player</summary>
