@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal bool _activeSelf = true;
 		internal bool _placeholder;   // stands for a prefab or a scene object that is not there: missing components are added when asked for
 		internal int _fillDepth;      // how deep in a placeholder's filled references this object sits
+		internal bool _blank;         // made to fill a reference: besides what it was made for, only engine components come when asked for
 		internal bool _asset;         // a loaded prefab: not in a scene, no life cycle
 		internal Engine.SceneData _scene;
 
@@ -49,9 +50,10 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static bool canAutoAdd(Type type)
+		internal bool canAutoAdd(Type type)
 		{
-			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(Transform);
+			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(Transform)
+				&& (!_blank || type.Assembly == typeof(Object).Assembly);
 		}
 
 		public Component GetComponent(Type type)

@@ -76,7 +76,7 @@ namespace Game.Tests.Utilities
 		}
 
 		// a port P with P + 1 free too (HTTP and TCP of the stand-in)
-		private static int freePorts()
+		public static int freePorts()
 		{
 			while (true)
 			{
