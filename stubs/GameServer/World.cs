@@ -20,7 +20,7 @@ namespace GameServer
 			_root = root;
 		}
 
-		public static World load(string path)
+		public static World load(string path, System.Collections.Generic.IEnumerable<string> extraParts)
 		{
 			JsonObject root = parse(path);
 			// the parts of the world kept by area in the "world" folder beside it are merged in, in name order
@@ -33,6 +33,10 @@ namespace GameServer
 				{
 					apply(root, parse(file));
 				}
+			}
+			foreach (string file in extraParts)
+			{
+				apply(root, parse(file));
 			}
 			return new World(root);
 		}

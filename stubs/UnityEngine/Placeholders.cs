@@ -31,14 +31,31 @@ namespace UnityEngine
 				for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
-						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || !typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
 						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-						if (!ReferenceEquals(f.GetValue(c), null) || _budget <= 0) continue;
+						if (!ReferenceEquals(f.GetValue(c), null)) continue;
+						if (!typeof(Object).IsAssignableFrom(f.FieldType))
+						{
+							// as Unity's serializer does, a serialized list, array or [Serializable] object is never null: empty
+							object empty = emptySerialized(f.FieldType);
+							if (empty != null) f.SetValue(c, empty);
+							continue;
+						}
+						if (_budget <= 0) continue;
 						Object value = blank(f.FieldType, f.Name, go);
 						if (!ReferenceEquals(value, null)) f.SetValue(c, value);
 					}
 			}
 			finally { if (top) _budget = -1; }
+		}
+
+		static object emptySerialized(Type type)
+		{
+			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+			if (type.IsClass && !type.IsAbstract && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+				return Activator.CreateInstance(type);
+			return null;
 		}
 
 		// A loaded scriptable object (settings...): its null serialized references to assets get blank assets, those to

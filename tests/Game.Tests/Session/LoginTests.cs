@@ -59,6 +59,18 @@ namespace Game.Tests.Session
 		}
 
 		[Fact]
+		public void a_server_reboot_in_the_players_service_options_shows_the_reconnect_timer_on_the_region()
+		{
+			long rebootAt = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600;
+			using (ServerStart start = new ServerStart("{\"player\": {\"service_options\": {\"reboot_at\": " + rebootAt + "}}}"))
+			{
+				Assert.True(start.toFirstRegion());
+				Assert.True(start.runUntil(() => System.Array.Exists(Object.FindObjectsOfType<TimerHint>(), hint => hint.isReconnect), 5));
+				Assert.InRange(start.ioc.getClass<IRebootHintModel>().secondsTillReboot, 1, 600);
+			}
+		}
+
+		[Fact]
 		public void without_an_answering_server_the_start_stops_at_the_router_check_on_the_splash_screen()
 		{
 			Engine.start(typeof(TheGame).Assembly);

@@ -20,13 +20,21 @@ namespace Game.Tests.Utilities
 
 		private readonly Process _server;
 
-		public ServerStart()
+		/// <param name="worldParts">parts of the stand-in's world for this run (JSON objects merged into its world)</param>
+		public ServerStart(params string[] worldParts)
 		{
 			port = freePorts();
+			string parts = "";
+			foreach (string part in worldParts)
+			{
+				string file = Path.Combine(Path.GetTempPath(), "world-part-" + Guid.NewGuid().ToString("N") + ".json");
+				File.WriteAllText(file, part);
+				parts += string.Format(" --part \"{0}\"", file);
+			}
 			string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
 			string configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
 			string server = Path.Combine(root, "stubs/GameServer/bin", configuration, "net10.0/GameServer.dll");
-			ProcessStartInfo info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1}", server, port))
+			ProcessStartInfo info = new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1}{2}", server, port, parts))
 			{
 				UseShellExecute = false,
 				RedirectStandardInput = true,

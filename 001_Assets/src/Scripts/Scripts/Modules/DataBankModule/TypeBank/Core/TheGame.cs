@@ -28,6 +28,8 @@ public static class TheGame
 
 		GameObject permanent = new GameObject(PermanentObjectName, typeof(HomeThread), typeof(GameSchedulerHelper), typeof(ResourceManagerGameObject));
 		UnityEngine.Object.DontDestroyOnLoad(permanent);
-		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUI/" + nameof(GameGUI.GUICanvasGlobalContainer)), permanent.transform).GetComponent<GameGUI.GUICanvasGlobalContainer>();
+		GameGUI.GUICanvasGlobalContainer canvas = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUI/" + nameof(GameGUI.GUICanvasGlobalContainer)), permanent.transform).GetComponent<GameGUI.GUICanvasGlobalContainer>();
+		// the top panel waits for the first screen's UI mode (GUIManager shows it)
+		canvas.statsPanel.gameObject.SetActive(false);
 	}
 }
