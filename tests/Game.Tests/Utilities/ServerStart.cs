@@ -75,11 +75,22 @@ namespace Game.Tests.Utilities
 			return runUntil(() => gui.currentScreen != null && gui.currentScreen.name == FirstRegion);
 		}
 
+		/// <summary>The stand-in goes away: its connections drop.</summary>
+		public void stopServer()
+		{
+			if (!_server.HasExited)
+				_server.Kill();
+			_server.WaitForExit();
+		}
+
 		public void Dispose()
 		{
-			_server.StandardInput.Close();
-			if (!_server.WaitForExit(3000))
-				_server.Kill();
+			if (!_server.HasExited)
+			{
+				_server.StandardInput.Close();
+				if (!_server.WaitForExit(3000))
+					_server.Kill();
+			}
 			Engine.reset();
 		}
 
