@@ -156,11 +156,13 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = go;
 			go._components.Add(c);
-			if (go._placeholder) Placeholders.fill(c);
+			bool waits = go._placeholder && Placeholders._waiting != null;
+			if (waits) Placeholders._waiting.Add(c);
+			else if (go._placeholder) Placeholders.fill(c);
 			if (c is MonoBehaviour mb && !go._asset)
 			{
 				_behaviours.Add(mb);
-				if (go.activeInHierarchy) awake(mb);
+				if (go.activeInHierarchy && !waits) awake(mb);
 			}
 			return c;
 		}

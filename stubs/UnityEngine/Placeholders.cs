@@ -11,6 +11,9 @@ namespace UnityEngine
 		const int MaxDepth = 4;
 		const int MaxObjectsPerFill = 3000;
 		static int _budget = -1;
+		// while a component's own references are made, the components of its blanks wait (their fill and Awake come after):
+		// a big prefab gets its direct references first, deeper ones as the budget allows
+		internal static List<Component> _waiting;
 
 		internal static GameObject create(string name)
 		{
@@ -26,6 +29,8 @@ namespace UnityEngine
 			if (go._fillDepth >= MaxDepth) return;
 			bool top = _budget < 0;
 			if (top) _budget = MaxObjectsPerFill;
+			List<Component> outer = _waiting;
+			List<Component> made = _waiting = new List<Component>();
 			try
 			{
 				for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -45,8 +50,18 @@ namespace UnityEngine
 						Object value = blank(f.FieldType, f.Name, go);
 						if (!ReferenceEquals(value, null)) f.SetValue(c, value);
 					}
+				_waiting = null;
+				foreach (Component waiting in made)
+				{
+					fill(waiting);
+					if (waiting is MonoBehaviour mb && !waiting.gameObject._asset && waiting.gameObject.activeInHierarchy) Engine.awake(mb);
+				}
 			}
-			finally { if (top) _budget = -1; }
+			finally
+			{
+				_waiting = outer;
+				if (top) _budget = -1;
+			}
 		}
 
 		static object emptySerialized(Type type)
@@ -108,6 +123,8 @@ namespace UnityEngine
 			_budget--;
 			GameObject go = create(name);
 			go._fillDepth = owner._fillDepth + 1;
+			// too deep to get its own references filled: it stays inactive, so nothing of it runs with them missing
+			if (go._fillDepth >= MaxDepth) go._activeSelf = false;
 			go.transform.SetParent(owner.transform, false);
 			return go;
 		}
