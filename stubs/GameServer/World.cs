@@ -70,7 +70,7 @@ namespace GameServer
 		/// <summary>Rewards of a state-changing message: name -> key -> player diff</summary>
 		public JsonObject rewards { get { return section("rewards"); } }
 
-		private JsonObject section(string name)
+		public JsonObject section(string name)
 		{
 			JsonObject value = _root[name] as JsonObject;
 			if (value == null)

@@ -24,7 +24,6 @@ namespace UnityEngine
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject root = copyTree(source, map, pairs);
-			root._blank = false;
 			root.name = source.name + "(Clone)";
 			foreach (var p in pairs) copyFields(p.Key, p.Value, map);
 			if (parent != null) Engine.setParent(root.transform, parent, worldPositionStays);
@@ -42,7 +41,6 @@ namespace UnityEngine
 			go.layer = source.layer;
 			go._placeholder = source._placeholder;
 			go._fillDepth = source._fillDepth;
-			go._blank = source._blank;
 			if (source.transform is RectTransform srt)
 			{
 				Engine.toRectTransform(go);

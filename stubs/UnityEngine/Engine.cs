@@ -648,7 +648,7 @@ namespace UnityEngine
 			return new[] { sceneScript(name) };
 		}
 
-		static Type sceneScript(string name)
+		internal static Type sceneScript(string name)
 		{
 			Type caseInsensitive = null;
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())

@@ -10,7 +10,6 @@ namespace UnityEngine
 		internal bool _activeSelf = true;
 		internal bool _placeholder;   // stands for a prefab or a scene object that is not there: missing components are added when asked for
 		internal int _fillDepth;      // how deep in a placeholder's filled references this object sits
-		internal bool _blank;         // made to fill a reference: besides what it was made for, only engine components come when asked for
 		internal bool _asset;         // a loaded prefab: not in a scene, no life cycle
 		internal Engine.SceneData _scene;
 
@@ -53,7 +52,15 @@ namespace UnityEngine
 		internal bool canAutoAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(Transform)
-				&& (!_blank || type.Assembly == typeof(Object).Assembly);
+				&& !isTweenHolder(type);
+		}
+
+		// the game's tween logic (GUIAnimation's BaseAnimationComponent kinds) lives on holders it makes itself, never in a prefab
+		static bool isTweenHolder(Type type)
+		{
+			for (Type t = type; t != null; t = t.BaseType)
+				if (t.Name == "BaseAnimationComponent") return true;
+			return false;
 		}
 
 		public Component GetComponent(Type type)
@@ -121,6 +128,7 @@ namespace UnityEngine
 				Component c = t.gameObject.findComponent(type);
 				if (c != null) return c;
 			}
+			if (_placeholder && canAutoAdd(type)) return AddComponent(type);
 			return null;
 		}
 

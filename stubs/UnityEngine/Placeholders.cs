@@ -99,20 +99,11 @@ namespace UnityEngine
 
 		static Object blank(Type type, string name, GameObject owner)
 		{
-			if (type == typeof(GameObject))
-			{
-				GameObject made = child(owner, name);
-				made._blank = true;
-				return made;
-			}
+			if (type == typeof(GameObject)) return child(owner, name);
 			if (typeof(Component).IsAssignableFrom(type))
 			{
 				Type concrete = concreteComponent(type);
-				if (concrete == null) return null;
-				GameObject holder = child(owner, name);
-				Component component = holder.GetComponent(concrete);
-				holder._blank = true;
-				return component;
+				return concrete == null ? null : child(owner, name).GetComponent(concrete);
 			}
 			if (type.IsAbstract || type == typeof(Object)) return null;
 			return asset(type, name);

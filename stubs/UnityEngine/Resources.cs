@@ -108,6 +108,7 @@ namespace UnityEngine
 			GameObject go = Placeholders.create(Path.GetFileName(path));
 			go._asset = true;
 			go._scene = null;
+			if (Engine.sceneScript(go.name) is Type script) go.AddComponent(script); // a prefab named after its script holds it, as the game's GUI prefabs do
 			_cache[key] = go;
 			return go;
 		}
