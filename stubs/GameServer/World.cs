@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-	public class World
+	public partial class World
 	{
 		public readonly object sync = new object();
 

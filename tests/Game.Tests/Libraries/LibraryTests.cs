@@ -7,10 +7,10 @@ using Platform.Storage;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests.Data
+namespace Game.Tests.Libraries
 {
 	/// <summary>Requirements parsed from the data's lists, and a directory library with a template it can't read.</summary>
-	public class DataTests
+	public class LibraryTests
 	{
 		[Fact]
 		public void a_requirement_list_is_parsed_and_checked_and_a_malformed_one_is_refused()

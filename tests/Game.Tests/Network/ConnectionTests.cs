@@ -6,7 +6,7 @@ using Server;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests.Server
+namespace Game.Tests.Network
 {
 	/// <summary>The game's connection to its server: a message round trip, routing, and a dropped connection.</summary>
 	public class ConnectionTests
