@@ -52,10 +52,6 @@ namespace GameServer
 				{"storage_set", x => change("storage_set", diff("storage", new JsonObject {[str(x, "key")] = str(x, "value")}))},
 				{"set_team", x => change("set_team", diff("heroes", new JsonObject {["team"] = World.copy(x["team"]) ?? new JsonArray()}))},
 				{"user_change_name", x => change("user_change_name", new JsonObject {["nickname"] = str(x, "value")})},
-				{"mission_start", missionStart},
-				{"mission_action", missionAction},
-				{"mission_cancel", x => missionEnd("mission_cancel", x, false)},
-				{"mission_finish", x => missionEnd("mission_finish", x, true)},
 				{"quest_activate", questActivate},
 				{"quest_cancel", questCancel},
 				{"tournament_enter", tournamentEnter},
@@ -168,76 +164,6 @@ namespace GameServer
 		private JsonObject activeMission(string mission)
 		{
 			return World.at(_world.player, "missions.active") is JsonObject active ? active[mission ?? ""] as JsonObject : null;
-		}
-
-		private Reply missionStart(JsonObject data)
-		{
-			string mission = str(data, "mission");
-			string episode = str(data, "episode");
-			if (string.IsNullOrEmpty(mission))
-			{
-				return Reply.error("bad_arguments", "mission is missing");
-			}
-			if (activeMission(mission) != null)
-			{
-				return Reply.error("mission_already_active", mission);
-			}
-
-			JsonObject state = new JsonObject
-			{
-				["id"] = mission,
-				["mid"] = mission,
-				["level"] = 1,
-				["active_episodes"] = new JsonArray(episode == null ? new JsonNode[0] : new JsonNode[] {episode}),
-				["finished_episodes"] = new JsonArray(),
-			};
-			return change("mission_start", diff("missions", diff("active", diff(mission, state))));
-		}
-
-		// An action in an episode of an active mission: the episode is finished, the world's reward for the action is given
-		private Reply missionAction(JsonObject data)
-		{
-			string mission = str(data, "mission");
-			string episode = str(data, "episode");
-			string action = str(data, "action");
-			JsonObject state = activeMission(mission);
-			if (state == null)
-			{
-				return Reply.error("mission_not_active", mission);
-			}
-
-			JsonObject missionDiff = new JsonObject();
-			if (episode != null && state["active_episodes"] is JsonArray activeEpisodes && System.Linq.Enumerable.Any(activeEpisodes, x => (string) x == episode))
-			{
-				missionDiff["-active_episodes"] = new JsonArray(episode);
-				missionDiff["+finished_episodes"] = new JsonArray(episode);
-			}
-			JsonObject playerDiff = diff("missions", diff("active", diff(mission, missionDiff)));
-			JsonObject prize = reward("mission_action", action ?? "");
-			if (prize != null)
-			{
-				foreach (KeyValuePair<string, JsonNode> item in prize)
-				{
-					playerDiff[item.Key] = World.copy(item.Value);
-				}
-			}
-			return change("mission_action", playerDiff);
-		}
-
-		private Reply missionEnd(string name, JsonObject data, bool finished)
-		{
-			string mission = str(data, "mission");
-			if (activeMission(mission) == null)
-			{
-				return Reply.error("mission_not_active", mission);
-			}
-
-			JsonObject missionsDiff = new JsonObject {["-active"] = diff(mission, null)};
-			if (finished)
-			{
-				missionsDiff["finished"] = diff("+" + mission, 1);
-			}
-			return change(name, diff("missions", missionsDiff));
 		}
 
 		private Reply questActivate(JsonObject data)

@@ -9,7 +9,7 @@ namespace UnityEngine.UI
 		Material m_Material;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+		public virtual Material material { get { return m_Material != null ? m_Material : (m_Material = new Material()); } set { m_Material = value; } } // never null: the default material when none is set
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 

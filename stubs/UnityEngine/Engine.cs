@@ -633,11 +633,12 @@ namespace UnityEngine
 			_scenes.Remove(scene);
 		}
 
-		// The game's scenes whose name is not their scripts': a region scene (sc_region_<n>, the region mission's id) holds the
-		// region's screen, named after the scene as the game's region screens are, and the region's presenter.
+		// The game's scenes whose name is not their scripts': a region scene (sc_region_<n>, the region mission's id, or the global map) holds the
+		// region's screen, named after the scene as the game's region screens are, the region's presenter and its map camera.
 		static readonly KeyValuePair<System.Text.RegularExpressions.Regex, string[]>[] NamedScenes =
 		{
-			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter"}),
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter", "PlaneCameraController"}),
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^GlobalMapScreen$"), new[] {"GlobalMapScreen", "RegionPresenter", "PlaneCameraController"}),
 		};
 
 		static IEnumerable<Type> sceneScripts(string name)

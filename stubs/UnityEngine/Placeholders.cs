@@ -33,23 +33,7 @@ namespace UnityEngine
 			List<Component> made = _waiting = new List<Component>();
 			try
 			{
-				for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
-					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					{
-						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
-						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-						if (!ReferenceEquals(f.GetValue(c), null)) continue;
-						if (!typeof(Object).IsAssignableFrom(f.FieldType))
-						{
-							// as Unity's serializer does, a serialized list, array or [Serializable] object is never null: empty
-							object empty = emptySerialized(f.FieldType);
-							if (empty != null) f.SetValue(c, empty);
-							continue;
-						}
-						if (_budget <= 0) continue;
-						Object value = blank(f.FieldType, f.Name, go);
-						if (!ReferenceEquals(value, null)) f.SetValue(c, value);
-					}
+				fillFields(c, go, 0);
 				_waiting = null;
 				foreach (Component waiting in made)
 				{
@@ -64,12 +48,56 @@ namespace UnityEngine
 			}
 		}
 
+		// The serialized fields of a component, or of a [Serializable] object held in one, as Unity makes them: references get
+		// blanks, an array of references one blank, a list or another array is empty, a [Serializable] object is made and filled
+		static void fillFields(object target, GameObject go, int nesting)
+		{
+			for (Type t = target.GetType(); t != null && t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+					Type type = f.FieldType;
+					object current = f.GetValue(target);
+					if (isSerializableObject(type))
+					{
+						if (nesting >= 2) continue;
+						object inner = current ?? Activator.CreateInstance(type);
+						f.SetValue(target, inner);
+						fillFields(inner, go, nesting + 1);
+						continue;
+					}
+					if (!ReferenceEquals(current, null)) continue;
+					if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
+					{
+						Array one = Array.CreateInstance(type.GetElementType(), _budget > 0 ? 1 : 0);
+						if (one.Length > 0) one.SetValue(blank(type.GetElementType(), f.Name, go), 0);
+						f.SetValue(target, one);
+						continue;
+					}
+					if (!typeof(Object).IsAssignableFrom(type))
+					{
+						object empty = emptySerialized(type);
+						if (empty != null) f.SetValue(target, empty);
+						continue;
+					}
+					if (_budget <= 0) continue;
+					Object value = blank(type, f.Name, go);
+					if (!ReferenceEquals(value, null)) f.SetValue(target, value);
+				}
+		}
+
+		static bool isSerializableObject(Type type)
+		{
+			return type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type)
+				&& !typeof(Delegate).IsAssignableFrom(type) && !type.IsArray && !type.IsGenericType && type.Namespace != null
+				&& !type.Namespace.StartsWith("System") && type.GetConstructor(Type.EmptyTypes) != null;
+		}
+
 		static object emptySerialized(Type type)
 		{
 			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-			if (type.IsClass && !type.IsAbstract && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
-				return Activator.CreateInstance(type);
 			return null;
 		}
 

@@ -5,11 +5,6 @@ namespace Data.GameObjects
 	public class RegionStates
 	{
 		public Dictionary<string,RegionState> opened;
-
-		public bool regionOpened(string region)
-		{
-			return opened != null && opened.ContainsKey(region);
-		}
 	}
 
 	public class Available

@@ -1,0 +1,49 @@
+using Game.Tests.Utilities;
+using GameGUI;
+using GameGUI.Windows;
+using Xunit;
+
+namespace Game.Tests.Map
+{
+	/// <summary>The global map (the stats panel's way back from a region) with the regions on it</summary>
+	public class GlobalMapTests : IClassFixture<RegionMapFixture>
+	{
+		private readonly RegionMapFixture _map;
+
+		public GlobalMapTests(RegionMapFixture map)
+		{
+			_map = map;
+			_map.closeWindows();
+			IGUIManager gui = _map.get<IGUIManager>();
+			if (gui.currentScreen.name != "GlobalMapScreen")
+				gui.openScreen("GlobalMapScreen", string.Empty, false);
+			Assert.True(_map.start.runUntil(() => gui.currentScreen != null && gui.currentScreen.name == "GlobalMapScreen" && gui.currentScreen.isReady));
+		}
+
+		[Fact]
+		public void the_global_map_shows_the_regions_and_the_weekly_with_their_labels()
+		{
+			Assert.IsType<GlobalMapScreen>(_map.get<IGUIManager>().currentScreen);
+			Assert.Equal(new[] { "region_1", "region_2" }, RegionMapTests.labels<Game.MapObjects.Labels.Region>());
+			Assert.Equal(new[] { "weekly" }, RegionMapTests.labels<Game.MapObjects.Labels.Weekly>());
+		}
+
+		[Fact]
+		public void tapping_the_open_region_shows_its_progress_and_enters_it()
+		{
+			IGUIScreen before = _map.get<IGUIManager>().currentScreen;
+			Assert.True(_map.tap("region_1"));
+
+			RegionInfoWindow window = null;
+			Assert.True(_map.start.runUntil(() => (window = _map.window<RegionInfoWindow>()) != null, 5));
+			Assert.Equal("1/4", RegionMapTests.field<UnityEngine.UI.Text>(window, "_mainQuests").text);
+			// one daily chest a region at most (chest_settings.json): the other waits, and counts as taken
+			Assert.Equal("1/2", RegionMapTests.field<UnityEngine.UI.Text>(window, "_chests").text);
+			RegionMapTests.field<UnityEngine.UI.Button>(window, "_okButton").onClick.Invoke();
+
+			IGUIManager gui = _map.get<IGUIManager>();
+			Assert.True(_map.start.runUntil(() => gui.currentScreen != null && !ReferenceEquals(gui.currentScreen, before) && gui.currentScreen.name == "sc_region_1" && !(gui.currentWindow is RegionInfoWindow)));
+		}
+
+	}
+}
