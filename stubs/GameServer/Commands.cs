@@ -92,6 +92,12 @@ namespace GameServer
 
 		private static long now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
+		// A data file of the game as the stand-in serves it (files/ beside the program)
+		private static JsonObject dataFile(string name)
+		{
+			return JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "files", name))).AsObject();
+		}
+
 		private static string str(JsonObject data, string key)
 		{
 			JsonNode value = data[key];

@@ -10,11 +10,6 @@ namespace GameServer
 {
 	public partial class Commands
 	{
-		private static JsonObject dataFile(string name)
-		{
-			return JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "files", name))).AsObject();
-		}
-
 		private JsonObject playerHero(string id)
 		{
 			return World.at(_world.player, "heroes.by_id") is JsonObject byId ? byId[id ?? ""] as JsonObject : null;

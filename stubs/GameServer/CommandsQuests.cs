@@ -9,9 +9,6 @@ namespace GameServer
 {
 	public partial class Commands
 	{
-		// wealth kinds of a quest's "rewards" (the rest: "exp"); GOWealth
-		private static readonly string[] WealthKinds = {"gold", "premium", "battle_points", "autobattle_points", "clan_points", "tech_points", "vip_points"};
-
 		// the game's data document files/<name> beside the program
 		private static JsonObject document(string name)
 		{
@@ -94,34 +91,6 @@ namespace GameServer
 				}
 			}
 			return true;
-		}
-
-		// A finished quest's "rewards" go to the player, the quest to the completed ones
-		[Message("quest_claim_rewards")]
-		private Reply questClaimRewards(JsonObject data)
-		{
-			string id = str(data, "id");
-			JsonObject quest = currentQuest(id);
-			if (quest == null || (string) quest["status"] != "finished")
-			{
-				return Reply.error("quest_not_finished", id);
-			}
-
-			JsonObject playerDiff = diff("quests", new JsonObject {["-current"] = diff(id, null), ["completed"] = diff(id, now.ToString())});
-			JsonObject rewards = document("quests/" + id + ".json")?["rewards"] as JsonObject;
-			if (rewards != null)
-			{
-				JsonObject wealth = new JsonObject();
-				foreach (string kind in WealthKinds)
-				{
-					if (rewards[kind] != null)
-						wealth["+" + kind] = World.copy(rewards[kind]);
-				}
-				playerDiff["wealth"] = wealth;
-				if (rewards["exp"] != null)
-					playerDiff["+exp"] = World.copy(rewards["exp"]);
-			}
-			return change("quest_claim_rewards", playerDiff);
 		}
 
 		// The daily quests (tag "daily") start again from their first node, for quests.json's daily_refresh_price;

@@ -62,7 +62,7 @@ namespace Game.Tests.Session
 		public void a_server_reboot_in_the_players_service_options_shows_the_reconnect_timer_on_the_region()
 		{
 			long rebootAt = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600;
-			using (ServerStart start = new ServerStart("{\"player\": {\"service_options\": {\"reboot_at\": " + rebootAt + "}}}"))
+			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"service_options\": {\"reboot_at\": " + rebootAt + "}}}"))
 			{
 				Assert.True(start.toFirstRegion());
 				Assert.True(start.runUntil(() => System.Array.Exists(Object.FindObjectsOfType<TimerHint>(), hint => hint.isReconnect), 5));

@@ -20,8 +20,17 @@ namespace Game.Tests.Utilities
 
 		private readonly Process _server;
 
-		/// <param name="worldParts">parts of the stand-in's world for this run (JSON objects merged into its world)</param>
-		public ServerStart(params string[] worldParts)
+		public ServerStart() : this(new string[0])
+		{
+		}
+
+		/// <summary>The start against a stand-in whose world has these parts too (JSON objects merged into its world).</summary>
+		public static ServerStart withWorldParts(params string[] worldParts)
+		{
+			return new ServerStart(worldParts);
+		}
+
+		private ServerStart(string[] worldParts)
 		{
 			port = freePorts();
 			string parts = "";

@@ -145,6 +145,8 @@ namespace Core
 				if (_instances.TryGetValue(type, out instance) && instance != this)
 				{
 					_instances.Remove(type);
+					// the forgotten service stops (a model leaves the server's events to the one created next)
+					if (instance is IDisposable) ((IDisposable) instance).Dispose();
 				}
 			}
 		}

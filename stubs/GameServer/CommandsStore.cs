@@ -1,0 +1,232 @@
+// Store, boosters and daily rewards of the stand-in: prices, drops and rewards come from the game's own data files
+// (files/boosters.json, packs.json, daily_rewards.json, quests/<id>.json), the same ones the client downloads.
+// Only in-game currency is taken: whatever has a store product id is paid for with real money and is never answered
+// here (payment_check answers not_paid).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Commands
+	{
+		private static readonly string[] Currencies = {"gold", "premium", "vip_points", "battle_points", "autobattle_points", "clan_points", "tech_points"};
+		private static readonly Random Dice = new Random();
+
+		// A number however it was made (read from a file or put by a change)
+		private static double num(JsonNode node)
+		{
+			return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		// The price as a wealth diff ("-gold": 1000), or null when the player has less than it asks
+		private JsonObject charge(JsonNode price)
+		{
+			JsonObject wealth = new JsonObject();
+			if (price is JsonObject)
+			{
+				foreach (KeyValuePair<string, JsonNode> item in (JsonObject) price)
+				{
+					double amount = num(item.Value);
+					if (amount <= 0)
+					{
+						continue;
+					}
+					JsonNode has = World.at(_world.player, "wealth." + item.Key);
+					if (has == null || num(has) < amount)
+					{
+						return null;
+					}
+					wealth["-" + item.Key] = amount;
+				}
+			}
+			return wealth;
+		}
+
+		// Adds the items of a reward ({"gold": 5, "inventory": {"rum_barrel": 1}, "exp": 10}) to a player diff
+		private static void grant(JsonObject playerDiff, JsonObject items)
+		{
+			foreach (KeyValuePair<string, JsonNode> item in items)
+			{
+				if (Currencies.Contains(item.Key))
+				{
+					JsonObject wealth = playerDiff["wealth"] as JsonObject ?? new JsonObject();
+					playerDiff["wealth"] = wealth;
+					wealth["+" + item.Key] = World.copy(item.Value);
+				}
+				else if (item.Key == "exp")
+				{
+					playerDiff["+exp"] = World.copy(item.Value);
+				}
+				else if (item.Key == "inventory" && item.Value is JsonObject)
+				{
+					JsonObject consumable = new JsonObject();
+					foreach (KeyValuePair<string, JsonNode> thing in (JsonObject) item.Value)
+					{
+						consumable["+" + thing.Key] = World.copy(thing.Value);
+					}
+					playerDiff["inventory"] = diff("by_type", diff("consumable", consumable));
+				}
+			}
+		}
+
+		// A booster for in-game currency goes to the player's boosters (the client opens it from there)
+		[Message("booster_buy")]
+		private Reply boosterBuy(JsonObject data)
+		{
+			string id = str(data, "id");
+			JsonObject booster = dataFile("boosters.json")[id ?? ""] as JsonObject;
+			if (booster == null)
+			{
+				return Reply.error("booster_not_found", id);
+			}
+			if (!string.IsNullOrEmpty((string) booster["product_id"]))
+			{
+				return Reply.error("not_paid", "booster '" + id + "' is sold for real money");
+			}
+			JsonObject wealth = charge(booster["price"]);
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", id);
+			}
+			JsonObject playerDiff = new JsonObject
+			{
+				["wealth"] = wealth,
+				["inventory"] = diff("by_type", diff("booster", diff("+" + id, 1))),
+			};
+			return change("booster_buy", playerDiff);
+		}
+
+		// Opening takes one booster of the player and gives its drop: every entry of "all_of" and one of "one_of",
+		// each "amount" = [min, max] cards of a hero of the player of the rarity named by its column
+		[Message("booster_open")]
+		private Reply boosterOpen(JsonObject data)
+		{
+			string id = str(data, "id");
+			JsonNode count = World.at(_world.player, "inventory.by_type.booster." + id);
+			if (count == null || num(count) < 1)
+			{
+				return Reply.error("booster_not_owned", id);
+			}
+			JsonObject booster = dataFile("boosters.json")[id] as JsonObject;
+			if (booster == null)
+			{
+				return Reply.error("booster_not_found", id);
+			}
+
+			List<JsonObject> drops = new List<JsonObject>();
+			if (booster["all_of"] is JsonArray allOf)
+			{
+				drops.AddRange(allOf.OfType<JsonObject>());
+			}
+			if (booster["one_of"] is JsonObject oneOf && oneOf.Count > 0)
+			{
+				drops.Add((JsonObject) oneOf.ElementAt(Dice.Next(oneOf.Count)).Value);
+			}
+
+			JsonObject cards = new JsonObject();
+			JsonObject heroes = World.at(_world.player, "heroes.by_id") as JsonObject ?? new JsonObject();
+			JsonObject heroesFile = dataFile("heroes.json");
+			foreach (JsonObject drop in drops)
+			{
+				string rarity = (string) World.at(drop, "hero.hero_id.column_name");
+				string[] ofRarity = heroes.Select(x => x.Key)
+					.Where(x => rarity == null || (string) dataFile(Path.Combine((string) heroesFile["dir"], x + ".json"))["rarity"] == rarity)
+					.ToArray();
+				if (ofRarity.Length == 0)
+				{
+					continue;
+				}
+				JsonArray amount = (JsonArray) drop["amount"];
+				int added = Dice.Next((int) num(amount[0]), (int) num(amount[1]) + 1);
+				string hero = ofRarity[Dice.Next(ofRarity.Length)];
+				int before = cards[hero] is JsonObject had ? (int) num(had["+exp"]) : 0;
+				cards[hero] = new JsonObject {["+exp"] = before + added};
+			}
+
+			JsonObject playerDiff = new JsonObject
+			{
+				["inventory"] = diff("by_type", diff("booster", diff("-" + id, 1))),
+				["heroes"] = diff("by_id", cards),
+			};
+			return change("booster_open", playerDiff);
+		}
+
+		// A pack for in-game currency: its price is taken and its items given
+		[Message("pack_buy")]
+		private Reply packBuy(JsonObject data)
+		{
+			string id = str(data, "id");
+			JsonObject pack = World.at(dataFile("packs.json"), "objects." + id) as JsonObject;
+			if (pack == null)
+			{
+				return Reply.error("pack_not_found", id);
+			}
+			if (!string.IsNullOrEmpty((string) pack["product_id"]))
+			{
+				return Reply.error("not_paid", "pack '" + id + "' is sold for real money");
+			}
+			JsonObject wealth = charge(pack["price"]);
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", id);
+			}
+			JsonObject playerDiff = new JsonObject {["wealth"] = wealth};
+			grant(playerDiff, (JsonObject) pack["items"]);
+			return change("pack_buy", playerDiff);
+		}
+
+		// Starting a daily reward: its price is taken, it is active for its duration, and its quest is finished at once
+		// (its goal is owning the daily reward): the reward is there to claim
+		[Message("daily_reward_buy")]
+		private Reply dailyRewardBuy(JsonObject data)
+		{
+			string id = str(data, "value");
+			JsonObject template = dataFile("daily_rewards.json")[id ?? ""] as JsonObject;
+			if (template == null)
+			{
+				return Reply.error("daily_reward_not_found", id);
+			}
+			if (World.at(_world.player, "daily_rewards." + id + ".active") is JsonValue active && (bool) active)
+			{
+				return Reply.error("daily_reward_active", id);
+			}
+			JsonObject wealth = charge(template["price"]);
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", id);
+			}
+			string quest = (string) template["quest"];
+			JsonObject playerDiff = new JsonObject
+			{
+				["wealth"] = wealth,
+				["daily_rewards"] = diff(id, new JsonObject {["active"] = true, ["started_at"] = now, ["duration"] = World.copy(template["duration"])}),
+				["quests"] = diff("current", diff(quest, new JsonObject {["status"] = "finished", ["nodes"] = new JsonObject(), ["start_quest"] = now})),
+			};
+			return change("daily_reward_buy", playerDiff);
+		}
+
+		// Claiming a finished quest gives its rewards once: the quest leaves the current ones for the completed ones
+		[Message("quest_claim_rewards")]
+		private Reply questClaimRewards(JsonObject data)
+		{
+			string id = str(data, "id");
+			if (!(World.at(_world.player, "quests.current." + id + ".status") is JsonValue status) || (string) status != "finished")
+			{
+				return Reply.error("quest_not_finished", id);
+			}
+			JsonObject quest = dataFile(Path.Combine("quests", id + ".json"));
+			JsonObject playerDiff = new JsonObject
+			{
+				["quests"] = new JsonObject {["-current"] = diff(id, null), ["completed"] = diff(id, now.ToString())},
+			};
+			if (quest["rewards"] is JsonObject rewards)
+			{
+				grant(playerDiff, rewards);
+			}
+			return change("quest_claim_rewards", playerDiff);
+		}
+	}
+}
