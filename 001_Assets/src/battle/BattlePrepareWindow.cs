@@ -78,6 +78,8 @@ namespace GameGUI.Windows
 		private Text _autoBattlePriceText;
 		[SerializeField]
 		private Button _tacticsButton;
+		[SerializeField]
+		private TabPanel _tabs;
 
 		private TabPanel<Tabs> _tabPanel;
 		private ItemsListViewEventModel<PlayerHero> _team;
@@ -144,7 +146,7 @@ namespace GameGUI.Windows
 		{
 			base.Awake();
 
-			_tabPanel = TabPanel.createAfterDivider(gameObject).init<Tabs>(tab => _inventory != null && _inventory.has(hero => isOnTab(tab, hero)));
+			_tabPanel = _tabs.init<Tabs>(tab => _inventory != null && _inventory.has(hero => isOnTab(tab, hero)));
 			_tabPanel.onSelected += tab =>
 			{
 				_inventory.filter(hero => isOnTab(tab, hero));
@@ -211,7 +213,7 @@ namespace GameGUI.Windows
 			_enemiesList.viewModel = enemies;
 			_team.onRefresh += refreshInventory;
 			_inventory.onRefresh += _tabPanel.refresh;
-			_inventory.filter(hero => isOnTab(_tabPanel.currentTab, hero));
+			_inventory.filter(hero => isOnTab(Tabs.Effective, hero));
 			_inventory.refresh();
 		}
 
