@@ -235,7 +235,7 @@ namespace GameServer
 			int count = room["message"] is JsonArray list ? list.Count : 0;
 			JsonObject message = new JsonObject
 			{
-				["chunk"] = count / ChatChunkSize,
+				["chunk"] = count / ChatChunkSize + 1,
 				["chunk_ident"] = count % ChatChunkSize,
 				["date"] = now,
 				["user_id"] = long.Parse(_world.uid),
@@ -248,7 +248,7 @@ namespace GameServer
 			JsonObject roomDiff = new JsonObject
 			{
 				["+message"] = new JsonArray(message),
-				["last_history_chunk"] = count / ChatChunkSize,
+				["last_history_chunk"] = count / ChatChunkSize + 1,
 				["last_history_chunk_ident"] = count % ChatChunkSize,
 			};
 			JsonObject chatDiff = diff("rooms", diff(roomId, roomDiff));
@@ -256,7 +256,7 @@ namespace GameServer
 			return events(makeEvent("send_message", chatDiff));
 		}
 
-		// A chunk of the room's messages (ChatChunkSize a chunk) as the room's "history"
+		// A chunk of the room's messages (ChatChunkSize a chunk, the first is 1) as the room's "history"
 		private Reply getChatHistory(JsonObject data)
 		{
 			string roomId = str(data, "room_id");
@@ -266,13 +266,13 @@ namespace GameServer
 				return Reply.error("room_not_found", roomId);
 			}
 
-			int chunk = data["chunk_id"] == null ? 0 : (int) data["chunk_id"];
+			int chunk = data["chunk_id"] == null ? 1 : (int) data["chunk_id"];
 			JsonArray history = new JsonArray();
 			int count = 0;
 			if (room["message"] is JsonArray messages)
 			{
 				count = messages.Count;
-				for (int i = chunk * ChatChunkSize; i < Math.Min(count, (chunk + 1) * ChatChunkSize); i++)
+				for (int i = (chunk - 1) * ChatChunkSize; i < Math.Min(count, chunk * ChatChunkSize); i++)
 				{
 					history.Add(World.copy(messages[i]));
 				}
@@ -280,7 +280,7 @@ namespace GameServer
 			JsonObject roomState = new JsonObject
 			{
 				["history"] = history,
-				["last_history_chunk"] = Math.Max(count - 1, 0) / ChatChunkSize,
+				["last_history_chunk"] = Math.Max(count - 1, 0) / ChatChunkSize + 1,
 				["last_history_chunk_ident"] = Math.Max(count - 1, 0) % ChatChunkSize,
 			};
 			return events(makeEvent("get_history", diff("rooms", diff(roomId, roomState))));

@@ -132,6 +132,10 @@ namespace GameServer
 					_sessions[session.id] = session;
 				}
 				send(stream, new JsonObject {["name"] = "auth", ["data"] = new JsonObject {["session"] = session.id}});
+				if (packet["extra"] is JsonObject extra && extra["main"] != null && (int) extra["main"] == 0)
+				{
+					sendData(stream, session, 0, _commands.chatState()); // the chat server tells a new connection its rooms
+				}
 				return session;
 			}
 

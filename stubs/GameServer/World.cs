@@ -64,6 +64,9 @@ namespace GameServer
 		/// <summary>resourceRevisions and resourceChecksums of the meta reply</summary>
 		public JsonObject resources { get { return section("resources"); } }
 
+		/// <summary>Game profiles of the other players: id -> ProfileDetailed fields</summary>
+		public JsonObject profiles { get { return section("profiles"); } }
+
 		/// <summary>Messages answered by reading: name -> player path (string) or event fields (object)</summary>
 		public JsonObject reads { get { return section("reads"); } }
 

@@ -42,7 +42,7 @@ namespace UnityEngine.UI
 		public override void Select()
 		{
 			base.Select();
-			if (IsInteractable()) m_HasFocus = true;
+			if (IsInteractable()) { m_HasFocus = true; m_Keyboard = TouchScreenKeyboard.Open(m_Text); } // a touch device opens its keyboard
 		}
 
 		// Ends editing: focus is lost and onEndEdit gets the text, as when the player leaves the field.

@@ -68,7 +68,7 @@ namespace UnityEngine
 			Component c = findComponent(type);
 			if (c == null && _placeholder && canAutoAdd(type)) c = AddComponent(type);
 			// as on a real prefab, a script of a placeholder instance has had its Awake since the instance was made, active or not now
-			if (c is MonoBehaviour mb && !mb._awoken && _placeholder && !_asset) Engine.awake(mb);
+			if (c is MonoBehaviour mb && !mb._awoken && _placeholder && !_asset && _fillDepth < Placeholders.MaxDepth && (Placeholders._waiting == null || !Placeholders._waiting.Contains(c))) Engine.awake(mb);
 			return c;
 		}
 

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	internal static class Placeholders
 	{
-		const int MaxDepth = 4;
+		internal const int MaxDepth = 4;
 		const int MaxObjectsPerFill = 3000;
 		static int _budget = -1;
 		// while a component's own references are made, the components of its blanks wait (their fill and Awake come after):
@@ -26,7 +26,14 @@ namespace UnityEngine
 		internal static void fill(Component c)
 		{
 			GameObject go = c.gameObject;
-			if (go._fillDepth >= MaxDepth) return;
+			if (go._fillDepth >= MaxDepth)
+			{
+				// too deep for blanks: its lists, arrays and serializable objects are still never null
+				int budget = _budget;
+				_budget = 0;
+				try { fillFields(c, go, 0); } finally { _budget = budget; }
+				return;
+			}
 			bool top = _budget < 0;
 			if (top) _budget = MaxObjectsPerFill;
 			List<Component> outer = _waiting;

@@ -120,7 +120,8 @@ namespace UnityEngine
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			List<Object> found = new List<Object>();
-			if (path == null || !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return found.ToArray();
+			if (path == null) return found.ToArray();
+			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) { TextAsset sheet = Load<TextAsset>(path); return sheet == null ? found.ToArray() : Array.ConvertAll(sheet.text.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries), name => Load(path + "/" + name.Trim(), systemTypeInstance)); } // a sheet: its sprites' names in a text file of its name
 			foreach (string root in roots)
 			{
 				string dir = Path.Combine(root, path.Replace('\\', '/').Trim('/'));

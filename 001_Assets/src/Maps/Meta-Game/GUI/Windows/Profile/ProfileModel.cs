@@ -59,7 +59,7 @@ namespace GameGUI.Windows.Profile
 			_clientWithUI = clientWithUI;
 			_avatarLibrary = avatarLibrary;
 
-			stateChangeTrack("game_profile." + _playerState.playerId, onProfileStateChanged);
+			stateChangeTrack("game_profile", onProfileStateChanged); // the player's id is known only after sign-in
 		}
 
 		public static bool isChatBlockReasonRoomCountLimit(string reason)
@@ -74,7 +74,7 @@ namespace GameGUI.Windows.Profile
 
 		public override void Dispose()
 		{
-			stateChangeTrackCancel("game_profile." + _playerState.playerId, onProfileStateChanged);
+			stateChangeTrackCancel("game_profile", onProfileStateChanged);
 
 			base.Dispose();
 		}
@@ -166,7 +166,7 @@ namespace GameGUI.Windows.Profile
 		private void onProfileStateChanged(string command, Dictionary<string, object> message)
 		{
 			// player may be updated
-			if (onProfileUpdated != null) onProfileUpdated();
+			if (message.Keys.Any(key => key.getFieldName() == _playerState.id) && onProfileUpdated != null) onProfileUpdated();
 		}
 
 		private void updateUserInfo()

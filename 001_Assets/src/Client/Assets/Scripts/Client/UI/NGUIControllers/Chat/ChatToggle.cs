@@ -96,6 +96,8 @@ namespace GameGUI.Windows.Chat
             }
 
             this.name = id;
+            onValueChanged.RemoveAllListeners();
+            onValueChanged.AddListener(on => changeToggle()); // как в префабе: onValueChanged -> changeToggle
             trySubscriveNotif();
         }
 

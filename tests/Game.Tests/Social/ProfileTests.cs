@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Game.Tests.Utilities;
+using Data.Settings;
+using GameGUI;
+using GameGUI.Windows;
+using GameGUI.Windows.Profile;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Social
+{
+	/// <summary>The player's profile opened from the stats panel against the server stand-in.</summary>
+	public class ProfileTests : IClassFixture<ProfileTests.Start>
+	{
+		public class Start : IDisposable
+		{
+			public readonly ServerStart server = new ServerStart();
+			public readonly bool inRegion;
+
+			public Start()
+			{
+				inRegion = server.toFirstRegion();
+			}
+
+			public void Dispose()
+			{
+				server.Dispose();
+			}
+		}
+
+		private readonly Start _start;
+
+		public ProfileTests(Start start)
+		{
+			_start = start;
+			Assert.True(start.inRegion);
+		}
+
+		[Fact]
+		public void the_profile_button_opens_the_players_profile_with_name_level_and_rating()
+		{
+			ProfileWindow window = openProfile();
+			string name = _start.server.ioc.getClass<IPlayerState>().state.nickname;
+			Assert.True(_start.server.runUntil(() => field<Text>(window, "_profileName").text == name));
+			Assert.Equal("7", field<Text>(window, "_level").text);
+			Assert.Equal("340", field<TMPro.TextMeshProUGUI>(window, "_score").text);
+			window.close(true);
+		}
+
+		[Fact]
+		public void a_name_change_is_kept_by_the_server_and_shown_in_the_profile_opened_again()
+		{
+			bool done = false;
+			string error = null;
+			_start.server.ioc.getClass<IProfileModel>().setNickname("Long John", () => done = true, e => error = e);
+			Assert.True(_start.server.runUntil(() => done || error != null));
+			Assert.Null(error);
+			Assert.Equal("Long John", _start.server.ioc.getClass<IPlayerState>().state.nickname);
+
+			ProfileWindow window = openProfile();
+			Assert.True(_start.server.runUntil(() => field<Text>(window, "_profileName").text == "Long John"));
+			window.close(true);
+		}
+
+		[Fact]
+		public void the_settings_window_switches_the_music_and_keeps_it_when_applied()
+		{
+			IGameSettings settings = _start.server.ioc.getClass<IGameSettings>();
+			bool music = settings.settings.music_enabled;
+			global::Core.IoCUtility.instantiateWithDependencies<SettingsWindowPresenter>(_start.server.ioc);
+			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is SettingsWindow));
+			SettingsWindow window = (SettingsWindow) gui.currentWindow;
+
+			SettingsToggle toggle = field<UnityEngine.RectTransform>(window, "_content").GetComponentsInChildren<SettingsToggle>(true)
+				.First(item => item.parameters.name == "music_enabled");
+			field<Button>(toggle, "_switch").onClick.Invoke();
+			Assert.Equal(music, settings.settings.music_enabled); // not before it is applied
+			field<Button>(window, "_applyButton").onClick.Invoke();
+
+			Assert.Equal(!music, settings.settings.music_enabled);
+		}
+
+		private ProfileWindow openProfile()
+		{
+			StatsPanel panel = UnityEngine.Object.FindObjectOfType<StatsPanel>();
+			field<Button>(panel, "_profileButton").onClick.Invoke();
+			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is ProfileWindow));
+			return (ProfileWindow) gui.currentWindow;
+		}
+
+		private static T field<T>(object target, string name)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (info != null)
+					return (T) info.GetValue(target);
+			}
+			throw new MissingFieldException(target.GetType().Name, name);
+		}
+	}
+}
