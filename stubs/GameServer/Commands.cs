@@ -193,7 +193,7 @@ namespace GameServer
 			return change("quest_cancel", diff("quests", diff("-current", diff(id, null))));
 		}
 
-		// Entering an available tournament makes it active with the player at the first place
+		// Entering an available tournament makes it active with its entrants and the player after them
 		private Reply tournamentEnter(JsonObject data)
 		{
 			string id = str(data, "id");
@@ -202,12 +202,14 @@ namespace GameServer
 				return Reply.error("tournament_not_available", id);
 			}
 
+			JsonObject users = World.copy(available["users"]) as JsonObject ?? new JsonObject();
+			users[_world.uid] = new JsonObject {["score"] = 0, ["count"] = 0, ["place"] = users.Count + 1};
 			JsonObject active = new JsonObject
 			{
 				["instance_id"] = id + "-" + now,
 				["start"] = now,
 				["score"] = 0,
-				["users"] = diff(_world.uid, new JsonObject {["score"] = 0, ["count"] = 0, ["place"] = 1}),
+				["users"] = users,
 			};
 			if (available["rewards"] != null)
 			{

@@ -68,21 +68,6 @@ namespace GameServer
 			return events(clans, division);
 		}
 
-		// Players asked for (SMLoadUserInfo), as GOUsers reads them
-		[Message("get_user_info")]
-		private Reply loadUserInfo(JsonObject data)
-		{
-			JsonObject found = new JsonObject();
-			foreach (JsonNode id in args(data)["ids"] as JsonArray ?? new JsonArray())
-			{
-				if (_world.users[(string) id] is JsonObject user)
-				{
-					found[(string) id] = World.copy(user);
-				}
-			}
-			return events(new JsonObject {["name"] = "get_user_info", ["users_info"] = found});
-		}
-
 		// Clans whose name holds the text, of the region if one is given, with at least the members asked for
 		[Message("clan_search")]
 		private Reply clanSearch(JsonObject data)
