@@ -195,7 +195,17 @@ namespace GameServer
 					}
 				}
 
-				Reply reply = _commands.answer(name, data);
+				Reply reply;
+				try
+				{
+					reply = _commands.answer(name, data);
+				}
+				catch (Exception e)
+				{
+					// a server's fault is answered as such, and the connection lives on
+					Console.Error.WriteLine("{0}: {1}", name, e);
+					reply = Reply.error("internal_error", e.Message);
+				}
 				Console.WriteLine("message {0} #{1}: {2}", name, cmdId, reply.errorType ?? "ok");
 				if (reply.errorType != null)
 				{

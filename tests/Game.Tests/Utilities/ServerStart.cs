@@ -53,6 +53,9 @@ namespace Game.Tests.Utilities
 			string ready = _server.StandardOutput.ReadLine();
 			if (ready == null || !ready.StartsWith("listening"))
 				throw new InvalidOperationException("the server stand-in did not start: " + ready);
+			// the stand-in logs each message: its output is read on, or it would stop once the pipe is full
+			Thread drain = new Thread(() => { while (_server.StandardOutput.ReadLine() != null) { } }) { IsBackground = true };
+			drain.Start();
 
 			Engine.start(typeof(TheGame).Assembly);
 			ioc = TheGame.ioc;
