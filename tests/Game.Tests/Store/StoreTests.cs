@@ -87,15 +87,15 @@ namespace Game.Tests.Store
 		public void buying_a_chest_with_gold_opens_it_and_gives_hero_cards_by_its_drop_rules()
 		{
 			int gold = _player.state.wealth.gold, cards = heroCards();
-			int navigator = _player.state.heroes.by_id["navigator"].exp, captain = _player.state.heroes.by_id["captain"].exp;
+			int captain = _player.state.heroes.by_id["captain"].exp;
 
 			buyChest("wooden_chest");
 
 			Assert.True(_start.runUntil(() => heroCards() > cards));
 			Assert.Equal(gold - 1000, _player.state.wealth.gold);
-			// all_of: 1-2 cards of a common hero (the navigator), one_of: 1 card of a rare one (the captain)
-			Assert.InRange(_player.state.heroes.by_id["navigator"].exp - navigator, 1, 2);
+			// all_of: 1-2 cards of a common hero (any of the common column), one_of: 1 card of a rare one (the captain)
 			Assert.Equal(captain + 1, _player.state.heroes.by_id["captain"].exp);
+			Assert.InRange(heroCards() - cards - 1, 1, 2);
 
 			int left;
 			_player.state.inventory.by_type["booster"].TryGetValue("wooden_chest", out left);
