@@ -10,6 +10,7 @@ using GameGUI.Windows;
 using Server.Auxiliary;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Battle
 {
@@ -35,17 +36,6 @@ namespace Game.Tests.Battle
 		{
 			Assert.True(start.inRegion);
 			_start = start.server;
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ using GameGUI.Windows.Clan;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Clan
 {
@@ -36,16 +37,6 @@ namespace Game.Tests.Clan
 		}
 
 		/// <summary>A serialized (private) field of a window or view, as its prefab holds it</summary>
-		public static T field<T>(object owner, string name)
-		{
-			for (Type type = owner.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo found = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (found != null)
-					return (T) found.GetValue(owner);
-			}
-			throw new MissingFieldException(owner.GetType().Name, name);
-		}
 
 		public void Dispose()
 		{
@@ -71,9 +62,9 @@ namespace Game.Tests.Clan
 			IClansLibrary clans = _start.server.ioc.getClass<IClansLibrary>();
 			global::Core.IoCHelper.instantiate<ClanPresenter>().showClan();
 			ClanWindow window = _start.window<ClanWindow>();
-			ClanInfoView info = ClanStart.field<ClanInfoView>(window, "_clanInfo");
-			Text membersCount = ClanStart.field<Text>(info, "_membersCount");
-			Assert.True(_start.server.runUntil(() => ClanStart.field<Text>(info, "_clanName").text == "[Black...]", 10));
+			ClanInfoView info = field<ClanInfoView>(window, "_clanInfo");
+			Text membersCount = field<Text>(info, "_membersCount");
+			Assert.True(_start.server.runUntil(() => field<Text>(info, "_clanName").text == "[Black...]", 10));
 			Assert.True(_start.server.runUntil(() => membersCount.text.EndsWith(members.Count.ToString()), 10));
 			List<GOClanMember> lobby = null;
 			Assert.True(_start.server.runUntil(() => (lobby = _start.model.getLoadClanMembers(clans.clans.clan_users_info["c1"].members)).Count == members.Count, 10));
@@ -156,15 +147,15 @@ namespace Game.Tests.Clan
 			global::Core.IoCHelper.instantiate<ClanLogPresenter>();
 			ClanLogWindow window = _start.window<ClanLogWindow>();
 			List<GOClanLog> log = null;
-			Assert.True(_start.server.runUntil(() => (log = ClanStart.field<List<GOClanLog>>(window, "clanLogList")).Count > 0, 10));
+			Assert.True(_start.server.runUntil(() => (log = field<List<GOClanLog>>(window, "clanLogList")).Count > 0, 10));
 			GOClanLog joined = log.Last();
 			Assert.Equal(ClanLogType.join, joined.type);
 			Assert.Equal("Billy Bones", joined.memberInfo.user.data.name);
 
 			string kicked = members.Keys.First(x => members[x].rank == ClanMemberRank.clan_member);
 			_start.model.leaveClan(kicked);
-			Assert.True(_start.server.runUntil(() => ClanStart.field<List<GOClanLog>>(window, "clanLogList").First().type == ClanLogType.kick, 10));
-			Assert.Equal(kicked, ClanStart.field<List<GOClanLog>>(window, "clanLogList").First().memberInfo.user.id);
+			Assert.True(_start.server.runUntil(() => field<List<GOClanLog>>(window, "clanLogList").First().type == ClanLogType.kick, 10));
+			Assert.Equal(kicked, field<List<GOClanLog>>(window, "clanLogList").First().memberInfo.user.id);
 		}
 	}
 
@@ -243,10 +234,10 @@ namespace Game.Tests.Clan
 		{
 			global::Core.IoCHelper.instantiate<ClanInvitesPresenter>();
 			ClanInvitesWindow window = _start.window<ClanInvitesWindow>();
-			List<ClanInviteElement> invites = ClanStart.field<List<ClanInviteElement>>(window, "_invites");
+			List<ClanInviteElement> invites = field<List<ClanInviteElement>>(window, "_invites");
 			Assert.True(_start.server.runUntil(() => invites.Count == 1, 10));
 
-			ClanStart.field<Button>(invites[0], "_acceptButton").onClick.Invoke();
+			field<Button>(invites[0], "_acceptButton").onClick.Invoke();
 			Assert.True(_start.server.runUntil(() => _start.player.state.clan.id == "c2", 10));
 			Assert.False(_start.player.state.clan.invites.ContainsKey("c2"));
 		}
@@ -281,7 +272,7 @@ namespace Game.Tests.Clan
 			Assert.True(_start.server.runUntil(() => _start.server.ioc.getClass<ILeagueModel>().myLeague == "bronze", 10));
 			global::Core.IoCHelper.instantiate<GameGUI.Windows.ClanQuestPresenter>().init();
 			GameGUI.Windows.ClanQuestWindow window = _start.window<GameGUI.Windows.ClanQuestWindow>();
-			Assert.True(_start.server.runUntil(() => ClanStart.field<TMPro.TextMeshProUGUI>(window, "_title").text == "clans/events/clan_quest_plunder/title", 10));
+			Assert.True(_start.server.runUntil(() => field<TMPro.TextMeshProUGUI>(window, "_title").text == "clans/events/clan_quest_plunder/title", 10));
 			Game.Clan.Event.ClanEventWrapper quest = Game.Clan.Event.ClanEventWrapper.getClanEventByType(Game.Clan.Event.ClanEventType.quest);
 			Assert.Equal(Game.Clan.Event.ClanEventWrapper.ClanEventState.activated, quest.state);
 			Assert.Equal(1, quest.getStageId());

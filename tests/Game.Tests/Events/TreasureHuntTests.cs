@@ -6,6 +6,7 @@ using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows.TreasureHunt;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Events
 {
@@ -21,17 +22,6 @@ namespace Game.Tests.Events
 			_start = region.start;
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
-		}
-
-		private static T field<T>(object owner, string name)
-		{
-			for (System.Type type = owner.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(owner);
-			}
-			return default(T);
 		}
 
 		[Fact]

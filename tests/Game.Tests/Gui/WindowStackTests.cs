@@ -7,6 +7,7 @@ using GameGUI.Windows;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Gui
 {
@@ -150,17 +151,6 @@ namespace Game.Tests.Gui
 			IoCUtility.instantiateWithDependencies<SettingsWindowPresenter>(_region.start.ioc);
 			Assert.True(_region.start.runUntil(() => _gui.currentWindow is SettingsWindow, 5));
 			return (SettingsWindow) _gui.currentWindow;
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Map
 {
@@ -36,10 +37,10 @@ namespace Game.Tests.Map
 
 			RegionInfoWindow window = null;
 			Assert.True(_map.start.runUntil(() => (window = _map.window<RegionInfoWindow>()) != null, 5));
-			Assert.Equal("1/4", RegionMapTests.field<UnityEngine.UI.Text>(window, "_mainQuests").text);
+			Assert.Equal("1/4", field<UnityEngine.UI.Text>(window, "_mainQuests").text);
 			// one daily chest a region at most (chest_settings.json): the other waits, and counts as taken
-			Assert.Equal("1/2", RegionMapTests.field<UnityEngine.UI.Text>(window, "_chests").text);
-			RegionMapTests.field<UnityEngine.UI.Button>(window, "_okButton").onClick.Invoke();
+			Assert.Equal("1/2", field<UnityEngine.UI.Text>(window, "_chests").text);
+			field<UnityEngine.UI.Button>(window, "_okButton").onClick.Invoke();
 
 			IGUIManager gui = _map.get<IGUIManager>();
 			Assert.True(_map.start.runUntil(() => gui.currentScreen != null && !ReferenceEquals(gui.currentScreen, before) && gui.currentScreen.name == "sc_region_1" && !(gui.currentWindow is RegionInfoWindow)));

@@ -9,6 +9,7 @@ using GameGUI;
 using GameGUI.Windows;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Map
 {
@@ -140,11 +141,6 @@ namespace Game.Tests.Map
 		{
 			Assert.False(_map.get<IRegionTransporter>().transportToPvpShip());
 			Assert.False(_map.get<IRegionTransporter>().transportToExtraEncounter());
-		}
-
-		internal static T field<T>(object owner, string name)
-		{
-			return (T) owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 		}
 	}
 }

@@ -11,6 +11,7 @@ using Data.GameObjects.Tournament;
 using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.PvP
 {
@@ -40,17 +41,6 @@ namespace Game.Tests.PvP
 		{
 			_start = region.start;
 			_gui = _start.ioc.getClass<IGUIManager>();
-		}
-
-		private static T field<T>(object owner, string name)
-		{
-			for (System.Type type = owner.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(owner);
-			}
-			return default(T);
 		}
 
 		// the three places of the ladder's top, as the window's prefab holds them

@@ -12,6 +12,7 @@ using GameGUI.Windows.Chat;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Social
 {
@@ -175,17 +176,6 @@ namespace Game.Tests.Social
 		private static void click(LockableButton button)
 		{
 			field<Button>(button, "_button").onClick.Invoke();
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

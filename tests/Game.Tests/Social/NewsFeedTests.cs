@@ -9,6 +9,7 @@ using GameGUI;
 using GameGUI.Windows.NewsFeed;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Social
 {
@@ -36,17 +37,6 @@ namespace Game.Tests.Social
 			List<NewsFeedInfoWrapper> shown = field<List<NewsFeedInfoWrapper>>(window, "_data");
 			Assert.Equal(new[] { "n1" }, shown.Select(item => item.ident));
 			Assert.Equal("A storm gathers over Tortuga: double gold this weekend!", shown[0].info.message);
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

@@ -8,6 +8,7 @@ using GameGUI.Windows;
 using GameGUI.Windows.Profile;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Social
 {
@@ -90,17 +91,6 @@ namespace Game.Tests.Social
 			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
 			Assert.True(_start.server.runUntil(() => gui.currentWindow is ProfileWindow));
 			return (ProfileWindow) gui.currentWindow;
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (info != null)
-					return (T) info.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

@@ -12,6 +12,7 @@ using GameGUI.Windows;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Store
 {
@@ -62,10 +63,6 @@ namespace Game.Tests.Store
 			Assert.True(_start.runUntil(() => _player.state.wealth.gold == gold + 2000));
 			Assert.Equal(premium - 20, _player.state.wealth.premium);
 			closeWindows();
-		}
-			private static T field<T>(object target, string name)
-		{
-			return (T) target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		// the chests' store items (ChestShopItem) do not lay out headless (their prefab's "Back" child is not there): the chest

@@ -5,6 +5,7 @@ using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows.TechTree;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.TechTree
 {
@@ -20,11 +21,6 @@ namespace Game.Tests.TechTree
 			_start = region.start;
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
-		}
-
-		private static T field<T>(object owner, string name)
-		{
-			return (T) owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		// the ship's screen, as the menu opens it, and the upgrade window of a cabin's buff

@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Utilities
 {
@@ -164,11 +165,6 @@ namespace Game.Tests.Utilities
 				result.Add(child.name);
 			}
 			return result;
-		}
-
-		private static T field<T>(object target, string name)
-		{
-			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		public class Hero
