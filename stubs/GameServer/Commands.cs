@@ -92,10 +92,11 @@ namespace GameServer
 
 		private static long now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
-		// A data file of the game as the stand-in serves it (files/ beside the program)
+		// A data file of the game as the stand-in serves it (files/ beside the program); null when there is none
 		private static JsonObject dataFile(string name)
 		{
-			return JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "files", name))).AsObject();
+			string path = System.IO.Path.Combine(AppContext.BaseDirectory, "files", name);
+			return System.IO.File.Exists(path) ? JsonNode.Parse(System.IO.File.ReadAllText(path)).AsObject() : null;
 		}
 
 		private static string str(JsonObject data, string key)

@@ -17,7 +17,7 @@ namespace GameServer
 
 		private static int integer(JsonNode node)
 		{
-			return node == null ? 0 : (int) Math.Round(double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture));
+			return node == null ? 0 : (int) Math.Round(World.number(node));
 		}
 
 		private int gold { get { return integer(World.at(_world.player, "wealth.gold")); } }

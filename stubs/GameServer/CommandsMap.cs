@@ -10,12 +10,9 @@ namespace GameServer
 {
 	public partial class Commands
 	{
-		private static readonly string MissionsFolder = Path.Combine(System.AppContext.BaseDirectory, "files", "missions");
-
 		private static JsonObject missionTemplate(string id)
 		{
-			string path = Path.Combine(MissionsFolder, (id ?? "") + ".json");
-			return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : null;
+			return dataFile("missions/" + id + ".json");
 		}
 
 		private static bool has(JsonNode list, string item)

@@ -32,7 +32,7 @@ namespace GameServer
 
 		private static long number(JsonNode node)
 		{
-			return node == null ? 0 : (long) Math.Round(double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture));
+			return node == null ? 0 : (long) Math.Round(World.number(node));
 		}
 
 		// Ids ordered by a number of their info, the highest first

@@ -9,13 +9,6 @@ namespace GameServer
 {
 	public partial class Commands
 	{
-		// the game's data document files/<name> beside the program
-		private static JsonObject document(string name)
-		{
-			string path = Path.Combine(AppContext.BaseDirectory, "files", name);
-			return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : null;
-		}
-
 		private JsonObject currentQuest(string id)
 		{
 			return World.at(_world.player, "quests.current") is JsonObject current ? current[id ?? ""] as JsonObject : null;
@@ -34,7 +27,7 @@ namespace GameServer
 			string id = str(data, "id");
 			string node = str(data, "node");
 			JsonObject quest = currentQuest(id);
-			JsonObject template = document("quests/" + id + ".json");
+			JsonObject template = dataFile("quests/" + id + ".json");
 			if (quest == null || template == null || !(quest["nodes"] is JsonObject nodes) || !(nodes[node ?? ""] is JsonObject state))
 			{
 				return Reply.error("quest_node_not_active", id + "/" + node);
@@ -102,7 +95,7 @@ namespace GameServer
 			{
 				return Reply.error("quest_reset_not_allowed", "no daily_quest_reset modifier");
 			}
-			int price = (int) document("quests.json")["daily_refresh_price"]["premium"];
+			int price = (int) dataFile("quests.json")["daily_refresh_price"]["premium"];
 			if ((int) World.at(_world.player, "wealth.premium") < price)
 			{
 				return Reply.error("not_enough_premium", price.ToString());

@@ -15,12 +15,6 @@ namespace GameServer
 		private static readonly string[] Currencies = {"gold", "premium", "vip_points", "battle_points", "autobattle_points", "clan_points", "tech_points"};
 		private static readonly Random Dice = new Random();
 
-		// A number however it was made (read from a file or put by a change)
-		private static double num(JsonNode node)
-		{
-			return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
-		}
-
 		// The price as a wealth diff ("-gold": 1000), or null when the player has less than it asks
 		private JsonObject charge(JsonNode price)
 		{
@@ -29,13 +23,13 @@ namespace GameServer
 			{
 				foreach (KeyValuePair<string, JsonNode> item in (JsonObject) price)
 				{
-					double amount = num(item.Value);
+					double amount = World.number(item.Value);
 					if (amount <= 0)
 					{
 						continue;
 					}
 					JsonNode has = World.at(_world.player, "wealth." + item.Key);
-					if (has == null || num(has) < amount)
+					if (has == null || World.number(has) < amount)
 					{
 						return null;
 					}
@@ -106,7 +100,7 @@ namespace GameServer
 		{
 			string id = str(data, "id");
 			JsonNode count = World.at(_world.player, "inventory.by_type.booster." + id);
-			if (count == null || num(count) < 1)
+			if (count == null || World.number(count) < 1)
 			{
 				return Reply.error("booster_not_owned", id);
 			}
@@ -140,9 +134,9 @@ namespace GameServer
 					continue;
 				}
 				JsonArray amount = (JsonArray) drop["amount"];
-				int added = Dice.Next((int) num(amount[0]), (int) num(amount[1]) + 1);
+				int added = Dice.Next((int) World.number(amount[0]), (int) World.number(amount[1]) + 1);
 				string hero = ofRarity[Dice.Next(ofRarity.Length)];
-				int before = cards[hero] is JsonObject had ? (int) num(had["+exp"]) : 0;
+				int before = cards[hero] is JsonObject had ? (int) World.number(had["+exp"]) : 0;
 				cards[hero] = new JsonObject {["+exp"] = before + added};
 			}
 

@@ -180,7 +180,7 @@ namespace GameServer
 				return Reply.error("nothing_in_work", "no buff is being unlocked or upgraded");
 			}
 			long left = Math.Max(0, number(work["activate_time"]) - now);
-			double perMinute = double.Parse(World.at(techTreeData, "settings.time_skip_minute_price_prem").ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+			double perMinute = World.number(World.at(techTreeData, "settings.time_skip_minute_price_prem"));
 			JsonObject wealth = pay(new JsonObject {["premium"] = (long) Math.Ceiling(perMinute / 60 * left)});
 			if (wealth == null)
 			{

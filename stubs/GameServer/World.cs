@@ -193,7 +193,8 @@ namespace GameServer
 			return value == Math.Floor(value) && Math.Abs(value) < 9e15 ? JsonValue.Create((long) value) : JsonValue.Create(value);
 		}
 
-		private static double number(JsonNode node)
+		// a number however it was made (read from a file or put by a change)
+		internal static double number(JsonNode node)
 		{
 			return double.Parse(node.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
 		}
