@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (SystemInfo, Screen, Input, KeyCode, TouchScreenKeyboard): a headless Android device with no input.
+// Stand-in for the Unity engine (SystemInfo, Screen, Input, KeyCode, TouchScreenKeyboard): a headless Android device whose only
+// input is a key that the host presses for one frame (Engine.pressKey).
 using System;
 using System.IO;
 
@@ -86,7 +87,7 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { return false; }
 		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKey(string name) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return key == _pressed; }
 		public static bool GetKeyDown(string name) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetKeyUp(string name) { return false; }
@@ -95,6 +96,8 @@ namespace UnityEngine
 		public static bool GetButtonUp(string buttonName) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
 		public static float GetAxisRaw(string axisName) { return 0f; }
+
+		internal static KeyCode _pressed;
 	}
 
 	public enum KeyCode

@@ -40,6 +40,7 @@ namespace UnityEngine
 			stepCoroutines(false);
 			foreach (MonoBehaviour mb in _behaviours.ToArray()) if (canRun(mb) && mb._started) call(mb, "LateUpdate");
 			stepCoroutines(true);
+			Input._pressed = KeyCode.None;
 			runDestroyQueue();
 			_behaviours.RemoveAll(b => b._destroyed);
 			_objects.RemoveAll(o => o._destroyed);
@@ -57,6 +58,12 @@ namespace UnityEngine
 		}
 
 		public static bool quitRequested { get; private set; }
+
+		// The key is down during the next frame (the device's back key is Escape).
+		public static void pressKey(KeyCode key)
+		{
+			Input._pressed = key;
+		}
 
 		// The application goes to the background (true) or comes back (false).
 		public static void pause(bool paused)
@@ -616,12 +623,22 @@ namespace UnityEngine
 			SceneData scene = addScene(name);
 			if (!additive || _activeScene == null || !_activeScene.loaded) _activeScene = scene;
 			_registerScene = scene;
-			GameObject root;
+			GameObject root, panel = null;
 			try { root = new GameObject(name); }
 			finally { _registerScene = null; }
 			root._placeholder = true;
-			foreach (Type script in sceneScripts(name))
-				if (script != null) root.AddComponent(script);
+			foreach (string script in sceneScripts(name))
+			{
+				if (script.StartsWith("/"))
+				{
+					_registerScene = scene;
+					try { panel = new GameObject(script.Substring(1)); }
+					finally { _registerScene = null; }
+					panel._placeholder = true;
+				}
+				Type type = sceneScript(script.TrimStart('/'));
+				if (type != null) (script.StartsWith("/") ? panel : root).AddComponent(type);
+			}
 			return scene;
 		}
 
@@ -634,19 +651,20 @@ namespace UnityEngine
 		}
 
 		// The game's scenes whose name is not their scripts': a region scene (sc_region_<n>, the region mission's id, or the global map) holds the
-		// region's screen, named after the scene as the game's region screens are, the region's presenter and its map camera.
+		// region's screen, named after the scene as the game's region screens are, the region's presenter, its map camera and, on an object of
+		// its own ("/"), the bottom panel.
 		static readonly KeyValuePair<System.Text.RegularExpressions.Regex, string[]>[] NamedScenes =
 		{
-			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter", "PlaneCameraController"}),
-			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^GlobalMapScreen$"), new[] {"GlobalMapScreen", "RegionPresenter", "PlaneCameraController"}),
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter", "PlaneCameraController", "/TransitionPanel"}),
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^GlobalMapScreen$"), new[] {"GlobalMapScreen", "RegionPresenter", "PlaneCameraController", "/TransitionPanel"}),
 		};
 
-		static IEnumerable<Type> sceneScripts(string name)
+		static IEnumerable<string> sceneScripts(string name)
 		{
 			foreach (KeyValuePair<System.Text.RegularExpressions.Regex, string[]> named in NamedScenes)
 				if (named.Key.IsMatch(name))
-					return Array.ConvertAll(named.Value, sceneScript);
-			return new[] { sceneScript(name) };
+					return named.Value;
+			return new[] { name };
 		}
 
 		internal static Type sceneScript(string name)

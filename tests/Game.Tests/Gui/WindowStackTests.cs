@@ -1,10 +1,13 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Core;
 using Game.Tests.Utilities;
 using GameGUI;
+using GameGUI.Panels.Transition;
 using GameGUI.Windows;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Utilities.Fields;
@@ -140,10 +143,25 @@ namespace Game.Tests.Gui
 			Assert.Equal(1, _gui.screenStackSize);
 		}
 
-		// the device's back key, as the game hears it
+		[Fact]
+		public void the_bottom_panels_extras_tab_shows_its_buttons_and_the_settings_button_opens_the_settings()
+		{
+			TransitionPanel panel = Resources.FindObjectsOfTypeAll<TransitionPanel>()[0];
+			Assert.True(_region.start.runUntil(() => panel.isShowed, 5));
+
+			panel.transform.Find("extras").GetComponent<TransitionButton>().button.onClick.Invoke();
+			TransitionSubbutton settings = panel.GetComponentsInChildren<TransitionSubbutton>(true).Single(button => button.name == "settings");
+			Assert.True(settings.gameObject.activeInHierarchy);
+			settings.button.OnPointerClick(new PointerEventData(null));
+
+			Assert.True(_region.start.runUntil(() => _gui.currentWindow is SettingsWindow, 5));
+		}
+
+		// the device's back key, down for a frame
 		private void backButton()
 		{
-			_region.start.ioc.getClass<IEventDispatcher>().executeEventImmediately("back_button_pressed");
+			Engine.pressKey(KeyCode.Escape);
+			Engine.frame();
 		}
 
 		private SettingsWindow openSettings()

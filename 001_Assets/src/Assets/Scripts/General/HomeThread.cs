@@ -8,7 +8,8 @@ using UnityEngine;
 /// <summary>
 /// MonoBehaviour, живущий между сценами: выполняет сопрограммы (в том числе ждёт ICoroutineInstruction),
 /// действия из других потоков, при первом старте вызывает методы [InitOnFirstStartHomeThread],
-/// а выход, паузу и возврат в приложение передаёт методам [OnQuit], [onApplicationSuspend], [OnApplicationResume]
+/// а выход, паузу и возврат в приложение передаёт методам [OnQuit], [onApplicationSuspend], [OnApplicationResume],
+/// кнопку «назад» устройства - событием back_button_pressed
 /// </summary>
 public class HomeThread : MonoBehaviour, IHomeThreadHelper
 {
@@ -39,6 +40,12 @@ public class HomeThread : MonoBehaviour, IHomeThreadHelper
 
 	private void Update()
 	{
+		// кнопка «назад» устройства: её ждёт GUIManager
+		if (Input.GetKeyDown(KeyCode.Escape))
+		{
+			TheGame.ioc.getClass<Core.IEventDispatcher>().executeEvent("back_button_pressed");
+		}
+
 		while (true)
 		{
 			Action<object> action;
