@@ -24,7 +24,17 @@ namespace GameServer
 		[Message("battle_preview")]
 		private Reply battlePreview(JsonObject data)
 		{
+			if (str(data, "type") == "clan_war")
+			{
+				return clanWarPreview(data); // CommandsClanWar.cs
+			}
 			JsonObject parameters = data["params"] as JsonObject ?? new JsonObject();
+			if (str(data, "type") == "tour")
+				return tourPreview(parameters);
+			if (str(parameters, "enemy_id") != null)
+			{
+				return pvpShipPreview(data, parameters);
+			}
 			string mission = str(parameters, "mission");
 			string episode = str(parameters, "episode");
 			JsonObject state = activeMission(mission);
@@ -68,6 +78,10 @@ namespace GameServer
 					playerDiff[item.Key] = World.copy(item.Value);
 				}
 			}
+			if (clanWarBattle(state, "start", false) is JsonObject war)
+			{
+				playerDiff["clan"] = war; // a clan war's battle (CommandsClanWar.cs)
+			}
 			return change("battle_start", playerDiff);
 		}
 
@@ -92,8 +106,15 @@ namespace GameServer
 			{
 				return Reply.error("battle_not_found", id);
 			}
+			if ((string) state["type"] == "tour")
+				return tourFinish(id, state, data["result"] != null && (int) data["result"] == 1);
 
 			JsonObject playerDiff = diff("-battle", diff(id, null));
+			if (clanWarBattle(state, "finish", data["result"] != null && (int) data["result"] == 1) is JsonObject war)
+			{
+				playerDiff["clan"] = war; // a clan war's battle (CommandsClanWar.cs)
+				return change("battle_finish", playerDiff);
+			}
 			if (data["result"] != null && (int) data["result"] == 1)
 			{
 				string mission = (string) World.at(state, "battle_params.mission");

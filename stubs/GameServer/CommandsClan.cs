@@ -63,7 +63,7 @@ namespace GameServer
 				return events(clans);
 			}
 			// with his own clan the player learns its league and division
-			JsonObject division = (JsonObject) World.copy(_world.league);
+			JsonObject division = leagueDivision();
 			division["name"] = "clan_division_info";
 			return events(clans, division);
 		}
@@ -142,12 +142,13 @@ namespace GameServer
 				return events(makeEvent("clan_create", clanResult("error", "already_in_clan")));
 			}
 
-			int number = _world.clans.Count + 1;
-			while (_world.clans.ContainsKey("c" + number))
+			// clan ids are numbers (the league's Division.order and LeagueClan.id are ints)
+			int number = 101 + _world.clans.Count;
+			while (_world.clans.ContainsKey(number.ToString()))
 			{
 				number++;
 			}
-			string id = "c" + number;
+			string id = number.ToString();
 			JsonObject clan = new JsonObject {["id"] = id, ["score"] = 0, ["size"] = 1, ["stash"] = 0, ["league"] = "bronze", ["power"] = 0};
 			foreach (string key in new[] {"name", "type", "avatar", "region", "min_rating", "min_power"})
 			{

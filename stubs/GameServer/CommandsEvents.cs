@@ -1,6 +1,10 @@
 // Stands in for the game's server, live events: the treasure hunt. Running an available hunt of the active event
 // (its requirements met, no other hunt running) makes it the player's active hunt, starts its nested mission at its
 // initial episodes and writes the player's team into the hunt's log.
+// The faction event (player.scheduler_events.faction): its check passes every milestone whose goals the counters reach,
+// gives the milestone's reward and offers the tier's free reward of the last one passed; the claim gives that reward.
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -59,6 +63,66 @@ namespace GameServer
 		private Reply treasureHuntGetLog(JsonObject data)
 		{
 			return events(makeEvent("treasure_hunt_get_log", diff("thunt", diff("log", World.copy(thunt["log"]) ?? new JsonArray()))));
+		}
+
+		private JsonObject faction { get { return World.at(_world.player, "scheduler_events.faction") as JsonObject; } }
+
+		// A reward ({"gold": 500}) as a wealth diff ({"+gold": 500})
+		private static JsonObject wealthGain(JsonObject reward)
+		{
+			JsonObject wealth = new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> item in reward ?? new JsonObject())
+			{
+				wealth["+" + item.Key] = World.copy(item.Value);
+			}
+			return wealth;
+		}
+
+		[Message("faction_event_check")]
+		private Reply factionEventCheck(JsonObject data)
+		{
+			if (faction == null || number(faction["expired_at"]) <= now)
+			{
+				return Reply.error("faction_event_not_active", "no faction event runs");
+			}
+			JsonArray milestones = World.at(faction, "tier.milestones") as JsonArray ?? new JsonArray();
+			int milestone = (int) number(faction["cur_milestone"]);
+			JsonObject wealth = new JsonObject();
+			JsonObject eventDiff = new JsonObject();
+			for (; milestone < milestones.Count; milestone++)
+			{
+				JsonObject goals = (JsonObject) milestones[milestone];
+				if (goals.Any(x => number(World.at(faction, "counters." + x.Key)) < number(x.Value["goal"])))
+				{
+					break;
+				}
+				foreach (KeyValuePair<string, JsonNode> goal in goals)
+				{
+					foreach (KeyValuePair<string, JsonNode> gain in wealthGain(goal.Value["reward"] as JsonObject))
+					{
+						wealth[gain.Key] = number(wealth[gain.Key]) + number(gain.Value);
+					}
+					goal.Value["done"] = true;
+				}
+				eventDiff["free_reward"] = World.copy(World.at(faction, "tier.rewards") is JsonArray rewards && milestone < rewards.Count ? rewards[milestone]["free"] : null);
+			}
+			eventDiff["cur_milestone"] = milestone;
+			eventDiff["tier"] = diff("=milestones", World.copy(milestones));
+			JsonObject playerDiff = diff("scheduler_events", diff("faction", eventDiff));
+			playerDiff["wealth"] = wealth;
+			return change("faction_event_check", playerDiff);
+		}
+
+		[Message("faction_event_claim")]
+		private Reply factionEventClaim(JsonObject data)
+		{
+			if (!(faction?["free_reward"] is JsonObject reward))
+			{
+				return Reply.error("faction_event_nothing_to_claim", "no free reward is offered");
+			}
+			JsonObject playerDiff = diff("scheduler_events", diff("-faction", diff("free_reward", null)));
+			playerDiff["wealth"] = wealthGain(reward);
+			return change("faction_event_claim", playerDiff);
 		}
 	}
 }

@@ -194,5 +194,23 @@ namespace GameServer
 			}
 			return change(name, diff("missions", missionsDiff));
 		}
+
+		// The battle with a PvP ship (battle_preview with the ship group's ident and the other player's id): its enemy is the
+		// team of that player's ship among the player's pvp_ships
+		private Reply pvpShipPreview(JsonObject data, JsonObject parameters)
+		{
+			string ident = str(parameters, "ident");
+			string enemyId = str(parameters, "enemy_id");
+			if (!(World.at(_world.player, "pvp_ships." + ident + ".active." + enemyId + ".team") is JsonArray team))
+			{
+				return Reply.error("pvp_ship_not_found", enemyId);
+			}
+			JsonObject preview = reward("battle_preview", "terms") ?? new JsonObject();
+			preview["type"] = str(data, "type");
+			preview["status"] = "preview";
+			preview["enemy"] = World.copy(team);
+			preview["battle_params"] = new JsonObject {["ident"] = ident, ["enemy_id"] = enemyId};
+			return battleChange("battle_preview", string.Format("{0}-{1}-{2}", ident, enemyId, ++_battleCount), preview);
+		}
 	}
 }

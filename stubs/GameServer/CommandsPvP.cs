@@ -1,6 +1,12 @@
 // Stands in for the game's server, PvP: the player and clan ladders (ordered by rating and score), the users' info
 // they load and the defence team. The other players are the world's
 // reads.get_user_info.users_info, the other clans reads.get_clan_data.clans (world/pvp.json).
+// A tournament fight (battle "tour") is against the entrant one place above, with his defence team (world's "defenders");
+// a win swaps the two places; the result moves the player's and the rival's rating by the Elo rule (K = 32).
+// PvP buildings (sites, player.pvp_buildings.by_id): the owner claims a building's income (the template's rewards of
+// pvp_buildings.json) once its time is out; the time starts again from the template's rewards_duration.
+// Taunts: a message available to the player (player.custom_messages) of the category of its place (custom_messages.json)
+// is set on the defence team or on a building the player holds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +97,139 @@ namespace GameServer
 				team.Add(new JsonObject {["id"] = (string) id, ["l"] = World.copy(hero["l"])});
 			}
 			return change("defenders_set_team", diff("defenders", diff("=team", team)));
+		}
+
+		private const int RatingFactor = 32;
+
+		// The Elo change of the attacker's rating for a fight's result against the defender
+		private static int ratingDelta(long attacker, long defender, bool win)
+		{
+			double expected = 1 / (1 + Math.Pow(10, (defender - attacker) / 400.0));
+			return (int) Math.Round(RatingFactor * ((win ? 1 : 0) - expected));
+		}
+
+		private JsonObject tourUser(string tour, string user)
+		{
+			return World.at(_world.player, "tournaments.active." + tour + ".users." + user) as JsonObject;
+		}
+
+		private Reply tourPreview(JsonObject parameters)
+		{
+			string tour = str(parameters, "ident");
+			string rival = str(parameters, "enemy_id");
+			JsonObject self = tourUser(tour, _world.uid);
+			JsonObject enemy = tourUser(tour, rival);
+			if (self == null || enemy == null || number(enemy["place"]) != number(self["place"]) - 1)
+			{
+				return Reply.error("tournament_rival_not_attackable", rival);
+			}
+			if (!(World.at(_world.section("defenders"), rival) is JsonArray team))
+			{
+				return Reply.error("rival_without_defenders", rival);
+			}
+
+			string id = string.Format("tour-{0}-{1}-{2}", tour, rival, ++_battleCount);
+			JsonObject preview = reward("battle_preview", "terms") ?? new JsonObject();
+			preview["type"] = "tour";
+			preview["status"] = "preview";
+			preview["enemy"] = World.copy(team);
+			preview["battle_params"] = new JsonObject {["tour_id"] = tour, ["rival_id"] = rival};
+			return battleChange("battle_preview", id, preview);
+		}
+
+		private Reply tourFinish(string id, JsonObject state, bool win)
+		{
+			string tour = (string) World.at(state, "battle_params.tour_id");
+			string rival = (string) World.at(state, "battle_params.rival_id");
+			JsonObject self = tourUser(tour, _world.uid);
+			JsonObject enemy = tourUser(tour, rival);
+			JsonObject rivalInfo = World.at(_world.reads, "get_user_info.users_info." + rival) as JsonObject;
+			long rating = number(World.at(_world.player, "rating.player"));
+			int delta = ratingDelta(rating, number(rivalInfo?["rating"]), win);
+			if (rivalInfo != null)
+			{
+				rivalInfo["rating"] = number(rivalInfo["rating"]) - delta;
+			}
+
+			JsonObject users = new JsonObject();
+			users[_world.uid] = new JsonObject {["count"] = number(self["count"]) + 1, ["score"] = number(self["score"]) + Math.Max(delta, 0)};
+			if (win)
+			{
+				users[_world.uid]["place"] = number(enemy["place"]);
+				users[rival] = new JsonObject {["place"] = number(self["place"])};
+			}
+			JsonObject playerDiff = diff("-battle", diff(id, null));
+			playerDiff["tournaments"] = diff("active", diff(tour, diff("users", users)));
+			playerDiff["rating"] = diff("player", rating + delta);
+			return change("battle_finish", playerDiff);
+		}
+
+		// The building as it stands now, to the one who looks at it
+		[Message("pvp_building_preview")]
+		private Reply pvpBuildingPreview(JsonObject data)
+		{
+			string type = str(data, "type");
+			if (!(World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") is JsonObject building))
+			{
+				return Reply.error("pvp_building_not_found", type);
+			}
+			return change("pvp_building_preview", diff("pvp_buildings", diff("by_id", diff(type, diff("building_data", World.copy(building))))));
+		}
+
+		[Message("pvp_building_claim_rewards")]
+		private Reply pvpBuildingClaimRewards(JsonObject data)
+		{
+			string type = str(data, "type");
+			JsonObject building = World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") as JsonObject;
+			if (building == null || number(World.at(building, "owner.id")).ToString() != _world.uid)
+			{
+				return Reply.error("pvp_building_not_owner", type);
+			}
+			if (number(building["time_left_until_reward"]) > 0)
+			{
+				return Reply.error("pvp_building_reward_not_ready", type);
+			}
+			JsonObject template = dataFile("pvp_buildings.json")[type] as JsonObject;
+			JsonObject wealth = new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> item in template["rewards"] as JsonObject)
+			{
+				wealth["+" + item.Key] = World.copy(item.Value);
+			}
+			JsonObject buildingDiff = diff("building_data", diff("time_left_until_reward", World.copy(template["rewards_duration"])));
+			JsonObject playerDiff = diff("wealth", wealth);
+			playerDiff["pvp_buildings"] = diff("by_id", diff(type, buildingDiff));
+			return change("pvp_building_claim_rewards", playerDiff);
+		}
+
+		// A taunt the player may set in a category, else null
+		private string taunt(JsonObject data, string category)
+		{
+			string id = str(data, "message_id");
+			bool available = World.at(_world.player, "custom_messages.available." + id) != null;
+			return available && (string) World.at(dataFile("custom_messages.json"), id + ".category") == category ? id : null;
+		}
+
+		[Message("defenders_set_message")]
+		private Reply defendersSetMessage(JsonObject data)
+		{
+			string id = taunt(data, "defenders");
+			if (id == null)
+			{
+				return Reply.error("message_not_available", str(data, "message_id"));
+			}
+			return change("defenders_set_message", diff("defenders", diff("message", id)));
+		}
+
+		[Message("pvp_building_send_message")]
+		private Reply pvpBuildingSendMessage(JsonObject data)
+		{
+			string type = str(data, "type");
+			string id = taunt(data, "pvp_site");
+			if (id == null || number(World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data.owner.id")).ToString() != _world.uid)
+			{
+				return Reply.error("message_not_available", str(data, "message_id"));
+			}
+			return change("pvp_building_send_message", diff("pvp_buildings", diff("by_id", diff(type, diff("building_data", diff("message", id))))));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 // Chat, news feed and profiles of the server stand-in
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -40,6 +41,111 @@ namespace GameServer
 			}
 			message["reports_cnt"] = (int) message["reports_cnt"] + 1;
 			return events(makeEvent("report_chat_message", new JsonObject()));
+		}
+
+		// A private room of the player and the target (the same room when they have one); its members are both
+		[Message("create_private_room")]
+		private Reply createPrivateRoom(JsonObject data)
+		{
+			string target = str(data, "target_id");
+			if (string.IsNullOrEmpty(target) || target == _world.uid)
+			{
+				return Reply.error("bad_target", target);
+			}
+			string roomId = "private_" + string.Join("_", new[] {_world.uid, target}.OrderBy(id => long.Parse(id)));
+			JsonObject room = chatRoom(roomId) ?? new JsonObject
+			{
+				["created_at"] = now,
+				["type"] = "private",
+				["members"] = new JsonArray(_world.uid, target),
+				["last_history_chunk"] = 1,
+				["last_history_chunk_ident"] = 0,
+				["message"] = new JsonArray(),
+			};
+			return chatChange("create_private_room", diff("rooms", diff(roomId, World.copy(room))));
+		}
+
+		[Message("leave_private_room")]
+		private Reply leavePrivateRoom(JsonObject data)
+		{
+			string roomId = str(data, "room_id");
+			if (privateRoom(roomId) == null)
+			{
+				return Reply.error("room_not_found", roomId);
+			}
+			return chatChange("leave_private_room", diff("rooms", diff("-" + roomId, null)));
+		}
+
+		// The player blocks the other member of a private room for a while (seconds): the room's bans hold them
+		[Message("ban_user_on_chat")]
+		private Reply banUserOnChat(JsonObject data)
+		{
+			string roomId = str(data, "room_id");
+			string target = str(data, "target_id");
+			JsonObject room = privateRoom(roomId);
+			if (room == null || !(room["members"] as JsonArray).Any(member => (string) member == target))
+			{
+				return Reply.error("room_not_found", roomId);
+			}
+			JsonObject ban = new JsonObject {["expired_at"] = now + (long) data["duration"], ["reason"] = "private"};
+			return chatChange("ban_user_on_chat", diff("rooms", diff(roomId, diff("bans", diff(target, ban)))));
+		}
+
+		// Unblocks the target in the room named, or in the private room the player shares with them
+		[Message("unban_user_on_chat")]
+		private Reply unbanUserOnChat(JsonObject data)
+		{
+			string target = str(data, "target_id");
+			string roomId = str(data, "room_id") ?? (World.at(_world.chat, "rooms") as JsonObject)
+				.Where(room => privateRoom(room.Key) != null && (room.Value["members"] as JsonArray).Any(member => (string) member == target))
+				.Select(room => room.Key).FirstOrDefault();
+			if (!(World.at(_world.chat, "rooms." + roomId + ".bans." + target) is JsonObject))
+			{
+				return Reply.error("not_banned", target);
+			}
+			return chatChange("unban_user_on_chat", diff("rooms", diff(roomId, diff("bans", diff("-" + target, null)))));
+		}
+
+		// A message of the clan room is pinned over it (a game server message: the clan of the player is its room)
+		[Message("clan_pin_message")]
+		private Reply clanPinMessage(JsonObject data)
+		{
+			string roomId = clanRoomId();
+			int chunk = (int) World.at(data, "args.chunk");
+			int ident = (int) World.at(data, "args.chunk_ident");
+			JsonNode message = (World.at(_world.chat, "rooms." + roomId + ".message") as JsonArray ?? new JsonArray())
+				.FirstOrDefault(item => (int) item["chunk"] == chunk && (int) item["chunk_ident"] == ident);
+			if (message == null)
+			{
+				return Reply.error("message_not_found", roomId + ":" + chunk + ":" + ident);
+			}
+			JsonObject pinned = new JsonObject {["message"] = World.copy(message["message"])};
+			return chatChange("clan_pin_message", diff("rooms", diff(roomId, diff("pinned", pinned))));
+		}
+
+		[Message("clan_unpin_message")]
+		private Reply clanUnpinMessage(JsonObject data)
+		{
+			return chatChange("clan_unpin_message", diff("rooms", diff(clanRoomId(), diff("=pinned", null))));
+		}
+
+		// Changes the chat state and answers with the change
+		private Reply chatChange(string name, JsonObject chatDiff)
+		{
+			World.apply(_world.chat, chatDiff);
+			return events(makeEvent(name, chatDiff));
+		}
+
+		private JsonObject privateRoom(string roomId)
+		{
+			JsonObject room = chatRoom(roomId);
+			return room != null && str(room, "type") == "private" ? room : null;
+		}
+
+		private string clanRoomId()
+		{
+			return (World.at(_world.chat, "rooms") as JsonObject).Where(room => str((JsonObject) room.Value, "type") == "clan")
+				.Select(room => room.Key).FirstOrDefault();
 		}
 
 		// Game profiles of the players asked for: the player's own from its state (name, level, rating), the others' from the world

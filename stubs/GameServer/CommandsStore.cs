@@ -66,6 +66,58 @@ namespace GameServer
 			}
 		}
 
+		// The player's level follows the exp by settings.json "user_exp" (as GOUtils.expForPlayerLevel counts it), the VIP levels
+		// follow vip_status.json (a level for each "level_reqs" entry met in turn by the player's wealth): a change that raises them sets
+		// them, and a higher player level is followed by the "level_up" event
+		private Reply changeLeveling(string name, JsonObject playerDiff)
+		{
+			JsonObject after = (JsonObject) World.copy(_world.player);
+			World.apply(after, playerDiff);
+
+			JsonObject userExp = (JsonObject) dataFile("settings.json")["user_exp"];
+			int level = (int) World.number(after["level"]);
+			while (expForLevel(userExp, level + 1) <= World.number(after["exp"]))
+			{
+				level++;
+			}
+			bool levelUp = level > (int) World.number(after["level"]);
+			if (levelUp)
+			{
+				playerDiff["level"] = level;
+			}
+
+			JsonObject vipStatus = new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> type in (JsonObject) dataFile("vip_status.json")["objects"])
+			{
+				int vip = ((JsonArray) type.Value["level_reqs"]).TakeWhile(reqs => ((JsonArray) reqs).All(req =>
+					World.at(after, "wealth." + (string) req[0]) is JsonNode has && World.number(has) >= World.number(req[2]))).Count();
+				if (vip > (int) World.number(World.at(after, "vip_status." + type.Key)))
+				{
+					vipStatus[type.Key] = vip;
+				}
+			}
+			if (vipStatus.Count > 0)
+			{
+				playerDiff["vip_status"] = vipStatus;
+			}
+
+			Reply reply = change(name, playerDiff);
+			if (levelUp)
+			{
+				reply.events.Add(makeEvent("level_up", new JsonObject()));
+			}
+			return reply;
+		}
+
+		private static double expForLevel(JsonObject userExp, int level)
+		{
+			if (World.at(userExp, "override." + level) is JsonNode fixedExp)
+			{
+				return World.number(fixedExp);
+			}
+			return World.number(userExp["base"]) * (level - 1) + World.number(userExp["step"]) * (long) ((Math.Pow(level, 3) - 7 * level) / 6 + 1);
+		}
+
 		// A booster for in-game currency goes to the player's boosters (the client opens it from there)
 		[Message("booster_buy")]
 		private Reply boosterBuy(JsonObject data)
@@ -169,7 +221,7 @@ namespace GameServer
 			}
 			JsonObject playerDiff = new JsonObject {["wealth"] = wealth};
 			grant(playerDiff, (JsonObject) pack["items"]);
-			return change("pack_buy", playerDiff);
+			return changeLeveling("pack_buy", playerDiff);
 		}
 
 		// Starting a daily reward: its price is taken, it is active for its duration, and its quest is finished at once
@@ -220,7 +272,7 @@ namespace GameServer
 			{
 				grant(playerDiff, rewards);
 			}
-			return change("quest_claim_rewards", playerDiff);
+			return changeLeveling("quest_claim_rewards", playerDiff);
 		}
 	}
 }

@@ -11,7 +11,9 @@ namespace UnityEngine.UI
 
 		Vector2 m_Position = new Vector2(0f, 1f);
 
-		public RectTransform content { get; set; }
+		[SerializeField] RectTransform m_Content;
+
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public Vector2 velocity { get; set; }
 		public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 

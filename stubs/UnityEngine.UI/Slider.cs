@@ -13,7 +13,9 @@ namespace UnityEngine.UI
 		float m_Value;
 
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-		public RectTransform fillRect { get; set; }
+		[SerializeField] RectTransform m_FillRect;
+
+		public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
 
 		public float minValue { get { return m_MinValue; } set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }

@@ -9,6 +9,8 @@ namespace UnityEngine
 	internal static class Placeholders
 	{
 		internal const int MaxDepth = 4;
+		// an array of assets (sprites, materials...) gets this many blanks: enough for the sets a prefab holds, one per rarity or state
+		const int AssetArrayLength = 8;
 		const int MaxObjectsPerFill = 3000;
 		static int _budget = -1;
 		// while a component's own references are made, the components of its blanks wait (their fill and Awake come after):
@@ -56,7 +58,7 @@ namespace UnityEngine
 		}
 
 		// The serialized fields of a component, or of a [Serializable] object held in one, as Unity makes them: references get
-		// blanks, an array of references one blank, a list or another array is empty, a [Serializable] object is made and filled
+		// blanks, an array of objects one blank (of assets AssetArrayLength), a list or another array is empty, a [Serializable] object is made and filled
 		static void fillFields(object target, GameObject go, int nesting)
 		{
 			for (Type t = target.GetType(); t != null && t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -77,9 +79,11 @@ namespace UnityEngine
 					if (!ReferenceEquals(current, null)) continue;
 					if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
 					{
-						Array one = Array.CreateInstance(type.GetElementType(), _budget > 0 ? 1 : 0);
-						if (one.Length > 0) one.SetValue(blank(type.GetElementType(), f.Name, go), 0);
-						f.SetValue(target, one);
+						Type element = type.GetElementType();
+						bool assets = element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element);
+						Array blanks = Array.CreateInstance(element, _budget <= 0 ? 0 : assets ? AssetArrayLength : 1);
+						for (int i = 0; i < blanks.Length; i++) blanks.SetValue(blank(element, f.Name, go), i);
+						f.SetValue(target, blanks);
 						continue;
 					}
 					if (!typeof(Object).IsAssignableFrom(type))

@@ -95,7 +95,15 @@ namespace UnityEngine
 			if (!_cache.TryGetValue(key, out Object asset))
 			{
 				_cache[key] = asset = Placeholders.asset(type, Path.GetFileName(path));
-				if (asset is ScriptableObject so) Placeholders.fillAsset(so);
+				if (asset is ScriptableObject so)
+				{
+					Placeholders.fillAsset(so);
+					// a settings asset takes its saved fields from the JSON file of its path, where there is one
+					if (findFile(path) is string data)
+						foreach (System.Text.Json.JsonProperty p in System.Text.Json.JsonDocument.Parse(File.ReadAllText(data)).RootElement.EnumerateObject())
+							type.GetField(p.Name)?.SetValue(so, System.Text.Json.JsonSerializer.Deserialize(p.Value, type.GetField(p.Name).FieldType,
+								new System.Text.Json.JsonSerializerOptions { IncludeFields = true, Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } }));
+				}
 			}
 			return asset;
 		}

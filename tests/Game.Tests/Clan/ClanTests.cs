@@ -67,7 +67,7 @@ namespace Game.Tests.Clan
 			Assert.True(_start.server.runUntil(() => field<Text>(info, "_clanName").text == "[Black...]", 10));
 			Assert.True(_start.server.runUntil(() => membersCount.text.EndsWith(members.Count.ToString()), 10));
 			List<GOClanMember> lobby = null;
-			Assert.True(_start.server.runUntil(() => (lobby = _start.model.getLoadClanMembers(clans.clans.clan_users_info["c1"].members)).Count == members.Count, 10));
+			Assert.True(_start.server.runUntil(() => (lobby = _start.model.getLoadClanMembers(clans.clans.clan_users_info["101"].members)).Count == members.Count, 10));
 			Assert.Superset(new HashSet<string> { "Captain Flint", "Billy Bones", "Ben Gunn" }, new HashSet<string>(lobby.Select(x => x.user.data.name)));
 			int count = members.Count;
 
@@ -186,6 +186,22 @@ namespace Game.Tests.Clan
 		}
 
 		[Fact]
+		public void the_create_window_offers_its_create_button_only_once_a_name_is_typed()
+		{
+			global::Core.IoCHelper.instantiate<CreateClanPresenter>();
+			ClanCreateWindow window = _start.window<ClanCreateWindow>();
+			PayElement create = field<PayElement>(window, "_createButton");
+			Assert.True(_start.server.runUntil(() => create.required != null, 10)); // the price of clan_create_prepare
+			Assert.False(create.gameObject.activeSelf);
+			Assert.True(field<Button>(window, "_lockCreateButton").gameObject.activeSelf);
+
+			field<InputField>(window, "_clanNameInput").text = "Jolly Roger";
+			Assert.True(create.gameObject.activeSelf);
+			Assert.False(field<Button>(window, "_lockCreateButton").gameObject.activeSelf);
+			window.close();
+		}
+
+		[Fact]
 		public void a_clan_with_an_empty_name_is_refused()
 		{
 			string failed = null;
@@ -202,24 +218,24 @@ namespace Game.Tests.Clan
 			_start.model.onClanLadderReceived += x => found = x;
 			_start.model.clansSearch(0, 0, string.Empty, 1, string.Empty, 0);
 			Assert.True(_start.server.runUntil(() => found != null, 10));
-			Assert.Equal(JoinReason.canjoin, found.Single(x => x.clanInfo.id == "c2").joinState);
-			Assert.Equal(JoinReason.ratingfailed, found.Single(x => x.clanInfo.id == "c4").joinState);
+			Assert.Equal(JoinReason.canjoin, found.Single(x => x.clanInfo.id == "102").joinState);
+			Assert.Equal(JoinReason.ratingfailed, found.Single(x => x.clanInfo.id == "104").joinState);
 
 			found = null;
 			_start.model.clansSearch(0, 0, string.Empty, 1, "kraken", 0);
 			Assert.True(_start.server.runUntil(() => found != null, 10));
 			Assert.Equal(new[] { "Kraken Tide" }, found.Select(x => x.clanInfo.name));
 
-			_start.model.clanJoin("c2");
-			Assert.True(_start.server.runUntil(() => _start.player.state.clan.id == "c2", 10));
+			_start.model.clanJoin("102");
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.id == "102", 10));
 			Assert.Equal(ClanMemberRank.clan_member, _start.player.state.clan.members[_start.player.id].rank);
 		}
 
 		[Fact]
 		public void joining_a_private_clan_leaves_a_request_and_the_next_search_shows_it()
 		{
-			_start.model.clanJoin("c3");
-			Assert.True(_start.server.runUntil(() => _start.player.state.clan.join_request_history.ContainsKey("c3"), 10));
+			_start.model.clanJoin("103");
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.join_request_history.ContainsKey("103"), 10));
 			Assert.False(ClanGOHelper.isPlayerInClan);
 
 			List<GOClanMeta> found = null;
@@ -238,8 +254,8 @@ namespace Game.Tests.Clan
 			Assert.True(_start.server.runUntil(() => invites.Count == 1, 10));
 
 			field<Button>(invites[0], "_acceptButton").onClick.Invoke();
-			Assert.True(_start.server.runUntil(() => _start.player.state.clan.id == "c2", 10));
-			Assert.False(_start.player.state.clan.invites.ContainsKey("c2"));
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.id == "102", 10));
+			Assert.False(_start.player.state.clan.invites.ContainsKey("102"));
 		}
 	}
 

@@ -12,7 +12,7 @@ namespace Game.Tests.Map
 	/// <summary>The first region with its scene objects (as the region's scene holds them), against the server stand-in</summary>
 	public sealed class RegionMapFixture : IDisposable
 	{
-		public static readonly string[] SceneObjectNames = { "chest_1", "chest_2", "tortuga_1", "tortuga_2", "tortuga_3", "ship_1", "region_1", "region_2", "tavern_region_1", "weekly" };
+		public static readonly string[] SceneObjectNames = { "chest_1", "chest_2", "tortuga_1", "tortuga_2", "tortuga_3", "ship_1", "region_1", "region_2", "tavern_region_1", "weekly", "clan_boss_kraken", "pvp_ship_region_1_2001" };
 
 		public RegionMapFixture()
 		{

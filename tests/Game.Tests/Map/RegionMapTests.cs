@@ -85,16 +85,17 @@ namespace Game.Tests.Map
 			Assert.Equal("ship_1", _map.get<IRegionObjectsInteractor>().currentInteraction.id);
 		}
 
-		[Fact(Skip = "the window's hero portraits need the HeroPortraitSettings asset (Settings/HeroPortraitSettings: cards per size), a blank placeholder under the engine stand-in")]
+		[Fact]
 		public void tapping_the_weekly_shows_it_locked_while_no_weekly_day_is_on()
 		{
 			Assert.True(_map.tap("weekly"));
 
 			WeeklyWindow window = null;
 			Assert.True(_map.start.runUntil(() => (window = _map.window<WeeklyWindow>()) != null, 5));
+			Assert.True(window.locker.locked);
 		}
 
-		[Fact(Skip = "the window's hero portraits need the HeroPortraitSettings asset (Settings/HeroPortraitSettings: cards per size), a blank placeholder under the engine stand-in")]
+		[Fact]
 		public void tapping_a_locked_encounter_shows_its_window_locked_without_a_fight()
 		{
 			Assert.True(_map.tap("tortuga_3"));
@@ -103,7 +104,7 @@ namespace Game.Tests.Map
 			Assert.True(_map.start.runUntil(() => (window = _map.window<EncounterWindow>()) != null, 5));
 			Assert.True(window.locker.locked);
 			Assert.False(field<UnityEngine.UI.Button>(window, "fightButton").gameObject.activeSelf);
-			Assert.Equal("tortuga_3", field<TMPro.TextMeshProUGUI>(window, "_missionName").text);
+			Assert.Equal("dialog/encounter/tortuga_3/name", field<TMPro.TextMeshProUGUI>(window, "_missionName").text);
 			Assert.False(player.missions.active.ContainsKey("tortuga_3"));
 		}
 
@@ -117,15 +118,45 @@ namespace Game.Tests.Map
 			Assert.False(field<UnityEngine.UI.Button>(window, "_okButton").interactable);
 		}
 
-		[Fact(Skip = "the window's hero portraits need the HeroPortraitSettings asset (Settings/HeroPortraitSettings: cards per size), a blank placeholder under the engine stand-in")]
-		public void tapping_a_pvp_building_not_yet_open_shows_it_locked_with_its_level()
+		[Fact]
+		public void tapping_the_players_pvp_building_shows_its_window_open()
 		{
 			Assert.True(_map.tap("tavern_region_1"));
 
 			GameGUI.Windows.PVPBuilding.PVPBuildingWindow window = null;
 			Assert.True(_map.start.runUntil(() => (window = _map.window<GameGUI.Windows.PVPBuilding.PVPBuildingWindow>()) != null, 5));
 			Assert.Equal("tavern_region_1", field<string>(window, "_buildingId"));
-			Assert.True(window.locker.locked);
+			Assert.False(GameGUI.Other.LazyLockableContainerExtension.lockedNotNull(window.locker));
+		}
+
+		[Fact]
+		public void the_regions_boss_is_open_while_its_clan_has_not_started_the_event()
+		{
+			MapObjectBoss boss = (MapObjectBoss) _map.mapObject("clan_boss_kraken");
+
+			Assert.Equal(MapObjectBoss.State.Open, boss.state);
+			Assert.Equal("clan_boss_kraken", boss.eventId);
+		}
+
+		[Fact]
+		public void tapping_the_regions_boss_shows_its_clan_event_window()
+		{
+			Assert.True(_map.tap("clan_boss_kraken"));
+
+			Assert.True(_map.start.runUntil(() => _map.window<BossWindow>() != null, 5));
+		}
+
+		[Fact]
+		public void tapping_a_pvp_ship_previews_the_battle_with_its_owners_team()
+		{
+			MapObjectPvPShip ship = (MapObjectPvPShip) _map.mapObject("pvp_ship_region_1_2001");
+			Assert.Equal(MapObjectShip.State.Default, ship.state);
+
+			Assert.True(_map.tap("pvp_ship_region_1_2001"));
+
+			BattleWindow window = null;
+			Assert.True(_map.start.runUntil(() => (window = _map.window<BattleWindow>()) != null, 5));
+			Assert.True(field<UnityEngine.UI.Button>(window, "_fightButton").gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -134,12 +165,20 @@ namespace Game.Tests.Map
 			Assert.True(_map.get<IRegionTransporter>().transportToMainEncounter());
 
 			Assert.True(_map.start.runUntil(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "tortuga_1", 10));
+			Assert.True(_map.start.runUntil(() => _map.window<EncounterWindow>() != null, 10));
 		}
 
 		[Fact]
-		public void the_transporter_has_no_pvp_ship_or_side_encounter_to_fly_to_when_the_map_holds_none()
+		public void the_transporter_flies_to_a_pvp_ship_of_an_open_region_and_taps_it()
 		{
-			Assert.False(_map.get<IRegionTransporter>().transportToPvpShip());
+			Assert.True(_map.get<IRegionTransporter>().transportToPvpShip());
+
+			Assert.True(_map.start.runUntil(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "pvp_ship_region_1_2001", 10));
+		}
+
+		[Fact]
+		public void the_transporter_has_no_side_encounter_to_fly_to_when_the_map_holds_none()
+		{
 			Assert.False(_map.get<IRegionTransporter>().transportToExtraEncounter());
 		}
 	}

@@ -157,7 +157,7 @@ namespace Game.Tests.Social
 		}
 
 		// The write button focuses the input, the on-screen keyboard takes the text and is done
-		private void type(ChatWindow window, string text)
+		internal static void type(ChatWindow window, string text)
 		{
 			click(field<LockableButton>(window, "_writeMessageBtn"));
 			CustomInputField input = field<CustomInputField>(window, "_messageInput");
@@ -168,12 +168,12 @@ namespace Game.Tests.Social
 			keyboard.status = TouchScreenKeyboard.Status.Done;
 		}
 
-		private static List<Message> shown(ChatWindow window)
+		internal static List<Message> shown(ChatWindow window)
 		{
 			return field<List<Message>>(field<ChatView>(window, "_chatView"), "_data");
 		}
 
-		private static void click(LockableButton button)
+		internal static void click(LockableButton button)
 		{
 			field<Button>(button, "_button").onClick.Invoke();
 		}

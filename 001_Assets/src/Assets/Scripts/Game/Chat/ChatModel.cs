@@ -488,6 +488,7 @@ namespace Game.Chat
             else if (message.type == ServiceType)
             {
                 message.messageType = MessageType.service;
+                message.serviceMessage = ChatHelper.getServiceMessage(message.message);
             }
             else
             {

@@ -130,7 +130,7 @@ namespace Game
             _onDataChanged = eventDispatcherFactory.create() as Core.IEventDispatcher;
             _onDataChanged.logTag = "GameModel";
             _eventDispatcher.addEventListener("XConnection.AuthenticationDone", onAuthenticationDone);
-            stateChangeTrack("rating", ratingChanges);
+            stateChangeTrack("rating", ratingChanges, null);
             initStat();
         }
 
@@ -147,8 +147,8 @@ namespace Game
             initQuests();
             shutdownStat();
             initStat();
-            stateChangeTrackCancel("rating", ratingChanges);
-            stateChangeTrack("rating", ratingChanges);
+            stateChangeTrackCancel("rating", ratingChanges, null);
+            stateChangeTrack("rating", ratingChanges, null);
         }
 
         public override void Dispose()
@@ -157,7 +157,7 @@ namespace Game
             _eventDispatcher.removeEventListener("XConnection.AuthenticationDone", onAuthenticationDone);
             shutdownQuests();
             shutdownStat();
-            stateChangeTrackCancel("rating", ratingChanges);
+            stateChangeTrackCancel("rating", ratingChanges, null);
             _server.shutdown();
         }
 
