@@ -9,7 +9,7 @@ namespace UnityEngine
 	internal static class Placeholders
 	{
 		internal const int MaxDepth = 4;
-		// an array of assets (sprites, materials...) gets this many blanks: enough for the sets a prefab holds, one per rarity or state
+		// an array or list of assets (sprites, materials...) gets this many blanks: enough for the sets a prefab holds, one per rarity or state
 		const int AssetArrayLength = 8;
 		const int MaxObjectsPerFill = 3000;
 		static int _budget = -1;
@@ -58,7 +58,7 @@ namespace UnityEngine
 		}
 
 		// The serialized fields of a component, or of a [Serializable] object held in one, as Unity makes them: references get
-		// blanks, an array of objects one blank (of assets AssetArrayLength), a list or another array is empty, a [Serializable] object is made and filled
+		// blanks, an array of objects one blank (an array or list of assets AssetArrayLength), a string or another list or array is empty, a [Serializable] object is made and filled
 		static void fillFields(object target, GameObject go, int nesting)
 		{
 			for (Type t = target.GetType(); t != null && t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -80,10 +80,16 @@ namespace UnityEngine
 					if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
 					{
 						Type element = type.GetElementType();
-						bool assets = element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element);
-						Array blanks = Array.CreateInstance(element, _budget <= 0 ? 0 : assets ? AssetArrayLength : 1);
+						Array blanks = Array.CreateInstance(element, _budget <= 0 ? 0 : isAsset(element) ? AssetArrayLength : 1);
 						for (int i = 0; i < blanks.Length; i++) blanks.SetValue(blank(element, f.Name, go), i);
 						f.SetValue(target, blanks);
+						continue;
+					}
+					if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && isAsset(type.GetGenericArguments()[0]) && _budget > 0)
+					{
+						System.Collections.IList list = (System.Collections.IList) Activator.CreateInstance(type);
+						for (int i = 0; i < AssetArrayLength; i++) list.Add(blank(type.GetGenericArguments()[0], f.Name, go));
+						f.SetValue(target, list);
 						continue;
 					}
 					if (!typeof(Object).IsAssignableFrom(type))
@@ -98,6 +104,12 @@ namespace UnityEngine
 				}
 		}
 
+		// a sprite, material, scriptable object...: not a scene object, not abstract
+		static bool isAsset(Type type)
+		{
+			return typeof(Object).IsAssignableFrom(type) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Object);
+		}
+
 		static bool isSerializableObject(Type type)
 		{
 			return type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type)
@@ -107,6 +119,7 @@ namespace UnityEngine
 
 		static object emptySerialized(Type type)
 		{
+			if (type == typeof(string)) return "";
 			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
 			return null;

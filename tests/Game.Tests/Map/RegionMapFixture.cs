@@ -61,14 +61,19 @@ namespace Game.Tests.Map
 			return get<IGUIManager>().currentWindow as T;
 		}
 
+		// closes the open windows and those that open at the idle moment that follows (the current offer...)
 		public void closeWindows()
 		{
 			IGUIManager gui = get<IGUIManager>();
+			int idleFrames = 0;
 			start.runUntil(() =>
 			{
 				if (gui.currentWindow != null)
+				{
 					gui.currentWindow.close();
-				return gui.currentWindow == null;
+					idleFrames = 0;
+				}
+				return gui.currentWindow == null && ++idleFrames > 10;
 			}, 5);
 		}
 

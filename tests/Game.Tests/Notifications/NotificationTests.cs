@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Core;
 using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Notification;
 using GameGUI.Windows.HeroTask;
+using GameGUI.Windows.TechTree;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Notifications
 {
@@ -64,6 +67,45 @@ namespace Game.Tests.Notifications
 
 			Assert.True(_start.runUntil(() => _badges.notificationsForType(NotificationType.HeroTaskNew).Count == 0, 5));
 			Assert.False(gui.currentWindow is HeroTasksListWindow);
+		}
+
+		[Fact]
+		public void a_finished_cabin_upgrade_raises_the_ship_badge_and_a_pop_up_whose_tap_opens_the_ship()
+		{
+			IGUIManager gui = _start.ioc.getClass<IGUIManager>();
+			IPlayerState player = _start.ioc.getClass<IPlayerState>();
+			TechTreeScreen.openPlayerShip();
+			Assert.True(_start.runUntil(() => gui.currentScreen is TechTreeScreen && gui.currentScreen.isReady));
+			((TechTreeScreen) gui.currentScreen).openUpgradeBuff("hero_hp");
+			ShipUpgradeWindow window = gui.getAllWindows<ShipUpgradeWindow>().Last();
+			_start.runUntil(() => false, 1);
+			field<PayElement>(window, "upgrade").button.onClick.Invoke();
+			Assert.True(_start.runUntil(() => player.state.tech_tree.updating_buff != null));
+			PayElement skip = field<PayElement>(window, "skipUpgrade");
+			Assert.True(_start.runUntil(() => skip.required != null && skip.required.premium > 0));
+			skip.button.onClick.Invoke();
+
+			Assert.True(_start.runUntil(() => _badges.notificationsForType(NotificationType.ShipUpgrade).Contains("shipUpgrade")));
+			window.close(true, false);
+			gui.openPreviousScreen();
+			NotificationQueueItem popUp = null;
+			// the pop-ups wait for an idle moment (the region's windows closed) and come one at a time: first the quest that
+			// the upgrade advanced, then, at the end of its showing animation (an animation event), the ship's
+			Assert.True(_start.runUntil(() =>
+			{
+				if (gui.currentScreen == null || gui.currentScreen.name != ServerStart.FirstRegion)
+					return false;
+				if (gui.currentWindow != null)
+					gui.currentWindow.close();
+				popUp = GUICanvasGlobalContainer.instance.notificationQueue.GetComponentsInChildren<NotificationQueueItem>().FirstOrDefault();
+				return popUp != null;
+			}));
+			Assert.Equal(NotificationQueueItemData.Type.Quest, field<NotificationQueueItemData.Type>(popUp, "_type"));
+			typeof(NotificationQueueItem).GetMethod("fireShown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(popUp, null);
+			Assert.True(_start.runUntil(() => (popUp = GUICanvasGlobalContainer.instance.notificationQueue.GetComponentsInChildren<NotificationQueueItem>()
+				.FirstOrDefault(item => field<NotificationQueueItemData.Type>(item, "_type") == NotificationQueueItemData.Type.TechTreeBuffUpdated)) != null));
+			popUp.OnPointerClick(null);
+			Assert.True(_start.runUntil(() => gui.currentScreen is TechTreeScreen));
 		}
 
 		[Fact]

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Game;
 using Game.Tests.Utilities;
 using GameGUI;
@@ -27,7 +26,13 @@ namespace Game.Tests.Store
 			Assert.True(_start.toFirstRegion());
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
-			closeWindows(); // the start's direct message
+			// the start's direct message, and the current offer that opens by itself at the first idle moment
+			int idleFrames = 0;
+			Assert.True(_start.runUntil(() =>
+			{
+				closeWindows();
+				return ++idleFrames > 10;
+			}));
 		}
 
 		private void closeWindows()
@@ -83,25 +88,35 @@ namespace Game.Tests.Store
 			Engine.frame();
 			Assert.Null(_gui.currentWindow);
 		}
+	}
 
+	/// <summary>The current offer, from a start of its own</summary>
+	public class CurrentOfferTests
+	{
 		[Fact]
-		public void the_current_offer_opens_by_itself_once_the_store_products_are_in()
+		public void the_current_offer_opens_by_itself_once_the_game_has_started_and_seen_once_does_not_come_back()
 		{
-			// GameController.updatePurchaseProducts (called by nothing yet) loads the platform store's products; the offers'
-			// waiter starts once they are in and the game has started
-			IGameController game = _start.ioc.getClass<IGameController>();
-			game.GetType().GetMethod("updatePurchaseProducts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, new object[] {""});
+			using (ServerStart start = new ServerStart())
+			{
+				Assert.True(start.toFirstRegion());
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				// the offers' waiter starts once the platform store's products are in and the game has started
+				OfferWindow offer = null;
+				Assert.True(start.runUntil(() =>
+				{
+					offer = gui.currentWindow as OfferWindow;
+					if (offer == null && gui.currentWindow != null)
+						gui.currentWindow.close(true, false);
+					return offer != null && offer.isShowed;
+				}));
+				Assert.Equal("offer/starter_pack/title", field<TMPro.TextMeshProUGUI>(offer, "_title").text);
+				// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought
+				Assert.True(offer.isLocked);
+				offer.close(true, false);
 
-			Assert.True(_start.runUntil(() => _gui.currentWindow is OfferWindow window && window.isShowed));
-			OfferWindow offer = (OfferWindow) _gui.currentWindow;
-			Assert.Equal("offer/starter_pack/title", field<TMPro.TextMeshProUGUI>(offer, "_title").text);
-			// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought
-			Assert.True(offer.isLocked);
-			closeWindows();
-
-			// seen once: it does not come back
-			_start.runUntil(() => false, 2);
-			Assert.Null(_gui.currentWindow);
+				start.runUntil(() => false, 2);
+				Assert.Null(gui.currentWindow);
+			}
 		}
 	}
 }

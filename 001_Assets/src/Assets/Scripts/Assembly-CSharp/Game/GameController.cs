@@ -1531,6 +1531,7 @@ public class GameController : IGameController
     private void onGameStarted(object parameter)
     {
         _isGameStarted = true;
+        updatePurchaseProducts();
         triggerUnfinishedTransactions();
         if (_playerState.state.subscriptions != null && _playerState.state.subscriptions.active != null)
         {
