@@ -46,5 +46,21 @@ namespace Game.Tests.Map
 			Assert.True(_map.start.runUntil(() => gui.currentScreen != null && !ReferenceEquals(gui.currentScreen, before) && gui.currentScreen.name == "sc_region_1" && !(gui.currentWindow is RegionInfoWindow)));
 		}
 
+		[Fact]
+		public void the_transporter_to_the_weekly_taps_it_on_the_global_map()
+		{
+			_map.get<Game.Mission.IRegionTransporter>().transportToWeekly();
+
+			// at the global map's idle moment: its direct message closed
+			Game.Mission.IRegionObjectsInteractor interactor = _map.get<Game.Mission.IRegionObjectsInteractor>();
+			IGUIManager gui = _map.get<IGUIManager>();
+			Assert.True(_map.start.runUntil(() =>
+			{
+				if (gui.currentWindow is DirectMessageWindow)
+					gui.currentWindow.close();
+				return interactor.currentInteraction is Game.MapObjects.Data.MapObjectWeekly;
+			}, 10));
+			_map.closeWindows();
+		}
 	}
 }

@@ -177,6 +177,21 @@ namespace Game.Tests.Map
 		}
 
 		[Fact]
+		public void the_transporter_flies_to_the_boss_and_the_pvp_building_of_their_region_and_taps_them()
+		{
+			IRegionObjectsInteractor interactor = _map.get<IRegionObjectsInteractor>();
+			Assert.True(_map.get<IRegionTransporter>().transportToBoss("clan_boss_kraken", "region_1"));
+			Assert.True(_map.start.runUntil(() => interactor.currentInteraction is MapObjectBoss boss && boss.eventId == "clan_boss_kraken", 10));
+			_map.closeWindows();
+
+			Assert.True(_map.get<IRegionTransporter>().transportToPvpBuilding("tavern_region_1"));
+			Assert.True(_map.start.runUntil(() => interactor.currentInteraction != null && interactor.currentInteraction.id == "tavern_region_1", 10));
+			_map.closeWindows();
+
+			Assert.False(_map.get<IRegionTransporter>().transportToPvpBuilding("fort_region_9"));
+		}
+
+		[Fact]
 		public void the_transporter_has_no_side_encounter_to_fly_to_when_the_map_holds_none()
 		{
 			Assert.False(_map.get<IRegionTransporter>().transportToExtraEncounter());
