@@ -1,8 +1,9 @@
 // Stands in for the game's server, PvP: the player and clan ladders (ordered by rating and score), the users' info
 // they load and the defence team. The other players are the world's
-// reads.get_user_info.users_info, the other clans reads.get_clan_data.clans (world/pvp.json).
+// reads.get_user_info.users_info (world/pvp.json), the clans the world's clans (world/clan.json, as get_clan_data gives them).
 // A tournament fight (battle "tour") is against the entrant one place above, with his defence team (world's "defenders");
-// a win swaps the two places; the result moves the player's and the rival's rating by the Elo rule (K = 32).
+// a win swaps the two places; the result moves the player's and the rival's rating by the Elo rule (K = 32). A finished
+// tournament's reward (tournaments.rewards) is claimed once.
 // PvP buildings (sites, player.pvp_buildings.by_id): the owner claims a building's income (the template's rewards of
 // pvp_buildings.json) once its time is out; the time starts again from the template's rewards_duration.
 // Taunts: a message available to the player (player.custom_messages) of the category of its place (custom_messages.json)
@@ -76,8 +77,6 @@ namespace GameServer
 		private Reply clanLadder(JsonObject data)
 		{
 			JsonObject clans = World.copy(_world.clans) as JsonObject ?? new JsonObject();
-			if (World.at(_world.reads, "get_clan_data.clans") is JsonObject more)
-				World.apply(clans, (JsonObject) World.copy(more));
 			JsonObject anEvent = makeEvent("clan_ladder", new JsonObject());
 			anEvent["ladders"] = new JsonObject {["clan_ladder"] = ordered(clans, "score")};
 			return events(anEvent);
@@ -162,6 +161,23 @@ namespace GameServer
 			playerDiff["tournaments"] = diff("active", diff(tour, diff("users", users)));
 			playerDiff["rating"] = diff("player", rating + delta);
 			return change("battle_finish", playerDiff);
+		}
+
+		// A finished tournament's reward (player.tournaments.rewards, the place's rewards) is given once and the result leaves
+		[Message("tournament_claim_rewards")]
+		private Reply tournamentClaimRewards(JsonObject data)
+		{
+			string id = str(data, "id");
+			if (!(World.at(_world.player, "tournaments.rewards." + id) is JsonObject result))
+			{
+				return Reply.error("tournament_not_finished", id);
+			}
+			JsonObject playerDiff = diff("tournaments", diff("-rewards", diff(id, null)));
+			if (result["rewards"] is JsonObject rewards)
+			{
+				grant(playerDiff, rewards);
+			}
+			return change("tournament_claim_rewards", playerDiff);
 		}
 
 		// The building as it stands now, to the one who looks at it

@@ -1,7 +1,8 @@
 // Stands in for the game's server, the ship's tech tree: unlocking and upgrading a buff of the current ship at the
 // price and time of the level in tech_tree.json (levels: [[seconds, price], ...], level 0 the unlock), skipping the
 // time for premium (settings.time_skip_minute_price_prem a minute, rounded up). A buff whose time has passed is
-// finished at the next tech-tree message.
+// finished at the next tech-tree message. A new ship is bought at its ship_price (the old ship's spent tech points
+// refunded at settings.refund_coef); the ship's name is the player's to change.
 using System;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -168,6 +169,60 @@ namespace GameServer
 				return Reply.error("buff_max_level", buff);
 			}
 			return startWork("tech_tree_level_up", "updating_buff", buff, (int) number(state["current_lvl"]) + 1);
+		}
+
+		// A new ship at its price (ship_price): its buffs start locked at their first level, the tech points spent on the old
+		// ship's buff levels (the level in work counted) come back at settings.refund_coef, rounded up
+		[Message("tech_tree_buy_new_ship")]
+		private Reply techTreeBuyNewShip(JsonObject data)
+		{
+			finishDueWork();
+			string ident = (string) World.at(data, "args.new_ident");
+			if (ident == null || ident == "settings" || !(techTreeData[ident] is JsonObject ship) || ident == (string) techTree["ident"])
+			{
+				return Reply.error("ship_not_available", ident);
+			}
+			JsonObject wealth = pay(ship["ship_price"] as JsonObject);
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", ident);
+			}
+
+			string inWork;
+			JsonObject work = buffInWork(out inWork);
+			long spent = 0;
+			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> buff in techTree["buffs"] as JsonObject ?? new JsonObject())
+			{
+				long level = number(buff.Value["current_lvl"]) + (inWork == "updating_buff" && (string) work["name"] == buff.Key ? 1 : 0);
+				for (int i = (int) number(World.at(buffTemplate(buff.Key), "min_level")) + 1; i <= level; i++)
+				{
+					spent += number(buffLevel(buff.Key, i)?[1]?["tech_points"]);
+				}
+			}
+			long refund = (long) Math.Ceiling(spent * World.number(World.at(techTreeData, "settings.refund_coef")));
+			if (refund > 0)
+			{
+				wealth["+tech_points"] = refund;
+			}
+
+			JsonObject buffs = new JsonObject();
+			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> buff in ship["buffs"] as JsonObject)
+			{
+				buffs[buff.Key] = new JsonObject {["current_lvl"] = number(buff.Value["min_level"]), ["max_level"] = number(buff.Value["max_level"]), ["status"] = "locked"};
+			}
+			JsonObject tree = new JsonObject {["ident"] = ident, ["ship_name"] = World.copy(ship["ship_name"]), ["buffs"] = buffs};
+			return change("tech_tree_buy_new_ship", new JsonObject {["wealth"] = wealth, ["=tech_tree"] = tree});
+		}
+
+		[Message("tech_tree_change_name")]
+		private Reply techTreeChangeName(JsonObject data)
+		{
+			string name = ((string) World.at(data, "args.new_name") ?? "").Trim();
+			if (name == "")
+			{
+				return Reply.error("ship_name_empty", "the ship's name is empty");
+			}
+			return change("tech_tree_change_name", diff("tech_tree", diff("ship_name", name)));
 		}
 
 		[Message("tech_tree_skip_time")]

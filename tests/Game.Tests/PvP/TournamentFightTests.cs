@@ -30,23 +30,29 @@ namespace Game.Tests.PvP
 
 		// The attack of the tournament window (TournamentPresenter.onAttackUser), the prepare window's auto battle, and the
 		// battle's end with its result as the arena gives it (the fight itself is not run headless)
-		private void fight(string rival, bool win)
+		internal static GUIPVPMediator fight(ServerStart start, string rival, bool win)
 		{
-			IGUIManager gui = _start.ioc.getClass<IGUIManager>();
-			GOTournamentAllData cup = _player.state.tournaments.getAllData(Cup);
+			IGUIManager gui = start.ioc.getClass<IGUIManager>();
+			GOTournamentAllData cup = start.ioc.getClass<IPlayerState>().state.tournaments.getAllData(Cup);
 			var mediator = TheGame.ioc.instantiateWithDependencies<GUIPVPMediator>(Cup, rival, cup.active.instance_id,
 				new BattleFlowParameters {isReplayButtonAvailable = false});
-			Assert.True(_start.runUntil(() => gui.currentWindow is BattlePrepareWindow, 10));
+			Assert.True(start.runUntil(() => gui.currentWindow is BattlePrepareWindow, 10));
 
 			typeof(GUIPVPMediator).GetMethod("autoBattle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mediator, new object[] { false });
-			Assert.True(_start.runUntil(() => gui.currentScreen is BattleScreen, 20));
+			Assert.True(start.runUntil(() => gui.currentScreen is BattleScreen, 20));
 
 			BattleResult result = field<BattleResult>(mediator, "_battleResult");
 			result.isWin = win;
 			result.enemy_killed = win ? new[] { 1 } : new int[0];
 			result.team_killed = win ? new int[0] : new[] { 0 };
 			typeof(GUIBaseBattleMediator).GetMethod("battleEnd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mediator, null);
-			Assert.True(_start.runUntil(() => result.resultDataReceived, 10));
+			Assert.True(start.runUntil(() => result.resultDataReceived, 10));
+			return mediator;
+		}
+
+		private void fight(string rival, bool win)
+		{
+			fight(_start, rival, win);
 		}
 
 		[Fact]
