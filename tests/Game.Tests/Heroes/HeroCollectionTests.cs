@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Data.GameObjects;
@@ -5,7 +6,9 @@ using Game.HeroCollection;
 using GameGUI;
 using GameGUI.Windows.Gear;
 using GameGUI.Windows.HeroCollection;
+using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Heroes
 {
@@ -37,6 +40,23 @@ namespace Game.Tests.Heroes
 			Assert.Equal(new[] { "captain", "gunner", "navigator" }, _model.heroes.Where(h => !h.isLocked() && h.l > 0).Select(h => h.id).OrderBy(x => x));
 			Assert.True(_model.heroes.Single(h => h.id == "spanish_soldier").isLocked());
 			Assert.Equal(hero("captain").l, _model.heroes.Single(h => h.id == "captain").l);
+			window.close(true, false);
+		}
+
+		[Fact]
+		public void the_collections_inventory_button_lists_the_players_gear_items()
+		{
+			IoCUtility.instantiateWithDependencies<HeroCollectionPresenter>(TheGame.ioc);
+			IGUIManager gui = _game.start.ioc.getClass<IGUIManager>();
+			field<Button>(gui.currentWindow, "_inventoryButton").onClick.Invoke();
+
+			GearWindow window = Assert.IsType<GearWindow>(gui.currentWindow);
+			GearInventorySubWindow inventory = field<GearInventorySubWindow>(window, "_inventoryInstance");
+			Dictionary<string, int> owned = _game.player.state.inventory.by_type["gear"];
+			List<string> listed = field<List<GearWrapper>>(inventory, "_inventoryList").Select(w => w.inventoryId).OrderBy(x => x).ToList();
+			Assert.Contains("pistol_1:1", listed);
+			Assert.Equal(owned.Where(item => item.Value > 0).Select(item => item.Key).OrderBy(x => x), listed);
+			Assert.Equal(owned.Count(item => item.Value > 0), field<List<GearItem>>(inventory, "_items").Count);
 			window.close(true, false);
 		}
 
