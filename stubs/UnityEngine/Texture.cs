@@ -52,7 +52,7 @@ namespace UnityEngine
 		public Vector2 pivot { get; private set; }
 		public Vector4 border { get; private set; }
 		public float pixelsPerUnit { get; private set; } = 100f;
-		public Texture2D texture { get; private set; }
+		public Texture2D texture { get; private set; } = new Texture2D();
 		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }

@@ -25,8 +25,7 @@ namespace Game.Tests.Clan
 			_start = start;
 		}
 
-		// ClanShopPresenter opens the store's ShopWindow, whose items stop headless (ChestShopItem.updateLayout: the prefab's
-		// "Back" child is not there): the shop's items are read and bought the way ShopPresenter does it, through its model
+		// the shop's items read and bought through its model, the way ShopPresenter does it
 		[Fact]
 		public void the_clan_shop_sells_the_places_of_the_clans_league_for_clan_points()
 		{
@@ -42,6 +41,27 @@ namespace Game.Tests.Clan
 			model.purchase(items[0], null, null);
 			Assert.True(_start.server.runUntil(() => _start.player.state.heroes.by_id["navigator"].exp == cards + 5, 10));
 			Assert.Equal(points - 100, _start.player.state.wealth.clan_points);
+		}
+
+		[Fact]
+		public void the_clan_shop_window_shows_each_product_with_its_clan_item_and_its_buy_button_buys_it()
+		{
+			IoCHelper.instantiate<ClanPresenter>().showClan();
+			Assert.True(_start.server.runUntil(() => _start.server.ioc.getClass<ILeagueModel>().myLeague == "bronze", 10));
+			_start.gui.currentWindow.close(true, false);
+
+			// as the bottom panel's "clan_shop" button does it
+			IoCHelper.instantiate<ClanShopPresenter>();
+			ShopWindow shop = _start.window<ShopWindow>();
+			ClanShopItem[] items = shop.GetComponentsInChildren<ClanShopItem>(true).Where(x => x.Data != null).ToArray();
+			Assert.Equal(4, items.Length);
+			Assert.Equal("5", field<TMPro.TextMeshProUGUI>(items[0], "_heroExpText").text);
+
+			int points = _start.player.state.wealth.clan_points, cards = _start.player.state.heroes.by_id["navigator"].exp;
+			items[0].buyButton.button.onClick.Invoke();
+			Assert.True(_start.server.runUntil(() => _start.player.state.heroes.by_id["navigator"].exp == cards + 5, 10));
+			Assert.Equal(points - 100, _start.player.state.wealth.clan_points);
+			shop.close(true, false);
 		}
 	}
 

@@ -1,11 +1,18 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Game;
 using Game.Tests.Utilities;
 using GameGUI;
 using Game.Store;
+using Platform.Store;
 using GameGUI.Windows;
 using GameGUI.Windows.LevelUp;
 using GameGUI.Windows.VIPStatusLevelUp;
+using GameGUI.Windows.VIPStatus;
+using GameGUI.Screens;
+using GameGUI.Panels.Transition;
+using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -88,11 +95,36 @@ namespace Game.Tests.Store
 			Engine.frame();
 			Assert.Null(_gui.currentWindow);
 		}
+
+		[Fact]
+		public void the_quest_tabs_vip_payments_button_shows_every_payments_level_with_the_players_own_marked()
+		{
+			TransitionPanel panel = Resources.FindObjectsOfTypeAll<TransitionPanel>()[0];
+			panel.transform.Find("quest").GetComponent<TransitionButton>().button.onClick.Invoke();
+			panel.GetComponentsInChildren<TransitionSubbutton>(true).Single(x => x.name == "vip_payments").button.OnPointerClick(new PointerEventData(null));
+
+			Assert.True(_start.runUntil(() => _gui.currentWindow is VIPStatusInfoWindow));
+			int current = _player.state.vip_status.payments;
+			VIPStatusInfoViewItem[] levels = ((VIPStatusInfoWindow) _gui.currentWindow).GetComponentsInChildren<VIPStatusInfoViewItem>(true).Where(x => x.Data != null).ToArray();
+			// vip_status.json: two levels of payments, 50 and 300 vip points
+			Assert.Equal(new[] {1, 2}, levels.Select(x => x.Data.level).OrderBy(x => x));
+			Assert.Equal("300", field<Text>(levels.Single(x => x.Data.level == 2), "_requarementsText").text);
+			Assert.All(levels, x => Assert.Equal(x.Data.level == current, field<GameObject>(x, "_paymentActiveIcon").activeSelf));
+			closeWindows();
+		}
 	}
 
-	/// <summary>The current offer, from a start of its own</summary>
+	/// <summary>The offers, each from a start of its own: the current offer, a pack offer, a power-up offer</summary>
 	public class CurrentOfferTests
 	{
+		// an offer's hero portrait as the real prefabs have it: it shows the hero's experience bar, and its upgrade overlay has its parts
+		private static void portraitAsInPrefab(HeroPortraitExtension portrait)
+		{
+			typeof(HeroPortraitExtension).GetField("showExperience", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(portrait, true);
+			foreach (string part in new[] {"GlowOverlay", "EnhanceStar", "UpgradeArrow"})
+				new GameObject(part).transform.SetParent(Resources.Load<GameObject>("GUI/Widgets/HeroPortraitUpgradeReplace").transform, false);
+		}
+
 		[Fact]
 		public void the_current_offer_opens_by_itself_once_the_game_has_started_and_seen_once_does_not_come_back()
 		{
@@ -116,6 +148,82 @@ namespace Game.Tests.Store
 
 				start.runUntil(() => false, 2);
 				Assert.Null(gui.currentWindow);
+			}
+		}
+
+		// (a pack started later than the world's starter offer: the later one is the current one)
+		[Fact]
+		public void a_pack_offer_opens_by_itself_with_an_item_for_each_option_bought_with_real_money_only()
+		{
+			const string pack = "{\"player\": {\"offers\": {\"current\": {\"heroes_pack\": {\"id\": \"heroes_pack\", \"started_at\": 1764547400, " +
+				"\"options\": {\"one\": {\"product_id\": \"pack.one\", \"rewards\": {\"level_up\": {\"gunner\": 30}}}, " +
+				"\"two\": {\"product_id\": \"pack.two\", \"rewards\": {\"level_up\": {\"captain\": 500}}}}, " +
+				"\"client\": {\"title_loc\": \"offer/heroes_pack/title\", \"options\": {\"one\": {\"discount_rate\": 20}, \"two\": {\"discount_rate\": 40}}}}}}}}";
+			using (ServerStart start = ServerStart.withWorldParts(pack))
+			{
+				// the camera's image effects of the real scene (they blur the heroes' pictures); the pack item's offsets of the
+				// heroes' pictures and its portrait, as the real prefab holds them
+				new GameObject("Main Camera").AddComponent<ImageEffects>();
+				OfferPackItem prefab = field<OfferPackItem>(Resources.Load<OfferPackWindow>("GUI/Dialogs/OfferPackWindow"), "_packItemPrefab");
+				prefab._heroOffsets.AddRange(new[] {"gunner", "captain"}.Select(hero => new OfferPackItem.HeroOffset {heroId = hero}));
+				portraitAsInPrefab(field<HeroPortraitExtension>(prefab, "_heroPortrait"));
+				Assert.True(start.toFirstRegion());
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				OfferPackWindow offer = null;
+				Assert.True(start.runUntil(() =>
+				{
+					offer = gui.currentWindow as OfferPackWindow;
+					if (offer == null && gui.currentWindow != null)
+						gui.currentWindow.close(true, false);
+					return offer != null && offer.isShowed;
+				}));
+
+				// the options come sorted by their discount, the biggest first
+				OfferPackItem[] items = offer.GetComponentsInChildren<OfferPackItem>(true).Where(x => x != field<OfferPackItem>(offer, "_packItemPrefab")).ToArray();
+				Assert.Equal(new[] {"+500", "+30"}, items.Select(x => field<Text>(x, "_expText").text));
+
+				// an option's buy button goes to the platform's store, that answers unpaid: the option stays to buy
+				List<string> errors = new List<string>();
+				start.ioc.getClass<IStoreBinding>().onPurchaseError += (transaction, product, error) => errors.Add(product + ": " + error);
+				field<PayElement>(items[0], "_buyButton").button.onClick.Invoke();
+				Assert.True(start.runUntil(() => errors.Count > 0));
+				Assert.Equal(new[] {"pack.two: cancelled"}, errors);
+				Assert.True(offer.isShowed);
+				Assert.True(field<GameObject>(items[0], "_activeLayout").activeSelf);
+			}
+		}
+
+		// a power-up offer for each hero: the one of the booster's first hero comes
+		[Fact]
+		public void a_chest_that_drops_cards_of_a_hero_with_a_power_up_offer_shows_that_offer_after_the_cards()
+		{
+			string offers = string.Join(", ", new[] {"captain", "gunner", "navigator"}.Select(hero => string.Format(
+				"\"up_{0}\": {{\"id\": \"up_{0}\", \"product_id\": \"up.{0}\", \"rewards\": {{\"level_up\": {{\"{0}\": 40}}}}, \"client\": {{\"title_loc\": \"offer/up\"}}}}", hero)));
+			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"offers\": {\"power_up\": {" + offers + "}}}}"))
+			{
+				portraitAsInPrefab(field<HeroPortraitExtension>(Resources.Load<OfferPowerUpWindow>("GUI/Dialogs/OfferPowerUpWindow"), "_heroPortrait"));
+				Assert.True(start.toFirstRegion());
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				Dictionary<string, int> cards = start.ioc.getClass<IPlayerState>().state.heroes.by_id.ToDictionary(x => x.Key, x => x.Value.exp);
+				StoreScreenModel model = global::Core.IoCHelper.instantiate<StoreScreenModel>();
+				model.getStoreItems(ProductCategory.heroes, items => model.purchase(items.First(x => x.id == "wooden_chest"), null, null));
+
+				// the booster screen's continue button, clicked through the chest and its cards (the start's windows closed)
+				OfferPowerUpWindow offer = null;
+				Assert.True(start.runUntil(() =>
+				{
+					if (gui.currentWindow != null && !(gui.currentWindow is OfferPowerUpWindow))
+						gui.currentWindow.close(true, false);
+					BoosterScreen screen = Object.FindObjectOfType<BoosterScreen>();
+					if (screen != null && screen.continueButtonVisible)
+						field<Button>(screen, "_continueButton").onClick.Invoke();
+					return (offer = gui.currentWindow as OfferPowerUpWindow) != null && offer.isShowed;
+				}));
+				// the offer of a hero whose cards the chest gave
+				string hero = field<HeroPortraitExtension>(offer, "_heroPortrait").Data.id;
+				Assert.True(start.ioc.getClass<IPlayerState>().state.heroes.by_id[hero].exp > cards[hero]);
+				// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought
+				Assert.True(offer.isLocked);
 			}
 		}
 	}

@@ -20,6 +20,7 @@ namespace Game.Store
 		[SerializeField] private ChestShopItem _chestItemPrefab = null;
 		[SerializeField] private CurrencyShopItem _currencyItemPrefab = null;
 		[SerializeField] private ShipShopItem _shipItemPrefab = null;
+		[SerializeField] private ClanShopItem _clanItemPrefab = null;
 		[SerializeField] private TextMeshProUGUI _titleText = null;
 		[SerializeField] private GameObject _clanTimer = null;
 		[SerializeField] private Text _clanTimerText = null;
@@ -45,6 +46,7 @@ namespace Game.Store
 			_chestItemPrefab.gameObject.SetActive(false);
 			_currencyItemPrefab.gameObject.SetActive(false);
 			_shipItemPrefab.gameObject.SetActive(false);
+			_clanItemPrefab.gameObject.SetActive(false);
 			_clanTimer.SetActive(false);
 		}
 
@@ -145,9 +147,10 @@ namespace Game.Store
 			{
 				case ProductCategory.ship:
 					return GUIUtils.dupe(_shipItemPrefab);
+				case ProductCategory.clan:
+					return GUIUtils.dupe(_clanItemPrefab);
 				case ProductCategory.heroes:
 				case ProductCategory.avatars:
-				case ProductCategory.clan:
 					return GUIUtils.dupe(_chestItemPrefab);
 				default:
 					return GUIUtils.dupe(_currencyItemPrefab);
