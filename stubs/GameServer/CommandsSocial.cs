@@ -173,5 +173,37 @@ namespace GameServer
 			anEvent["user_game_profile"] = found;
 			return events(anEvent);
 		}
+
+		// A system message is read: it is no longer open, and its rewards ([["gold", 50], ...]) are the player's
+		[Message("view_direct_message")]
+		private Reply viewDirectMessage(JsonObject data)
+		{
+			string id = str(data, "message_id");
+			JsonObject message = World.at(_world.player, "direct_messages." + id) as JsonObject;
+			if (message == null || str(message, "status") != "open")
+			{
+				return Reply.error("message_not_found", id);
+			}
+			JsonObject playerDiff = diff("direct_messages", diff(id, diff("status", "read")));
+			JsonObject rewards = new JsonObject();
+			foreach (JsonNode item in message["rewards"] as JsonArray ?? new JsonArray())
+			{
+				rewards[(string) item[0]] = World.copy(item[1]);
+			}
+			addRewards(playerDiff, rewards);
+			return change("view_direct_message", playerDiff);
+		}
+
+		// The player's avatar: one of the avatars available to it (its state's avatar.available), kept in its game profile
+		[Message("user_change_avatar")]
+		private Reply userChangeAvatar(JsonObject data)
+		{
+			string avatar = str(data, "avatar");
+			if (World.at(_world.player, "avatar.available." + avatar) == null)
+			{
+				return Reply.error("avatar_not_available", avatar);
+			}
+			return change("user_change_avatar", diff("game_profile", diff(_world.uid, diff("avatar", avatar))));
+		}
 	}
 }

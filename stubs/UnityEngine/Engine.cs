@@ -652,11 +652,15 @@ namespace UnityEngine
 
 		// The game's scenes whose name is not their scripts': a region scene (sc_region_<n>, the region mission's id, or the global map) holds the
 		// region's screen, named after the scene as the game's region screens are, the region's presenter, its map camera and, on an object of
-		// its own ("/"), the bottom panel.
+		// its own ("/"), the bottom panel; a cutscene scene (sc_cutscene) holds the CutscenePlayer that plays shots and the SequencePlayer
+		// (whose controller finds that player) that a quest's play_sequence plays on.
 		static readonly KeyValuePair<System.Text.RegularExpressions.Regex, string[]>[] NamedScenes =
 		{
 			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_region_\d+$"), new[] {"RegionScreen", "RegionPresenter", "PlaneCameraController", "/TransitionPanel"}),
 			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^GlobalMapScreen$"), new[] {"GlobalMapScreen", "RegionPresenter", "PlaneCameraController", "/TransitionPanel"}),
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^sc_cutscene$"), new[] {"CutscenePlayer", "SequencePlayer"}),
+			// a battle arena (the battle screen's environment scene): the main camera's effects (BattleScreen.init) and the cutscene player the shots play on (SequenceController)
+			new KeyValuePair<System.Text.RegularExpressions.Regex, string[]>(new System.Text.RegularExpressions.Regex(@"^tortuga_tavern$"), new[] {"ImageEffects", "CutscenePlayer"}),
 		};
 
 		static IEnumerable<string> sceneScripts(string name)

@@ -76,7 +76,9 @@ namespace Game.Tests.Battle
 				GOHero data = hero(name, HeroSide.Player);
 				Assert.Contains(data.HeroAbilities, x => x.AbilityType == AbilityType.Attack);
 				Assert.Contains(data.HeroAbilities, x => x.AbilityType == AbilityType.FreeAttack);
-				Assert.All(data.HeroAbilities, x => Assert.NotNull(factory.getAbility(x.AbilityName)));
+				// (the Special ability names the portrait's skill: the battle runs none)
+				Assert.All(data.HeroAbilities.FindAll(x => x.AbilityType != AbilityType.Special), x => Assert.NotNull(factory.getAbility(x.AbilityName)));
+				Assert.NotNull(data.SpecialAbility);
 			}
 			Assert.NotNull(factory.getAbility(AbilityName.FreeAttackAOE));
 			Assert.NotNull(factory.getAbility(AbilityName.FactionDamageBonus));

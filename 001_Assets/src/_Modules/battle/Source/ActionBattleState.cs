@@ -32,8 +32,10 @@ namespace Game.Battle
             return query;
         }
 
+        // шаг сыгран: ход переходит к следующему герою очереди (как в автобое BattleGenerator.getBattleResult)
         public override BattleStateType getNextState()
         {
+            _battleModel.battleGenerator.turnEnd();
             return BattleStateHelper.getBattleState(_battleModel);
         }
     }

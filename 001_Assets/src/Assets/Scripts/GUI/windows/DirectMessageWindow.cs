@@ -21,7 +21,7 @@ namespace GameGUI
 			if (message.status == "open")
 			{
 				var recompenseParser = new Game.Auxiliary.RecompenseParser();
-				recom = recompenseParser.parse(message.rewards) as Game.Auxiliary.RecompenseHelper;
+				recom = recompenseParser.parse(message.rewards == null ? null : message.rewards.ConvertAll(entry => (object) entry)) as Game.Auxiliary.RecompenseHelper;
 			}
 
 			string title = string.Empty;

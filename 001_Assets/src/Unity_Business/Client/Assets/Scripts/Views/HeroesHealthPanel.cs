@@ -181,7 +181,7 @@ namespace GameGUI
 
 		public void toggleSpecialActive(int heroId, bool isActive)
 		{
-			getPortraitById(heroId).setSpecialActive(_isSpecialVisible && isActive);
+			getPortraitById(heroId)?.setSpecialActive(_isSpecialVisible && isActive); // the rage can change before the portraits are made (an initial rage ability)
 		}
 	}
 }
