@@ -105,6 +105,25 @@ namespace GameServer
 			return change("clan_get_candidates", new JsonObject {["clan"] = diff("=candidates", candidates), ["clan_canditates"] = World.copy(candidates)});
 		}
 
+		// Players whose name holds the text, with at least the rating and power asked for, not in a clan if asked so
+		[Message("users_info_search")]
+		private Reply usersInfoSearch(JsonObject data)
+		{
+			JsonObject query = args(data);
+			string name = str(query, "name") ?? "";
+			JsonArray result = new JsonArray();
+			foreach (KeyValuePair<string, JsonNode> user in usersInfo())
+			{
+				if (user.Key != _world.uid && ((string) user.Value["name"] ?? "").IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
+					&& number(user.Value["rating"]) >= number(query["rating"]) && number(user.Value["power"]) >= number(query["power"])
+					&& (query["is_not_clan_member"] == null || !(World.at((JsonObject) user.Value, "clan.id") is JsonValue)))
+				{
+					result.Add(user.Key);
+				}
+			}
+			return events(new JsonObject {["name"] = "users_info_search", ["users_info_search"] = diff("result", result)});
+		}
+
 		[Message("clan_get_profile")]
 		private Reply clanGetProfile(JsonObject data)
 		{

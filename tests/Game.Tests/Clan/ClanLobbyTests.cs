@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Data.GameObjects;
+using Data.GameObjects.Clan;
+using Data.Server.Clan;
+using GameGUI;
+using GameGUI.Windows.Clan;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.Utilities.Fields;
+
+namespace Game.Tests.Clan
+{
+	/// <summary>Another clan's lobby, player search, the leader's edits of his clan</summary>
+	public class ClanVisitAndEditTests : IClassFixture<ClanStart>
+	{
+		private readonly ClanStart _start;
+
+		public ClanVisitAndEditTests(ClanStart start)
+		{
+			_start = start;
+		}
+
+		[Fact]
+		public void another_clans_lobby_shows_its_members_and_no_management_buttons()
+		{
+			global::Core.IoCHelper.instantiate<ClanPresenter>().showClanLobby("102");
+			ClanWindow window = _start.window<ClanWindow>();
+			ClanInfoView info = field<ClanInfoView>(window, "_clanInfo");
+			Assert.True(_start.server.runUntil(() => field<Text>(info, "_clanName").text == "[Krake...]", 10));
+			Assert.True(_start.server.runUntil(() => window.memberView.isMyClan == false, 10));
+			GOClanInfo kraken = _start.server.ioc.getClass<IClansLibrary>().clans.clan_users_info["102"];
+			Assert.Equal(new[] { "Anne Bonny" }, _start.model.getLoadClanMembers(kraken.members).Select(x => x.user.data.name));
+			Assert.True(_start.server.runUntil(() => !field<Button>(window, "_clanSettingsBtn").transform.parent.gameObject.activeSelf, 10));
+			Assert.True(field<TabPanel>(window, "_tabPanel").tabButton(4).gameObject.activeSelf);
+			window.close();
+		}
+
+		[Fact]
+		public void player_search_finds_players_by_name_and_only_those_without_a_clan_when_asked()
+		{
+			IPlayersSearchModel search = _start.server.ioc.getClass<IPlayersSearchModel>();
+			List<GOUserInfoWrapper> found = null;
+			search.onSearchComplete += x => found = x;
+			search.search(0, 0, 1, "gunn", 0);
+			Assert.True(_start.server.runUntil(() => found != null, 10));
+			Assert.Equal(new[] { "Ben Gunn" }, found.Select(x => x.data.name));
+
+			found = null;
+			search.search(300, 0, 1, string.Empty, 1);
+			Assert.True(_start.server.runUntil(() => found != null, 10));
+			// of the players without a clan (1005, 1006, 2001..2003) those of a rating of 300 at least; 1004 is in a clan
+			Assert.Equal(new[] { "1006", "2001", "2002" }, found.Select(x => x.id).OrderBy(x => x));
+		}
+
+		[Fact]
+		public void the_leader_renames_his_clan_and_a_taken_name_is_refused()
+		{
+			string failed = null;
+			_start.model.onClanChangeFailed += x => failed = x;
+			_start.model.changeName("Kraken Tide");
+			Assert.True(_start.server.runUntil(() => failed != null, 10));
+			Assert.Equal("clan_name_exists", failed);
+
+			_start.model.changeName("Black Flag");
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.info.name == "Black Flag", 10));
+		}
+
+		[Fact]
+		public void the_leaders_edit_sets_the_clans_type_region_and_minimum_rating()
+		{
+			_start.model.clanEdit(new ClanCreateParams(null, Data.Server.Clan.ClanType.tprivate, "back_2;col_2;emb_2;col_2", "de", "200", "0"));
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.info.type == Data.GameObjects.Clan.ClanType.tprivate, 10));
+			Assert.Equal("de", _start.player.state.clan.info.region);
+			Assert.Equal(200, _start.player.state.clan.info.min_rating);
+			Assert.Equal("back_2;col_2;emb_2;col_2", _start.player.state.clan.info.avatar);
+		}
+	}
+
+	/// <summary>The leader hands his clan over and leaves it; a leader destroys his clan</summary>
+	public class ClanLeaveTests : IClassFixture<ClanStart>
+	{
+		private readonly ClanStart _start;
+
+		public ClanLeaveTests(ClanStart start)
+		{
+			_start = start;
+		}
+
+		[Fact]
+		public void the_leader_hands_the_clan_over_then_leaves_it_and_a_new_leader_destroys_his_own()
+		{
+			Dictionary<string, GOClanMemberInfo> members = _start.player.state.clan.members;
+			_start.model.changeClanLead("1002");
+			Assert.True(_start.server.runUntil(() => members["1002"].rank == ClanMemberRank.clan_leader, 10));
+			Assert.Equal(ClanMemberRank.clan_first_assistant, members[_start.player.id].rank);
+			Assert.False(ClanGOHelper.PlayerRights.canPromoteToLeader);
+
+			_start.model.leaveClan(_start.player.id);
+			Assert.True(_start.server.runUntil(() => !ClanGOHelper.isPlayerInClan, 10));
+
+			_start.model.clanCreate(new ClanCreateParams("Dead Men", Data.Server.Clan.ClanType.tpublic, "back_1;col_1;emb_1;col_2", "en", "0", "0"));
+			Assert.True(_start.server.runUntil(() => ClanGOHelper.isPlayerInClan, 10));
+			bool destroyed = false;
+			_start.model.onClanDestroed += () => destroyed = true;
+			_start.model.clanDestroy();
+			Assert.True(_start.server.runUntil(() => destroyed && !ClanGOHelper.isPlayerInClan, 10));
+
+			List<GOClanMeta> found = null;
+			_start.model.onClanLadderReceived += x => found = x;
+			_start.model.clansSearch(0, 0, string.Empty, 1, "dead men", 0);
+			Assert.True(_start.server.runUntil(() => found != null, 10));
+			Assert.Empty(found);
+		}
+	}
+}
