@@ -13,26 +13,13 @@ using Xunit;
 namespace Game.Tests.Battle
 {
 	/// <summary>The battle's rules on small teams of the data's heroes: turns, abilities, rage, free attack, an auto battle to its end.</summary>
-	public class BattleRulesTests : IClassFixture<BattleRulesTests.Start>
+	public class BattleRulesTests : IClassFixture<BattleFlowTests.Start>
 	{
-		public class Start : IDisposable
-		{
-			public readonly ServerStart server = new ServerStart();
-			public readonly bool inRegion;
-
-			public Start()
-			{
-				inRegion = server.toFirstRegion();
-			}
-
-			public void Dispose() => server.Dispose();
-		}
-
 		private static readonly string[] DataHeroes = { "captain", "gunner", "navigator", "skeleton_pirate", "skeleton_gunner", "spanish_soldier", "spanish_musketeer" };
 
 		private readonly IIoC _ioc;
 
-		public BattleRulesTests(Start start)
+		public BattleRulesTests(BattleFlowTests.Start start)
 		{
 			Assert.True(start.inRegion);
 			_ioc = start.server.ioc;

@@ -51,15 +51,9 @@ namespace Game.Tests.Map
 		{
 			_map.get<Game.Mission.IRegionTransporter>().transportToWeekly();
 
-			// at the global map's idle moment: its direct message closed
+			// at the global map's idle moment: the windows that come before it closed
 			Game.Mission.IRegionObjectsInteractor interactor = _map.get<Game.Mission.IRegionObjectsInteractor>();
-			IGUIManager gui = _map.get<IGUIManager>();
-			Assert.True(_map.start.runUntil(() =>
-			{
-				if (gui.currentWindow is DirectMessageWindow)
-					gui.currentWindow.close();
-				return interactor.currentInteraction is Game.MapObjects.Data.MapObjectWeekly;
-			}, 10));
+			Assert.True(_map.runUntilClosingWindows(() => interactor.currentInteraction is Game.MapObjects.Data.MapObjectWeekly));
 			_map.closeWindows();
 		}
 	}

@@ -77,6 +77,20 @@ namespace Game.Tests.Map
 			}, 5);
 		}
 
+		// runs until the condition holds, closing the windows that come before it (they block the map's idle moment)
+		public bool runUntilClosingWindows(Func<bool> condition)
+		{
+			IGUIManager gui = get<IGUIManager>();
+			return start.runUntil(() =>
+			{
+				if (condition())
+					return true;
+				if (gui.currentWindow != null)
+					gui.currentWindow.close();
+				return false;
+			}, 10);
+		}
+
 		public void Dispose()
 		{
 			start.Dispose();

@@ -164,7 +164,7 @@ namespace Game.Tests.Map
 		{
 			Assert.True(_map.get<IRegionTransporter>().transportToMainEncounter());
 
-			Assert.True(_map.start.runUntil(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "tortuga_1", 10));
+			Assert.True(_map.runUntilClosingWindows(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "tortuga_1"));
 			Assert.True(_map.start.runUntil(() => _map.window<EncounterWindow>() != null, 10));
 		}
 
@@ -173,7 +173,7 @@ namespace Game.Tests.Map
 		{
 			Assert.True(_map.get<IRegionTransporter>().transportToPvpShip());
 
-			Assert.True(_map.start.runUntil(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "pvp_ship_region_1_2001", 10));
+			Assert.True(_map.runUntilClosingWindows(() => _map.get<IRegionObjectsInteractor>().currentInteraction != null && _map.get<IRegionObjectsInteractor>().currentInteraction.id == "pvp_ship_region_1_2001"));
 		}
 
 		[Fact]
@@ -181,11 +181,11 @@ namespace Game.Tests.Map
 		{
 			IRegionObjectsInteractor interactor = _map.get<IRegionObjectsInteractor>();
 			Assert.True(_map.get<IRegionTransporter>().transportToBoss("clan_boss_kraken", "region_1"));
-			Assert.True(_map.start.runUntil(() => interactor.currentInteraction is MapObjectBoss boss && boss.eventId == "clan_boss_kraken", 10));
+			Assert.True(_map.runUntilClosingWindows(() => interactor.currentInteraction is MapObjectBoss boss && boss.eventId == "clan_boss_kraken"));
 			_map.closeWindows();
 
 			Assert.True(_map.get<IRegionTransporter>().transportToPvpBuilding("tavern_region_1"));
-			Assert.True(_map.start.runUntil(() => interactor.currentInteraction != null && interactor.currentInteraction.id == "tavern_region_1", 10));
+			Assert.True(_map.runUntilClosingWindows(() => interactor.currentInteraction != null && interactor.currentInteraction.id == "tavern_region_1"));
 			_map.closeWindows();
 
 			Assert.False(_map.get<IRegionTransporter>().transportToPvpBuilding("fort_region_9"));

@@ -197,7 +197,7 @@ namespace Game.Tests.Store
 		[Fact]
 		public void a_chest_that_drops_cards_of_a_hero_with_a_power_up_offer_shows_that_offer_after_the_cards()
 		{
-			string offers = string.Join(", ", new[] {"captain", "gunner", "navigator"}.Select(hero => string.Format(
+			string offers = string.Join(", ", new[] {"captain", "gunner", "navigator", "spanish_soldier"}.Select(hero => string.Format(
 				"\"up_{0}\": {{\"id\": \"up_{0}\", \"product_id\": \"up.{0}\", \"rewards\": {{\"level_up\": {{\"{0}\": 40}}}}, \"client\": {{\"title_loc\": \"offer/up\"}}}}", hero)));
 			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"offers\": {\"power_up\": {" + offers + "}}}}"))
 			{
