@@ -1593,6 +1593,7 @@ public class GameController : IGameController
         {
             _loadingProgressBar.secondValue = 1.0f;
         }
+        _dispatcher.executeEvent(EventFinishedLoading);
 
         DateTime waitTime = DateTime.Now.AddMilliseconds(500);
 
