@@ -214,8 +214,14 @@ namespace GameServer
 			{
 				return events(makeEvent("clan_change_clan_name", clanResult("error", name == "" ? "clan_name_empty" : "clan_name_exists")));
 			}
+			JsonObject wealth = charge(World.at(dataFile("clans.json"), "settings.name_change_price"));
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", "the clan's rename");
+			}
 			playerClan["name"] = name;
 			JsonObject playerDiff = clanResult("ok", null);
+			playerDiff["wealth"] = wealth;
 			playerDiff["clan"] = diff("info", diff("name", name));
 			return change("clan_change_clan_name", playerDiff);
 		}

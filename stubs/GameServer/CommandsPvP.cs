@@ -33,6 +33,7 @@ namespace GameServer
 				["rating"] = World.copy(World.at(player, "rating.player")),
 				["power"] = World.copy(World.at(player, "heroes.total_hero_weight")),
 				["status"] = 0,
+				["clan"] = new JsonObject {["id"] = World.copy(World.at(player, "clan.id")), ["name"] = World.copy(World.at(player, "clan.info.name"))},
 			};
 			return users;
 		}

@@ -5,6 +5,7 @@ using Data.GameObjects;
 using Data.GameObjects.Clan;
 using Data.Server.Clan;
 using GameGUI;
+using GameGUI.Windows;
 using GameGUI.Windows.Clan;
 using UnityEngine.UI;
 using Xunit;
@@ -57,14 +58,41 @@ namespace Game.Tests.Clan
 		[Fact]
 		public void the_leader_renames_his_clan_and_a_taken_name_is_refused()
 		{
+			// the edit window's rename button opens the ChangeNameWindow on the clan's name
+			global::Core.IoCHelper.instantiate<CreateClanPresenter>();
+			ClanCreateWindow edit = _start.window<ClanCreateWindow>();
+			Text clanName = field<Text>(edit, "_clanName");
+			Assert.Equal("Black Sails", clanName.text);
+			field<Button>(edit, "_changeNameButton").onClick.Invoke();
+			ChangeNameWindow rename = field<ChangeNameWindow>(edit, "_changeNameWindow");
+			InputField input = field<InputField>(rename, "_clanNameInput");
+			Button apply = field<Button>(rename, "_changeNameBtn");
+			Assert.Equal("Black Sails", input.text);
+
+			// its button is live only for a new name that is not blank
+			Assert.True(_start.server.runUntil(() => !apply.enabled, 10));
+			input.text = "   ";
+			Assert.True(_start.server.runUntil(() => !apply.enabled, 10));
+
 			string failed = null;
 			_start.model.onClanChangeFailed += x => failed = x;
-			_start.model.changeName("Kraken Tide");
+			input.text = "Kraken Tide";
+			Assert.True(_start.server.runUntil(() => apply.enabled, 10));
+			field<PayElement>(rename, "_changeName").button.onClick.Invoke();
 			Assert.True(_start.server.runUntil(() => failed != null, 10));
 			Assert.Equal("clan_name_exists", failed);
+			Assert.Equal("Black Sails", clanName.text); // the refused name is taken back
 
-			_start.model.changeName("Black Flag");
+			int premium = _start.player.state.wealth.premium;
+			field<Button>(edit, "_changeNameButton").onClick.Invoke();
+			input.text = "Black Flag";
+			Assert.True(_start.server.runUntil(() => apply.enabled, 10));
+			field<PayElement>(rename, "_changeName").button.onClick.Invoke();
 			Assert.True(_start.server.runUntil(() => _start.player.state.clan.info.name == "Black Flag", 10));
+			Assert.Equal("Black Flag", clanName.text);
+			Assert.Equal(premium - 50, _start.player.state.wealth.premium); // for the price of the clan's settings
+			for (int i = 0; i < 3 && _start.gui.currentWindow != null; i++)
+				_start.gui.currentWindow.close(true, false);
 		}
 
 		[Fact]
