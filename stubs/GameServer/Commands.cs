@@ -46,7 +46,6 @@ namespace GameServer
 			{
 				{"game_start", gameStart},
 				{"ping", x => change("ping", new JsonObject())},
-				{"check", x => change("check", new JsonObject())},
 				{"push_notification_edit_settings", x => change("push_notification_edit_settings", new JsonObject())},
 				{"flag_set", x => change("flag_set", diff("flags", new JsonObject {[str(x, "key")] = World.copy(x["value"])}))},
 				{"storage_set", x => change("storage_set", diff("storage", new JsonObject {[str(x, "key")] = str(x, "value")}))},

@@ -254,7 +254,9 @@ namespace GameServer
 			return change("daily_reward_buy", playerDiff);
 		}
 
-		// Claiming a finished quest gives its rewards once: the quest leaves the current ones for the completed ones
+		// Claiming a finished quest gives its rewards once: the quest leaves the current ones for the completed ones, or, with a
+		// "resurrected_cooldown", waits on cooldown to come back. A reward "stash_apply" (the cash-back) gives what the player's
+		// stashes of those names hold (stash.by_name, filled by the buffs) and empties them
 		[Message("quest_claim_rewards")]
 		private Reply questClaimRewards(JsonObject data)
 		{
@@ -268,11 +270,73 @@ namespace GameServer
 			{
 				["quests"] = new JsonObject {["-current"] = diff(id, null), ["completed"] = diff(id, now.ToString())},
 			};
+			if (quest["resurrected_cooldown"] is JsonNode cooldown)
+			{
+				playerDiff["quests"] = new JsonObject {["-current"] = diff(id, null), ["on_cooldown"] = diff(id, new JsonObject {["cooldown_at"] = now, ["cooldown_duration"] = World.copy(cooldown)})};
+			}
 			if (quest["rewards"] is JsonObject rewards)
 			{
 				grant(playerDiff, rewards);
+				if (rewards["stash_apply"] is JsonArray stashes)
+				{
+					JsonObject stashed = new JsonObject(), emptied = new JsonObject();
+					foreach (string name in stashes.Select(x => (string) x))
+					{
+						if (World.at(_world.player, "stash.by_name." + name) is JsonObject contents)
+						{
+							foreach (KeyValuePair<string, JsonNode> item in contents)
+							{
+								stashed[item.Key] = (stashed[item.Key] == null ? 0 : World.number(stashed[item.Key])) + World.number(item.Value);
+							}
+							emptied[name] = null;
+						}
+					}
+					grant(playerDiff, stashed);
+					if (emptied.Count > 0)
+					{
+						playerDiff["stash"] = diff("-by_name", emptied);
+					}
+				}
 			}
 			return changeLeveling("quest_claim_rewards", playerDiff);
+		}
+
+		// A subscription is bought for real money (never on the stand-in: the world holds one as the server does after a purchase):
+		// while it runs, its day's rewards of subscriptions.json are accrued once a day, on the client's check of "subscriptions"
+		// at the subscription's next accrual (CooldownsUpdateModel; "args": {"type"}); other checks change nothing
+		[Message("check")]
+		private Reply check(JsonObject message)
+		{
+			JsonObject data = message["args"] as JsonObject ?? new JsonObject();
+			JsonObject accrued = new JsonObject();
+			if (str(data, "type") == "subscriptions" && World.at(_world.player, "subscriptions.active") is JsonObject active)
+			{
+				foreach (KeyValuePair<string, JsonNode> subscription in active)
+				{
+					bool running = World.number(subscription.Value["expired_at"]) > now;
+					bool due = World.number(subscription.Value["last_accure"]) + 86400 <= now;
+					bool claimed = !(subscription.Value["rewards"] is JsonObject owed) || owed.Count == 0;
+					if (running && due && claimed && dataFile("subscriptions.json")[subscription.Key] is JsonObject template)
+					{
+						accrued[subscription.Key] = new JsonObject {["=rewards"] = World.copy(template["rewards"]), ["last_accure"] = now};
+					}
+				}
+			}
+			return change("check", accrued.Count == 0 ? new JsonObject() : diff("subscriptions", diff("active", accrued)));
+		}
+
+		// Claiming a subscription's accrued rewards ("args": {"ident"}) gives them once: nothing is left to claim till its next day
+		[Message("subscription_claim")]
+		private Reply subscriptionClaim(JsonObject message)
+		{
+			string id = str((JsonObject) message["args"], "ident");
+			if (!(World.at(_world.player, "subscriptions.active." + id + ".rewards") is JsonObject rewards) || rewards.Count == 0)
+			{
+				return Reply.error("subscription_nothing_to_claim", id);
+			}
+			JsonObject playerDiff = diff("subscriptions", diff("active", diff(id, diff("=rewards", new JsonObject()))));
+			grant(playerDiff, (JsonObject) World.copy(rewards));
+			return changeLeveling("subscription_claim", playerDiff);
 		}
 	}
 }

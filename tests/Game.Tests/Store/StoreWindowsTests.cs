@@ -226,5 +226,38 @@ namespace Game.Tests.Store
 				Assert.True(offer.isLocked);
 			}
 		}
+
+		// a chest offer as the server puts it in offers.chest. The region screen's watcher shows it when offers.chest changes
+		// (OfferModel's state handler): the stand-in knows no rule that gives one during play, so the handler is called as the
+		// client calls it on that change; the window comes by itself once the region screen is idle
+		[Fact]
+		public void a_chest_offer_that_comes_opens_its_window_on_the_idle_region_screen_sold_for_real_money_only()
+		{
+			const string chest = "{\"player\": {\"offers\": {\"chest\": {\"chests_deal\": {\"id\": \"chests_deal\", \"product_id\": \"chests.deal\", " +
+				"\"started_at\": 1764547400, \"rewards\": {\"inventory\": {\"wooden_chest\": 3}}, \"client\": {\"title_loc\": \"offer/chests_deal/title\", \"discount_rate\": 30}}}}}}";
+			using (ServerStart start = ServerStart.withWorldParts(chest))
+			{
+				Assert.True(start.toFirstRegion());
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				((Game.Offers.OfferModel) start.ioc.getClass<Game.Offers.IOfferModel>()).chestOffersUpdate(new Dictionary<string, object>());
+				OfferChestWindow offer = null;
+				Assert.True(start.runUntil(() =>
+				{
+					offer = gui.currentWindow as OfferChestWindow;
+					if (offer == null && gui.currentWindow != null)
+						gui.currentWindow.close(true, false);
+					return offer != null && offer.isShowed;
+				}));
+				Assert.Equal("offer/chests_deal/title", field<TMPro.TextMeshProUGUI>(offer, "_title").text);
+				// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought, and nothing is given
+				Assert.True(offer.isLocked);
+				offer.close(true, false);
+				start.runUntil(() => false, 2);
+				Assert.False(gui.currentWindow is OfferChestWindow);
+				int left;
+				start.ioc.getClass<IPlayerState>().state.inventory.by_type["booster"].TryGetValue("wooden_chest", out left);
+				Assert.Equal(0, left);
+			}
+		}
 	}
 }
