@@ -22,13 +22,7 @@ namespace Game.Tests.Store
 			{
 				Assert.True(start.toFirstRegion());
 				IGUIManager gui = start.ioc.getClass<IGUIManager>();
-				int idleFrames = 0;
-				Assert.True(start.runUntil(() =>
-				{
-					if (gui.currentWindow != null)
-						gui.currentWindow.close(true, false);
-					return ++idleFrames > 10;
-				}));
+				Assert.True(start.closeWindows());
 				IPlayerState player = start.ioc.getClass<IPlayerState>();
 				int gold = player.state.wealth.gold, premium = player.state.wealth.premium;
 

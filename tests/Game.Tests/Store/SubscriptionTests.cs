@@ -20,13 +20,7 @@ namespace Game.Tests.Store
 		{
 			Assert.True(start.toFirstRegion());
 			IGUIManager gui = start.ioc.getClass<IGUIManager>();
-			int idleFrames = 0;
-			Assert.True(start.runUntil(() =>
-			{
-				if (gui.currentWindow != null)
-					gui.currentWindow.close(true, false);
-				return ++idleFrames > 10;
-			}));
+			Assert.True(start.closeWindows());
 			StoreHelper.showStore(ProductCategory.premium);
 			Assert.True(start.runUntil(() => gui.currentWindow is ShopWindow));
 			Engine.frame();

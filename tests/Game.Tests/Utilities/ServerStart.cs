@@ -87,6 +87,22 @@ namespace Game.Tests.Utilities
 			return runUntil(() => gui.currentScreen != null && gui.currentScreen.name == FirstRegion);
 		}
 
+		/// <summary>Closes the open windows and those that open in the frames that follow (the start's messages, the current offer...).</summary>
+		public bool closeWindows()
+		{
+			IGUIManager gui = ioc.getClass<IGUIManager>();
+			int idleFrames = 0;
+			return runUntil(() =>
+			{
+				if (gui.currentWindow != null)
+				{
+					gui.currentWindow.close(true, false);
+					idleFrames = 0;
+				}
+				return ++idleFrames > 10;
+			});
+		}
+
 		/// <summary>The stand-in goes away: its connections drop.</summary>
 		public void stopServer()
 		{
