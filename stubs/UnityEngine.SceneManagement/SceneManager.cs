@@ -74,6 +74,8 @@ namespace UnityEngine.SceneManagement
 			sceneUnloaded?.Invoke(new Scene(s));
 		}
 
+		public static void MoveGameObjectToScene(GameObject go, Scene scene) { Engine.moveToScene(go, scene.data); }
+
 		public static bool UnloadScene(string sceneName) { return UnloadScene(GetSceneByName(sceneName)); }
 		public static bool UnloadScene(Scene scene)
 		{

@@ -303,6 +303,11 @@ namespace UnityEngine
 			return 0;
 		}
 
+		internal static void moveToScene(GameObject go, SceneData scene)
+		{
+			setScene(go.transform.root.gameObject, scene, go._asset);
+		}
+
 		internal static void dontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;

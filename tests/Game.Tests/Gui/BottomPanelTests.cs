@@ -16,7 +16,7 @@ namespace Game.Tests.Gui
 			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"flags\": {\"pvp_lock\": 1}}}"))
 			{
 				Assert.True(start.toFirstRegion());
-				TransitionPanel panel = Resources.FindObjectsOfTypeAll<TransitionPanel>()[0];
+				TransitionPanel panel = SceneObjects.SceneObjectInstance<TransitionPanel>.instance;
 				TransitionButton pvp = panel.transform.Find("pvp").GetComponent<TransitionButton>();
 				Assert.True(pvp.locker.lockedNotNull());
 				Assert.False(panel.transform.Find("quest").GetComponent<TransitionButton>().locker.lockedNotNull());

@@ -146,7 +146,7 @@ namespace Game.Tests.Gui
 		[Fact]
 		public void the_bottom_panels_extras_tab_shows_its_buttons_and_the_settings_button_opens_the_settings()
 		{
-			TransitionPanel panel = Resources.FindObjectsOfTypeAll<TransitionPanel>()[0];
+			TransitionPanel panel = SceneObjects.SceneObjectInstance<TransitionPanel>.instance;
 			Assert.True(_region.start.runUntil(() => panel.isShowed, 5));
 
 			panel.transform.Find("extras").GetComponent<TransitionButton>().button.onClick.Invoke();

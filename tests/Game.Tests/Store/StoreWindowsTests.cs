@@ -99,7 +99,7 @@ namespace Game.Tests.Store
 		[Fact]
 		public void the_quest_tabs_vip_payments_button_shows_every_payments_level_with_the_players_own_marked()
 		{
-			TransitionPanel panel = Resources.FindObjectsOfTypeAll<TransitionPanel>()[0];
+			TransitionPanel panel = SceneObjects.SceneObjectInstance<TransitionPanel>.instance;
 			panel.transform.Find("quest").GetComponent<TransitionButton>().button.onClick.Invoke();
 			panel.GetComponentsInChildren<TransitionSubbutton>(true).Single(x => x.name == "vip_payments").button.OnPointerClick(new PointerEventData(null));
 

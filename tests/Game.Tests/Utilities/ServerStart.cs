@@ -119,6 +119,8 @@ namespace Game.Tests.Utilities
 				if (!_server.WaitForExit(3000))
 					_server.Kill();
 			}
+			// the battle controller's instance is static: a battle left on its screen goes with its world
+			typeof(Game.Battle.BattleController).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 			Engine.reset();
 		}
 

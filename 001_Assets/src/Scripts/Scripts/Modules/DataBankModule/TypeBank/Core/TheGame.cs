@@ -28,6 +28,12 @@ public static class TheGame
 
 		GameObject permanent = new GameObject(PermanentObjectName, typeof(HomeThread), typeof(GameSchedulerHelper), typeof(ResourceManagerGameObject));
 		UnityEngine.Object.DontDestroyOnLoad(permanent);
+		// they belong to the additive scene of their name once PermanentGameObjects.init has loaded it
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (scene.name == PermanentObjectName)
+				UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(permanent, scene);
+		};
 		GameGUI.GUICanvasGlobalContainer canvas = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUI/" + nameof(GameGUI.GUICanvasGlobalContainer)), permanent.transform).GetComponent<GameGUI.GUICanvasGlobalContainer>();
 		// the top panel waits for the first screen's UI mode (GUIManager shows it)
 		canvas.statsPanel.gameObject.SetActive(false);
