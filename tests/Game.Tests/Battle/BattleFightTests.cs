@@ -29,7 +29,12 @@ namespace Game.Tests.Battle
 		{
 			Assert.True(_game.inRegion);
 			_start = _game.server;
-			// the shots that the battle's sequences name are battle cutscenes with their heroes' places on the animation track, as the real prefabs are
+			shotsWithHeroPlaces();
+		}
+
+		// the shots that the battle's sequences name are battle cutscenes with their heroes' places on the animation track, as the real prefabs are
+		public static void shotsWithHeroPlaces()
+		{
 			string sequences = Resources.Load<TextAsset>("BattleScenes/Sequences/common").text;
 			foreach (JsonNode node in JsonNode.Parse(sequences)["nodes"].AsArray())
 			{
@@ -45,9 +50,14 @@ namespace Game.Tests.Battle
 		}
 
 		// the weapon and chest bones of a hero's model (blank placeholders have none), as the real prefabs hold them
-		private static void withBones(GOHero hero)
+		public static void withBones(GOHero hero)
 		{
-			GameObject rig = Resources.Load<GameObject>(string.Format("Heroes/{0}/{0}", hero.ModelName));
+			withBones(hero.ModelName);
+		}
+
+		public static void withBones(string model)
+		{
+			GameObject rig = Resources.Load<GameObject>(string.Format("Heroes/{0}/{0}", model));
 			foreach (string bone in new[] { "r_weapon", "l_weapon", "spine_1" })
 				if (rig.transform.Find(bone) == null)
 					new GameObject(bone).transform.SetParent(rig.transform, false);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Data.GameObjects;
 using Core;
 using EZCameraShake;
@@ -34,17 +33,8 @@ namespace Game.Tests.Graphics
 			// the weapon and chest bones of the heroes' models and the shots' hero places, as the real prefabs hold them (blank placeholders have none)
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			foreach (GOHero hero in player.state.heroes.team.Select(id => player.state.heroes.by_id[id].goHero).Concat(field<List<HeroesPack>>(mediator, "_enemies")[0].heroes))
-				withBones(hero);
-			foreach (JsonNode node in JsonNode.Parse(Resources.Load<TextAsset>("BattleScenes/Sequences/common").text)["nodes"].AsArray())
-				if (node["shot"] is JsonNode shotNode)
-				{
-					Transform cutscene = Resources.Load<BattleCutscene>("BattleScenes/Shots/" + (string) shotNode["shotPath"]).transform;
-					Transform track = cutscene.Find("AnimationTrack") ?? new GameObject("AnimationTrack").transform;
-					track.SetParent(cutscene, false);
-					foreach (JsonNode hero in shotNode["heroes"].AsArray())
-						if (track.Find((string) hero["internalHeroName"]) == null)
-							new GameObject((string) hero["internalHeroName"]).transform.SetParent(track, false);
-				}
+				Battle.BattleFightTests.withBones(hero);
+			Battle.BattleFightTests.shotsWithHeroPlaces();
 			typeof(GUIBaseBattleMediator).GetMethod("battlePrepared", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
 				.Invoke(mediator, new object[0]);
 
@@ -63,14 +53,6 @@ namespace Game.Tests.Graphics
 			Assert.Equal(2, shakes.Count);
 			Assert.Equal(shotShake.magnitude, shakes[1].Magnitude);
 			Assert.Equal(shotShake.roughness, shakes[1].Roughness);
-		}
-
-		private static void withBones(GOHero hero)
-		{
-			GameObject rig = Resources.Load<GameObject>(string.Format("Heroes/{0}/{0}", hero.ModelName));
-			foreach (string bone in new[] { "r_weapon", "l_weapon", "spine_1" })
-				if (rig.transform.Find(bone) == null)
-					new GameObject(bone).transform.SetParent(rig.transform, false);
 		}
 
 		private static CameraShake shakeEvent(Transform shot, bool onlyCrit)

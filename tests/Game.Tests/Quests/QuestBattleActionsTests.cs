@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Core;
 using Data.GameObjects;
 using Game.Battle;
@@ -18,24 +17,9 @@ namespace Game.Tests.Quests
 		// the shots of the battle's sequences and the heroes' bones, as the real prefabs hold them (see BattleFightTests)
 		private static void withBattlePrefabs()
 		{
-			foreach (JsonNode node in JsonNode.Parse(Resources.Load<TextAsset>("BattleScenes/Sequences/common").text)["nodes"].AsArray())
-			{
-				if (node["shot"] is not JsonNode shot)
-					continue;
-				Transform cutscene = Resources.Load<BattleCutscene>("BattleScenes/Shots/" + (string) shot["shotPath"]).transform;
-				Transform track = cutscene.Find("AnimationTrack") ?? new GameObject("AnimationTrack").transform;
-				track.SetParent(cutscene, false);
-				foreach (JsonNode hero in shot["heroes"].AsArray())
-					if (track.Find((string) hero["internalHeroName"]) == null)
-						new GameObject((string) hero["internalHeroName"]).transform.SetParent(track, false);
-			}
+			Battle.BattleFightTests.shotsWithHeroPlaces();
 			foreach (string model in new[] { "captain", "gunner", "navigator" })
-			{
-				GameObject rig = Resources.Load<GameObject>(string.Format("Heroes/{0}/{0}", model));
-				foreach (string bone in new[] { "r_weapon", "l_weapon", "spine_1" })
-					if (rig.transform.Find(bone) == null)
-						new GameObject(bone).transform.SetParent(rig.transform, false);
-			}
+				Battle.BattleFightTests.withBones(model);
 		}
 
 		private static GUIInfoTactic.TacticParamMeta tacticParam()
