@@ -31,6 +31,8 @@ namespace GameServer
 			JsonObject parameters = data["params"] as JsonObject ?? new JsonObject();
 			if (str(data, "type") == "tour")
 				return tourPreview(parameters);
+			if (str(data, "type") == "clan_event")
+				return clanBossPreview(parameters); // CommandsClanBoss.cs
 			if (str(parameters, "enemy_id") != null)
 			{
 				return pvpShipPreview(data, parameters);
@@ -113,6 +115,11 @@ namespace GameServer
 			if (clanWarBattle(state, "finish", data["result"] != null && (int) data["result"] == 1) is JsonObject war)
 			{
 				playerDiff["clan"] = war; // a clan war's battle (CommandsClanWar.cs)
+				return change("battle_finish", playerDiff);
+			}
+			if (clanBossFinish(state, data) is JsonObject raid)
+			{
+				playerDiff["clan"] = raid; // a clan boss raid's battle (CommandsClanBoss.cs)
 				return change("battle_finish", playerDiff);
 			}
 			if (data["result"] != null && (int) data["result"] == 1)
