@@ -110,7 +110,8 @@ namespace Game.Tests.Gui
 
 			Assert.True(_region.start.runUntil(() => settings.safeTimer.isSafe, 5));
 			backButton();
-			Assert.True(_region.start.runUntil(() => _gui.currentWindow == null && !settings.isActive, 5));
+			// (a window of the map's idle moment, the current offer..., may come after it)
+			Assert.True(_region.start.runUntil(() => !ReferenceEquals(_gui.currentWindow, settings) && !settings.isActive, 5));
 		}
 
 		[Fact]

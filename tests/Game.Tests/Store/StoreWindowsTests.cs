@@ -93,7 +93,7 @@ namespace Game.Tests.Store
 			Assert.True(field<GameObject>(window, "_collectionsHead").activeSelf);
 			window.close();
 			Engine.frame();
-			Assert.Null(_gui.currentWindow);
+			Assert.NotSame(window, _gui.currentWindow);
 		}
 
 		[Fact]
