@@ -28,14 +28,10 @@ namespace Game.Tests.Gui
 
 		public IGUIManager gui { get; private set; }
 
+		// the open windows and those that open at the idle moment that follows (the current offer...)
 		public void closeWindows()
 		{
-			start.runUntil(() =>
-			{
-				if (gui.currentWindow != null)
-					gui.currentWindow.close();
-				return gui.currentWindow == null;
-			}, 5);
+			start.closeWindows();
 		}
 
 		public void Dispose()

@@ -64,17 +64,7 @@ namespace Game.Tests.Map
 		// closes the open windows and those that open at the idle moment that follows (the current offer...)
 		public void closeWindows()
 		{
-			IGUIManager gui = get<IGUIManager>();
-			int idleFrames = 0;
-			start.runUntil(() =>
-			{
-				if (gui.currentWindow != null)
-				{
-					gui.currentWindow.close();
-					idleFrames = 0;
-				}
-				return gui.currentWindow == null && ++idleFrames > 10;
-			}, 5);
+			start.closeWindows();
 		}
 
 		// runs until the condition holds, closing the windows that come before it (they block the map's idle moment)

@@ -34,12 +34,7 @@ namespace Game.Tests.Store
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
 			// the start's direct message, and the current offer that opens by itself at the first idle moment
-			int idleFrames = 0;
-			Assert.True(_start.runUntil(() =>
-			{
-				closeWindows();
-				return ++idleFrames > 10;
-			}));
+			Assert.True(_start.closeWindows());
 		}
 
 		private void closeWindows()
