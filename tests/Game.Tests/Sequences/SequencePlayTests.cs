@@ -14,7 +14,7 @@ namespace Game.Tests.Sequences
 	public class SequencePlayTests
 	{
 		[Fact]
-		public void the_controller_plays_the_shot_of_a_battle_sequence_and_its_subtitles_item_shows_its_text()
+		public void the_controller_plays_the_shot_of_a_battle_sequence_and_its_subtitles_letterbox_and_enabled_items_run()
 		{
 			using ServerStart start = new ServerStart();
 			Assert.True(start.toFirstRegion());
@@ -35,6 +35,14 @@ namespace Game.Tests.Sequences
 			ShowSubtitles subtitles = new GameObject("subtitles", typeof(ShowSubtitles)).GetComponent<ShowSubtitles>();
 			subtitles.transform.SetParent(shot.transform);
 			(subtitles.localKey, subtitles.Firetime, subtitles.Duration) = ("battle/hit_subtitle", 0.5f, 1f);
+			// the letterbox comes in over the first second, the shot's sail is hidden at 1 s
+			Letterbox letterbox = new GameObject("letterbox", typeof(Letterbox)).GetComponent<Letterbox>();
+			letterbox.transform.SetParent(shot.transform);
+			(letterbox.showLetterbox, letterbox.Firetime, letterbox.Duration) = (true, 0f, 1f);
+			new GameObject("sail").transform.SetParent(shot.transform);
+			ChangeEnabled hideSail = new GameObject("hide_sail", typeof(ChangeEnabled)).GetComponent<ChangeEnabled>();
+			hideSail.transform.SetParent(shot.transform);
+			(hideSail.gameObjectName, hideSail.isEnabled, hideSail.Firetime) = ("sail", false, 1f);
 
 			GameObject stage = new GameObject("stage", typeof(CutscenePlayer), typeof(SequenceLoader));
 			stage.GetComponent<CutscenePlayer>().cameraPrefab = new GameObject("camera", typeof(Camera));
@@ -48,7 +56,11 @@ namespace Game.Tests.Sequences
 			Assert.Equal(hit.shots[0].shotPath, controller.getCurrentCutscenePath());
 			Assert.True(Engine.runUntil(() => Object.FindObjectOfType<Subtitles>() != null, 30));
 			Assert.Equal("battle/hit_subtitle", Object.FindObjectOfType<Subtitles>().textGO.text);
+			IGameEffects effects = TheGame.ioc.getClass<IGameEffects>();
+			Assert.True(Engine.runUntil(() => effects.letterboxed, 30));
+			Assert.True(Engine.runUntil(() => Resources.FindObjectsOfTypeAll<Transform>().Any(t => t.name == "sail" && !t.gameObject.activeSelf), 60));
 			Assert.True(Engine.runUntil(() => ended, 120));
+			Assert.Equal(1f, Game.SceneObjects.SceneObjectInstance<GUICanvasGlobalContainer>.instance.letterBox.value);
 		}
 	}
 }
