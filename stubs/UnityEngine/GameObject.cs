@@ -59,7 +59,7 @@ namespace UnityEngine
 		static bool isTweenHolder(Type type)
 		{
 			for (Type t = type; t != null; t = t.BaseType)
-				if (t.Name == "BaseAnimationComponent") return true;
+				if (t.Name == "BaseAnimationComponent" || t.Name == "iTween") return true;
 			return false;
 		}
 

@@ -60,7 +60,7 @@ public class ShipPool : ObjectsPool
         for (var i = 0; i < points.Count; ++i)
         {
             var shipAgent = points[i].GetComponentInChildren<ShipAgent>();
-            if (shipAgent != null && pvpShip.template != null && !shipAgent.shipEnabled && shipAgent.name == pvpShip.template.ship_type)
+            if (shipAgent != null && pvpShip != null && pvpShip.template != null && !shipAgent.shipEnabled && shipAgent.name == pvpShip.template.ship_type)
             {
                 shipAgent.name = objectName;
                 shipAgent.shipEnabled = true;
@@ -85,7 +85,7 @@ public class ShipPool : ObjectsPool
             }
         }
         GameObject objectInstance = _shipFactory.instance.createShip(shipPoint.gameObject, shipPrefabName);
-        if (pvpShip.state == PvPShipWrapper.State.Complete)
+        if (pvpShip != null && pvpShip.state == PvPShipWrapper.State.Complete)
         {
             var position = disabledPoints.Find(point => { return (point.name == shipPoint.transform.parent.name); });
             data = new DailyShipBattleData(data)
@@ -133,7 +133,7 @@ public class ShipPool : ObjectsPool
             shipPoint.transform.eulerAngles = eulerAngle;
             objectInstance.transform.eulerAngles = eulerAngle;
 
-            if (pvpShip.state != PvPShipWrapper.State.Complete)
+            if (pvpShip == null || pvpShip.state != PvPShipWrapper.State.Complete)
             {
                 var agent = shipPoint.GetComponent<ShipAgent>();
                 var last = shipData.lastDestination.toVector();
@@ -149,7 +149,7 @@ public class ShipPool : ObjectsPool
                 controller.IsSailsRaised = false;
             }
 
-            shipPoint.GetComponent<ShipAgent>().shipEnabled = pvpShip.state == PvPShipWrapper.State.Active;
+            shipPoint.GetComponent<ShipAgent>().shipEnabled = pvpShip == null || pvpShip.state == PvPShipWrapper.State.Active;
         }
         return shipPoint;
     }

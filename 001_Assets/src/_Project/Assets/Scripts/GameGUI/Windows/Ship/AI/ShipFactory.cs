@@ -36,6 +36,12 @@ public class ShipFactory : IShipFactory
 				shipAgent.SailController = inst.GetComponent<ShipSailsController>();
 			}
 
+			ShipAI shipAI = shipControl.GetComponent<ShipAI>();
+			if (shipAI != null)
+			{
+				shipAI.updateShipMovement(inst.GetComponent<ShipMovement>());
+			}
+
 			if (navMeshAgent != null && shipData != null)
 			{	
 				navMeshAgent.speed = shipData.maxLinearSpeed;
