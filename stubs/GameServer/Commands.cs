@@ -11,6 +11,7 @@ namespace GameServer
 	public class Reply
 	{
 		public JsonArray events;
+		public JsonArray later; // events sent after the answer, in a packet of their own
 		public string errorType;
 		public string descr;
 

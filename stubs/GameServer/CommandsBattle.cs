@@ -33,6 +33,8 @@ namespace GameServer
 				return tourPreview(parameters);
 			if (str(data, "type") == "clan_event")
 				return clanBossPreview(parameters); // CommandsClanBoss.cs
+			if (str(data, "type") == "pvp_building")
+				return pvpBuildingBattlePreview(parameters); // CommandsPvPBuilding.cs
 			if (str(parameters, "enemy_id") != null)
 			{
 				return pvpShipPreview(data, parameters);
@@ -84,6 +86,8 @@ namespace GameServer
 			{
 				playerDiff["clan"] = war; // a clan war's battle (CommandsClanWar.cs)
 			}
+			if ((string) state["type"] == "pvp_building")
+				return pvpBuildingBattleStart(state, playerDiff); // CommandsPvPBuilding.cs
 			return change("battle_start", playerDiff);
 		}
 
@@ -110,6 +114,8 @@ namespace GameServer
 			}
 			if ((string) state["type"] == "tour")
 				return tourFinish(id, state, data["result"] != null && (int) data["result"] == 1);
+			if ((string) state["type"] == "pvp_building")
+				return pvpBuildingBattleFinish(id, state, data["result"] != null && (int) data["result"] == 1); // CommandsPvPBuilding.cs
 
 			JsonObject playerDiff = diff("-battle", diff(id, null));
 			if (clanWarBattle(state, "finish", data["result"] != null && (int) data["result"] == 1) is JsonObject war)

@@ -218,6 +218,10 @@ namespace GameServer
 				else
 				{
 					sendData(stream, session, cmdId, reply.events);
+					if (reply.later != null)
+					{
+						sendData(stream, session, 0, reply.later);
+					}
 				}
 				return session;
 			}
