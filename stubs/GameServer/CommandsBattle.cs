@@ -112,13 +112,14 @@ namespace GameServer
 			{
 				return Reply.error("battle_not_found", id);
 			}
+			bool won = data["result"] != null && (int) data["result"] == 1;
 			if ((string) state["type"] == "tour")
-				return tourFinish(id, state, data["result"] != null && (int) data["result"] == 1);
+				return tourFinish(id, state, won);
 			if ((string) state["type"] == "pvp_building")
-				return pvpBuildingBattleFinish(id, state, data["result"] != null && (int) data["result"] == 1); // CommandsPvPBuilding.cs
+				return pvpBuildingBattleFinish(id, state, won); // CommandsPvPBuilding.cs
 
 			JsonObject playerDiff = diff("-battle", diff(id, null));
-			if (clanWarBattle(state, "finish", data["result"] != null && (int) data["result"] == 1) is JsonObject war)
+			if (clanWarBattle(state, "finish", won) is JsonObject war)
 			{
 				playerDiff["clan"] = war; // a clan war's battle (CommandsClanWar.cs)
 				return change("battle_finish", playerDiff);
@@ -128,7 +129,7 @@ namespace GameServer
 				playerDiff["clan"] = raid; // a clan boss raid's battle (CommandsClanBoss.cs)
 				return change("battle_finish", playerDiff);
 			}
-			if (data["result"] != null && (int) data["result"] == 1)
+			if (won)
 			{
 				string mission = (string) World.at(state, "battle_params.mission");
 				string episode = (string) World.at(state, "battle_params.episode");

@@ -181,12 +181,18 @@ namespace GameServer
 			return change("tournament_claim_rewards", playerDiff);
 		}
 
+		// The player's view of a PvP building (its owner, troops, reward time...), or null
+		private JsonObject buildingData(string type)
+		{
+			return World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") as JsonObject;
+		}
+
 		// The building as it stands now, to the one who looks at it
 		[Message("pvp_building_preview")]
 		private Reply pvpBuildingPreview(JsonObject data)
 		{
 			string type = str(data, "type");
-			if (!(World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") is JsonObject building))
+			if (!(buildingData(type) is JsonObject building))
 			{
 				return Reply.error("pvp_building_not_found", type);
 			}
@@ -197,7 +203,7 @@ namespace GameServer
 		private Reply pvpBuildingClaimRewards(JsonObject data)
 		{
 			string type = str(data, "type");
-			JsonObject building = World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") as JsonObject;
+			JsonObject building = buildingData(type);
 			if (building == null || number(World.at(building, "owner.id")).ToString() != _world.uid)
 			{
 				return Reply.error("pvp_building_not_owner", type);
@@ -242,7 +248,7 @@ namespace GameServer
 		{
 			string type = str(data, "type");
 			string id = taunt(data, "pvp_site");
-			if (id == null || number(World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data.owner.id")).ToString() != _world.uid)
+			if (id == null || number(World.at(buildingData(type), "owner.id")).ToString() != _world.uid)
 			{
 				return Reply.error("message_not_available", str(data, "message_id"));
 			}

@@ -12,11 +12,6 @@ namespace GameServer
 {
 	public partial class Commands
 	{
-		private JsonObject buildingData(string type)
-		{
-			return World.at(_world.player, "pvp_buildings.by_id." + type + ".building_data") as JsonObject;
-		}
-
 		private Reply pvpBuildingBattlePreview(JsonObject parameters)
 		{
 			string type = str(parameters, "ident");

@@ -58,25 +58,6 @@ namespace GameServer
 			return true;
 		}
 
-		// The wealth diff that takes a price, or null when the player hasn't enough
-		private JsonObject pay(JsonObject price)
-		{
-			JsonObject wealth = new JsonObject();
-			foreach (System.Collections.Generic.KeyValuePair<string, JsonNode> item in price ?? new JsonObject())
-			{
-				if (number(item.Value) == 0)
-				{
-					continue;
-				}
-				if (number(World.at(_world.player, "wealth." + item.Key)) < number(item.Value))
-				{
-					return null;
-				}
-				wealth["-" + item.Key] = number(item.Value);
-			}
-			return wealth;
-		}
-
 		// The buff in work (unlocking or updating) and its key, or null
 		private JsonObject buffInWork(out string key)
 		{
@@ -123,7 +104,7 @@ namespace GameServer
 			{
 				return Reply.error("tech_tree_busy", (string) techTree[busy]["name"]);
 			}
-			JsonObject wealth = pay(levelData[1] as JsonObject);
+			JsonObject wealth = charge(levelData[1]);
 			if (wealth == null)
 			{
 				return Reply.error("not_enough_resources", buff);
@@ -182,7 +163,7 @@ namespace GameServer
 			{
 				return Reply.error("ship_not_available", ident);
 			}
-			JsonObject wealth = pay(ship["ship_price"] as JsonObject);
+			JsonObject wealth = charge(ship["ship_price"]);
 			if (wealth == null)
 			{
 				return Reply.error("not_enough_resources", ident);
@@ -236,7 +217,7 @@ namespace GameServer
 			}
 			long left = Math.Max(0, number(work["activate_time"]) - now);
 			double perMinute = World.number(World.at(techTreeData, "settings.time_skip_minute_price_prem"));
-			JsonObject wealth = pay(new JsonObject {["premium"] = (long) Math.Ceiling(perMinute / 60 * left)});
+			JsonObject wealth = charge(new JsonObject {["premium"] = (long) Math.Ceiling(perMinute / 60 * left)});
 			if (wealth == null)
 			{
 				return Reply.error("not_enough_resources", "premium");

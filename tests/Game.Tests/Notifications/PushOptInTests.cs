@@ -23,10 +23,7 @@ namespace Game.Tests.Notifications
 		public void the_push_window_of_a_quest_node_registers_the_notifications_on_accept_and_turns_them_off_on_decline()
 		{
 			File.Delete(savedSettings);
-			using ServerStart start = ServerStart.withWorldParts(@"{""player"": {""quests"": {""current"": {""push_optin"":
-				{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {
-				""accept"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-				""decline"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}");
+			using ServerStart start = ServerStart.withActiveQuest("push_optin", "accept", "decline");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			IGameController game = start.ioc.getClass<IGameController>();
 			IGUIManager gui = start.ioc.getClass<IGUIManager>();

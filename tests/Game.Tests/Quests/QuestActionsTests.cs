@@ -10,11 +10,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_sets_the_region_cameras_fov_ends_a_neverending_node_and_branches_on_the_story_and_the_dialog()
 		{
-			using ServerStart start = ServerStart.withWorldParts(@"{""player"": {""quests"": {""current"": {""actions_tour"":
-				{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {
-				""hold_forever"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-				""hold"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-				""tour"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}");
+			using ServerStart start = ServerStart.withActiveQuest("actions_tour", "hold_forever", "hold", "tour");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			Assert.True(start.toFirstRegion());
 			System.Func<string, QuestNodeStatus> node = id => player.state.quests.current["actions_tour"].nodes[id].status;

@@ -65,8 +65,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_swaps_an_item_of_the_open_shop_for_another_that_its_next_showing_lists_in_its_place()
 		{
-			using ServerStart start = ServerStart.withWorldParts(@"{""player"": {""quests"": {""current"": {""shop_swap"":
-				{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {""swap"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}");
+			using ServerStart start = ServerStart.withActiveQuest("shop_swap", "swap");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			Assert.True(start.toFirstRegion());
 			Assert.True(start.closeWindows());

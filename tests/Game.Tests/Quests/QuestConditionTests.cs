@@ -10,8 +10,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_waits_for_the_region_screen_and_runs_only_the_branches_whose_conditions_hold()
 		{
-			using ServerStart start = ServerStart.withWorldParts(@"{""player"": {""quests"": {""current"": {""screen_checks"":
-				{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {""check"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}");
+			using ServerStart start = ServerStart.withActiveQuest("screen_checks", "check");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			Assert.True(start.toFirstRegion());
 

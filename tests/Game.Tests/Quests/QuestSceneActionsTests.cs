@@ -10,19 +10,12 @@ namespace Game.Tests.Quests
 	/// <summary>A quest node's client actions on the region's scene, its sound, the third-party events, the bundle part and the quest's mode.</summary>
 	public class QuestSceneActionsTests
 	{
-		private const string World = @"{""player"": {""quests"": {""current"": {""scene_actions"":
-			{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {
-			""audio"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-			""scene"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-			""events"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-			""bundle"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-			""modes"": {""status"": ""active"", ""needs_client_actions"": ""init""},
-			""template"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}";
+		private static readonly string[] Nodes = { "audio", "scene", "events", "bundle", "modes", "template" };
 
 		[Fact]
 		public void the_nodes_load_and_unload_sound_groups_play_music_send_thirdparty_events_set_the_bundle_part_and_switch_the_mode()
 		{
-			using ServerStart start = ServerStart.withWorldParts(World);
+			using ServerStart start = ServerStart.withActiveQuest("scene_actions", Nodes);
 			List<string> sent = new List<string>();
 			IEventDispatcher dispatcher = start.ioc.getClass<IEventDispatcher>();
 			dispatcher.addEventListener("region_complete", _ => sent.Add("region_complete"));
@@ -49,7 +42,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_sets_the_oceans_keyword_turns_the_click_background_off_taps_a_region_object_and_flies_the_camera_to_an_object()
 		{
-			using ServerStart start = ServerStart.withWorldParts(World);
+			using ServerStart start = ServerStart.withActiveQuest("scene_actions", Nodes);
 			// the region's chest as the real scene holds it, in the main camera's view (a tap on a label out of view only moves the camera)
 			GameObject chest = new GameObject("chest_1");
 			chest.transform.position = new Vector3(0f, 0f, 30f);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using CinemaDirector;
 using Game.Tests.Utilities;
 using GameGUI;
@@ -14,16 +13,10 @@ namespace Game.Tests.Quests
 	/// <summary>A quest node's client triggers (files/quests/trigger_*.json) hold the node until their moment comes and then let it go on.</summary>
 	public class QuestTriggersTests
 	{
-		private static ServerStart questStart(string quest, params string[] nodes)
-		{
-			string active = string.Join(", ", nodes.Select(node => "\"" + node + "\": {\"status\": \"active\", \"needs_client_actions\": \"init\"}"));
-			return ServerStart.withWorldParts("{\"player\": {\"quests\": {\"current\": {\"" + quest + "\": {\"status\": \"active\", \"start_quest\": 1764547300, \"nodes\": {" + active + "}}}}}}");
-		}
-
 		[Fact]
 		public void a_node_waits_for_a_blocked_scenes_opening_tried_and_then_for_the_region_screen_closed()
 		{
-			using ServerStart start = questStart("trigger_screens", "screens");
+			using ServerStart start = ServerStart.withActiveQuest("trigger_screens", "screens");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			IScreenManager screens = start.ioc.getClass<IScreenManager>();
 			IGUIManager gui = start.ioc.getClass<IGUIManager>();
@@ -44,7 +37,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_waits_for_the_sequences_shot_played_and_then_for_the_sequences_end()
 		{
-			using ServerStart start = questStart("trigger_shots", "shots");
+			using ServerStart start = ServerStart.withActiveQuest("trigger_shots", "shots");
 			// the start shot's prefab as the game ships it (no prefabs here): its attacker's place; the hero model's weapon bones
 			GameObject shot = Resources.Load<GameObject>("BattleScenes/Shots/common/start");
 			shot.GetComponent<BattleCutscene>().Duration = 3f;
@@ -77,7 +70,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_goes_on_in_the_session_it_waits_for_sends_its_stat_and_waits_for_the_servers_answer_to_the_name_change()
 		{
-			using ServerStart start = questStart("trigger_server", "first_session", "later_session");
+			using ServerStart start = ServerStart.withActiveQuest("trigger_server", "first_session", "later_session");
 			List<string> log = new List<string>();
 			Application.logMessageReceived += (message, stack, type) => { lock (log) log.Add(message); };
 			IPlayerState player = start.ioc.getClass<IPlayerState>();

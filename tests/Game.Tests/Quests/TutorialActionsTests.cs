@@ -11,15 +11,6 @@ namespace Game.Tests.Quests
 	/// <summary>The tutorial's client actions from a quest node (files/quests/tutorial_steps.json): the hand, the UI restricted, the story talk, the blocked scene, the tutorial battle.</summary>
 	public class TutorialActionsTests
 	{
-		private static string world(params string[] nodes)
-		{
-			var active = new List<string>();
-			foreach (string node in nodes)
-				active.Add($@"""{node}"": {{""status"": ""active"", ""needs_client_actions"": ""init""}}");
-			return @"{""player"": {""quests"": {""current"": {""tutorial_steps"": {""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {"
-				+ string.Join(", ", active) + "}}}}}}";
-		}
-
 		private static GameObject panel(string name, Transform screen)
 		{
 			var panel = new GameObject(name);
@@ -30,7 +21,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_shows_the_hand_on_the_chat_button_turns_two_panels_off_and_fades_a_third_out()
 		{
-			using ServerStart start = ServerStart.withWorldParts(world("point"));
+			using ServerStart start = ServerStart.withActiveQuest("tutorial_steps", "point");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			Assert.True(start.toFirstRegion());
 			// the region screen's panels; the node waits for its counter, set once the screen holds them
@@ -56,7 +47,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_tells_the_story_in_talk_windows_each_ending_its_action_when_closed_and_blocks_a_scenes_opening()
 		{
-			using ServerStart start = ServerStart.withWorldParts(world("talk", "block"));
+			using ServerStart start = ServerStart.withActiveQuest("tutorial_steps", "talk", "block");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			IGUIManager gui = start.ioc.getClass<IGUIManager>();
 			var tried = new List<string>();
@@ -94,7 +85,7 @@ namespace Game.Tests.Quests
 		[Fact]
 		public void a_node_opens_the_tutorial_battles_prepare_window_points_at_the_hero_who_hates_the_enemy_and_the_attack_starts_the_battle()
 		{
-			using ServerStart start = ServerStart.withWorldParts(world("battle"));
+			using ServerStart start = ServerStart.withActiveQuest("tutorial_steps", "battle");
 			Battle.BattleFightTests.shotsWithHeroPlaces();
 			foreach (string model in new[] { "captain", "gunner", "navigator", "spanish_soldier" })
 				Battle.BattleFightTests.withBones(model);

@@ -14,8 +14,7 @@ namespace Game.Tests.Sequences
 		[Fact]
 		public void a_quests_play_sequence_action_plays_the_named_sequence_on_the_cutscene_scenes_player()
 		{
-			using ServerStart start = ServerStart.withWorldParts(@"{""player"": {""quests"": {""current"": {""cutscene_start"":
-				{""status"": ""active"", ""start_quest"": 1764547300, ""nodes"": {""watch"": {""status"": ""active"", ""needs_client_actions"": ""init""}}}}}}}");
+			using ServerStart start = ServerStart.withActiveQuest("cutscene_start", "watch");
 			// the start shot's prefab as the game ships it (no prefabs here): its attacker's place and a subtitles item at 0.2 s; the hero model's weapon bones
 			GameObject shot = Resources.Load<GameObject>("BattleScenes/Shots/common/start");
 			shot.GetComponent<BattleCutscene>().Duration = 1f;

@@ -30,6 +30,13 @@ namespace Game.Tests.Utilities
 			return new ServerStart(worldParts);
 		}
 
+		/// <summary>The start against a stand-in whose player has the quest (a file of files/quests) active, these nodes waiting for their client actions.</summary>
+		public static ServerStart withActiveQuest(string quest, params string[] nodes)
+		{
+			string active = string.Join(", ", Array.ConvertAll(nodes, node => "\"" + node + "\": {\"status\": \"active\", \"needs_client_actions\": \"init\"}"));
+			return withWorldParts("{\"player\": {\"quests\": {\"current\": {\"" + quest + "\": {\"status\": \"active\", \"start_quest\": 1764547300, \"nodes\": {" + active + "}}}}}}");
+		}
+
 		private ServerStart(string[] worldParts)
 		{
 			port = freePorts();
