@@ -439,19 +439,24 @@ namespace UnityEngine
 		{
 			foreach (Component c in go._components.ToArray()) if (c is MonoBehaviour mb && !mb._destroyed) disable(mb);
 			foreach (Transform child in go.transform._children.ToArray()) if (!child.gameObject._destroyed) destroyTree(child.gameObject);
-			foreach (Component c in go._components.ToArray()) destroyComponent(c);
+			// the object's scripts go together: each one's OnDestroy still finds the others on it alive
+			Component[] components = go._components.ToArray();
+			foreach (Component c in components) if (c is MonoBehaviour mb && !mb._destroyed) end(mb);
+			foreach (Component c in components) destroyComponent(c, true);
 			go._destroyed = true;
 		}
 
-		static void destroyComponent(Component c)
+		static void end(MonoBehaviour mb)
+		{
+			stopCoroutines(mb, x => true);
+			cancelInvoke(mb, null);
+			if (mb._awoken) call(mb, "OnDestroy");
+		}
+
+		static void destroyComponent(Component c, bool ended = false)
 		{
 			if (c._destroyed) return;
-			if (c is MonoBehaviour mb)
-			{
-				stopCoroutines(mb, x => true);
-				cancelInvoke(mb, null);
-				if (mb._awoken) call(mb, "OnDestroy");
-			}
+			if (c is MonoBehaviour mb && !ended) end(mb);
 			c._destroyed = true;
 			if (!(c is Transform)) remove(c.gameObject._components, c);
 		}
