@@ -21,7 +21,8 @@ namespace Game.Tests.Graphics
 		// a fresh install: no saved game settings, so the start chooses the quality itself
 		private static ServerStart freshStart()
 		{
-			File.Delete(savedSettings);
+			if (File.Exists(savedSettings))
+				File.Delete(savedSettings);
 			ServerStart start = new ServerStart();
 			Assert.True(start.toFirstRegion());
 			return start;
@@ -30,7 +31,8 @@ namespace Game.Tests.Graphics
 		// the later starts of the tests choose their quality again
 		public void Dispose()
 		{
-			File.Delete(savedSettings);
+			if (File.Exists(savedSettings))
+				File.Delete(savedSettings);
 		}
 
 		private static string unityLevel()

@@ -16,13 +16,15 @@ namespace Game.Tests.Notifications
 		// the choice is saved in the game settings: the later starts ask again
 		public void Dispose()
 		{
-			File.Delete(savedSettings);
+			if (File.Exists(savedSettings))
+				File.Delete(savedSettings);
 		}
 
 		[Fact]
 		public void the_push_window_of_a_quest_node_registers_the_notifications_on_accept_and_turns_them_off_on_decline()
 		{
-			File.Delete(savedSettings);
+			if (File.Exists(savedSettings))
+				File.Delete(savedSettings);
 			using ServerStart start = ServerStart.withActiveQuest("push_optin", "accept", "decline");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			IGameController game = start.ioc.getClass<IGameController>();
