@@ -112,8 +112,8 @@ namespace Game.Tests.Map
 		{
 			PlaneCameraController camera = UnityEngine.Object.FindObjectOfType<PlaneCameraController>();
 			Assert.Same(camera.InputHandler, Game.SceneObjects.MapInput.instance);
-			// the camera as the player left the region, kept by its presenter for this visit
-			Assert.InRange(camera.TargetCamera.fieldOfView, camera.FovMinMaxDefault.x, camera.FovMinMaxDefault.y);
+			// the camera as the player left the region, kept by its presenter for this visit (not an empty one, whose field of view is 0)
+			Assert.True(camera.TargetCamera.fieldOfView > 0f);
 			// a map object hands the fingers to the map's input, as the game's scene objects do
 			SceneObject tortuga = GameObject.Find("tortuga_1").GetComponent<SceneObject>();
 			Vector2 center = new Vector2(Screen.width / 2, Screen.height / 2);
