@@ -1,8 +1,9 @@
 // PvP building (site) battles: battle_preview of type "pvp_building" (params.ident: the building) gives the building's troops
 // as the enemy; the player's own building, a closed or a locked one is not attacked. The start takes the building's
-// battle_price (pvp_buildings.json) and then tells the battle has started ("battle_started", a packet of its own, as the
-// battle server sends it). The finish counts the attack; a win takes the building: its owner is the player, its troops the
-// player's team, and the time until its reward is shortened by the template's skip_time.
+// battle_price (pvp_buildings.json; refused when the player hasn't enough) and then tells the battle has started
+// ("battle_started", a packet of its own, as the battle server sends it). The finish counts the attack; a win takes the
+// building: its owner is the player, its troops the player's team, and the time until its reward is shortened by the
+// template's skip_time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,14 +39,19 @@ namespace GameServer
 			return battleChange("battle_preview", id, preview);
 		}
 
-		// battle_start of a building's battle: its price paid, then "battle_started" after the answer
+		// battle_start of a building's battle: its price paid (refused when the player can't), then "battle_started" after the answer
 		private Reply pvpBuildingBattleStart(JsonObject state, JsonObject playerDiff)
 		{
 			string type = (string) World.at(state, "battle_params.ident");
-			JsonObject wealth = playerDiff["wealth"] as JsonObject ?? new JsonObject();
-			foreach (KeyValuePair<string, JsonNode> item in World.at(dataFile("pvp_buildings.json"), type + ".battle_price") as JsonObject ?? new JsonObject())
+			JsonObject price = charge(World.at(dataFile("pvp_buildings.json"), type + ".battle_price"));
+			if (price == null)
 			{
-				wealth["-" + item.Key] = World.copy(item.Value);
+				return Reply.error("not_enough_resources", type);
+			}
+			JsonObject wealth = playerDiff["wealth"] as JsonObject ?? new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> item in price)
+			{
+				wealth[item.Key] = World.copy(item.Value);
 			}
 			playerDiff["wealth"] = wealth;
 			Reply reply = change("battle_start", playerDiff);
