@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Core;
 using Data.Settings;
@@ -16,13 +15,10 @@ namespace Game.Tests.Graphics
 	/// <summary>The graphics quality that Bootstrap's QualityManager chooses and applies at each start.</summary>
 	public class QualityTests : System.IDisposable
 	{
-		private static string savedSettings { get { return Path.Combine(Application.persistentDataPath, "data/localsave/game_settings.json"); } }
-
 		// a fresh install: no saved game settings, so the start chooses the quality itself
 		private static ServerStart freshStart()
 		{
-			if (File.Exists(savedSettings))
-				File.Delete(savedSettings);
+			ServerStart.deleteSavedSettings();
 			ServerStart start = new ServerStart();
 			Assert.True(start.toFirstRegion());
 			return start;
@@ -31,8 +27,7 @@ namespace Game.Tests.Graphics
 		// the later starts of the tests choose their quality again
 		public void Dispose()
 		{
-			if (File.Exists(savedSettings))
-				File.Delete(savedSettings);
+			ServerStart.deleteSavedSettings();
 		}
 
 		private static string unityLevel()

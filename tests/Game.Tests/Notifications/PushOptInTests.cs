@@ -11,20 +11,16 @@ namespace Game.Tests.Notifications
 	/// <summary>The quest action show_push_window asks the player for push notifications: accepting registers them, declining turns them off.</summary>
 	public class PushOptInTests : System.IDisposable
 	{
-		private static string savedSettings { get { return Path.Combine(Application.persistentDataPath, "data/localsave/game_settings.json"); } }
-
 		// the choice is saved in the game settings: the later starts ask again
 		public void Dispose()
 		{
-			if (File.Exists(savedSettings))
-				File.Delete(savedSettings);
+			ServerStart.deleteSavedSettings();
 		}
 
 		[Fact]
 		public void the_push_window_of_a_quest_node_registers_the_notifications_on_accept_and_turns_them_off_on_decline()
 		{
-			if (File.Exists(savedSettings))
-				File.Delete(savedSettings);
+			ServerStart.deleteSavedSettings();
 			using ServerStart start = ServerStart.withActiveQuest("push_optin", "accept", "decline");
 			IPlayerState player = start.ioc.getClass<IPlayerState>();
 			IGameController game = start.ioc.getClass<IGameController>();
@@ -54,7 +50,7 @@ namespace Game.Tests.Notifications
 			Assert.False(game.pushNotificationAvailability);
 			Assert.Equal(new[] { "CancelAllAlarms" }, pluginCalls());
 			Assert.True(start.runUntil(() => player.state.flags.ContainsKey("push_optin_decline_passed")));
-			Assert.Contains("\"pushNotifications\":false", File.ReadAllText(savedSettings).Replace(" ", ""));
+			Assert.Contains("\"pushNotifications\":false", File.ReadAllText(ServerStart.savedSettings).Replace(" ", ""));
 		}
 	}
 }

@@ -37,6 +37,16 @@ namespace Game.Tests.Utilities
 			return withWorldParts("{\"player\": {\"quests\": {\"current\": {\"" + quest + "\": {\"status\": \"active\", \"start_quest\": 1764547300, \"nodes\": {" + active + "}}}}}}");
 		}
 
+		/// <summary>The game settings as the game saves them locally (GameSettings: localsave/game_settings.json).</summary>
+		public static string savedSettings { get { return Path.Combine(Application.persistentDataPath, "data/localsave/game_settings.json"); } }
+
+		/// <summary>Deletes the saved game settings, where there are any: the next start is a fresh install's.</summary>
+		public static void deleteSavedSettings()
+		{
+			if (File.Exists(savedSettings))
+				File.Delete(savedSettings);
+		}
+
 		private ServerStart(string[] worldParts)
 		{
 			port = freePorts();
