@@ -20,16 +20,41 @@ namespace GameServer
 			return list is JsonArray array && array.Any(x => (string) x == item);
 		}
 
-		// A mission started from its template: its initial episodes active
+		// A mission started from its template: its initial episodes active, each battle episode with its enemy (the
+		// episode's troop)
 		private static JsonObject missionState(JsonObject template)
 		{
+			JsonObject episodes = new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> episode in (template["episodes"] as JsonObject) ?? new JsonObject())
+			{
+				if (episode.Value["troop"] is JsonArray troop)
+				{
+					episodes[episode.Key] = new JsonObject {["level"] = World.copy(episode.Value["level"]), ["enemy"] = new JsonArray(troop.Select(enemyHero).ToArray())};
+				}
+			}
 			return new JsonObject
 			{
 				["id"] = World.copy(template["id"]),
 				["level"] = World.copy(template["level"]) ?? 1,
 				["active_episodes"] = World.copy(template["initial_episodes"]) ?? new JsonArray(),
 				["finished_episodes"] = new JsonArray(),
-				["episodes"] = new JsonObject(),
+				["episodes"] = episodes,
+			};
+		}
+
+		// A soldier of a troop (GOLevelSoldier) as a hero of an episode's enemy (GOMissionHero)
+		private static JsonNode enemyHero(JsonNode soldier)
+		{
+			return new JsonObject
+			{
+				["id"] = World.copy(soldier["id"]),
+				["l"] = World.copy(soldier["level"]),
+				["enhancement"] = World.copy(soldier["enhancement"]),
+				["gear_level"] = World.copy(soldier["gear_level"]),
+				["gear"] = World.copy(soldier["gear"]),
+				["gems"] = World.copy(soldier["gems"]),
+				["skillbooks"] = World.copy(soldier["skillboks"]),
+				["expired_at"] = -1,
 			};
 		}
 

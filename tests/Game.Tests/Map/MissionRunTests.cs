@@ -1,7 +1,11 @@
 using Data.GameObjects;
 using Game.MapObjects.Data;
 using Game.Mission;
+using GameGUI.ListView;
+using GameGUI.Windows;
+using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Map
 {
@@ -18,13 +22,19 @@ namespace Game.Tests.Map
 		private GOPlayer player { get { return _map.get<IPlayerState>().state; } }
 
 		[Fact]
-		public void tapping_an_open_encounter_starts_its_mission_on_the_server_for_its_battle()
+		public void tapping_an_open_encounter_starts_its_mission_on_the_server_and_previews_its_battle()
 		{
 			Assert.True(_map.tap("tortuga_2"));
 
 			Assert.True(_map.start.runUntil(() => player.missions.active.ContainsKey("tortuga_2")));
 			Assert.Equal(new[] { "harbour_fight" }, player.missions.active["tortuga_2"].active_episodes);
 			Assert.Contains("tortuga_2", player.missions.active["sc_region_1"].active_episodes);
+
+			// the episode's enemy, from the template's troop, in the battle's preview window
+			EncounterWindow window = null;
+			Assert.True(_map.start.runUntil(() => (window = _map.window<EncounterWindow>()) != null, 5));
+			Assert.True(field<Button>(window, "fightButton").gameObject.activeSelf);
+			Assert.Equal("gunner", Assert.Single(((ItemsListViewModel<GOHero>) field<ItemsListView>(window, "enemiesList").viewModel).current).HeroName);
 		}
 
 		[Fact]
