@@ -1,4 +1,5 @@
-// Heroes, gear, hero tasks and the mercenary market: upgrade, gear on a slot, task run and claim, hire, prepare, rent, claim.
+// Heroes, gear, hero tasks and the mercenary market: upgrade, stamina recovery skip, gear on a slot, a gem or book off its slot,
+// task run, skip and claim, hire, prepare, rent, claim.
 // The heroes' levels and prices are read from the game's data files (files/heroes/<id>.json, files/heroes.json, files/mercenary.json).
 using System;
 using System.Collections.Generic;
@@ -94,6 +95,74 @@ namespace GameServer
 			return change("hero_enhance", playerDiff);
 		}
 
+		// the hero's stamina is full again: free once (the player's flag not_free_skip_stamina says it is used), then for premium at
+		// the client's price (HeroCollectionModel.skipRecoverPrice)
+		[Message("hero_skip_time_free")]
+		private Reply heroSkipTimeFree(JsonObject data)
+		{
+			if (integer(World.at(_world.player, "flags.not_free_skip_stamina")) == 1)
+			{
+				return Reply.error("free_skip_used", str(data, "id"));
+			}
+			return staminaSkip("hero_skip_time_free", str(data, "id"), true);
+		}
+
+		[Message("hero_skip_time")]
+		private Reply heroSkipTime(JsonObject data)
+		{
+			return staminaSkip("hero_skip_time", str(data, "id"), false);
+		}
+
+		private Reply staminaSkip(string name, string id, bool free)
+		{
+			JsonObject hero = playerHero(id);
+			if (hero == null || integer(hero["stamina"]) >= maxStamina(id))
+			{
+				return Reply.error("nothing_to_skip", id);
+			}
+			int price = free ? 0 : skipRecoverPrice(id, hero);
+			if (integer(World.at(_world.player, "wealth.premium")) < price)
+			{
+				return Reply.error("not_enough_premium", id);
+			}
+			JsonObject heroDiff = new JsonObject {["stamina"] = maxStamina(id), ["stamina_timestamp"] = 0, ["stamina_left"] = 0};
+			if ((string) hero["status"] == "recovery")
+			{
+				heroDiff["status"] = "open";
+			}
+			JsonObject playerDiff = diff("heroes", diff("by_id", diff(id, heroDiff)));
+			playerDiff[free ? "flags" : "wealth"] = free ? diff("not_free_skip_stamina", 1) : diff("-premium", price);
+			return change(name, playerDiff);
+		}
+
+		// the hero's own stamina, else its rarity's (heroes.json "stamina" "maximum"), as GOHeroFactory gives MaxStamina
+		private static int maxStamina(string heroId)
+		{
+			JsonObject template = dataFile("heroes/" + heroId + ".json");
+			int own = integer(World.at(template, "parameters.stamina"));
+			return own != 0 ? own : integer(World.at(dataFile("heroes.json"), "stamina.maximum." + (string) template["rarity"]));
+		}
+
+		// none while the rest of the recovery is within the free time; else the price for the hero's weight, its share of a full
+		// recovery, between the min and max prices
+		private int skipRecoverPrice(string heroId, JsonObject hero)
+		{
+			JsonObject stamina = (JsonObject) dataFile("heroes.json")["stamina"];
+			int cost = integer(stamina["battle_cost"]);
+			int part = integer(stamina["restore_time"]);
+			int max = maxStamina(heroId);
+			long next = (string) hero["status"] == "on_duty" ? (long) World.number(hero["stamina_left"] ?? 0) : (long) World.number(hero["stamina_timestamp"] ?? 0) - now;
+			long left = next + ((max - integer(hero["stamina"])) / cost - 1) * part;
+			if (left <= integer(stamina["free_time_left"]))
+			{
+				return 0;
+			}
+			double minPrice = World.number(stamina["min_price"]);
+			double maxPrice = World.number(stamina["max_price"]);
+			double price = (maxPrice - minPrice) / World.number(stamina["hero_w_shrink_coef"]) * Math.Pow(heroWeight(heroId, integer(hero["l"])) - World.number(stamina["hero_min_weight"]), World.number(stamina["hero_w_increases_coef"])) + minPrice;
+			return (int) Math.Ceiling(Math.Max(minPrice, Math.Min(maxPrice, price * left / (max / cost * part))));
+		}
+
 		// an item of the inventory ("id:tier") goes on the hero's slot that asks for it at the hero's gear level
 		[Message("hero_add_gear")]
 		private Reply heroAddGear(JsonObject data)
@@ -124,6 +193,41 @@ namespace GameServer
 			JsonObject playerDiff = diff("heroes", diff("by_id", diff(id, diff("gear", newGear))));
 			playerDiff["inventory"] = diff("by_type", diff("gear", diff(item, integer(World.at(_world.player, "inventory.by_type.gear." + item)) - 1)));
 			return change("hero_add_gear", playerDiff);
+		}
+
+		// a gem or book taken off the hero's slot ("extract": back to the inventory, "destroy": gone) for its tier's price
+		// (gear.json "extract_price", "destroy_price"); the slot is empty
+		[Message("hero_remove_gear")]
+		private Reply heroRemoveGear(JsonObject data)
+		{
+			string id = str(data, "id");
+			string list = str(data, "gear_type") == "gear_gem" ? "gems" : str(data, "gear_type") == "gear_skillbook" ? "skillbooks" : null;
+			bool extract = str(data, "mode") == "gear_extract";
+			int slot = data["slot"] == null ? -1 : (int) data["slot"];
+			JsonObject hero = playerHero(id);
+			if (hero == null || list == null || !(hero[list] is JsonArray items) || slot < 0 || slot >= items.Count || integer(items[slot]["equipped"]) != 1)
+			{
+				return Reply.error("bad_arguments", id + " slot " + slot);
+			}
+			string item = (string) items[slot]["item_id"] + ":" + integer(items[slot]["tier"]);
+			JsonObject wealth = new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> price in World.at(dataFile("gear.json"), (string) items[slot]["item_id"] + ".tier." + integer(items[slot]["tier"]) + (extract ? ".extract_price" : ".destroy_price")) as JsonObject ?? new JsonObject())
+			{
+				if (integer(World.at(_world.player, "wealth." + price.Key)) < integer(price.Value))
+				{
+					return Reply.error("not_enough_" + price.Key, id);
+				}
+				wealth["-" + price.Key] = integer(price.Value);
+			}
+			JsonArray newItems = (JsonArray) World.copy(items);
+			newItems[slot] = new JsonObject {["item_id"] = "", ["tier"] = 0, ["equipped"] = 0};
+			JsonObject playerDiff = diff("heroes", diff("by_id", diff(id, diff(list, newItems))));
+			if (extract)
+			{
+				playerDiff["inventory"] = diff("by_type", diff("gear", diff(item, integer(World.at(_world.player, "inventory.by_type.gear." + item)) + 1)));
+			}
+			playerDiff["wealth"] = wealth;
+			return change("hero_remove_gear", playerDiff);
 		}
 
 		private int rarityIndex(string heroId)
@@ -242,6 +346,27 @@ namespace GameServer
 			JsonObject playerDiff = diff("hero_tasks", diff("active", diff(id, taskDiff)));
 			playerDiff["heroes"] = diff("by_id", heroes);
 			return change("hero_task_run", playerDiff);
+		}
+
+		// a running task's time skipped for its skip cost in its skip currency: it is complete
+		[Message("hero_task_skip_time")]
+		private Reply heroTaskSkip(JsonObject data)
+		{
+			string id = str(data, "task_id");
+			JsonObject task = heroTask(id);
+			if (task == null || (string) task["status"] != "run" || (bool?) task["is_skippable"] != true)
+			{
+				return Reply.error("task_not_running", id);
+			}
+			string currency = (string) task["skip_currency"];
+			int price = (int) Math.Ceiling(World.number(task["skip_cost"]));
+			if (integer(World.at(_world.player, "wealth." + currency)) < price)
+			{
+				return Reply.error("not_enough_" + currency, id);
+			}
+			JsonObject playerDiff = diff("hero_tasks", diff("active", diff(id, new JsonObject {["status"] = "complete", ["ending_at"] = now})));
+			playerDiff["wealth"] = diff("-" + currency, price);
+			return change("hero_task_skip_time", playerDiff);
 		}
 
 		// a task whose time is over gives its base rewards; its team is free again

@@ -138,6 +138,28 @@ namespace Game.Tests.Heroes
 		}
 
 		[Fact]
+		public void a_heroes_stamina_recovery_is_skipped_free_once_then_for_its_premium_price()
+		{
+			// gunner: 80 of 100 stamina; navigator and captain: 50, their next parts at the world's far time (a skip at the max price, 100)
+			int premium = _game.player.state.wealth.premium;
+			Assert.Null(_model.skipRecoverPrice(hero("gunner")));
+			_model.skipRecover("gunner");
+			Assert.True(_game.start.runUntil(() => hero("gunner").stamina == 100));
+			Assert.True(_game.player.state.getGlobalFlag(Game.Quest.GlobalFlags.not_free_skip_stamina));
+
+			Assert.Equal(100, _model.skipRecoverPrice(hero("navigator")).premium);
+			_model.skipRecover("navigator");
+			Assert.True(_game.start.runUntil(() => hero("navigator").stamina == 100));
+			Assert.Equal(premium - 100, _game.player.state.wealth.premium);
+
+			// the premium left is not the captain's price: refused
+			_model.skipRecover("captain");
+			_game.start.runUntil(() => false, 2);
+			Assert.Equal(50, hero("captain").stamina);
+			Assert.Equal(premium - 100, _game.player.state.wealth.premium);
+		}
+
+		[Fact]
 		public void equipping_gear_takes_it_from_the_inventory_and_adds_its_bonus()
 		{
 			IGearModel gear = _game.start.ioc.getClass<IGearModel>();

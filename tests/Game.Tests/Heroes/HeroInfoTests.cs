@@ -7,6 +7,7 @@ using Data.GameObjects;
 using GameGUI;
 using GameGUI.Carousel;
 using GameGUI.Widgets;
+using GameGUI.Windows.Gear;
 using GameGUI.Windows.HeroCollection;
 using GameGUI.Windows.HeroInfo;
 using UnityEngine;
@@ -103,6 +104,30 @@ namespace Game.Tests.Heroes
 			GOHero captain = _game.player.state.heroes.by_id["captain"].goHero;
 			Assert.Equal(gold - 600, _game.player.state.wealth.gold);
 			Assert.True(_game.start.runUntil(() => stat(info, HeroInfoWindow.DamageName) == shown(captain.BaseDamage) && stat(info, HeroInfoWindow.HealthName) == shown(captain.BaseMaxHealth)));
+		}
+
+		[Fact]
+		public void a_gem_is_taken_off_the_heroes_slot_for_its_price_from_the_gear_window()
+		{
+			// the captain's ruby gem (+30 hp): taken off whole for 150 premium, destroyed for 50 gold
+			HeroInfoWindow info = captainsInfo();
+			IGUIManager gui = _game.start.ioc.getClass<IGUIManager>();
+			float health = _game.player.state.heroes.by_id["captain"].goHero.BaseMaxHealth;
+			int gold = _game.player.state.wealth.gold;
+			Utilities.Fields.field<List<GearItem>>(info, "_gemsItems")[0].button.onClick.Invoke();
+			GearWindow window = Assert.IsType<GearWindow>(gui.currentWindow);
+
+			// more premium than the player has: the take-off's warning, the gem stays
+			Utilities.Fields.field<PayElement>(window, "_takeOffButton").button.onClick.Invoke();
+			Assert.Equal(GameGUI.Windows.SimpleWarningWindow.ResourceType.NoPremium, Assert.IsType<GameGUI.Windows.SimpleWarningWindow>(gui.currentWindow).ErrorType);
+			_game.start.runUntil(() => false, 1);
+			Assert.Equal(1, _game.player.state.heroes.by_id["captain"].gems[0].equipped);
+
+			Utilities.Fields.field<PayElement>(window, "_destroyButton").button.onClick.Invoke();
+			Assert.True(_game.start.runUntil(() => _game.player.state.heroes.by_id["captain"].gems[0].equipped == 0));
+			Assert.Equal(gold - 50, _game.player.state.wealth.gold);
+			Assert.Equal(health - 30, _game.player.state.heroes.by_id["captain"].goHero.BaseMaxHealth, 3);
+			Assert.False(_game.player.state.inventory.by_type["gear"].ContainsKey("ruby_gem:1"));
 		}
 	}
 }

@@ -6,6 +6,7 @@ using GameGUI;
 using GameGUI.Windows;
 using GameGUI.Windows.HeroTask;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Heroes
 {
@@ -70,6 +71,31 @@ namespace Game.Tests.Heroes
 			Assert.NotNull(task("guard_the_ship"));
 			Assert.Equal(gold, _game.player.state.wealth.gold);
 			Assert.True(_game.player.state.heroes.by_id["navigator"].isOnDuty());
+		}
+
+		[Fact]
+		public void a_running_task_is_skipped_from_its_list_item_for_its_skip_cost()
+		{
+			// chart_the_reef: two hours with a rare hero, skipped for 19.5 premium (20 shown)
+			int premium = _game.player.state.wealth.premium;
+			_model.skip("chart_the_reef");
+			_game.start.runUntil(() => false, 2);
+			Assert.Equal(HeroTaskData.Status.open, task("chart_the_reef").status);
+			Assert.Equal(premium, _game.player.state.wealth.premium);
+
+			_model.start("chart_the_reef", new List<string> { "captain" });
+			Assert.True(_game.start.runUntil(() => task("chart_the_reef").status == HeroTaskData.Status.run));
+			IoCHelper.instantiate<HeroTasksPresenter>();
+			HeroTaskItem item = null;
+			Assert.True(_game.start.runUntil(() => (item = ((HeroTasksListWindow) _game.start.ioc.getClass<IGUIManager>().currentWindow).GetComponentsInChildren<HeroTaskItem>(true).FirstOrDefault(i => i.data.id == "chart_the_reef")) != null));
+			Assert.Equal("20", field<UnityEngine.UI.Text>(item, "_skipCost").text);
+
+			UnityEngine.UI.Button skip = field<UnityEngine.UI.Button>(item, "_skipButton");
+			Assert.True(skip.gameObject.activeSelf);
+			skip.onClick.Invoke();
+
+			Assert.True(_game.start.runUntil(() => task("chart_the_reef").status == HeroTaskData.Status.complete));
+			Assert.Equal(premium - 20, _game.player.state.wealth.premium);
 		}
 	}
 }
