@@ -1,8 +1,9 @@
 // Stands in for the game's server, live events: the treasure hunt. Running an available hunt of the active event
 // (its requirements met, no other hunt running) makes it the player's active hunt, starts its nested mission at its
-// initial episodes and writes the player's team into the hunt's log.
+// initial episodes and writes the player's team into the hunt's log; the rewards of a hunt won are claimed once.
 // The faction event (player.scheduler_events.faction): its check passes every milestone whose goals the counters reach,
 // gives the milestone's reward and offers the tier's free reward of the last one passed; the claim gives that reward.
+// The premium offer of the last milestone passed is bought once for its price.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -65,6 +66,19 @@ namespace GameServer
 			return events(makeEvent("treasure_hunt_get_log", diff("thunt", diff("log", World.copy(thunt["log"]) ?? new JsonArray()))));
 		}
 
+		// The rewards of a hunt won (thunt.rewards) are given once
+		[Message("treasure_hunt_claim_rewards")]
+		private Reply treasureHuntClaimRewards(JsonObject data)
+		{
+			if (!(World.at(thunt, "rewards.rewards") is JsonObject rewards))
+			{
+				return Reply.error("treasure_hunt_nothing_to_claim", "no hunt's rewards wait");
+			}
+			JsonObject playerDiff = diff("-thunt", diff("rewards", null));
+			grant(playerDiff, (JsonObject) World.copy(rewards));
+			return changeLeveling("treasure_hunt_claim_rewards", playerDiff);
+		}
+
 		private JsonObject faction { get { return World.at(_world.player, "scheduler_events.faction") as JsonObject; } }
 
 		// A reward ({"gold": 500}) as a wealth diff ({"+gold": 500})
@@ -123,6 +137,31 @@ namespace GameServer
 			JsonObject playerDiff = diff("scheduler_events", diff("-faction", diff("free_reward", null)));
 			playerDiff["wealth"] = wealthGain(reward);
 			return change("faction_event_claim", playerDiff);
+		}
+
+		[Message("faction_event_buy_for_prem")]
+		private Reply factionEventBuyForPrem(JsonObject data)
+		{
+			int milestone = (int) number(faction?["cur_milestone"]);
+			JsonArray rewards = World.copy(World.at(faction ?? new JsonObject(), "tier.rewards")) as JsonArray;
+			JsonObject offer = milestone > 0 && milestone <= (rewards?.Count ?? 0) ? rewards[milestone - 1]["offer_for_prem"] as JsonObject : null;
+			if (offer == null || offer["is_buyed"] is JsonNode bought && (bool) bought)
+			{
+				return Reply.error("faction_event_nothing_to_buy", "no premium offer waits");
+			}
+			JsonObject wealth = charge(offer["price"]);
+			if (wealth == null)
+			{
+				return Reply.error("not_enough_resources", "faction_event_buy_for_prem");
+			}
+			foreach (KeyValuePair<string, JsonNode> gain in wealthGain(offer["reward"] as JsonObject))
+			{
+				wealth[gain.Key] = World.copy(gain.Value);
+			}
+			offer["is_buyed"] = true;
+			JsonObject playerDiff = diff("scheduler_events", diff("faction", diff("tier", diff("=rewards", rewards))));
+			playerDiff["wealth"] = wealth;
+			return change("faction_event_buy_for_prem", playerDiff);
 		}
 	}
 }

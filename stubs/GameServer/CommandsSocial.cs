@@ -174,6 +174,22 @@ namespace GameServer
 			return events(anEvent);
 		}
 
+		// The player's profile settings (locked and search_locked come as "lock" or "unlock"), kept in its game profile
+		[Message("user_change_profile")]
+		private Reply userChangeProfile(JsonObject data)
+		{
+			JsonObject settings = args(data);
+			JsonObject profile = new JsonObject
+			{
+				["locked"] = str(settings, "locked") == "lock",
+				["search_locked"] = str(settings, "search_locked") == "lock",
+				["show_clan_tag"] = World.copy(settings["show_clan_tag"]),
+				["show_vip"] = World.copy(settings["show_vip"]),
+				["locale"] = World.copy(settings["locale"]),
+			};
+			return change("user_change_profile", diff("game_profile", diff(_world.uid, profile)));
+		}
+
 		// A system message is read: it is no longer open, and its rewards ([["gold", 50], ...]) are the player's
 		[Message("view_direct_message")]
 		private Reply viewDirectMessage(JsonObject data)

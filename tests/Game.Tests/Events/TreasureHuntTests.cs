@@ -1,25 +1,43 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Game.Tests.PvP;
+using Game.Mission;
 using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows.TreasureHunt;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Events
 {
-	/// <summary>The treasure hunt from the region's button: the hunts of the event, a hunt picked, its log</summary>
-	public class TreasureHuntTests : IClassFixture<RegionStart>
+	/// <summary>The start with the rewards of a hunt won waiting to be claimed</summary>
+	public sealed class HuntWonStart : System.IDisposable
+	{
+		public readonly ServerStart start = ServerStart.withWorldParts(
+			@"{""player"": {""thunt"": {""rewards"": {""ident"": ""tortuga_hunt"", ""rewards"": {""gold"": 1000, ""premium"": 15}}}}}");
+
+		public HuntWonStart()
+		{
+			Assert.True(start.toFirstRegion());
+		}
+
+		public void Dispose()
+		{
+			start.Dispose();
+		}
+	}
+
+	/// <summary>The treasure hunt from the region's button: the hunts of the event, a hunt picked, its log, a hunt won's rewards</summary>
+	public class TreasureHuntTests : IClassFixture<HuntWonStart>
 	{
 		private readonly ServerStart _start;
 		private readonly IGUIManager _gui;
 		private readonly IPlayerState _player;
 
-		public TreasureHuntTests(RegionStart region)
+		public TreasureHuntTests(HuntWonStart huntWon)
 		{
-			_start = region.start;
+			_start = huntWon.start;
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
 		}
@@ -49,6 +67,27 @@ namespace Game.Tests.Events
 			bool refused = false;
 			model.runEvent("tortuga_hunt", answer => refused = answer.error);
 			Assert.True(_start.runUntil(() => refused));
+		}
+
+		[Fact]
+		public void the_win_window_of_a_hunt_won_claims_its_rewards_once()
+		{
+			Assert.True(_start.closeWindows());
+			ITreasureHuntModel model = _start.ioc.getClass<ITreasureHuntModel>();
+			int gold = _player.state.wealth.gold, premium = _player.state.wealth.premium;
+
+			// the region's hunt button opens the win window of the hunt's rewards; its claim gives them
+			field<Button>(field<GlobalEventButton>(UnityEngine.Object.FindObjectOfType<RegionPresenter>(), "_treasureHuntBtn"), "_button").onClick.Invoke();
+			Assert.True(_start.runUntil(() => _gui.currentWindow is TreasureHuntWinWindow));
+			field<Button>(_gui.currentWindow, "_claimButton").onClick.Invoke();
+			Assert.True(_start.runUntil(() => !model.hasCurrentReward()));
+			Assert.Equal(gold + 1000, _player.state.wealth.gold);
+			Assert.Equal(premium + 15, _player.state.wealth.premium);
+
+			// a second claim is refused: nothing more is given
+			model.claim(reward => Assert.Fail("claimed twice"));
+			_start.runUntil(() => false, 2);
+			Assert.Equal(gold + 1000, _player.state.wealth.gold);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Game.Tests.Utilities;
@@ -66,22 +67,59 @@ namespace Game.Tests.Social
 		}
 
 		[Fact]
+		public void another_players_profile_shows_his_pvp_chart_and_a_locked_one_does_not_open()
+		{
+			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
+			// as a player's row (ProfileView) opens his profile
+			global::Core.IoCUtility.instantiateWithDependencies<ProfilePresenter>(_start.server.ioc, "2002");
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is ProfileWindow window && field<Text>(window, "_profileName").text == "Calico Jack"));
+			ProfileWindow profile = (ProfileWindow) gui.currentWindow;
+
+			profile.filterChange(Tab.PvP);
+			List<ChartPart> parts = field<List<ChartPart>>(field<ProfileChart>(profile, "_chart"), "_parts");
+			Assert.Equal(new[] { "pvp_pvpbuilding", "pvp_tour", "pvp_pvpship" }, parts.Select(part => part.data.name));
+			Assert.Equal(new[] { 0.5f, 0.3f, 0.2f }, parts.Select(part => part.data.value));
+			profile.close(true);
+
+			// a locked profile: the window closes with its message
+			global::Core.IoCUtility.instantiateWithDependencies<ProfilePresenter>(_start.server.ioc, "2003");
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is MessageBoxWindow));
+			Assert.Empty(gui.getAllWindows<ProfileWindow>().Where(window => window.isShowed));
+			gui.currentWindow.close(true);
+		}
+
+		[Fact]
 		public void the_settings_window_switches_the_music_and_keeps_it_when_applied()
 		{
 			IGameSettings settings = _start.server.ioc.getClass<IGameSettings>();
 			bool music = settings.settings.music_enabled;
-			global::Core.IoCUtility.instantiateWithDependencies<SettingsWindowPresenter>(_start.server.ioc);
-			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
-			Assert.True(_start.server.runUntil(() => gui.currentWindow is SettingsWindow));
-			SettingsWindow window = (SettingsWindow) gui.currentWindow;
-
-			SettingsToggle toggle = field<UnityEngine.RectTransform>(window, "_content").GetComponentsInChildren<SettingsToggle>(true)
-				.First(item => item.parameters.name == "music_enabled");
-			field<Button>(toggle, "_switch").onClick.Invoke();
+			SettingsWindow window = switchInSettings("music_enabled");
 			Assert.Equal(music, settings.settings.music_enabled); // not before it is applied
 			field<Button>(window, "_applyButton").onClick.Invoke();
 
 			Assert.Equal(!music, settings.settings.music_enabled);
+		}
+
+		[Fact]
+		public void the_settings_window_locks_the_players_profile_and_the_server_keeps_it()
+		{
+			IPlayerState player = _start.server.ioc.getClass<IPlayerState>();
+			bool locked = player.profile.locked;
+			field<Button>(switchInSettings("profile_visibility"), "_applyButton").onClick.Invoke();
+			Assert.True(_start.server.runUntil(() => player.profile.locked != locked));
+		}
+
+		// Opens the settings window and switches the toggle of that name
+		private SettingsWindow switchInSettings(string name)
+		{
+			global::Core.IoCUtility.instantiateWithDependencies<SettingsWindowPresenter>(_start.server.ioc);
+			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is SettingsWindow));
+			SettingsWindow window = (SettingsWindow) gui.currentWindow;
+			SettingsToggle toggle = field<UnityEngine.RectTransform>(window, "_content").GetComponentsInChildren<SettingsToggle>(true)
+				.First(item => item.parameters.name == name);
+			field<Button>(toggle, "_switch").onClick.Invoke();
+			return window;
 		}
 
 		private ProfileWindow openProfile()
