@@ -264,6 +264,20 @@ namespace Game.Tests.Battle
 			Assert.Equal(skeleton.BaseMaxHealth, skeleton.CurrentHealth, 3);
 		}
 
+		[Fact]
+		public void poison_gas_that_kills_a_hero_at_its_turn_with_rage_on_lets_the_battle_run_to_its_end()
+		{
+			GOHero captain = hero("captain", HeroSide.Player, 5), gunner = hero("gunner", HeroSide.Player, 5), skeleton = hero("skeleton_pirate", HeroSide.Enemy);
+			captain.CurrentHealth = 20; // the gas's poison_dmg: its first turn is a poison step with no attacker
+			BattleModel model = battle(new[] { captain, gunner }, new[] { skeleton }, out _, "poison_gas");
+
+			model.generateBattle();
+
+			Assert.True(model.isBattleComplete);
+			Assert.False(captain.IsLive);
+			Assert.Equal(gunner.IsLive, model.isWin);
+		}
+
 		[Theory]
 		[InlineData("ambush_enemy", HeroSide.Enemy)]
 		[InlineData("ambush_player", HeroSide.Player)]

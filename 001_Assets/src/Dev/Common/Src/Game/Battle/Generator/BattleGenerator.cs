@@ -989,7 +989,7 @@ namespace Game.Battle.Generator {
                     hero => hero.Role == HeroRole.Attacker
                 );
 
-            GOHero tempHero = _heroes[attackerHero.Id];
+            GOHero tempHero = attackerHero != null ? _heroes[attackerHero.Id] : null;
 
             BattleStepHero defender = Array.Find(
                                             step.Heroes,
