@@ -52,10 +52,11 @@ namespace UnityEngine
 		internal bool canAutoAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(Transform)
-				&& !isTweenHolder(type);
+				&& !isTweenHolder(type) && type.Name != "NotificationWidget";
 		}
 
-		// the game's tween logic (GUIAnimation's BaseAnimationComponent kinds) lives on holders it makes itself, never in a prefab
+		// the game's tween logic (GUIAnimation's BaseAnimationComponent kinds) lives on holders it makes itself, never in a prefab;
+		// so does a notification widget (Notifiable makes it from its own prefab)
 		static bool isTweenHolder(Type type)
 		{
 			for (Type t = type; t != null; t = t.BaseType)

@@ -1,13 +1,20 @@
+using System.Linq;
+using Data.GameObjects;
 using GameGUI;
+using GameGUI.ListView;
 using GameGUI.Other;
 using GameGUI.Panels.Transition;
+using GameGUI.Screens;
 using Game.Tests.Utilities;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Gui
 {
-	/// <summary>The region's bottom panel when the player's flags lock a part of the game.</summary>
+	/// <summary>The region's bottom panel when the player's flags lock a part of the game, and the screens its buttons open.</summary>
 	public class BottomPanelTests
 	{
 		[Fact]
@@ -25,6 +32,56 @@ namespace Game.Tests.Gui
 
 				Assert.NotNull(pvp.GetComponentInChildren<Tooltip>());
 				Assert.False(panel.GetComponentInChildren<TransitionSubbutton>(true).gameObject.activeInHierarchy);
+			}
+		}
+
+		/// <summary>The pvp tab's "defenders" button, tapped: the defenders screen with its window.</summary>
+		internal static DefendersWindow openDefenders(ServerStart start)
+		{
+			IGUIManager gui = start.ioc.getClass<IGUIManager>();
+			TransitionPanel panel = SceneObjects.SceneObjectInstance<TransitionPanel>.instance;
+			panel.transform.Find("pvp").GetComponent<TransitionButton>().button.onClick.Invoke();
+			panel.GetComponentsInChildren<TransitionSubbutton>(true).Single(x => x.name == "defenders").button.OnPointerClick(new PointerEventData(null));
+			Assert.True(start.runUntil(() => gui.currentScreen is DefendersScreen && gui.currentScreen.isReady));
+			return gui.getAllWindows<DefendersWindow>().Single();
+		}
+
+		[Fact]
+		public void the_defenders_button_opens_the_defenders_screen_where_a_full_team_is_picked_and_set()
+		{
+			// gold for the change of the whole team (the three heroes' prices by their weights: 10870)
+			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"wealth\": {\"gold\": 12000}}}"))
+			{
+				Assert.True(start.toFirstRegion());
+				start.closeWindows();
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				IPlayerState player = start.ioc.getClass<IPlayerState>();
+				DefendersWindow window = openDefenders(start);
+				field<Button>(window, "_prepareDefendersButton").onClick.Invoke();
+				PrepareDefendersWindow prepare = null;
+				Assert.True(start.runUntil(() => (prepare = gui.currentWindow as PrepareDefendersWindow) != null && prepare.isReady));
+				PayElement accept = field<PayElement>(prepare, "_payButton");
+				void pick(string hero)
+				{
+					PrepareDefenderCarouselHeroPortrait item = prepare.GetComponentsInChildren<PrepareDefenderCarouselHeroPortrait>(true).Single(x => x.Data?.id == hero);
+					ButtonExtended portrait = field<HeroPortrait>(item, "heroPortrait").GetComponent<ButtonExtended>();
+					portrait.OnPointerClick(new PointerEventData(null));
+					portrait.checkClickEventImmediately();
+				}
+
+				// two heroes: the team is not full, a tooltip says so and the window stays
+				pick("captain");
+				pick("gunner");
+				accept.button.onClick.Invoke();
+				Assert.Single(accept.GetComponentsInChildren<Tooltip>(true));
+				Assert.Same(prepare, gui.currentWindow);
+
+				pick("navigator");
+				accept.button.onClick.Invoke();
+				string[] team = { "captain", "gunner", "navigator" };
+				Assert.True(start.runUntil(() => player.state.defenders.team.Count == 3));
+				Assert.Equal(team, player.state.defenders.team.Select(x => x.id));
+				Assert.Equal(team, ((ItemsListViewEventModel<PlayerHero>) field<ItemsListView>(window, "_troopsList").viewModel).current.Select(x => x.id));
 			}
 		}
 	}

@@ -35,9 +35,9 @@ namespace Game.Tests.PvP
 		}
 
 		[Fact]
-		public void the_defence_teams_taunt_is_picked_from_the_players_available_defenders_messages()
+		public void the_defence_teams_taunt_is_picked_on_the_defenders_screen_from_the_players_available_defenders_messages()
 		{
-			DefendersWindow window = _start.ioc.getClass<IGUIManager>().loadWindow<DefendersWindow>();
+			DefendersWindow window = Gui.BottomPanelTests.openDefenders(_start);
 			field<Button>(window, "_messageSubWindowButton").onClick.Invoke();
 			TauntMessageSubWindow panel = field<TauntMessageSubWindow>(window, "_messageSubWindow");
 
@@ -46,7 +46,9 @@ namespace Game.Tests.PvP
 			Assert.True(_start.runUntil(() => _player.state.defenders.message == "defenders_1", 5));
 			Assert.Equal("defenders_1", _start.ioc.getClass<ITauntMessageModel>().currentDefendersMessage);
 			Assert.False(panel.gameObject.activeSelf);
-			window.close(true, false);
+			window.onCloseButton(); // back to the region
+			IGUIScreen screen = null;
+			Assert.True(_start.runUntil(() => (screen = _start.ioc.getClass<IGUIManager>().currentScreen) != null && screen.name == ServerStart.FirstRegion && screen.isReady));
 		}
 
 		[Fact]
