@@ -57,4 +57,31 @@ namespace Game.Tests.Map
 			_map.closeWindows();
 		}
 	}
+
+	/// <summary>A region that the world has opened beside the first (its own world part)</summary>
+	public class OpenedRegionTests
+	{
+		[Fact]
+		public void a_region_the_world_opened_is_entered_from_its_info_window()
+		{
+			// region_2 opened, its open action's mission (sc_region_2) started
+			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"regions\": {\"opened\": {\"region_2\": {\"id\": \"region_2\"}}}, " +
+				"\"missions\": {\"active\": {\"sc_region_2\": {\"id\": \"sc_region_2\", \"level\": 5, \"active_episodes\": [], \"finished_episodes\": [], \"episodes\": {}}}}}}"))
+			{
+				Assert.True(start.toFirstRegion());
+				start.closeWindows();
+				IGUIManager gui = start.ioc.getClass<IGUIManager>();
+				Game.Mission.IRegionModel model = start.ioc.getClass<ISmartFactory<Game.Mission.IRegionModel>>().create() as Game.Mission.IRegionModel;
+				model.init(ServerStart.FirstRegion);
+				Assert.True(start.ioc.getClass<Game.Mission.IRegionObjectsInteractor>().sceneObjectInteract(model.getObject("region_2"), new Data.Position4D(0f, 0f, 0f)));
+
+				RegionInfoWindow window = null;
+				Assert.True(start.runUntil(() => (window = gui.currentWindow as RegionInfoWindow) != null, 5));
+				field<UnityEngine.UI.Button>(window, "_okButton").onClick.Invoke();
+
+				Assert.True(start.runUntil(() => gui.currentScreen != null && gui.currentScreen.name == "sc_region_2" && gui.currentScreen.isReady));
+				Assert.Equal("sc_region_2", start.ioc.getClass<IGameModeWatcher>().environmentRegion);
+			}
+		}
+	}
 }
