@@ -200,7 +200,8 @@ namespace GameServer
 			return change("booster_open", playerDiff);
 		}
 
-		// A pack for in-game currency: its price is taken and its items given
+		// A pack for in-game currency: its price is taken and its items given; a pack of the "ship" category is the ship of its id
+		// (tech_tree.json), bought as a new ship of the tech tree is
 		[Message("pack_buy")]
 		private Reply packBuy(JsonObject data)
 		{
@@ -214,12 +215,21 @@ namespace GameServer
 			{
 				return Reply.error("not_paid", "pack '" + id + "' is sold for real money");
 			}
+			bool ship = (string) World.at(pack, "client.category") == "ship";
+			if (ship && (!(techTreeData[id] is JsonObject) || id == (string) techTree["ident"]))
+			{
+				return Reply.error("ship_not_available", id);
+			}
 			JsonObject wealth = charge(pack["price"]);
 			if (wealth == null)
 			{
 				return Reply.error("not_enough_resources", id);
 			}
 			JsonObject playerDiff = new JsonObject {["wealth"] = wealth};
+			if (ship)
+			{
+				playerDiff["=tech_tree"] = newShip(id, wealth);
+			}
 			grant(playerDiff, (JsonObject) pack["items"]);
 			return changeLeveling("pack_buy", playerDiff);
 		}

@@ -152,12 +152,10 @@ namespace GameServer
 			return startWork("tech_tree_level_up", "updating_buff", buff, (int) number(state["current_lvl"]) + 1);
 		}
 
-		// A new ship at its price (ship_price): its buffs start locked at their first level, the tech points spent on the old
-		// ship's buff levels (the level in work counted) come back at settings.refund_coef, rounded up
+		// A new ship at its price (ship_price)
 		[Message("tech_tree_buy_new_ship")]
 		private Reply techTreeBuyNewShip(JsonObject data)
 		{
-			finishDueWork();
 			string ident = (string) World.at(data, "args.new_ident");
 			if (ident == null || ident == "settings" || !(techTreeData[ident] is JsonObject ship) || ident == (string) techTree["ident"])
 			{
@@ -168,7 +166,15 @@ namespace GameServer
 			{
 				return Reply.error("not_enough_resources", ident);
 			}
+			return change("tech_tree_buy_new_ship", new JsonObject {["wealth"] = wealth, ["=tech_tree"] = newShip(ident, wealth)});
+		}
 
+		// The tech tree of a new ship: its buffs start locked at their first level; the tech points spent on the old ship's buff
+		// levels (the level in work counted) come back at settings.refund_coef, rounded up, in the wealth diff
+		private JsonObject newShip(string ident, JsonObject wealth)
+		{
+			finishDueWork();
+			JsonObject ship = (JsonObject) techTreeData[ident];
 			string inWork;
 			JsonObject work = buffInWork(out inWork);
 			long spent = 0;
@@ -191,8 +197,7 @@ namespace GameServer
 			{
 				buffs[buff.Key] = new JsonObject {["current_lvl"] = number(buff.Value["min_level"]), ["max_level"] = number(buff.Value["max_level"]), ["status"] = "locked"};
 			}
-			JsonObject tree = new JsonObject {["ident"] = ident, ["ship_name"] = World.copy(ship["ship_name"]), ["buffs"] = buffs};
-			return change("tech_tree_buy_new_ship", new JsonObject {["wealth"] = wealth, ["=tech_tree"] = tree});
+			return new JsonObject {["ident"] = ident, ["ship_name"] = World.copy(ship["ship_name"]), ["buffs"] = buffs};
 		}
 
 		[Message("tech_tree_change_name")]

@@ -9,6 +9,7 @@ using Game.Store;
 using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows;
+using GameGUI.Windows.TechTree;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -138,6 +139,34 @@ namespace Game.Tests.Store
 			Assert.True(_start.runUntil(() => errors.Count > 0));
 			Assert.Equal(new[] { "com.pirates.starter: cancelled" }, errors);
 			Assert.Equal(premium, _player.state.wealth.premium);
+		}
+
+		[Fact]
+		public void a_ship_is_bought_from_the_ship_windows_store_and_the_next_one_can_not_be_paid()
+		{
+			TechTreeScreen.openPlayerShip();
+			Assert.True(_start.runUntil(() => _gui.currentScreen is TechTreeScreen && _gui.currentScreen.isReady && _gui.currentWindow is ShipInfoWindow));
+			field<Button>(_gui.currentWindow, "_buyAnotherShip").onClick.Invoke();
+			ShopWindow window = null;
+			Assert.True(_start.runUntil(() => (window = _gui.currentWindow as ShopWindow) != null && window.category == ProductCategory.ship));
+			int premium = _player.state.wealth.premium;
+
+			// the store has every ship but the player's own (packs.json: 100 premium each)
+			item(window, "brigantine").buyButton.button.onClick.Invoke();
+			Assert.True(_start.runUntil(() => _player.state.tech_tree.ident == "brigantine"));
+			Assert.Equal(premium - 100, _player.state.wealth.premium);
+			Assert.Equal(new[] { "hero_crit" }, _player.state.tech_tree.buffs.Keys);
+
+			// the store opens again with the sloop, which the premium left can't pay
+			Assert.True(_start.runUntil(() => (window = _gui.currentWindow as ShopWindow) != null && window.GetComponentsInChildren<ShopIItem>(true).Any(x => x.Data != null && x.Data.itemId == "sloop")));
+			item(window, "sloop").buyButton.button.onClick.Invoke();
+			Assert.Equal(SimpleWarningWindow.ResourceType.NoPremium, Assert.IsType<SimpleWarningWindow>(_gui.currentWindow).ErrorType);
+			_start.runUntil(() => false, 1);
+			Assert.Equal("brigantine", _player.state.tech_tree.ident);
+			Assert.Equal(premium - 100, _player.state.wealth.premium);
+			closeWindows();
+			_gui.openPreviousScreen();
+			Assert.True(_start.runUntil(() => _gui.currentScreen != null && _gui.currentScreen.name == ServerStart.FirstRegion && _gui.currentScreen.isReady));
 		}
 
 		[Fact]
