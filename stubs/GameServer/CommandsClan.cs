@@ -508,20 +508,23 @@ namespace GameServer
 			return change("clan_stash_edit_settings", diff("clan", diff("stash", diff("settings", diff("=salary", salary)))));
 		}
 
-		// An event of the clan (quest, boss) starts: it joins "clan.events" with no points yet
+		// An event of the clan (quest, boss) starts: it joins "clan.events" with no points yet, to end after its template's
+		// duration (files/clan_events/<ident>.json)
 		[Message("clan_event_activate")]
 		private Reply clanEventActivate(JsonObject data)
 		{
 			string ident = str(args(data), "event_ident");
 			JsonObject active = World.at(_world.player, "clan.events") as JsonObject ?? new JsonObject();
-			if (playerClanId == "" || string.IsNullOrEmpty(ident) || active.Any(x => (string) x.Value["ident"] == ident))
+			JsonNode duration = string.IsNullOrEmpty(ident) ? null : World.at(dataFile("clan_events/" + ident + ".json"), "duration");
+			if (playerClanId == "" || duration == null || active.Any(x => (string) x.Value["ident"] == ident))
 			{
 				return Reply.error("clan_event_not_available", ident);
 			}
 			string id = "ev" + now;
 			JsonObject clanEvent = new JsonObject
 			{
-				["id"] = id, ["ident"] = ident, ["value"] = 0, ["status"] = "open", ["started_at"] = now.ToString(), ["data"] = new JsonObject(),
+				["id"] = id, ["ident"] = ident, ["value"] = 0, ["status"] = "open", ["started_at"] = dateText(now),
+				["ended_at"] = dateText(now + (long) World.number(duration)), ["data"] = new JsonObject(),
 			};
 			return change("clan_event_activate", diff("clan", diff("events", diff(id, clanEvent))));
 		}

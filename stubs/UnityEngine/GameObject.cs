@@ -52,7 +52,16 @@ namespace UnityEngine
 		internal bool canAutoAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(Transform)
-				&& !isTweenHolder(type);
+				&& !isTweenHolder(type) && !(isWindow(type) && _components.Exists(c => c is MonoBehaviour && !c._destroyed));
+		}
+
+		// a prefab is made for one script, its first (a list's row for its item, a window for its window): a window or screen of
+		// another class (the game's GUIDialog and GUIScreen kinds) is not on it
+		static bool isWindow(Type type)
+		{
+			for (Type t = type; t != null; t = t.BaseType)
+				if (t.Name == "GUIDialog" || t.Name == "GUIScreen") return true;
+			return false;
 		}
 
 		// the game's tween logic (GUIAnimation's BaseAnimationComponent kinds) lives on holders it makes itself, never in a prefab

@@ -48,13 +48,20 @@ namespace Game.Tests.Clan
 			return mediator;
 		}
 
-		// the boss window's fight button, the prepare window, the battle on the screen fought by the controller (auto: the
-		// player's taps aside) to its end, battle_finish answered
+		// the boss window's fight button, then the prepare window's battle
 		private BattleResult fight()
 		{
 			BossView view;
 			GUIBossMediator mediator = bossWindow(out view);
 			field<Button>(view, "_fightButton").onClick.Invoke();
+			return fight(mediator);
+		}
+
+		// the prepare window, the battle on the screen fought by the controller (auto: the player's taps aside) to its end,
+		// battle_finish answered. The raid's prepare window hides its auto battle: its button's handler is the window's attack,
+		// through the raid's time check (a raid near its end asks first), as an auto battle
+		private BattleResult fight(GUIBossMediator mediator)
+		{
 			Assert.True(_start.server.runUntil(() => _start.gui.currentWindow is BattlePrepareWindow, 10));
 
 			BattleFightTests.shotsWithHeroPlaces();
@@ -63,7 +70,7 @@ namespace Game.Tests.Clan
 			foreach (HeroesPack set in field<List<HeroesPack>>(mediator, "_enemies"))
 				foreach (GOHero enemy in set.heroes)
 					BattleFightTests.withBones(enemy);
-			typeof(GUIBaseBattleMediator).GetMethod("autoBattle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mediator, new object[] { false });
+			field<Button>(_start.gui.currentWindow, "_autoBattleButton").onClick.Invoke();
 			Assert.True(_start.server.runUntil(() => UnityEngine.Object.FindObjectOfType<BattleScreen>() != null, 20));
 			BattleScreen screen = UnityEngine.Object.FindObjectOfType<BattleScreen>();
 			var tactics = new GameObject("TacticsPanel");
@@ -108,6 +115,21 @@ namespace Game.Tests.Clan
 			Assert.Equal(Enumerable.Range(1, members.Count), members.Select(x => x.position));
 			Assert.True(_start.server.runUntil(() => members.All(x => x.member.user != null), 10)); // their names, loaded
 			Assert.Equal("Billy Bones", members.Single(x => x.userId == "1002").member.user.data.name);
+		}
+
+		[Fact]
+		public void the_raid_is_fought_from_its_row_of_the_boss_list()
+		{
+			IoCHelper.instantiate<BossListPresenter>();
+			BossListWindow window = _start.window<BossListWindow>();
+			BossViewItem row = window.GetComponentsInChildren<BossViewItem>(true).Single(x => x != field<BossViewItem>(window, "_bossItem"));
+			int points = raid.getPlayerValue();
+
+			// the row's fight starts the raid's battle without the boss window
+			field<Button>(row, "_fightButton").onClick.Invoke();
+			BattleResult result = fight(field<GUIBossMediator>(field<System.Action>(row, "onAttack").Target, "_bossMediator"));
+
+			Assert.True(_start.server.runUntil(() => raid.getPlayerValue() == points + new ClanEventWrapper(Boss).getProgressPointsBySet(result.enemySetKilled), 10));
 		}
 
 		[Fact]
