@@ -438,6 +438,16 @@ namespace GameServer
 			return change("clan_invite", diff("clan", clanDiff));
 		}
 
+		// A request's change as the clan's requests diff: the request goes whole, with its id (RequestHeroModel reads a changed
+		// request's id, type and hero from the change itself)
+		private static JsonObject requestChange(string id, JsonObject request, JsonObject requestDiff)
+		{
+			JsonObject whole = (JsonObject) World.copy(request);
+			World.apply(whole, requestDiff);
+			whole["id"] = id;
+			return diff(id, whole);
+		}
+
 		// A join request accepted makes its player a member; rejected, it stays rejected
 		private Reply answerRequest(JsonObject data, string name, bool accept)
 		{
@@ -452,7 +462,7 @@ namespace GameServer
 			}
 			string user = request["user_id"].ToJsonString();
 			JsonObject clanDiff = accept ? logEntry("join", user, "clan_member") : new JsonObject();
-			clanDiff["requests"] = diff(id, diff("status", accept ? "apply" : "reject"));
+			clanDiff["requests"] = requestChange(id, request, diff("status", accept ? "apply" : "reject"));
 			if (accept)
 			{
 				((JsonObject) playerClan["members"])[user] = diff("rank", "clan_member");

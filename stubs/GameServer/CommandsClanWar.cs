@@ -135,7 +135,7 @@ namespace GameServer
 			JsonObject playerDiff = new JsonObject
 			{
 				["heroes"] = diff("by_id", diff(hero, diff("-exp", 1))),
-				["clan"] = new JsonObject {["requests"] = diff(id, requestDiff), ["requests_hero_storage"] = diff("limit", limitDiff)},
+				["clan"] = new JsonObject {["requests"] = requestChange(id, request, requestDiff), ["requests_hero_storage"] = diff("limit", limitDiff)},
 			};
 			return change("clan_donate_hero", playerDiff);
 		}
