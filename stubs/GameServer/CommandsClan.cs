@@ -438,6 +438,16 @@ namespace GameServer
 			return change("clan_invite", diff("clan", clanDiff));
 		}
 
+		// A request's change as the clan's requests diff: the request goes whole, with its id (RequestHeroModel reads a changed
+		// request's id, type and hero from the change itself)
+		private static JsonObject requestChange(string id, JsonObject request, JsonObject requestDiff)
+		{
+			JsonObject whole = (JsonObject) World.copy(request);
+			World.apply(whole, requestDiff);
+			whole["id"] = id;
+			return diff(id, whole);
+		}
+
 		// A join request accepted makes its player a member; rejected, it stays rejected
 		private Reply answerRequest(JsonObject data, string name, bool accept)
 		{
@@ -452,7 +462,7 @@ namespace GameServer
 			}
 			string user = request["user_id"].ToJsonString();
 			JsonObject clanDiff = accept ? logEntry("join", user, "clan_member") : new JsonObject();
-			clanDiff["requests"] = diff(id, diff("status", accept ? "apply" : "reject"));
+			clanDiff["requests"] = requestChange(id, request, diff("status", accept ? "apply" : "reject"));
 			if (accept)
 			{
 				((JsonObject) playerClan["members"])[user] = diff("rank", "clan_member");
@@ -508,20 +518,23 @@ namespace GameServer
 			return change("clan_stash_edit_settings", diff("clan", diff("stash", diff("settings", diff("=salary", salary)))));
 		}
 
-		// An event of the clan (quest, boss) starts: it joins "clan.events" with no points yet
+		// An event of the clan (quest, boss) starts: it joins "clan.events" with no points yet, to end after its template's
+		// duration (files/clan_events/<ident>.json)
 		[Message("clan_event_activate")]
 		private Reply clanEventActivate(JsonObject data)
 		{
 			string ident = str(args(data), "event_ident");
 			JsonObject active = World.at(_world.player, "clan.events") as JsonObject ?? new JsonObject();
-			if (playerClanId == "" || string.IsNullOrEmpty(ident) || active.Any(x => (string) x.Value["ident"] == ident))
+			JsonNode duration = string.IsNullOrEmpty(ident) ? null : World.at(dataFile("clan_events/" + ident + ".json"), "duration");
+			if (playerClanId == "" || duration == null || active.Any(x => (string) x.Value["ident"] == ident))
 			{
 				return Reply.error("clan_event_not_available", ident);
 			}
 			string id = "ev" + now;
 			JsonObject clanEvent = new JsonObject
 			{
-				["id"] = id, ["ident"] = ident, ["value"] = 0, ["status"] = "open", ["started_at"] = now.ToString(), ["data"] = new JsonObject(),
+				["id"] = id, ["ident"] = ident, ["value"] = 0, ["status"] = "open", ["started_at"] = dateText(now),
+				["ended_at"] = dateText(now + (long) World.number(duration)), ["data"] = new JsonObject(),
 			};
 			return change("clan_event_activate", diff("clan", diff("events", diff(id, clanEvent))));
 		}
