@@ -1,5 +1,5 @@
-// Stands in for the game's server, PvP: the player and clan ladders (ordered by rating and score), the users' info
-// they load and the defence team. The other players are the world's
+// Stands in for the game's server, PvP: the player and clan ladders (ordered by rating and score, the day's ones by the growth
+// of the power), the users' info they load and the defence team. The other players are the world's
 // reads.get_user_info.users_info (world/pvp.json), the clans the world's clans (world/clan.json, as get_clan_data gives them).
 // A tournament fight (battle "tour") is against the entrant one place above, with his defence team (world's "defenders");
 // a win swaps the two places; the result moves the player's and the rival's rating by the Elo rule (K = 32). A finished
@@ -52,16 +52,29 @@ namespace GameServer
 		[Message("get_user_info")]
 		private Reply getUserInfo(JsonObject data)
 		{
+			return usersAnswer("get_user_info", data, user => World.copy(user));
+		}
+
+		// The online status of the users asked for (a list's rows ask every half minute)
+		[Message("get_user_online")]
+		private Reply getUserOnline(JsonObject data)
+		{
+			return usersAnswer("get_user_online", data, user => new JsonObject {["status"] = World.copy(user["status"])});
+		}
+
+		// users_info of the users asked for ("args.ids"), each as the part of his info picked
+		private Reply usersAnswer(string name, JsonObject data, Func<JsonNode, JsonNode> part)
+		{
 			JsonObject users = usersInfo();
 			JsonObject answer = new JsonObject();
 			foreach (JsonNode id in World.at(data, "args.ids") as JsonArray ?? new JsonArray())
 			{
 				if (users[(string) id] != null)
 				{
-					answer[(string) id] = World.copy(users[(string) id]);
+					answer[(string) id] = part(users[(string) id]);
 				}
 			}
-			JsonObject anEvent = makeEvent("get_user_info", new JsonObject());
+			JsonObject anEvent = makeEvent(name, new JsonObject());
 			anEvent["users_info"] = answer;
 			return events(anEvent);
 		}
@@ -80,6 +93,33 @@ namespace GameServer
 			JsonObject clans = World.copy(_world.clans) as JsonObject ?? new JsonObject();
 			JsonObject anEvent = makeEvent("clan_ladder", new JsonObject());
 			anEvent["ladders"] = new JsonObject {["clan_ladder"] = ordered(clans, "score")};
+			return events(anEvent);
+		}
+
+		// The day's ladders: the users and the clans by the growth of their power since the day's start (the world's
+		// day_start_power; one not there has not grown), with the player's own growth and his clan's
+		[Message("user_daily_ladder")]
+		private Reply userDailyLadder(JsonObject data)
+		{
+			return dailyLadder("user_daily_ladder", usersInfo(), "users", _world.uid, "my_daily_delta");
+		}
+
+		[Message("clan_daily_ladder")]
+		private Reply clanDailyLadder(JsonObject data)
+		{
+			return dailyLadder("clan_daily_ladder", _world.clans, "clans", playerClanId, "my_clan_daily_delta");
+		}
+
+		private Reply dailyLadder(string name, JsonObject infos, string kind, string own, string ownDelta)
+		{
+			JsonObject start = _world.section("day_start_power")[kind] as JsonObject ?? new JsonObject();
+			Dictionary<string, long> growth = infos.ToDictionary(x => x.Key, x => number(x.Value["power"]) - number(start[x.Key] ?? x.Value["power"]));
+			JsonObject anEvent = makeEvent(name, new JsonObject());
+			anEvent["ladders"] = new JsonObject
+			{
+				[name] = new JsonArray(growth.OrderByDescending(x => x.Value).Select(x => (JsonNode) new JsonObject {["id"] = x.Key, ["power_delta"] = x.Value}).ToArray()),
+				[ownDelta] = growth.TryGetValue(own, out long delta) ? delta : 0,
+			};
 			return events(anEvent);
 		}
 

@@ -61,13 +61,8 @@ namespace Game.Tests.PvP
 			ILadderModel model = _start.ioc.getClass<ILadderModel>();
 			model.updateGlobalUsersLadder += loaded;
 
-			global::Core.IoCHelper.instantiate<LadderPresenter>().openLadder(LadderType.Player);
-			LadderWindow window = _gui.getAllWindows<LadderWindow>().Last();
-			PlayerLadderView view = field<PlayerLadderView>(window, "_playerLadder");
-			PlayerLadderElement[] top = podium(view, field<PlayerLadderElement>(view, "userPrefab"));
-			ClanLadderView clans = field<ClanLadderView>(window, "_clanLadder");
-			podium(clans, field<GameGUI.Windows.Ladder.ClanLadderElement>(clans, "clanPrefub"));
-
+			LadderWindow window;
+			PlayerLadderElement[] top = openPlayerLadder(out window);
 			Assert.True(_start.runUntil(() => top[0].Data != null));
 			model.updateGlobalUsersLadder -= loaded;
 			Assert.Equal(new[] { "1008", "1007", "1004", "2001" }, ladder.Take(4));
@@ -75,6 +70,39 @@ namespace Game.Tests.PvP
 			Assert.Equal("Edward Teach", top[0].Data.data.name);
 			Assert.Equal(1, top[0].Data.data.position);
 			window.close(true, false);
+		}
+
+		[Fact]
+		public void the_player_ladders_daily_tab_lists_the_players_by_the_growth_of_their_power_today()
+		{
+			LadderWindow window;
+			PlayerLadderElement[] top = openPlayerLadder(out window);
+			Assert.True(_start.runUntil(() => top[0].Data != null));
+
+			// the day's rows, with no podium: the growth of each player's power
+			List<PlayerLadderElement> rows = dailyRows<PlayerLadderView, PlayerLadderElement>(window, "_playerLadder", "_playerList");
+			Assert.True(_start.runUntil(() => rows.Count > 0 && rows[0].Data.id == "1007"));
+			Assert.Equal(new[] { "1007", "1008", "1002", "2001", "1001" }, rows.Take(5).Select(x => x.Data.id));
+			Assert.Equal(new[] { "+300", "+100", "+50", "+2", "+1" }, rows.Take(5).Select(x => field<TMPro.TextMeshProUGUI>(x, "power").text));
+			window.close(true, false);
+		}
+
+		// the ladder window's daily tab chosen: the rows its view lists
+		internal static List<T> dailyRows<TView, T>(LadderWindow window, string view, string rows)
+		{
+			field<TabPanel<LadderTabs>>(window, "_tabPabel").currentTab = LadderTabs.daily;
+			return field<List<T>>(field<TView>(window, view), rows);
+		}
+
+		// the player ladder's window, its top's places and the clan view's as the prefab holds them
+		private PlayerLadderElement[] openPlayerLadder(out LadderWindow window)
+		{
+			global::Core.IoCHelper.instantiate<LadderPresenter>().openLadder(LadderType.Player);
+			window = _gui.getAllWindows<LadderWindow>().Last();
+			PlayerLadderView view = field<PlayerLadderView>(window, "_playerLadder");
+			ClanLadderView clans = field<ClanLadderView>(window, "_clanLadder");
+			podium(clans, field<GameGUI.Windows.Ladder.ClanLadderElement>(clans, "clanPrefub"));
+			return podium(view, field<PlayerLadderElement>(view, "userPrefab"));
 		}
 
 		[Fact]
