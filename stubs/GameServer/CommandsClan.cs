@@ -525,5 +525,22 @@ namespace GameServer
 			};
 			return change("clan_event_activate", diff("clan", diff("events", diff(id, clanEvent))));
 		}
+
+		// A finished event (in "clan.events_finished", named by its ident or, from the quest window, by its type) gives the
+		// player his share of its rewards (rewards.shared) and leaves
+		[Message("clan_event_claim_rewards")]
+		private Reply clanEventClaimRewards(JsonObject data)
+		{
+			string ident = str(args(data), "event_ident");
+			KeyValuePair<string, JsonNode> finished = (World.at(_world.player, "clan.events_finished") as JsonObject ?? new JsonObject())
+				.FirstOrDefault(x => (string) x.Value["ident"] == ident || (string) dataFile("clan_events/" + (string) x.Value["ident"] + ".json")?["type"] == ident);
+			if (finished.Key == null)
+			{
+				return Reply.error("clan_event_not_finished", ident);
+			}
+			JsonObject playerDiff = diff("clan", diff("events_finished", diff("-" + finished.Key, null)));
+			grant(playerDiff, World.copy(World.at((JsonObject) finished.Value, "rewards.shared")) as JsonObject ?? new JsonObject());
+			return change("clan_event_claim_rewards", playerDiff);
+		}
 	}
 }

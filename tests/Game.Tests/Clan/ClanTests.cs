@@ -16,10 +16,15 @@ namespace Game.Tests.Clan
 	/// <summary>The game started against the server stand-in, to the first region (one world per test class)</summary>
 	public class ClanStart : IDisposable
 	{
-		public readonly ServerStart server = new ServerStart();
+		public readonly ServerStart server;
 
-		public ClanStart()
+		public ClanStart() : this(new string[0])
 		{
+		}
+
+		protected ClanStart(params string[] worldParts)
+		{
+			server = ServerStart.withWorldParts(worldParts);
 			Assert.True(server.toFirstRegion());
 		}
 
@@ -34,6 +39,15 @@ namespace Game.Tests.Clan
 			T found = null;
 			Assert.True(server.runUntil(() => (found = gui.currentWindow as T) != null, 10));
 			return found;
+		}
+
+		/// <summary>The clan's quest window, opened once the clan window has told the clan's league (the quest's stages are by league)</summary>
+		public GameGUI.Windows.ClanQuestWindow questWindow()
+		{
+			global::Core.IoCHelper.instantiate<ClanPresenter>().showClan();
+			Assert.True(server.runUntil(() => server.ioc.getClass<ILeagueModel>().myLeague == "bronze", 10));
+			global::Core.IoCHelper.instantiate<GameGUI.Windows.ClanQuestPresenter>().init();
+			return window<GameGUI.Windows.ClanQuestWindow>();
 		}
 
 		/// <summary>A serialized (private) field of a window or view, as its prefab holds it</summary>
@@ -284,15 +298,51 @@ namespace Game.Tests.Clan
 		[Fact]
 		public void the_quest_window_shows_the_clans_active_quest_at_the_stage_of_its_points_in_the_clans_league()
 		{
-			global::Core.IoCHelper.instantiate<ClanPresenter>().showClan();
-			Assert.True(_start.server.runUntil(() => _start.server.ioc.getClass<ILeagueModel>().myLeague == "bronze", 10));
-			global::Core.IoCHelper.instantiate<GameGUI.Windows.ClanQuestPresenter>().init();
-			GameGUI.Windows.ClanQuestWindow window = _start.window<GameGUI.Windows.ClanQuestWindow>();
+			GameGUI.Windows.ClanQuestWindow window = _start.questWindow();
 			Assert.True(_start.server.runUntil(() => field<TMPro.TextMeshProUGUI>(window, "_title").text == "clans/events/clan_quest_plunder/title", 10));
 			Game.Clan.Event.ClanEventWrapper quest = Game.Clan.Event.ClanEventWrapper.getClanEventByType(Game.Clan.Event.ClanEventType.quest);
 			Assert.Equal(Game.Clan.Event.ClanEventWrapper.ClanEventState.activated, quest.state);
 			Assert.Equal(1, quest.getStageId());
 			Assert.Equal(100, quest.getPlayerValue());
+		}
+	}
+
+	/// <summary>The start with the clan's quest finished at its second stage: the player's share of its rewards waits</summary>
+	public class FinishedQuestStart : ClanStart
+	{
+		public FinishedQuestStart() : base(@"{""player"": {""clan"": {""-events"": {""ev1"": null}, ""events_finished"": {""ev1"": {""id"": ""ev1"",
+			""ident"": ""clan_quest_plunder"", ""value"": 350, ""status"": ""open"", ""started_at"": ""1764547200"", ""data"": {""1001"": {""count"": 250, ""diff"": 250},
+			""1002"": {""count"": 100, ""diff"": 100}}, ""rewards"": {""shared"": {""clan_points"": 75}}}}}}}")
+		{
+		}
+	}
+
+	/// <summary>A finished clan event's reward claimed from its window</summary>
+	public class ClanEventRewardTests : IClassFixture<FinishedQuestStart>
+	{
+		private readonly ClanStart _start;
+
+		public ClanEventRewardTests(FinishedQuestStart start)
+		{
+			_start = start;
+		}
+
+		[Fact]
+		public void the_finished_quests_window_claims_the_players_share_of_its_rewards_once()
+		{
+			GameGUI.Windows.ClanQuestWindow window = _start.questWindow();
+			Button claim = field<Button>(window, "_claimButton");
+			Assert.True(_start.server.runUntil(() => claim.gameObject.activeSelf, 10));
+			int points = _start.player.state.wealth.clan_points;
+
+			claim.onClick.Invoke();
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.events_finished.Count == 0, 10));
+			Assert.Equal(points + 75, _start.player.state.wealth.clan_points);
+
+			// claimed: a second claim finds nothing
+			_start.server.ioc.getClass<IClanEventsModel>().claimEventReward("quest");
+			_start.server.runUntil(() => false, 2);
+			Assert.Equal(points + 75, _start.player.state.wealth.clan_points);
 		}
 	}
 
