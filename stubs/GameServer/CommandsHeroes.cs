@@ -465,6 +465,29 @@ namespace GameServer
 			return change("mercenary_rent", playerDiff);
 		}
 
+		// a hero the player rents out gets a new price within its range; its market's offer follows
+		[Message("mercenary_change_price")]
+		private Reply mercenaryChangePrice(JsonObject message)
+		{
+			JsonObject data = (JsonObject) message["args"];
+			string heroId = str(data, "hero_id");
+			int price = integer(data["user_price"]);
+			if (!(World.at(_world.player, "merc_event.rent_list." + heroId) is JsonObject rented))
+			{
+				return Reply.error("hero_not_rented", heroId);
+			}
+			JsonArray range = (JsonArray) rented["price_range"];
+			if (price < integer(range[0]) || price > integer(range[1]))
+			{
+				return Reply.error("wrong_price", string.Format("{0} is out of {1}..{2}", price, integer(range[0]), integer(range[1])));
+			}
+			if (World.at(market, (string) rented["market"] + "." + _world.uid + "." + heroId) is JsonObject offer)
+			{
+				offer["rent_price"] = price;
+			}
+			return change("mercenary_change_price", diff("merc_event", diff("rent_list", diff(heroId, diff("rent_price", price)))));
+		}
+
 		// the reward of a finished event's rents is paid once
 		[Message("mercenary_claim_reward")]
 		private Reply mercenaryClaimReward(JsonObject data)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Data.GameObjects;
@@ -6,7 +7,10 @@ using Game.Mercenary;
 using GameGUI;
 using GameGUI.Windows.Mercenary;
 using Helpers;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Heroes
 {
@@ -77,15 +81,44 @@ namespace Game.Tests.Heroes
 			Assert.Equal(rule.rentMin, range.rentMin);
 			Assert.Equal(rule.rentMax, range.rentMax);
 
+			int rented = _model.currentRentCount; // (the other test may have rented out the gunner)
 			_model.rentHero("captain", range.rentMax + 1);
 			_game.start.runUntil(() => false, 2);
-			Assert.Equal(0, _model.currentRentCount);
+			Assert.Equal(rented, _model.currentRentCount);
 
 			_model.rentHero("captain", range.rentMin);
-			Assert.True(_game.start.runUntil(() => _model.currentRentCount == 1));
+			Assert.True(_game.start.runUntil(() => _model.currentRentCount == rented + 1));
 			Assert.Equal(range.rentMin, (int) _game.player.state.merc_event.rent_list["captain"].rent_price);
 			Assert.True(_game.player.state.heroes.by_id["captain"].isOnRent());
 			Assert.DoesNotContain(_model.getAvailablePrepareMercsHero(), h => h.id == "captain");
+		}
+
+		[Fact]
+		public void the_price_of_a_hero_rented_out_is_changed_in_the_rented_heroes_window_within_its_range()
+		{
+			RentPrice range = MathHelper.getRentRange((int) _game.player.state.heroes.by_id["gunner"].goHero.BaseWeight);
+			_model.rentHero("gunner", range.rentMin);
+			Assert.True(_game.start.runUntil(() => _game.player.state.merc_event.rent_list.ContainsKey("gunner")));
+
+			// the market list's item of the rented heroes opens their window
+			IoCHelper.instantiate<MercenaryPresenter>().openMarketList();
+			IGUIManager gui = _game.start.ioc.getClass<IGUIManager>();
+			Assert.True(_game.start.runUntil(() => gui.currentWindow is MarketListWindow));
+			MarketItem heroes = field<List<MarketItem>>(gui.currentWindow, "_markets").First(x => field<MarketItemGO>(x, "Data").type == MarketType.heroes);
+			Engine.frame(); // (an item hooks its button at its Start)
+			field<Button>(heroes, "_action").onClick.Invoke();
+			Assert.True(_game.start.runUntil(() => gui.currentWindow is MercRentHeroWindow));
+			RentHeroItem gunner = field<List<RentHeroItem>>(gui.currentWindow, "_heroes").Single(x => x.Data.hero.id == "gunner");
+
+			// a price out of the range is shown as such and kept from the server; one in it is the hero's
+			field<GameGUI.Windows.Chat.CustomInputField>(gunner, "_newPrice").text = (range.rentMax + 1).ToString();
+			Engine.pressKey(KeyCode.Return);
+			Engine.frame();
+			Assert.True(field<GameObject>(gunner, "_priceNotValid").activeSelf);
+			field<GameGUI.Windows.Chat.CustomInputField>(gunner, "_newPrice").text = range.rentMax.ToString();
+			Engine.pressKey(KeyCode.Return);
+			Assert.True(_game.start.runUntil(() => (int) _game.player.state.merc_event.rent_list["gunner"].rent_price == range.rentMax));
+			Assert.False(field<GameObject>(gunner, "_priceNotValid").activeSelf);
 		}
 
 		[Fact]
