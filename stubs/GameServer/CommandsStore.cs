@@ -200,6 +200,18 @@ namespace GameServer
 			return change("booster_open", playerDiff);
 		}
 
+		// A current offer turned down for good (the deny-forever button of its last chance) leaves the player's offers
+		[Message("offer_disable")]
+		private Reply offerDisable(JsonObject data)
+		{
+			string id = str(args(data), "id");
+			if (!(World.at(_world.player, "offers.current." + id) is JsonObject))
+			{
+				return Reply.error("offer_not_found", id);
+			}
+			return change("offer_disable", diff("offers", diff("-current", diff(id, null))));
+		}
+
 		// A pack for in-game currency: its price is taken and its items given
 		[Message("pack_buy")]
 		private Reply packBuy(JsonObject data)

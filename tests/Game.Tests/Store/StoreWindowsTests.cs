@@ -109,7 +109,7 @@ namespace Game.Tests.Store
 		}
 	}
 
-	/// <summary>The offers, each from a start of its own: the current offer, a pack offer, a power-up offer</summary>
+	/// <summary>The offers, each from a start of its own: the current offer, a pack offer (turned down on its last chance), a power-up offer</summary>
 	public class CurrentOfferTests
 	{
 		// an offer's hero portrait as the real prefabs have it: it shows the hero's experience bar, and its upgrade overlay has its parts
@@ -128,14 +128,7 @@ namespace Game.Tests.Store
 				Assert.True(start.toFirstRegion());
 				IGUIManager gui = start.ioc.getClass<IGUIManager>();
 				// the offers' waiter starts once the platform store's products are in and the game has started
-				OfferWindow offer = null;
-				Assert.True(start.runUntil(() =>
-				{
-					offer = gui.currentWindow as OfferWindow;
-					if (offer == null && gui.currentWindow != null)
-						gui.currentWindow.close(true, false);
-					return offer != null && offer.isShowed;
-				}));
+				OfferWindow offer = shownOffer<OfferWindow>(start);
 				Assert.Equal("offer/starter_pack/title", field<TMPro.TextMeshProUGUI>(offer, "_title").text);
 				// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought
 				Assert.True(offer.isLocked);
@@ -147,31 +140,44 @@ namespace Game.Tests.Store
 		}
 
 		// (a pack started later than the world's starter offer: the later one is the current one)
+		private const string HeroesPack = "{\"player\": {\"offers\": {\"current\": {\"heroes_pack\": {\"id\": \"heroes_pack\", \"started_at\": 1764547400, " +
+			"\"options\": {\"one\": {\"product_id\": \"pack.one\", \"rewards\": {\"level_up\": {\"gunner\": 30}}}, " +
+			"\"two\": {\"product_id\": \"pack.two\", \"rewards\": {\"level_up\": {\"captain\": 500}}}}, " +
+			"\"client\": {\"title_loc\": \"offer/heroes_pack/title\", \"options\": {\"one\": {\"discount_rate\": 20}, \"two\": {\"discount_rate\": 40}}}}}}}}";
+
+		// the offer window of that type once it is shown by itself, the windows that come before it closed
+		private static T shownOffer<T>(ServerStart start) where T : OfferWindow
+		{
+			IGUIManager gui = start.ioc.getClass<IGUIManager>();
+			T offer = null;
+			Assert.True(start.runUntil(() =>
+			{
+				offer = gui.currentWindow as T;
+				if (offer == null && gui.currentWindow != null)
+					gui.currentWindow.close(true, false);
+				return offer != null && offer.isShowed;
+			}));
+			return offer;
+		}
+
+		// the pack's window from the start, with the camera's image effects of the real scene (they blur the heroes' pictures), the
+		// pack item's offsets of the heroes' pictures and its portrait, as the real prefab holds them
+		private static OfferPackWindow shownPack(ServerStart start)
+		{
+			new GameObject("Main Camera").AddComponent<ImageEffects>();
+			OfferPackItem prefab = field<OfferPackItem>(Resources.Load<OfferPackWindow>("GUI/Dialogs/OfferPackWindow"), "_packItemPrefab");
+			prefab._heroOffsets.AddRange(new[] {"gunner", "captain"}.Select(hero => new OfferPackItem.HeroOffset {heroId = hero}));
+			portraitAsInPrefab(field<HeroPortraitExtension>(prefab, "_heroPortrait"));
+			Assert.True(start.toFirstRegion());
+			return shownOffer<OfferPackWindow>(start);
+		}
+
 		[Fact]
 		public void a_pack_offer_opens_by_itself_with_an_item_for_each_option_bought_with_real_money_only()
 		{
-			const string pack = "{\"player\": {\"offers\": {\"current\": {\"heroes_pack\": {\"id\": \"heroes_pack\", \"started_at\": 1764547400, " +
-				"\"options\": {\"one\": {\"product_id\": \"pack.one\", \"rewards\": {\"level_up\": {\"gunner\": 30}}}, " +
-				"\"two\": {\"product_id\": \"pack.two\", \"rewards\": {\"level_up\": {\"captain\": 500}}}}, " +
-				"\"client\": {\"title_loc\": \"offer/heroes_pack/title\", \"options\": {\"one\": {\"discount_rate\": 20}, \"two\": {\"discount_rate\": 40}}}}}}}}";
-			using (ServerStart start = ServerStart.withWorldParts(pack))
+			using (ServerStart start = ServerStart.withWorldParts(HeroesPack))
 			{
-				// the camera's image effects of the real scene (they blur the heroes' pictures); the pack item's offsets of the
-				// heroes' pictures and its portrait, as the real prefab holds them
-				new GameObject("Main Camera").AddComponent<ImageEffects>();
-				OfferPackItem prefab = field<OfferPackItem>(Resources.Load<OfferPackWindow>("GUI/Dialogs/OfferPackWindow"), "_packItemPrefab");
-				prefab._heroOffsets.AddRange(new[] {"gunner", "captain"}.Select(hero => new OfferPackItem.HeroOffset {heroId = hero}));
-				portraitAsInPrefab(field<HeroPortraitExtension>(prefab, "_heroPortrait"));
-				Assert.True(start.toFirstRegion());
-				IGUIManager gui = start.ioc.getClass<IGUIManager>();
-				OfferPackWindow offer = null;
-				Assert.True(start.runUntil(() =>
-				{
-					offer = gui.currentWindow as OfferPackWindow;
-					if (offer == null && gui.currentWindow != null)
-						gui.currentWindow.close(true, false);
-					return offer != null && offer.isShowed;
-				}));
+				OfferPackWindow offer = shownPack(start);
 
 				// the options come sorted by their discount, the biggest first
 				OfferPackItem[] items = offer.GetComponentsInChildren<OfferPackItem>(true).Where(x => x != field<OfferPackItem>(offer, "_packItemPrefab")).ToArray();
@@ -185,6 +191,23 @@ namespace Game.Tests.Store
 				Assert.Equal(new[] {"pack.two: cancelled"}, errors);
 				Assert.True(offer.isShowed);
 				Assert.True(field<GameObject>(items[0], "_activeLayout").activeSelf);
+			}
+		}
+
+		// a pack on its last chance shows its deny-forever button (its prefab calls onDenyForeverClicked): the pack is turned down for good
+		[Fact]
+		public void a_pack_offer_on_its_last_chance_is_turned_down_for_good()
+		{
+			using (ServerStart start = ServerStart.withWorldParts(HeroesPack, "{\"player\": {\"offers\": {\"current\": {\"heroes_pack\": {\"is_last_chance\": 1}}}}}"))
+			{
+				OfferPackWindow offer = shownPack(start);
+				Assert.True(field<Button>(offer, "_denyForeverButton").gameObject.activeSelf);
+				start.runUntil(() => false, 1); // a close within half a second of the opening is ignored (GUIDialog._safeTimer)
+
+				offer.onDenyForeverClicked();
+				IPlayerState player = start.ioc.getClass<IPlayerState>();
+				Assert.True(start.runUntil(() => !offer.isShowed));
+				Assert.False(player.state.offers.current.ContainsKey("heroes_pack"));
 			}
 		}
 
@@ -235,14 +258,7 @@ namespace Game.Tests.Store
 				Assert.True(start.toFirstRegion());
 				IGUIManager gui = start.ioc.getClass<IGUIManager>();
 				((Game.Offers.OfferModel) start.ioc.getClass<Game.Offers.IOfferModel>()).chestOffersUpdate(new Dictionary<string, object>());
-				OfferChestWindow offer = null;
-				Assert.True(start.runUntil(() =>
-				{
-					offer = gui.currentWindow as OfferChestWindow;
-					if (offer == null && gui.currentWindow != null)
-						gui.currentWindow.close(true, false);
-					return offer != null && offer.isShowed;
-				}));
+				OfferChestWindow offer = shownOffer<OfferChestWindow>(start);
 				Assert.Equal("offer/chests_deal/title", field<TMPro.TextMeshProUGUI>(offer, "_title").text);
 				// a real-money offer: the platform store stand-in prices nothing, so it cannot be bought, and nothing is given
 				Assert.True(offer.isLocked);
