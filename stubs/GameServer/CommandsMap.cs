@@ -217,7 +217,15 @@ namespace GameServer
 					missionsDiff["active"] = active;
 				}
 			}
-			return change(name, diff("missions", missionsDiff));
+			JsonObject playerDiff = diff("missions", missionsDiff);
+			// the nested mission of the player's running hunt finished: the hunt is won and its rewards wait for their claim
+			string hunt = (string) World.at(_world.player, "thunt.active.ident");
+			if (finished && (string) World.at(_world.player, "thunt.active.status") == "active" && dataFile("treasure_hunts/" + hunt + ".json") is JsonObject huntTemplate
+				&& (string) huntTemplate["nested_mission_id"] == mission)
+			{
+				playerDiff["thunt"] = new JsonObject {["active"] = diff("status", "complete"), ["rewards"] = new JsonObject {["ident"] = hunt, ["rewards"] = World.copy(huntTemplate["rewards"])}};
+			}
+			return change(name, playerDiff);
 		}
 
 		// The battle with a PvP ship (battle_preview with the ship group's ident and the other player's id): its enemy is the

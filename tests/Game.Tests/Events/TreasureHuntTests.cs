@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Game.Mission;
+using Game.Tests.PvP;
 using Game.Tests.Utilities;
 using GameGUI;
 using GameGUI.Windows.TreasureHunt;
@@ -11,13 +12,13 @@ using static Game.Tests.Utilities.Fields;
 
 namespace Game.Tests.Events
 {
-	/// <summary>The start with the rewards of a hunt won waiting to be claimed</summary>
-	public sealed class HuntWonStart : System.IDisposable
+	/// <summary>The start with the tortuga hunt running (its nested mission, tortuga_1, is active in the world)</summary>
+	public sealed class HuntRunningStart : System.IDisposable
 	{
 		public readonly ServerStart start = ServerStart.withWorldParts(
-			@"{""player"": {""thunt"": {""rewards"": {""ident"": ""tortuga_hunt"", ""rewards"": {""gold"": 1000, ""premium"": 15}}}}}");
+			@"{""player"": {""thunt"": {""active"": {""ident"": ""tortuga_hunt"", ""status"": ""active""}}}}");
 
-		public HuntWonStart()
+		public HuntRunningStart()
 		{
 			Assert.True(start.toFirstRegion());
 		}
@@ -28,16 +29,16 @@ namespace Game.Tests.Events
 		}
 	}
 
-	/// <summary>The treasure hunt from the region's button: the hunts of the event, a hunt picked, its log, a hunt won's rewards</summary>
-	public class TreasureHuntTests : IClassFixture<HuntWonStart>
+	/// <summary>The treasure hunt from the region's button: the hunts of the event, a hunt picked, its log</summary>
+	public class TreasureHuntTests : IClassFixture<RegionStart>
 	{
 		private readonly ServerStart _start;
 		private readonly IGUIManager _gui;
 		private readonly IPlayerState _player;
 
-		public TreasureHuntTests(HuntWonStart huntWon)
+		public TreasureHuntTests(RegionStart region)
 		{
-			_start = huntWon.start;
+			_start = region.start;
 			_gui = _start.ioc.getClass<IGUIManager>();
 			_player = _start.ioc.getClass<IPlayerState>();
 		}
@@ -68,26 +69,45 @@ namespace Game.Tests.Events
 			model.runEvent("tortuga_hunt", answer => refused = answer.error);
 			Assert.True(_start.runUntil(() => refused));
 		}
+	}
+
+	/// <summary>A hunt won: its mission finished, the region's hunt button shows its win window, whose claim gives the rewards</summary>
+	public class TreasureHuntWinTests : IClassFixture<HuntRunningStart>
+	{
+		private readonly ServerStart _start;
+
+		public TreasureHuntWinTests(HuntRunningStart hunt)
+		{
+			_start = hunt.start;
+		}
 
 		[Fact]
 		public void the_win_window_of_a_hunt_won_claims_its_rewards_once()
 		{
 			Assert.True(_start.closeWindows());
 			ITreasureHuntModel model = _start.ioc.getClass<ITreasureHuntModel>();
-			int gold = _player.state.wealth.gold, premium = _player.state.wealth.premium;
+			IGUIManager gui = _start.ioc.getClass<IGUIManager>();
+			Data.GameObjects.GOPlayer player = _start.ioc.getClass<IPlayerState>().state;
+
+			// the hunt's mission won: the hunt is complete and its rewards (tortuga_hunt's template) wait
+			IMissionModel mission = _start.ioc.getClass<IGameModel>().getMissionModel("tortuga_1");
+			mission.missionAction("tavern_brawl", "win");
+			mission.missionFinish();
+			Assert.True(_start.runUntil(() => model.hasCurrentReward()));
+			Assert.Equal(Data.GameObjects.THStatus.complete, new TreasureHuntEventWrapper("tortuga_hunt").getStatus());
+			int gold = player.wealth.gold;
 
 			// the region's hunt button opens the win window of the hunt's rewards; its claim gives them
 			field<Button>(field<GlobalEventButton>(UnityEngine.Object.FindObjectOfType<RegionPresenter>(), "_treasureHuntBtn"), "_button").onClick.Invoke();
-			Assert.True(_start.runUntil(() => _gui.currentWindow is TreasureHuntWinWindow));
-			field<Button>(_gui.currentWindow, "_claimButton").onClick.Invoke();
+			Assert.True(_start.runUntil(() => gui.currentWindow is TreasureHuntWinWindow));
+			field<Button>(gui.currentWindow, "_claimButton").onClick.Invoke();
 			Assert.True(_start.runUntil(() => !model.hasCurrentReward()));
-			Assert.Equal(gold + 1000, _player.state.wealth.gold);
-			Assert.Equal(premium + 15, _player.state.wealth.premium);
+			Assert.Equal(gold + 1000, player.wealth.gold);
 
 			// a second claim is refused: nothing more is given
 			model.claim(reward => Assert.Fail("claimed twice"));
 			_start.runUntil(() => false, 2);
-			Assert.Equal(gold + 1000, _player.state.wealth.gold);
+			Assert.Equal(gold + 1000, player.wealth.gold);
 		}
 	}
 }
