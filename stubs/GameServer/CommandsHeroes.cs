@@ -116,16 +116,17 @@ namespace GameServer
 		private Reply staminaSkip(string name, string id, bool free)
 		{
 			JsonObject hero = playerHero(id);
-			if (hero == null || integer(hero["stamina"]) >= maxStamina(id))
+			int max = hero == null ? 0 : maxStamina(id);
+			if (hero == null || integer(hero["stamina"]) >= max)
 			{
 				return Reply.error("nothing_to_skip", id);
 			}
-			int price = free ? 0 : skipRecoverPrice(id, hero);
+			int price = free ? 0 : skipRecoverPrice(id, hero, max);
 			if (integer(World.at(_world.player, "wealth.premium")) < price)
 			{
 				return Reply.error("not_enough_premium", id);
 			}
-			JsonObject heroDiff = new JsonObject {["stamina"] = maxStamina(id), ["stamina_timestamp"] = 0, ["stamina_left"] = 0};
+			JsonObject heroDiff = new JsonObject {["stamina"] = max, ["stamina_timestamp"] = 0, ["stamina_left"] = 0};
 			if ((string) hero["status"] == "recovery")
 			{
 				heroDiff["status"] = "open";
@@ -145,12 +146,11 @@ namespace GameServer
 
 		// none while the rest of the recovery is within the free time; else the price for the hero's weight, its share of a full
 		// recovery, between the min and max prices
-		private int skipRecoverPrice(string heroId, JsonObject hero)
+		private int skipRecoverPrice(string heroId, JsonObject hero, int max)
 		{
 			JsonObject stamina = (JsonObject) dataFile("heroes.json")["stamina"];
 			int cost = integer(stamina["battle_cost"]);
 			int part = integer(stamina["restore_time"]);
-			int max = maxStamina(heroId);
 			long next = (string) hero["status"] == "on_duty" ? (long) World.number(hero["stamina_left"] ?? 0) : (long) World.number(hero["stamina_timestamp"] ?? 0) - now;
 			long left = next + ((max - integer(hero["stamina"])) / cost - 1) * part;
 			if (left <= integer(stamina["free_time_left"]))
