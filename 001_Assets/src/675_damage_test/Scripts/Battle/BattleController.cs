@@ -1327,7 +1327,7 @@ namespace Game.Battle {
                 if (_battleModel.currentStep != null && !(_battleState is SelectorBattleState)) {
 					gestureComplete((float) defaultBattleDynamicDifficultyResult);
                 } else if (_battleState is SelectorBattleState) {
-                    GOHero[] heroes = _battleModel.getHeroes(HeroSide.Enemy);
+                    GOHero[] heroes = Array.FindAll(_battleModel.getHeroes(HeroSide.Enemy), hero => hero.IsLive);
                     gestureData(heroes[_rnd.Next(heroes.Length)]);
                 }
 				return;
