@@ -21,6 +21,7 @@ public class ClanLadderElement : ClanElement
 
 	LockableContainer locker;
 
+	Sprite _defaultJoinSprite;
 	bool _lockedJoin;
 	string _joinFailedReason;
 
@@ -74,6 +75,8 @@ public class ClanLadderElement : ClanElement
 
 	void trylockJoin(JoinReason reason)
 	{
+		_lockedJoin = false;
+		if (_defaultJoinSprite != null) joinSprite.sprite = _defaultJoinSprite;
 		switch (reason)
 		{
 			case JoinReason.ratingpowerfailed:
@@ -99,6 +102,7 @@ public class ClanLadderElement : ClanElement
 
 	void lockJoin(lockReason reason)
 	{
+		if (_defaultJoinSprite == null) _defaultJoinSprite = joinSprite.sprite;
 		joinSprite.sprite = GUIConstant.ButtonLocked;
 		_joinFailedReason = reason.ToString();
 		_lockedJoin = true;
@@ -122,7 +126,7 @@ public class ClanLadderElement : ClanElement
 				guiLocalized.translate("reject", clanReject);
 			}
 		}
-		clanReject.gameObject.SetActive(rejected);
+		if (clanReject != null) clanReject.gameObject.SetActive(rejected);
 		joinButton.gameObject.SetActive(!rejected);
 	}
 
