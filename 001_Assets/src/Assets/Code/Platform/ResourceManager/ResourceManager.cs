@@ -9,6 +9,7 @@ namespace Platform
 	{
 		private const string LogTag = "ResourceManager";
 		private const string BundleResourcesPath = "bundle_resources";
+		private const string BundleAssetsPath = "assets/bundleresources/";
 
 		private string[] SpriteFileExtensions = { "tga", "psd", "png", "jpg" };
 		private string[] AnimationFileExtensions = { "anim", "fbx" };
@@ -240,7 +241,7 @@ namespace Platform
 
 					if (name.Contains(path))
 					{
-						result.Add(getResource<T>(name));
+						result.Add(bundlesLoad<T>(name.Substring(BundleAssetsPath.Length)));
 					}
 				}
 			}
