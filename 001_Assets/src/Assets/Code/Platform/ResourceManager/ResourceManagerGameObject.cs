@@ -240,12 +240,12 @@ namespace Platform
 					{
 						if (onProgress != null)
 							onProgress(webRequest.downloadProgress, isLocalBundle);
-						yield return null;
 					}
+					yield return null;
 				}
 				while (!webRequest.isDone);
 
-				if (webRequest.isNetworkError)
+				if (webRequest.isNetworkError || webRequest.isHttpError)
 				{
 					if (tryNum < TryCount)
 					{
