@@ -43,7 +43,7 @@ namespace GameGUI.Animations {
                 return;
             }
             var state = syncTo.GetCurrentAnimatorStateInfo(layerIndex);
-            if(stateNamesAllowed!=null && !stateNamesAllowed.has(state.IsName)) {
+            if(stateNamesAllowed!=null && stateNamesAllowed.Length>0 && !stateNamesAllowed.has(state.IsName)) {
                 return;
             }
             
