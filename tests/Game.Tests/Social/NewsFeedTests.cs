@@ -44,6 +44,22 @@ namespace Game.Tests.Social
 			Assert.Equal("news/patchnote/title", field<Text>(gui.currentWindow, "_title").text);
 		}
 
+		// news the server adds while the window is open comes in news_feed.list: the model's state handler is called as the
+		// client calls it on that change
+		[Fact]
+		public void a_fresh_article_that_comes_while_the_window_is_open_shows_first()
+		{
+			NewsFeedWindow window = openNews();
+			_start.ioc.getClass<IPlayerState>().state.news_feed.list["n3"] = new Data.GameObjects.GONewsFeedEvent
+			{
+				created_at = 1764547300, start_time = 1764547300, expiration_time = 1893456000,
+				message = "The kraken was sighted off Nassau.", type = "news", subtype = "event"
+			};
+			((NewsFeedModel) _start.ioc.getClass<INewsFeedModel>()).dataUpdate(new Dictionary<string, object>());
+
+			Assert.Equal(new[] { "n3", "n1", "n2" }, field<List<NewsFeedInfoWrapper>>(window, "_data").Select(item => item.ident));
+		}
+
 		private NewsFeedWindow openNews()
 		{
 			Assert.True(_start.toFirstRegion());

@@ -143,6 +143,11 @@ namespace GameGUI.Windows.NewsFeed
                 {
                     _data[index] = data[i];
                 }
+                else
+                {
+                    _data.Insert(i, data[i]);
+                    createCarousel = true;
+                }
             }
             if (createCarousel)
             {
