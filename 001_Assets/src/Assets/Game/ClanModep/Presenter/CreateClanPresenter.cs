@@ -113,7 +113,7 @@ namespace GameGUI.Windows.Clan
         private void clanChangeError(string message)
         {
             MessageBoxWindow.showError(message);
-            _createWindow.clanName = _playerState.state.clan.info != null ?
+            _createWindow.clanName = _playerState.state.clan != null && _playerState.state.clan.info != null ?
                 _playerState.state.clan.info.name : string.Empty;
             _createWindow.loadingActive = false;
         }
