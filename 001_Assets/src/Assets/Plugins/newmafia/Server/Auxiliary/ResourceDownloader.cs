@@ -85,15 +85,15 @@ namespace Server.Auxiliary
             lock (_downloadQueue)
             {
                 _downloadQueue.Enqueue(serverDataToUpdate);
-            }
-            if (!_active)
-            {
-                _log.Log(LogTag, "Thread start.");
+                if (!_active)
+                {
+                    _log.Log(LogTag, "Thread start.");
 
-                _active = true;
-                _thread = new Thread(worker);
-                _thread.Name = LogTag;
-                _thread.Start();
+                    _active = true;
+                    _thread = new Thread(worker);
+                    _thread.Name = LogTag;
+                    _thread.Start();
+                }
             }
 
             return serverDataToUpdate;
@@ -104,9 +104,13 @@ namespace Server.Auxiliary
             while (_active)
             {
                 Thread.Sleep(1);
-                if (_downloadQueue.Count == 0)
+                lock (_downloadQueue)
                 {
-                    break;
+                    if (_downloadQueue.Count == 0)
+                    {
+                        _active = false;
+                        return;
+                    }
                 }
 
                 ResourceDownloadInfo task;
@@ -196,17 +200,19 @@ namespace Server.Auxiliary
             int responseCode = 0;
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                responseCode = (int)response.StatusCode;
-                if (responseCode != 200)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return responseCode;
-                }
-                using (System.IO.Stream input = response.GetResponseStream())
-                {
-                    using (System.IO.FileStream output = IOFile.Create(target))
+                    responseCode = (int)response.StatusCode;
+                    if (responseCode != 200)
                     {
-                        Utils.copyStreamTo(input, output);
+                        return responseCode;
+                    }
+                    using (System.IO.Stream input = response.GetResponseStream())
+                    {
+                        using (System.IO.FileStream output = IOFile.Create(target))
+                        {
+                            Utils.copyStreamTo(input, output);
+                        }
                     }
                 }
             }
@@ -216,6 +222,7 @@ namespace Server.Auxiliary
                 if (errorResp != null)
                 {
                     responseCode = (int)errorResp.StatusCode;
+                    errorResp.Close();
                 }
             }
 
