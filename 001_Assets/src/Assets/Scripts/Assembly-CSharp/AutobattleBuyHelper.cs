@@ -11,10 +11,12 @@ public static class AutobattleBuyHelper
 		storeModel.getStoreItems(ProductCategory.auto_battle, delegate(System.Collections.Generic.IList<ProductWrapper> products)
 		{
 			ProductWrapper autobattleProduct = default(ProductWrapper);
-			if (products != null && products.Count > 0)
+			if (products == null || products.Count == 0)
 			{
-				autobattleProduct = products[0];
+				storeModel.Dispose();
+				return;
 			}
+			autobattleProduct = products[0];
 			GameGUI.MessageBoxWindow simpleWarningWindow = SimpleWarningWindow.show(SimpleWarningWindow.ResourceType.NoAutoBattlePoints, new GameGUI.MessageBoxWindow.Params
 			{
 				buttonType = GameGUI.MessageBoxWindow.ButtonsType.OkCancel,
