@@ -27,6 +27,7 @@ namespace Data.Battle
         {
             gestureName = gesture.gestureName;
             gesturePosition = gesture.gesturePosition;
+            gestureScale = gesture.gestureScale;
             gestureDuration = gesture.gestureDuration;
             accelerationPow = gesture.accelerationPow;
             useUnityTime = gesture.useUnityTime;
