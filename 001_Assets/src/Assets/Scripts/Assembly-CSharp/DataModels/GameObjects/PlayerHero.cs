@@ -22,7 +22,7 @@ namespace Data.GameObjects
                     } else {
                         var hireHero = hireHeroes.FirstOrDefault(x => x.id == tm);
                         if (hireHero != null) {
-                            teamHeroes.Add(hireHero.hero.copyMerc(hireHero.heroId, hireHero.heroId));
+                            teamHeroes.Add(hireHero.hero.copyMerc(hireHero.id, hireHero.heroId));
                         }
                     }
                 }
