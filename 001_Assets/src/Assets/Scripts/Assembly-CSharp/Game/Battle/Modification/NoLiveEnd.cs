@@ -43,6 +43,10 @@ namespace Game.Battle.Modification
 							return false;
 						}
 					}
+					else
+					{
+						return false;
+					}
 				}
 			}
 
