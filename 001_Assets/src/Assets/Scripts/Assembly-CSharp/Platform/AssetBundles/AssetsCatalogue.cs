@@ -93,7 +93,7 @@ namespace Platform.AssetBundles
 
             for (int i = 0; i < levels.Count; i++)
             {
-                List<string> levelBundles = _catalogue.bundles[levels[i]];
+                List<string> levelBundles = new List<string>(_catalogue.bundles[levels[i]]);
 
                 removeExceptionBundles(ref levelBundles, levels);
 
