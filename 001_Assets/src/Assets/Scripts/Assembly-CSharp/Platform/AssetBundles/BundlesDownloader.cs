@@ -179,6 +179,8 @@ namespace Platform.AssetBundles
                     if (!_bundlesOnServer.TryGetValue(serverBundlePath, out bundleRevision))
                     {
                         _log.LogErrorFormat(LogTag, "Bundle {0} was not found on server!", serverBundlePath);
+                        isError = true;
+                        _remainTaskCount--;
                         continue;
                     }
 
