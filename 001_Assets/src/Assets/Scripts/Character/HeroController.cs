@@ -523,6 +523,9 @@ public class HeroController : MonoBehaviour
 
 	private void setWeapon(Transform weapon, Transform weaponBone)
 	{
+		if (weaponBone == null)
+			return;
+
 		weaponBone.gameObject.ClearMaterials();
 
 		for (int i = weaponBone.childCount - 1; i >= 0; i--)
@@ -604,17 +607,17 @@ public class HeroController : MonoBehaviour
 			var path = animations[i];
 			var resource = this._resourceManager.instance.getResource<AnimationClip>(path);
 
-			this.animation.AddClip(resource, path);
-			this.animation[path].time = animationTime;
+			this.animation.AddClip(resource, resource.name);
+			this.animation[resource.name].time = animationTime;
 
 			if (i == 0)
 			{
-				this.animation.Play(path);
-				this.animation.clip = this.animation[path].clip;
+				this.animation.Play(resource.name);
+				this.animation.clip = this.animation[resource.name].clip;
 			}
 			else
 			{
-				this.animation.Blend(path);
+				this.animation.Blend(resource.name);
 			}
 		}
 	}
