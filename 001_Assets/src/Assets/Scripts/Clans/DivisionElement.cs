@@ -71,6 +71,7 @@ public class DivisionElement : ClanElement
 		clanWarTextButton.onClick.RemoveAllListeners();
 
 		clanWarText.text = string.Empty;
+		clanWarElements.gameObject.SetActive(true);
 		if (warState == ClanWarState.not_available)
 		{
 			clanWarElements.gameObject.SetActive(false);
