@@ -141,6 +141,10 @@ namespace GameGUI
             {
                 requiredMoney = _requiredMoney;
             }
+            else if (_requiredClanStash > 0)
+            {
+                requiredClanStash = _requiredClanStash;
+            }
             else
             {
                 required = _required;
@@ -167,6 +171,11 @@ namespace GameGUI
 
         public void reInit()
         {
+            _crossedOut = false;
+            if (_strike != null)
+            {
+                _strike.SetActive(false);
+            }
             required = null;
             requiredMoney = null;
 
@@ -290,7 +299,8 @@ namespace GameGUI
                 {
                     _priceText.gameObject.SetActive(false);
                 }
-                _priceImageContainer.SetActive(false);
+                if (_priceImageContainer != null)
+                    _priceImageContainer.SetActive(false);
                 if (_pricesContaner != null)
                 {
                     _pricesContaner.gameObject.SetActive(true);
