@@ -20,6 +20,8 @@ public class SendStatOnScroll : MonoBehaviour
 	{
 		if (!String.IsNullOrEmpty(_gameModel.instance.remoteLoad(String.Format(FlagName, windowName))))
 			return;
+
+		GetComponent<ScrollRect>().onValueChanged.AddListener(scrolled);
 	}
 
 	private void scrolled(Vector2 value)
