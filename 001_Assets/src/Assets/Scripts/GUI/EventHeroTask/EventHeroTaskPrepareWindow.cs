@@ -217,7 +217,8 @@ namespace GameGUI.Windows.Events
 			_tabPanel.refresh();
 			_tabPanel.currentTab = BattlePrepareWindow.Tabs.Effective;
 
-			locDuration = _duration.text;
+			if (locDuration == null)
+				locDuration = _duration.text;
 
 			setStateUnselected();
 			updateScrollContent();
