@@ -77,7 +77,7 @@ public class EnvironmentOverride : MonoBehaviour
       if (!_imageEffects) return;
     }
 
-    if (!fogOverride) return;
+    if (!dofOverride && !fogOverride) return;
 
     
     _initialized = true;
@@ -94,7 +94,8 @@ public class EnvironmentOverride : MonoBehaviour
     if (!_initialized) return;
 
     toggleDoF(false);
-    toggleFog(false);
+    if (fogOverride) toggleFog(false);
+    _initialized = false;
   }
 
   private void toggleDoF(bool overrided)
