@@ -211,6 +211,7 @@ namespace GameGUI.Widgets
 
             if(hero.isOnRent())
             {
+                _guiTimer.instance.tryRemoveTimer(_recoveryText);
                 _recoveryText.text = TheGame.ioc.getClass<Data.ILocalization>().localizedOrKey("dialog/general/mercenary");
                 
                 _recoveryGroup.alpha = 1;
@@ -220,6 +221,7 @@ namespace GameGUI.Widgets
             
             if (hero.inLove())
             {
+                _guiTimer.instance.tryRemoveTimer(_recoveryText);
                 _recoveryText.text = TheGame.ioc.getClass<Data.ILocalization>().localizedOrKey("dialog/general/coupling");
                 _recoveryGroup.alpha = 1;
                 _recoveryGroup.gameObject.SetActive(true);
