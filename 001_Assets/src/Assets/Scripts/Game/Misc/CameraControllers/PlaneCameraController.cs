@@ -81,8 +81,8 @@ public class PlaneCameraController : CameraController
 		if (CurrentMovementType == MovementType.Clamped)
 		{
 			var position = LookAtTarget.position;
-			position.x = Mathf.Clamp(position.x, CameraBounds.min.x, CameraBounds.max.x);
-			position.z = Mathf.Clamp(position.z, CameraBounds.min.z, CameraBounds.max.z);
+			position.x = Mathf.Clamp(position.x, CameraBounds.min.x + this.transform.position.x, CameraBounds.max.x + this.transform.position.x);
+			position.z = Mathf.Clamp(position.z, CameraBounds.min.z + this.transform.position.z, CameraBounds.max.z + this.transform.position.z);
 			LookAtTarget.position = position;
 
 			TargetCamera.fieldOfView = Mathf.Clamp(TargetCamera.fieldOfView, FovMinMaxDefault.x, FovMinMaxDefault.y);
