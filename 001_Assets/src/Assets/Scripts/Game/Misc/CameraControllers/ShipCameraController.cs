@@ -89,8 +89,8 @@ public class ShipCameraController : CameraController
 		if (CurrentMovementType == MovementType.Clamped)
 		{
 			var position = LookAtTarget.position;
-			position.y = Mathf.Clamp(position.y, CameraBounds.min.y, CameraBounds.max.y);
-			position.z = Mathf.Clamp(position.z, CameraBounds.min.z, CameraBounds.max.z);
+			position.y = Mathf.Clamp(position.y, CameraBounds.min.y + this.transform.position.y, CameraBounds.max.y + this.transform.position.y);
+			position.z = Mathf.Clamp(position.z, CameraBounds.min.z + this.transform.position.z, CameraBounds.max.z + this.transform.position.z);
 			LookAtTarget.position = position;
 
 			TargetCamera.fieldOfView = Mathf.Clamp(TargetCamera.fieldOfView, FovMinMaxDefault.x, FovMinMaxDefault.y);
