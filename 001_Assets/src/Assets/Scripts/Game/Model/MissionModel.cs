@@ -269,7 +269,7 @@ namespace Game.Mission
 			var mission = missionWrapper.mission;
 			var missionTemplate = missionWrapper.missionTemplate;
 
-			var encounterDictionary = mission.encounter;
+			var encounterDictionary = mission?.encounter;
 			if (encounterDictionary == null) {
 				return 0;
 			}
