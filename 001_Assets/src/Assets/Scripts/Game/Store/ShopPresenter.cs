@@ -65,6 +65,7 @@ namespace Game.Store
             {
                 GameGUI.MessageBoxWindow.showMessage("error/google_play_unavailable", "dialog/button/more_info",
                     () => { Application.OpenURL(StoreProblemURL); }, () => { }, false);
+                _eventDispatcher.instance.removeEventListener("techtree_changes", reopenWindow);
                 storeModel.Dispose();
             });
         }
@@ -88,8 +89,9 @@ namespace Game.Store
         private void tryToReopenWindow(ProductCategory category, Action<ShopWindow> initWindow = null)
         {
             GameGUI.IGUIManager manager = TheGame.ioc.getClass<GameGUI.IGUIManager>();
-            ShopWindow currentWindow = manager.currentWindow as ShopWindow;
-            currentWindow.close(true, false);
+            ShopWindow currentWindow = manager.currentWindow as ShopWindow ?? _shopWindow;
+            if (currentWindow != null)
+                currentWindow.close(true, false);
             showStore(category, initWindow);
         }
 
