@@ -793,7 +793,7 @@ public class ShipsBattleController : MonoBehaviour
 			changeCurrentState(ClanWarPlayerState.search_opponent);
 		}
 		
-		if (_currentState == ClanWarPlayerState.waiting_for_start_battle)
+		if (_currentState == ClanWarPlayerState.waiting_for_start_battle && _clanWarMediator != null)
 		{
 			_clanWarMediator.showPrepare();
 		}
