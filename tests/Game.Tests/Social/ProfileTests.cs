@@ -18,7 +18,9 @@ namespace Game.Tests.Social
 	{
 		public class Start : IDisposable
 		{
-			public readonly ServerStart server = new ServerStart();
+			// player 2002 shows a ship but no defence team
+			public readonly ServerStart server = ServerStart.withWorldParts(
+				"{\"profiles\": {\"2002\": {\"tech_tree\": {\"ship_name\": \"brigantine\", \"ident\": \"brigantine\", \"buffs\": {}}}}}");
 			public readonly bool inRegion;
 
 			public Start()
@@ -86,6 +88,27 @@ namespace Game.Tests.Social
 			Assert.True(_start.server.runUntil(() => gui.currentWindow is MessageBoxWindow));
 			Assert.Empty(gui.getAllWindows<ProfileWindow>().Where(window => window.isShowed));
 			gui.currentWindow.close(true);
+		}
+
+		[Fact]
+		public void another_players_ship_opens_from_his_profile_though_he_has_no_defence_team()
+		{
+			IGUIManager gui = _start.server.ioc.getClass<IGUIManager>();
+			ProfilePresenter presenter = global::Core.IoCUtility.instantiateWithDependencies<ProfilePresenter>(_start.server.ioc, "2002");
+			Assert.True(_start.server.runUntil(() => gui.currentWindow is ProfileWindow window && field<Text>(window, "_profileName").text == "Calico Jack"));
+
+			// the ship button's click (headless the window's filling stops at its progress art, before the button shows)
+			typeof(ProfilePresenter).GetMethod("onLookAtShip", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(presenter, null);
+			Assert.True(_start.server.runUntil(() => gui.currentScreen is TechTreeScreen screen && screen.isReady));
+			Assert.Equal("brigantine", ((TechTreeScreen) gui.currentScreen).techTree.ident);
+
+			while (gui.currentWindow != null)
+			{
+				gui.currentWindow.close(true, false);
+				UnityEngine.Engine.frame();
+			}
+			gui.openPreviousScreen();
+			Assert.True(_start.server.runUntil(() => gui.currentScreen != null && gui.currentScreen.name == ServerStart.FirstRegion && gui.currentScreen.isReady));
 		}
 
 		[Fact]

@@ -121,7 +121,7 @@ namespace GameGUI.Windows.Profile
             updatePrivateMessageButtonState();
 
             revisibleClanItems();
-            if (false == string.IsNullOrEmpty(profile.clan.name))
+            if (profile.clan != null && false == string.IsNullOrEmpty(profile.clan.name))
                 _profileView.setClanData(profile.clan.id, profile.clan.name, profile.clan.avatar, profile.clan.region, ClanGOHelper.isClanInWar, profile.clan.league);
 
             if (profile.clan_info == null)
@@ -326,7 +326,8 @@ namespace GameGUI.Windows.Profile
         private void onLookAtShip()
         {
             if (!GUIUtils.checkActiveDialog(_profileView)) return;
-            var team = _showingProfile.defenders.defenders == null ? null : _showingProfile.defenders.defenders.team;
+            var team = _showingProfile.defenders == null || _showingProfile.defenders.defenders == null
+                ? null : _showingProfile.defenders.defenders.team;
             _guiManager.openScreen<TechTreeScreen>(_showingProfile.tech_tree.ident, screen => { screen.setShipInfo(_showingProfile.tech_tree, team, !isMe); });
         }
 
