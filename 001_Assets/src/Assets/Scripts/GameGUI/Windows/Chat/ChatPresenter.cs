@@ -266,7 +266,7 @@ namespace GameGUI.Chat
 
 					var storage = _chatModel.remoteChatStorage;
 
-					if (roomList.All(x => x.id != _chatModel.remoteChatStorage.last_channel))
+					if (roomList.Count > 0 && roomList.All(x => x.id != _chatModel.remoteChatStorage.last_channel))
 					{
 						//if stored room is lost, we are going to the first room or to "lastIndex" if exist
 						if (_lastIndex == -1)
@@ -325,6 +325,9 @@ namespace GameGUI.Chat
 			_currentRoomType = type;
 
 			_historyLoad = false;
+
+			_chatWindow.onMessagesStartReached -= getChunkByUser;
+			_chatWindow.onMessagesStartReached += getChunkByUser;
 
 			var storage = _chatModel.remoteChatStorage;
 			storage.last_channel = _currentRoomId;
