@@ -45,6 +45,7 @@ namespace GameGUI.Windows.Clan
         private void clanRatingInfo(GOClanLog data)
         {
             clanRating.text = GUIUtils.formatNumber(data.clanRating);
+            clanRating.gameObject.SetActive(true);
             eventInfo.SetActive(true);
             if (data.rating_change > 0)
             {
