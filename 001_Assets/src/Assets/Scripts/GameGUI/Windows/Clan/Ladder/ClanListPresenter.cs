@@ -56,6 +56,7 @@ namespace GameGUI.Windows.Clan.Ladder
         private bool _isShowWindow;
         private bool _searchInProgress;
         private bool _prevBoardNotComplete;
+        private bool _searchAgain;
         private int _currentSearchPage = 1;
 
         public ClanListPresenter(IClanModel clanModel, IGUIManager guiManager, IEventDispatcher eventDispatcher, IGameModel gameModel, IPlayersSearchModel playerSearchModel)
@@ -141,7 +142,11 @@ namespace GameGUI.Windows.Clan.Ladder
         
         private void getBoard(int nextPageId)
         {
-            if (_searchInProgress){	return; }
+            if (_searchInProgress)
+            {
+                if (nextPageId == 1) _searchAgain = true;
+                return;
+            }
 
             _searchInProgress = true;
 
@@ -194,6 +199,15 @@ namespace GameGUI.Windows.Clan.Ladder
 
         private void receiveList()
         {
+            if (_searchAgain)
+            {
+                _searchAgain = false;
+                _searchInProgress = false;
+                _currentSearchPage = 1;
+                getBoard(_currentSearchPage);
+                return;
+            }
+
             _currentSearchPage++;
             updateLadder();
             var count = _listWindow.currentTab == Tabs.Clans ? _clanList.Count : _playersList.Count;
@@ -281,6 +295,7 @@ namespace GameGUI.Windows.Clan.Ladder
             }
             _prevBoardNotComplete = false;
             _searchInProgress = false;
+            _searchAgain = false;
             modelsDesubscribe();
             _listWindow.setTab(tab);
             loadBoard(null);
