@@ -65,7 +65,7 @@ namespace GameGUI.Windows.Clan
 
             if (haveContext)
             {
-                if (reason != InviteReason.none)
+                if (reason != InviteReason.canInvite)
                 {
                     inviteMenuItem.lockContextMenu(reason.getToolTipKey(), reason == InviteReason.youngUser ? ClanGOHelper.playerClanData.settings.req_level_invite : (object)null);
                 }
