@@ -193,6 +193,8 @@ namespace GameGUI.Windows.FactionEvent
                 if (_currentTab < _data.milestone)
                 {
                     counter = goals[id].goal;
+                    if (pevGoals != null && pevGoals.ContainsKey(id))
+                        counter -= pevGoals[id].goal;
                     isDone = true;
                 }
                 else if (_currentTab == _data.milestone)
