@@ -110,6 +110,10 @@ public class ShipsAIController: MonoBehaviour
 			radiusFrom = radiusId > 0 ? radius [radiusId - 1] : minRadius;
 			radiusTo = radius [radiusId];
 		}
+		else
+		{
+			yield break;
+		}
 		while (gameObject.activeSelf) {
 			Vector3 position = getPosition (radiusFrom, radiusTo);
 			if (isDotInSquad (position, _regionBorderSize) && ship.isReachable(position)) {				
