@@ -438,6 +438,10 @@ namespace Game.Store
                         _gameEffects.unblockInput(BlockSender.ShopModel);
                     }
                 }
+                else
+                {
+                    _gameEffects.unblockInput(BlockSender.ShopModel);
+                }
             }
             else
             {
