@@ -357,7 +357,7 @@ namespace Platform
         public static void sendMessageUp<T>(this GameObject gameObject, Action<T> action, bool firstOccurence = true) where T : class
         {
             Transform currentParent = gameObject.transform.parent;
-            T handler = currentParent.GetComponentInParent<T>();
+            T handler = currentParent == null ? null : currentParent.GetComponentInParent<T>();
             while (handler != null)
             {
                 action(handler);
