@@ -55,10 +55,17 @@ public static class HelpshiftHelper
 			// Get instance of HelpshiftSDK.
 			Helpshift.HelpshiftSdk helpshiftInstance =  HelpshiftSdk.getInstance();
 
-			helpshiftInstance.updateMetaData(getCommonMetaData());
+			if (helpshiftInstance != null)
+			{
+				helpshiftInstance.updateMetaData(getCommonMetaData());
 
-			Dictionary<string,object> customIssueFields = new Dictionary<string,object> ();
-			helpshiftInstance.showConversation (customIssueFields);
+				Dictionary<string,object> customIssueFields = new Dictionary<string,object> ();
+				helpshiftInstance.showConversation (customIssueFields);
+			}
+			else
+			{
+				PhoneUtility.openHelpshiftUpdateHelpURL ();
+			}
 		}
 
 	}
