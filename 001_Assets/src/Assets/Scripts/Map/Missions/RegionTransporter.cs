@@ -96,7 +96,7 @@ namespace Game.Mission {
 
         public bool transportToMainEncounter() {
             List<string> openedRegionsIds = getSortedOpenedRegions();
-            if (openedRegionsIds == null) {
+            if (openedRegionsIds == null || openedRegionsIds.Count == 0) {
                 return false;
             }
 
