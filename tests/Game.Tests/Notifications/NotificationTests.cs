@@ -70,6 +70,21 @@ namespace Game.Tests.Notifications
 		}
 
 		[Fact]
+		public void a_second_faction_event_reward_added_to_the_badges_updates_the_badge_that_counts_them()
+		{
+			int shown = -1;
+			NotifiableFiltering badge = new GameObject("faction_reward_badge").AddComponent<NotifiableFiltering>();
+			badge.filter = notifications => { shown = notifications.count(); return null; };
+			_badges.addNotifiable(badge, NotificationType.FactionEventReward);
+
+			_badges.notificationsForTypeAdd(NotificationType.FactionEventReward, new List<string> { "1" });
+			_badges.notificationsForTypeAdd(NotificationType.FactionEventReward, new List<string> { "2" });
+
+			Assert.Equal(2, shown);
+			_badges.removeNotifiable(badge);
+		}
+
+		[Fact]
 		public void a_finished_cabin_upgrade_raises_the_ship_badge_and_a_pop_up_whose_tap_opens_the_ship()
 		{
 			IGUIManager gui = _start.ioc.getClass<IGUIManager>();

@@ -236,7 +236,7 @@ namespace GameGUI.Notification
             if (_list.TryGetValue(type, out current) && current != null)
             {
                 notifications.RemoveAll(current.Contains);
-                current.AddRange(notifications);
+                current = current.Concat(notifications).ToList();
             }
             else
             {
