@@ -224,6 +224,18 @@ public class UsersLibrary : UserInfoLoader<GOUserInfoWrapper>, IUsersLibrary
             {
                 _eventDispatcher.executeEvent("profile_update", data);
             }
+
+            //Sending active callbacks
+            for (int i = _infoRequests.Count - 1; i >= 0; --i)
+            {
+                if (!checkInfoIsLoaded(_infoRequests[i], updUsers))
+                {
+                    continue;
+                }
+
+                executeOnComplete(_infoRequests[i]);
+                _infoRequests.RemoveAt(i);
+            }
         }
     }
 
