@@ -7,6 +7,7 @@ using Server.Auxiliary;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Events;
 
 namespace GameGUI.Windows.LevelUp {
   public class LevelUpWindow : GUIDialog {
@@ -31,6 +32,7 @@ namespace GameGUI.Windows.LevelUp {
 
     private Queue<LevelUpHandle> _handlesList;
     private ILevelUpModel _levelModel;
+    private UnityAction _claimAction;
 
     private LazyInjection<ISmartFactory<ILevelUpModel>> _levelModelFactory
       = new LazyInjection<ISmartFactory<ILevelUpModel>>();
@@ -102,14 +104,19 @@ namespace GameGUI.Windows.LevelUp {
         }
       }
 
+      if (_claimAction != null) {
+        _claimButton.onClick.RemoveListener(_claimAction);
+        _claimAction = null;
+      }
       if (hasRewards) {
         _rewardsPanel.setRewards(handle.recompense);
-        _claimButton.onClick.AddListener(() => {
+        _claimAction = () => {
           RewardBlender blender = RewardBlender.load();
 
           blender.showUI(_claimButton.transform.position, handle.recompense);
           handle.Dispose();
-        });
+        };
+        _claimButton.onClick.AddListener(_claimAction);
       } else {
         handle.Dispose();
       }
