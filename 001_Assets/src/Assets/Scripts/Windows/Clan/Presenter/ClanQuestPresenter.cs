@@ -156,7 +156,7 @@ namespace GameGUI.Windows
 
 			_memberList = new List<EventMemberInfo>();
 			var members = _playerState.instance.state.clan.members;
-			_clanModel.getLoadClanMembers(members);
+			var loadedMembers = _clanModel.getLoadClanMembers(members);
 			var data = new Dictionary<string, ClanEventUserData>(clanEvent.eventData.data);
 			foreach (var user in members)
 			{
@@ -182,7 +182,7 @@ namespace GameGUI.Windows
 					isClanMember = isClanMember,
 					points = user.Value.diff,
 					reward = (isPlayer && clanEvent.state == ClanEventWrapper.ClanEventState.finished) && clanEvent.eventData.rewards.shared != null ? clanEvent.eventData.rewards.shared.clan_points : clanEvent.getAdditionalReward(user.Key),
-					member = new GOClanMember(),
+					member = loadedMembers.Find(currentMember => currentMember.user.id == user.Key) ?? new GOClanMember(),
 					pointsLoc = clanEvent.template.client.goal_title,
 				});
 			}
