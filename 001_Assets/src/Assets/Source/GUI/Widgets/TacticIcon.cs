@@ -113,7 +113,7 @@ namespace GameGUI {
         return;
       }
 
-      iconObject.color = new Color(0.7f, 0.7f, 0.7f);
+      _icon.color = new Color(0.7f, 0.7f, 0.7f);
     }
 
     public void OnPointerUp(PointerEventData eventData) {
@@ -121,7 +121,7 @@ namespace GameGUI {
         return;
       }
 
-      iconObject.color = Color.white;
+      _icon.color = Color.white;
       if (onUseTactic != null) {
         onUseTactic(tacticId);
       }
