@@ -12,7 +12,7 @@ public class RandomWithChance : Random
 
 	private int getRandom()
 	{
-		return this.Next (101);
+		return this.Next (100) + 1;
 	}
 
 	public virtual bool isChanceSuccess(int chance)
