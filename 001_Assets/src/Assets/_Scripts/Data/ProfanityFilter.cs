@@ -85,7 +85,8 @@ namespace Data
 
             var config = new FilterConfig
             {
-                BadWords = badWords.ToArray()
+                BadWords = badWords.ToArray(),
+                ReplaceString = "****"
             };
             Init(config);
         }
@@ -202,7 +203,7 @@ namespace Data
         private static string[] localeBadWords(string locale)
         {
             string locale_bad_words = TheGame.ioc.getClass<IStorage>(false).readText(string.Format("offensive_words_{0}", locale));
-            return locale_bad_words == null ? new string[] {} : locale_bad_words.Split('\n');
+            return locale_bad_words == null ? new string[] {} : locale_bad_words.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
     }
 }
