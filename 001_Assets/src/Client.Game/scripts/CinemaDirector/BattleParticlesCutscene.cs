@@ -34,12 +34,12 @@ public class Trail : CinemaGlobalAction
 
 				if(string.IsNullOrEmpty(heroName) || !isRightTrail && !isLeftTrail)
 				{
-					return null;
+					return _trails;
 				}
 				BattleCutscene battle = gameObject.GetComponentInParent<BattleCutscene>();
 				if(battle == null || battle.transform == null)
 				{
-					return null;
+					return _trails;
 				}
 
 				Transform heroGO = SceneUtils.findChildRecursive(battle.transform, heroName);
