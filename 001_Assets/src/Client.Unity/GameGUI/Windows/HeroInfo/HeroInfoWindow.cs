@@ -836,7 +836,7 @@ namespace GameGUI.Windows.HeroInfo
             // Slot count can't change without pocket upgrade (player level up) so refreshing existent object is safe
             if (_bookItems.Count == 0 || _bookItems.Count < gearWrappers.Count)
             {
-                _bookItems = refreshGear(_booksLayout, gearWrappers.Count - _bookItems.Count);
+                _bookItems.AddRange(refreshGear(_booksLayout, gearWrappers.Count));
             }
 
             setGearData(after, before, _bookItems, gearWrappers);
