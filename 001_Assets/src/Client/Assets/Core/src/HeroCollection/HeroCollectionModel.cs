@@ -359,6 +359,10 @@ namespace Game.HeroCollection
                 else // server has forgotten the hero
                 {
                     var all = allHeroes.Find(hero1 => hero1.id == heroId);
+                    if (all == null)
+                    {
+                        continue;
+                    }
                     all.status = GOHeroStatus.none;
                     all.stamina = 0;
                 }
