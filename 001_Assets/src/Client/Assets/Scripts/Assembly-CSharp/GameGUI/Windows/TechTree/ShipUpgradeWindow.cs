@@ -124,7 +124,7 @@ namespace GameGUI.Windows.TechTree
                     buffNum.text = string.Format("+{0} %", _nextBuffBonus);
                     break;
                 case BuffModes.Cards:
-                    _cardBonuses.updateBonuses(_cardNextBonusesValues.getValuesList());
+                    _cardBonuses.updateBonuses(_cardNextBonusesValues == null ? null : _cardNextBonusesValues.getValuesList());
                     break;
             }
 
@@ -141,7 +141,7 @@ namespace GameGUI.Windows.TechTree
                     buffNum.text = string.Format("+{0} %", _buffBonus);
                     break;
                 case BuffModes.Cards:
-                    _cardBonuses.updateBonuses(_cardBonusesValues.getValuesList());
+                    _cardBonuses.updateBonuses(_cardBonusesValues == null ? null : _cardBonusesValues.getValuesList());
                     break;
             }
 
