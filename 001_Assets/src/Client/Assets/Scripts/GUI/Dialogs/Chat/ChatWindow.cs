@@ -297,7 +297,7 @@ namespace GameGUI.Windows.Chat
                     _log.instance.Log(LogLevels.Warning, LogTag, "Room by id: " + tmpChat.id + " was destroyed.");
                     if (tmpChat.isOn)
                     {
-                        var roomMenu = _roomsMenu.FirstOrDefault();
+                        var roomMenu = _roomsMenu.FirstOrDefault(x => x != tmpChat && rooms.Any(r => r.id == x.id));
                         if (roomMenu == null)
                         {
                             _log.instance.Log(LogLevels.Warning, LogTag, "All rooms destroy!");
