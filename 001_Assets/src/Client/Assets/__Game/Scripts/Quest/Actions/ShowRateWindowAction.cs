@@ -58,7 +58,11 @@ namespace Game.Quest
             }
 
             if (rateUsData.windowShowed ||
-                _gameController.sessionNumber - rateUsData.firstVersionSession < data.sessionNum) return;
+                _gameController.sessionNumber - rateUsData.firstVersionSession < data.sessionNum)
+            {
+                actionEnd();
+                return;
+            }
 
             if (rateUsData.isFirstRate)
             {
@@ -73,6 +77,10 @@ namespace Game.Quest
 
                     rateWindow.onClosing += agr => { actionEnd(); };
                 });
+            }
+            else
+            {
+                actionEnd();
             }
         }
 
