@@ -26,9 +26,10 @@ namespace GraphEditor {
         {
             name = enemyParameters.name;
             level = enemyParameters.level;
+			enhance = enemyParameters.enhance;
 			enhance_int = enemyParameters.enhance_int;
 			gearLevel = enemyParameters.gearLevel;
-			gems = enemyParameters.gems;
+			gems = new List<Data.GameObjects.GearData>(enemyParameters.gems);
 			skillbook = enemyParameters.skillbook;
 		}
 	}
