@@ -29,6 +29,7 @@ namespace GraphEditor {
 		public NodeMultiChest(NodeMultiChest nodeMultiChest) : base(nodeMultiChest) {
 			nodeType = NodeType;
 
+			count = nodeMultiChest.count;
 			randomSeed = nodeMultiChest.randomSeed;
 			settings = new List<ChestSetting>();
 			foreach (var chestSetting in nodeMultiChest.settings) {
@@ -36,6 +37,7 @@ namespace GraphEditor {
 			}
 
 			rewards = nodeMultiChest.rewards.ConvertAll(x => new Loot(x));
+			inventory = nodeMultiChest.inventory.ConvertAll(x => new Loot(x));
 			counters = nodeMultiChest.counters.ConvertAll(x => new VisualNodeCounter(x));
             vip_multiplier_type = nodeMultiChest.vip_multiplier_type;
         }
