@@ -17,6 +17,7 @@ namespace GraphEditor {
 			nodeType = NodeType;
 			requirements = nodePhase.requirements.ConvertAll(x => new QuestRequirements(x));
 			goals = nodePhase.goals.ConvertAll(x => new QuestRequirements(x));
+			blockInput = nodePhase.blockInput;
 		}
 
 		public override object Clone() {
