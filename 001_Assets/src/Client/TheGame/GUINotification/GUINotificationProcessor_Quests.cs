@@ -97,7 +97,7 @@ namespace GameGUI.Notification
 			{
 				var questId = Common.MergeObject.getFieldName(questIdEntry.Key);
 				var questWrapper = _questModel.wrapQuest(questId);
-				if (questWrapper.isComplete || !questWrapper.template.isVisible() || questWrapper.template.hasTag(QuestTags.daily_quests_progress))
+				if (questWrapper == null || questWrapper.template == null || questWrapper.isComplete || !questWrapper.template.isVisible() || questWrapper.template.hasTag(QuestTags.daily_quests_progress))
 				{
 					continue;
 				}
