@@ -17,6 +17,7 @@ namespace GameGUI.Animations
 		public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 		{
 			_startTime = DateTime.Now;
+			_done = false;
 			_startAngles = target.transform.localEulerAngles;
 			angles = new Vector3(
 				minimumAxisRotation(_startAngles.x, angles.x),
