@@ -75,6 +75,7 @@ public class GameTimer : ITimer, Core.ITicktackable
                 {
                     _tasksToExecute.Add(task);
                     task.timeToExecute = calculateNextTime(task.interval);
+                    ++i;
                 }
                 else
                     ++i;
