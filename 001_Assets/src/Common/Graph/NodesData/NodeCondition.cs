@@ -4,6 +4,7 @@ namespace GraphEditor {
 		const string NodeType = "condition";
 
 		public NodeCondition() {
+			nodeType = NodeType;
 		}
 
 		public NodeCondition(NodeCondition nodeCondition) : base(nodeCondition) {
