@@ -86,6 +86,10 @@ namespace GraphEditor {
 			disabled = node.disabled;
 			regionName = node.regionName;
 			priority = node.priority;
+			version = node.version;
+			picture = node.picture;
+			series = node.series;
+			sort_id = node.sort_id;
 		}
 
 		public override object Clone() {
