@@ -480,7 +480,11 @@ namespace GameGUI
             var scr = getCurrentScreenRef();
 
             if (scr == null)
+            {
+                _waitForScreenChanged = false;
+                _gameEffects.hideFaders();
                 return;
+            }
 
             _platform.unloadUnusedAssets(false);
 
