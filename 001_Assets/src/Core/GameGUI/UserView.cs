@@ -71,6 +71,7 @@ namespace GameGUI
             _carousel.ResetScroller();
             _carousel.Init(content);
             size = content.Count;
+            isLastChange = false;
             if (_emptyText != null)
             {
                 _emptyText.SetActive(size == 0);
@@ -100,6 +101,12 @@ namespace GameGUI
             {
                 _lastOpenUserContext = string.Empty;
                 element.closeSubMenu();
+            }
+
+            if (isLastChange)
+            {
+                isLastChange = false;
+                _scrollRect.Content.offsetMax = new Vector2(_scrollRect.Content.offsetMax.x, _scrollRect.Content.offsetMax.y - ContextSize);
             }
 
             _scrollRect.Movement = CarouselScroller.MovementType.Elastic;
@@ -142,9 +149,9 @@ namespace GameGUI
 
         private void changeLastElement()
         {
-            isLastChange = true;
-            if (size >= ContextVisibleItems)
+            if (size >= ContextVisibleItems && !isLastChange)
             {
+                isLastChange = true;
                 _scrollRect.Movement = CarouselScroller.MovementType.Clamped;
                 _scrollRect.Content.offsetMax = new Vector2(_scrollRect.Content.offsetMax.x, _scrollRect.Content.offsetMax.y + ContextSize);
             }
