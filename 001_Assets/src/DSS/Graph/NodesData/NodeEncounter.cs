@@ -64,6 +64,13 @@ namespace GraphEditor {
 			turn_limit = nodeEncounter.turn_limit;
 			troop_size = nodeEncounter.troop_size;
 			growing_difficulty = nodeEncounter.growing_difficulty;
+			isHardMode = nodeEncounter.isHardMode;
+			isAutolevel = nodeEncounter.isAutolevel;
+			autolevelOffset = nodeEncounter.autolevelOffset;
+			autolevelMultiplier = nodeEncounter.autolevelMultiplier;
+			battleArena = nodeEncounter.battleArena;
+			autobattle_price = nodeEncounter.autobattle_price;
+			@override = nodeEncounter.@override.ConvertAll(x => new AutolevelOverride { level = x.level, weight = x.weight });
 
 			level_rewards = nodeEncounter.level_rewards.ConvertAll(x => new Loot(x));
 			counters = nodeEncounter.counters.ConvertAll(x => new VisualNodeCounter(x));
