@@ -70,7 +70,7 @@ namespace Game.Quest
                 isRageEnabled = _gameModel.getGlobalFlag(GlobalFlags.rage),
                 isEnemyHeroesInPreviewAvailable = data.showPreview,
                 isPreviewWindowAvailable = false,
-                isPrepareWindowAvailable = data.showPreview,
+                isPrepareWindowAvailable = data.showPlayerPrepare,
                 isShowStartSequence = data.showPresentSequence,
                 isShowEndSequence = data.showEndSequence,
                 isReturnOnPreviousScreen = data.returnOnPrevScreen,
