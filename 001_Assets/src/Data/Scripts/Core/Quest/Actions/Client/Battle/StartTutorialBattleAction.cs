@@ -71,7 +71,7 @@ namespace Game.Quest
                 isRageEnabled = data.isRage,
                 isEnemyHeroesInPreviewAvailable = data.showPreview,
                 isPreviewWindowAvailable = false,
-                isPrepareWindowAvailable = data.showPreview,
+                isPrepareWindowAvailable = data.showPlayerPrepare,
                 isShowStartSequence = data.showPresentSequence,
                 isShowEndSequence = data.showEndSequence,
                 isReturnOnPreviousScreen = data.returnOnPrevScreen,
