@@ -492,15 +492,24 @@ namespace Game.Battle.Generator {
 
         private BattleStep generalTurn () {
             BattleStep step = new BattleStep();
+            BattleStepHero battleHero = new BattleStepHero();
+            battleHero.Id = getHeroId(_currentHero);
+            battleHero.Role = HeroRole.Attacker;
+            battleHero.Side = _currentHero.Side;
+            step.Heroes = new BattleStepHero[]{battleHero};
 
             GOHeroAbility abilityData = _ai.getHeroAbility(_currentHero, _currentTurnData.abilityType);
                 
             if (abilityData == null) {
                 _log.LogFormat(LogTag, "Hero {0} does't have ability {1}!", _currentHero.HeroName, _currentTurnData.abilityType);
-                return null;
+                return step;
             }
 
             _currentAbility = _abilityFactory.getAbility(abilityData.AbilityName);
+            if (_currentAbility == null) {
+                _log.LogErrorFormat(LogTag, "Can't find an ability '{0}' for '{1}'", abilityData.AbilityName, _currentHero.HeroName);
+                return step;
+            }
                 
             _currentAbility.setUp(_currentHero, _heroes, abilityData, _ai, this);
 
@@ -802,9 +811,8 @@ namespace Game.Battle.Generator {
             tempHeroesAlliance.Sort((GOHero hero1, GOHero hero2) => { return getHeroInitiative(hero2).CompareTo(getHeroInitiative(hero1)); });
             // Костыль: метод List.Sort нестабилен (обмен значениями при равенстве элементов происходит нерегулярно), поэтому используем многопроходную сортировку.
             for (int iteration = 0; iteration < SortCount; iteration++) {
-                tempHeroesAlliance.Sort((GOHero hero1, GOHero hero2) => {
-                    return getHeroInitiative(hero1) == getHeroInitiative(hero2) ? _rnd.Next(-1, 1) : getHeroInitiative(hero2).CompareTo(getHeroInitiative(hero1));
-                });
+                tempHeroesAlliance = tempHeroesAlliance.OrderByDescending(hero => getHeroInitiative(hero))
+                    .ThenBy(hero => _rnd.Next(0, int.MaxValue)).ToList();
             }
 
             _heroesOrder = tempHeroesAlliance.ConvertAll(hero => new HeroTurnMeta { heroId = getHeroId(hero), abilityType = AbilityType.Attack });
