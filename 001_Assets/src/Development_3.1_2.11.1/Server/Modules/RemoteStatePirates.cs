@@ -216,7 +216,7 @@ public class RemoteStatePirates : RemoteState
             {
                 text = transform.name,
                 id = "id" + transform.GetInstanceID(),
-                parent = "id" + parentId
+                parent = parentId == "#" ? "#" : "id" + parentId
             };
             treeItems.Add(item);
         }
