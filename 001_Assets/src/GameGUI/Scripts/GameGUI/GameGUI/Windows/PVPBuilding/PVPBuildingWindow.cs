@@ -368,7 +368,7 @@ namespace GameGUI.Windows.PVPBuilding
 			var previous = data.current;
 			_troopsList.gameObject.SetActive(true);
 			GetComponent<AnimatorController>().removeGroup("HeroPortraitGroup");
-			if (previous.Count == 0)
+			if (previous.Count != current.Count)
 			{
 				data.replace(new List<GOHero>(current));
 				data.refresh(false);
