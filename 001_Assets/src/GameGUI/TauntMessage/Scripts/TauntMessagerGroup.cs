@@ -37,7 +37,7 @@ namespace GameGUI.TauntMessage
 				_model.onMessagesUpdated += update;
 			}
 
-			_list.Add(messenger);
+			_list.Insert(_rnd.Next(_list.Count + 1), messenger);
 			_list.Sort(sortSelfThenRandom);
 		}
 
@@ -118,7 +118,7 @@ namespace GameGUI.TauntMessage
 				return comp;
 			}
 
-			return _rnd.Next(-1, 1);
+			return 0;
 		}
 	}
 }
