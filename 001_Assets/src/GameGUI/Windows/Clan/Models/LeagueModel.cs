@@ -261,7 +261,8 @@ namespace GameGUI.Windows.Clan
                         
                         if (isActive == false)
                         {
-                            var prom = ClanGOHelper.playerClanData.league.leagues[myLeague].promotion == -1 ? 
+                            var prom = !ClanGOHelper.playerClanData.league.leagues.ContainsKey(myLeague) ||
+                                ClanGOHelper.playerClanData.league.leagues[myLeague].promotion == -1 ? 
                                 ClanGOHelper.playerClanData.league.promotion : 
                                 ClanGOHelper.playerClanData.league.leagues[myLeague].promotion;
 
