@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Data.GameObjects;
 using GameGUI;
@@ -82,6 +83,24 @@ namespace Game.Tests.Gui
 				Assert.True(start.runUntil(() => player.state.defenders.team.Count == 3));
 				Assert.Equal(team, player.state.defenders.team.Select(x => x.id));
 				Assert.Equal(team, ((ItemsListViewEventModel<PlayerHero>) field<ItemsListView>(window, "_troopsList").viewModel).current.Select(x => x.id));
+			}
+		}
+
+		[Fact]
+		public void a_defence_team_changed_to_fewer_heroes_shows_them_in_the_defenders_window()
+		{
+			using (ServerStart start = ServerStart.withWorldParts("{\"player\": {\"defenders\": {\"team\": [{\"id\": \"captain\", \"l\": 5}, {\"id\": \"gunner\", \"l\": 3}, {\"id\": \"navigator\", \"l\": 2}]}}}"))
+			{
+				Assert.True(start.toFirstRegion());
+				start.closeWindows();
+				DefendersWindow window = openDefenders(start);
+				ItemsListViewEventModel<PlayerHero> troops = (ItemsListViewEventModel<PlayerHero>) field<ItemsListView>(window, "_troopsList").viewModel;
+				Assert.Equal(3, troops.current.Count);
+
+				start.ioc.getClass<IDefendersScreenModel>().defendersChangeTeam(new List<string> { "captain", "gunner" });
+
+				Assert.True(start.runUntil(() => troops.current.Count == 2));
+				Assert.Equal(new[] { "captain", "gunner" }, troops.current.Select(x => x.id));
 			}
 		}
 	}

@@ -124,7 +124,7 @@ namespace GameGUI.Screens
 
 				_troopsList.gameObject.SetActive(true);
 				GetComponent<AnimatorController>().removeGroup("HeroPortraitGroup");
-				if (wasTroops.Count == 0)
+				if (wasTroops.Count != heroes.Count)
 				{
 					viewModel.replace(heroes);
 					viewModel.refresh(false);
