@@ -171,7 +171,7 @@ namespace GameGUI.Windows.FactionEvent
 
         private void onBuyReal(string productId)
         {
-            Dictionary<string, ProductWrapper> offer = _offerProducts.FirstOrDefault();
+            Dictionary<string, ProductWrapper> offer = _offerProducts.FirstOrDefault(d => d.ContainsKey(productId));
             if(offer != null && offer.ContainsKey(productId))
             {
                 _storeScreenModel.purchase(offer[productId]);
