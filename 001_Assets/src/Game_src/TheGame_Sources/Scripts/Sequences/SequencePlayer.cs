@@ -148,6 +148,23 @@ namespace Game.Sequences
 			}
 		}
 
+		void OnDisable()
+		{
+			if(gestureManagerView != null)
+			{
+				gestureManagerView.onGestureComplete -= gestureComplete;
+				gestureManagerView.onGestureComplete -= hideGesture;
+			}
+			ShowGestureGlobal.onShowGesture -= showGesture;
+			HeroDamage.onHeroDamaged -= heroDamaged;
+			HeroChangeWeapon.onChangeWeapon -= changeWeapon;
+			ChangeWeaponVisible.onChangeWeaponVisible -= changeWeaponVisible;
+			ActivateParticle.onPlayParticle -= playParticle;
+			ActivateParticle.onStopParticle -= destroyParticles;
+			PlayAudio.onGetHeroSoundGroups -= getHeroSoundGroup;
+			sequenceController.onSequenceEnd -= sequenceEnd;
+		}
+
 		void OnDestroy()
 		{
 			PhoneUtility.canSleep = true;
@@ -470,8 +487,12 @@ namespace Game.Sequences
 
 			if(!string.IsNullOrEmpty(weaponSound))
 			{
-				heroes =
+				HeroController[] matchingHeroes =
 					Array.FindAll(heroes, heroController => heroController.audioGroup.ToLower().Contains(weaponSound.ToLower()));
+				if(matchingHeroes.Length > 0)
+				{
+					heroes = matchingHeroes;
+				}
 			}
 
 			int index = UnityEngine.Random.Range(0, heroes.Length);
@@ -857,8 +878,12 @@ namespace Game.Sequences
 			for(int i = 0; i < sequenceToPlay.Length; i++)
 			{
 				string sequenceName = sequenceToPlay[i];
-				_sequencesQueue.Add(_sequences.Find(
-					sequence => sequence.name == sequenceName));
+				CutsceneSequence foundSequence = _sequences.Find(
+					sequence => sequence.name == sequenceName);
+				if(foundSequence != null)
+				{
+					_sequencesQueue.Add(foundSequence);
+				}
 			}
 		}
 
