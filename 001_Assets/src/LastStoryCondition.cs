@@ -29,6 +29,7 @@ namespace Game.Quest
 					if (episodes.Value.active_episodes[i] == (actionData as LastStoryConditionData).missionName)
 					{
 						actionEnd(true);
+						return;
 					}
 				}
 			}
