@@ -175,7 +175,7 @@ namespace Common
             {
                 if (mergeCommand == MergeCommand.Remove)
                 {
-                    sourceList.Remove(item);
+                    sourceList.Remove(itemType.IsPrimitive ? convertToSource(item, itemType) : item);
                     continue;
                 }
 
@@ -290,7 +290,11 @@ namespace Common
                 else if (Utils.isListType(itemType_iteration))
                 {
                     if (item.Value is List<object>)
+                    {
+                        if (command == MergeCommand.Merge)
+                            ((IList) itemObj).Clear();
                         mergeList(itemObj, item.Value as List<object>, command);
+                    }
                 }
                 else if (Utils.isValueType(itemType_iteration))
                 {
@@ -342,7 +346,9 @@ namespace Common
                 var genericArguments = sourceDictType.GetGenericArguments();
                 var sourceValueType = genericArguments[1];
                 object convertedValue = null;
-                convertedValue = Convert.ChangeType(value, sourceValueType);
+                convertedValue = sourceValueType.IsEnum
+                    ? (value is string ? Enum.Parse(sourceValueType, (string) value) : Enum.ToObject(sourceValueType, value))
+                    : convertToSource(value, sourceValueType);
                 sourceDictionary.Add(key, convertedValue);
             }
         }
@@ -371,7 +377,7 @@ namespace Common
             }
             else if (targetValue == null && sourceValueType.IsValueType)
             {
-                mergedValue = 0;
+                mergedValue = Activator.CreateInstance(sourceValueType);
             }
             else
             {
@@ -422,6 +428,9 @@ namespace Common
 
             var targetString = (string) targetValue;
 
+            if (Utils.isNullable(sourceValueType))
+                sourceValueType = Nullable.GetUnderlyingType(sourceValueType);
+
             if (sourceValueType == typeof(int))
                 convertedValue = int.Parse(discardFractionalPart(targetString));
             else if (sourceValueType == typeof(long))
@@ -433,7 +442,7 @@ namespace Common
             else if (sourceValueType == typeof(bool))
                 convertedValue = bool.Parse(targetString);
             else
-                convertedValue = new object();
+                convertedValue = Convert.ChangeType(targetString, sourceValueType, CultureInfo.InvariantCulture);
             
             return convertedValue;
         }
