@@ -184,6 +184,10 @@ namespace Game{
                 _playerState.state.scheduler_events.currentCoupling = new Dictionary<string, Coupling>{{ _playerState.state.scheduler_events.coupling.id, _playerState.state.scheduler_events.coupling }};
             }
 
+            if(_playerState.state.scheduler_events == null || _playerState.state.scheduler_events.currentCoupling == null) {
+                return;
+            }
+
             scheduleNextUpdateForDictionary(SchedulerEventID,"coupling", _playerState.state.scheduler_events.currentCoupling , Value => Value != null &&  
                         Value.status == SchedulerStatus.run && Value.sended != null && Value.sended.pair != null && Value.sended.pair.Count > 0 && Value.reward != null && Value.reward.reward == null , (Key, Value) => 
                         Value.sended.ending_at, false);
@@ -212,7 +216,8 @@ namespace Game{
 
 			List<string> ids = null;
 			if( useCheckIDs ) {
-				ids = timers.Where( e => timeStampCalcFunc( e.Key, e.Value ) < _serverTime.nowTimestamp ).Select( e => e.Key ).ToList();
+				long checkTime = Math.Max( time, _serverTime.nowTimestamp );
+				ids = timers.Where( e => timeStampCalcFunc( e.Key, e.Value ) <= checkTime ).Select( e => e.Key ).ToList();
 			}
 			Func<SMBase> getCheckAction = () => {
 				return useCheckIDs ? (SMBase)new SMCheckWithIDs( checkID, ids ) : new SMCheck( checkID );
