@@ -265,7 +265,7 @@ namespace Common
                 if (frontObject == null || !typePredicate(frontObject))
                     return null;
 
-                return firstByPath(frontObject, backPath, ignoreMergeCommand, getField, isDictionary);
+                return firstByPath(frontObject, backPath, ignoreMergeCommand, getField, typePredicate);
             }
 
             var result = getField(dictionary, path, ignoreMergeCommand);
@@ -292,7 +292,7 @@ namespace Common
                 return 0;
 
             var item = dictionary[fieldName];
-            if (item.GetType() != typeof(int))
+            if (item == null || item.GetType() != typeof(int))
                 return 0;
 
             return (int) item;
