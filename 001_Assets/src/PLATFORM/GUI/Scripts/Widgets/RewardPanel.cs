@@ -237,7 +237,7 @@ namespace GameGUI
                         continue;
                     }
 
-                    if (maxShowedCount > 0 && transform.childCount >= maxShowedCount)
+                    if (maxShowedCount > 0 && _itemsCount >= maxShowedCount)
                     {
                         return;
                     }
@@ -415,7 +415,7 @@ namespace GameGUI
                 return;
             }
 
-            if (maxShowedCount > 0 && transform.childCount >= maxShowedCount)
+            if (maxShowedCount > 0 && _itemsCount >= maxShowedCount)
             {
                 return;
             }
