@@ -49,7 +49,8 @@ namespace GameGUI.Notification
 			pvpBuildingsOwned = new List<string>();
 			pvpBuildingsHadRewards = new List<string>();
 
-			if (_playerState.state.pvp_buildings.by_id != null)
+			if (_playerState.state.pvp_buildings != null
+				&& _playerState.state.pvp_buildings.by_id != null)
 			{
 				foreach (var building in _playerState.state.pvp_buildings.by_id)
 				{
@@ -72,7 +73,8 @@ namespace GameGUI.Notification
 			List<string> pvpBuildingsOwnedAfter = new List<string>();
 			List<string> pvpBuildingsHadRewardsAfter = new List<string>();
 
-			if (_playerState.state.pvp_buildings.by_id != null)
+			if (_playerState.state.pvp_buildings != null
+				&& _playerState.state.pvp_buildings.by_id != null)
 			{
 				foreach (var building in _playerState.state.pvp_buildings.by_id)
 				{
