@@ -28,6 +28,7 @@ namespace Server
         private string _logTag;
         private bool _showWarnings;
         private Dictionary<string, MethodInfo> _routeTable = new Dictionary<string, MethodInfo>();
+        private Dictionary<string, Action<Dictionary<string, object>>> _handlers = new Dictionary<string, Action<Dictionary<string, object>>>();
 
         public ServerMessageRouter(ILog log, object routableObject, string logTag = "", bool showWarnings = false)
         {
@@ -79,11 +80,13 @@ namespace Server
         public void registerMethod(string methodName, Action<Dictionary<string, object>> handler)
         {
             _routeTable.Add(methodName, handler.Method);
+            _handlers[methodName] = handler;
         }
 
         public void unregisterMethod(string methodName)
         {
             _routeTable.Remove(methodName);
+            _handlers.Remove(methodName);
         }
 
         public void routeMessage(Dictionary<string,object> message)
@@ -112,6 +115,13 @@ namespace Server
                     }
                     return;
                 }
+            }
+
+            Action<Dictionary<string, object>> handler;
+            if (_handlers.TryGetValue(messageName, out handler))
+            {
+                handler(message);
+                return;
             }
 
             var targetMethod = _routeTable[messageName];
