@@ -47,6 +47,8 @@ namespace GameGUI.Windows.Clan
         }
         private string _clanId;
         private string _playerId;
+        private string _ratingFormat;
+        private string _createDateFormat;
 
         //*************
         //* Functions *
@@ -61,8 +63,10 @@ namespace GameGUI.Windows.Clan
             _flag.sprite = _clanHelper.instance.getFlagSprite(clanData.region);
             _flagDesc.text = _localization.instance.localizedOrKey(FlagLocPath + clanData.region);
 
-            _rating.text = string.Format(_rating.text, GUIUtils.formatNumber(clanData.score, false));
-            _createDate.text = string.Format(_createDate.text, DateTime.Parse(clanData.created_at).ToString("dd.MM.yyyy"));
+            if (_ratingFormat == null) _ratingFormat = _rating.text;
+            if (_createDateFormat == null) _createDateFormat = _createDate.text;
+            _rating.text = string.Format(_ratingFormat, GUIUtils.formatNumber(clanData.score, false));
+            _createDate.text = string.Format(_createDateFormat, DateTime.Parse(clanData.created_at).ToString("dd.MM.yyyy"));
         }
 
         public void showChart(List<Chart> parts)
