@@ -39,6 +39,21 @@ namespace Game.Tests.Clan
 		}
 
 		[Fact]
+		public void another_clans_lobby_keeps_its_members_when_my_clans_members_change()
+		{
+			global::Core.IoCHelper.instantiate<ClanPresenter>().showClanLobby("102");
+			ClanWindow window = _start.window<ClanWindow>();
+			Text membersCount = field<Text>(field<ClanInfoView>(window, "_clanInfo"), "_membersCount");
+			Assert.True(_start.server.runUntil(() => window.memberView.lastElementUserId == "1004", 10));
+			_start.model.changeRank("1003", true);
+			Assert.True(_start.server.runUntil(() => _start.player.state.clan.members["1003"].rank == ClanMemberRank.clan_officer, 10));
+			// my clan's members are not loaded into the other clan's lobby
+			Assert.False(_start.server.runUntil(() => membersCount.text.EndsWith(_start.player.state.clan.members.Count.ToString()), 2));
+			Assert.Equal("1004", window.memberView.lastElementUserId);
+			window.close();
+		}
+
+		[Fact]
 		public void player_search_finds_players_by_name_and_only_those_without_a_clan_when_asked()
 		{
 			IPlayersSearchModel search = _start.server.ioc.getClass<IPlayersSearchModel>();

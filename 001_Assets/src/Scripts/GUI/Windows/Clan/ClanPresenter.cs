@@ -40,6 +40,9 @@ namespace GameGUI.Windows.Clan
         {
             _clanModel.onPlayerClanUpdate -= refreshData;
             _clanModel.onUsersInfoLoad -= loadRequests;
+            _clanModel.onUsersInfoLoad -= loadClanMember;
+            _clanModel.onUsersInfoLoad -= loadCandidatesFromModel;
+            _clanModel.onInviteCandidate -= inInviteSuccess;
             _clanModel.onClanCandidatesUpdate -= loadCandidatesInfo;
             _clanModel.onClanMemebersUpdate -= refresMembers;
             _clanModel.onClanRequestUpdate -= activateRequestView;
@@ -97,8 +100,8 @@ namespace GameGUI.Windows.Clan
                     _clanWindow.stashView.setStashData(clan.stash, captureValue);
                 }
 
+                reloadDataTab(0);
             }
-            reloadDataTab(0);
         }
 
         private void subscribeClanData()
@@ -197,7 +200,7 @@ namespace GameGUI.Windows.Clan
 
         private void refresMembers()
         {
-            if (_playerState.instance.state.clan == null || string.IsNullOrEmpty(_playerState.instance.state.clan.id) == true)
+            if (!isMyClan || _playerState.instance.state.clan == null || string.IsNullOrEmpty(_playerState.instance.state.clan.id) == true)
                 return;
 
             var clansLibrary = TheGame.ioc.getClass<IClansLibrary>();
@@ -391,6 +394,7 @@ namespace GameGUI.Windows.Clan
         {
             _clanWindow.loadingActive = true;
             _clanModel.inviteUser(user_id);
+            _clanModel.onInviteCandidate -= inInviteSuccess;
             _clanModel.onInviteCandidate += inInviteSuccess;
         }
 
