@@ -580,7 +580,10 @@ namespace GameGUI
 			}
 			else
 			{
-				GUIUtils.shakeLock(_lockedIcon.gameObject);
+				if (_lockedIcon != null)
+				{
+					GUIUtils.shakeLock(_lockedIcon.gameObject);
+				}
 				if (this.onProfileClickFailed != null)
 				{
 					this.onProfileClickFailed();
