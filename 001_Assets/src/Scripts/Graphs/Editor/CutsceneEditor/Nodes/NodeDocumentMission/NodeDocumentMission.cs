@@ -21,6 +21,7 @@ namespace GraphEditor
 			nodeType = NodeType;
 			isEncounter = node.isEncounter;
 			initial_quest = node.initial_quest;
+			version = node.version;
             autobattle_price = node.autobattle_price;
         }
 
