@@ -314,7 +314,7 @@ namespace GameGUI.Screens
 			if (heroes.Count == 0)//we can be offer only with heroes
 				return null;
 
-			var offers = _playerState.state.offers.power_up;
+			var offers = _playerState.state.offers?.power_up;
 
 			if (offers == null || offers.Count == 0)//If country doesn't have a offer system return null
 				return null;
