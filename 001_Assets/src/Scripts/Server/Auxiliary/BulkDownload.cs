@@ -89,6 +89,7 @@ namespace Server.Auxiliary
             lock (syncObject)
             {
                 _filesList = new List<BulkDownloaderTask>();
+                _resourceFoldersFilter = resourceFoldersFilter;
                 for (int i = 0; i < filesToDownload.Count; ++i)
                 {
                     var task = filesToDownload[i];
@@ -206,7 +207,8 @@ namespace Server.Auxiliary
             if (failed != null && _retries != null && retries < retryCount)
             {
                 _retries[fileNameOnServer] = retries + 1;
-                _resourceDownloader.addTask(failed.serverBaseDirectory, failed.fileName, failed.fileName, failed.fileRevision);
+                var localPath = TaskUtils.transformToLocalPath(failed.fileName, _resourceFoldersFilter);
+                _resourceDownloader.addTask(failed.serverBaseDirectory, failed.fileName, localPath, failed.fileRevision);
                 return;
             }
             processIncomingFile(fileNameOnServer, true);
@@ -250,6 +252,7 @@ namespace Server.Auxiliary
         private int _totalFiles;
         private List<BulkDownloaderTask> _filledTasks;
         private Dictionary<string, int> _retries;
+        private Dictionary<string, string> _resourceFoldersFilter;
         private static readonly Dictionary<string, string> NoFolders = new Dictionary<string, string>();
         private Object syncObject = new object();
     }
