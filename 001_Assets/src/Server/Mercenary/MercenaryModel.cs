@@ -339,7 +339,7 @@ namespace Game.Mercenary
 			List<MarketHeroGO> heroList = new List<MarketHeroGO> ();
 			var heroRequests = getRequestsHero ();
 
-			var merc_info = _playerState.state.mercenary.merc_info;
+			var merc_info = _playerState.state.mercenary != null ? _playerState.state.mercenary.merc_info : null;
 
 			foreach (var hireRequest in heroRequests) {
 				if (merc_info.ContainsKey (hireRequest.Key.ToString ()) && hireRequest.Key != _playerState.playerId) {
@@ -426,7 +426,7 @@ namespace Game.Mercenary
 				holderId = Int64.Parse(fields[0]),
 				heroId = fields[1],
 				weight = Int32.Parse(fields[2]),
-				price = Single.Parse(fields[3]),
+				price = Single.Parse(fields[3], System.Globalization.CultureInfo.InvariantCulture),
 				level = Int32.Parse(fields[4]),
 			};
 			return parsedShortKey;
