@@ -154,7 +154,7 @@ public class DamageCounter : MonoBehaviour
     {
         critText.gameObject.SetActive(true);
         changeCritSize(5);
-        iTween.ValueTo(this.gameObject, iTween.Hash("from", 5, "to", _defaultCritSize, "time", counterData.animateTime / 2.0f, "easetype", iTween.EaseType.easeInCubic, "onupdate", "changeCritSize", "oncomplete", "animateCritFinish", "oncompleteparams", counterData, "ignoretimescale", true));
+        iTween.ValueTo(this.gameObject, iTween.Hash("from", 5f, "to", _defaultCritSize, "time", counterData.animateTime / 2.0f, "easetype", iTween.EaseType.easeInCubic, "onupdate", "changeCritSize", "oncomplete", "animateCritFinish", "oncompleteparams", counterData, "ignoretimescale", true));
         _scheduler.instance.schedule((int)(critTime * 1000), (obj) => { animateNextCounter(); });
     }
 
@@ -200,7 +200,7 @@ public class DamageCounter : MonoBehaviour
         _canvas.alpha = newValue;
     }
 
-    void changeCritSize(int newValue)
+    void changeCritSize(float newValue)
     {
         this.critText.fontSize = newValue;
     }
