@@ -75,7 +75,7 @@ namespace GameGUI.Windows.TreasureHunt {
                 var tmpPortIcon = _portratePrefab.gameObject.InstantiateInParent<HeroSmallPortrait>(_team.transform);
                 var id = t.id;
                 var arr = id.Split(':');
-                if(arr.Length > 1)
+                if(arr.Length > 2)
                     id = arr[2];
                 var tmpHero = _goHeroFactory.instance.getHero(id, t.level, t.enhancement, 0, null, null, null);
                 tmpPortIcon.initFrom(tmpHero);
