@@ -144,6 +144,7 @@ namespace GameGUI.Windows.Gear
         {
             if (_inventoryList == null || _inventoryList.Count == 0)
             {
+                clearData();
                 return;
             }
 
