@@ -175,6 +175,20 @@ namespace GameGUI.ScreenManagement
             {
                 yield return null;
             }
+
+            string activeScene = !string.IsNullOrEmpty(_second.environmentScene) ? _second.environmentScene
+                : !string.IsNullOrEmpty(_second.childEnvironmentScene) ? _second.childEnvironmentScene
+                : _second.logicScene;
+
+            foreach (string scene in actions.add)
+            {
+                _sceneLoader.loadSceneAdditive(scene);
+            }
+
+            _sceneLoader.waitForScenes(actions.add, () =>
+            {
+                _sceneLoader.setActiveScene(activeScene);
+            });
         }
 
         private void collectStates(out string[] newState, out string[] oldState)
