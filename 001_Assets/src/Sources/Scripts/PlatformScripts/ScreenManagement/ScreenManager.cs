@@ -50,6 +50,11 @@ namespace GameGUI.ScreenManagement
                 return;
             }
 
+            if (parameters != null)
+            {
+                instance.parameters = parameters;
+            }
+
             _stack.push(instance);
         }
         
@@ -60,6 +65,11 @@ namespace GameGUI.ScreenManagement
             if (instance == null)
             {
                 return;
+            }
+
+            if (parameters != null)
+            {
+                instance.parameters = parameters;
             }
 
             _stack.replace(instance);            
@@ -83,6 +93,11 @@ namespace GameGUI.ScreenManagement
             if (instance == null)
             {
                 return;
+            }
+
+            if (parameters != null)
+            {
+                instance.parameters = parameters;
             }
 
             _stack.set(instance);
@@ -133,6 +148,10 @@ namespace GameGUI.ScreenManagement
                 return true;
             }
             ScreenInstance scene = getScreenInstance(screenName, string.Empty);
+            if (scene == null)
+            {
+                return true;
+            }
             List<string> scenes = new List<string>();
             if (!string.IsNullOrEmpty(scene.environmentScene))
             {
