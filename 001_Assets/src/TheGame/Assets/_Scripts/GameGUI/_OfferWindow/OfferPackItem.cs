@@ -170,7 +170,7 @@ public class OfferPackItem: GameGUI.GUIView
                 new Vector2(0.5f, 0.5f));
            _heroImage.sprite = _bluredSprite;
             _heroImage.rectTransform.anchoredPosition 
-                = new Vector2(_heroOffsets.Find((HeroOffset h) => {return h.heroId == _heroName;}).xOffset, _heroImage.rectTransform.anchoredPosition.y);        
+                = new Vector2((float?)_heroOffsets.Find((HeroOffset h) => {return h.heroId == _heroName;})?.xOffset ?? _heroImage.rectTransform.anchoredPosition.x, _heroImage.rectTransform.anchoredPosition.y);        
         }
         else
         {
