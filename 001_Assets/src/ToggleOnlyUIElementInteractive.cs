@@ -176,6 +176,14 @@ namespace Game.Quest
 		protected override void shutdownActions(bool isHardShutdown = false)
 		{
 			_eventDispatcher.executeEventImmediately("one_element_interactive_lock", false);
+			if (_target != null)
+			{
+				var targetRaycaster = _target.GetComponent<GraphicRaycaster>();
+				if (targetRaycaster != null)
+				{
+					targetRaycaster.enabled = true;
+				}
+			}
 			destroyObjects();	
 			if (_coroutineState != null)
 			{
