@@ -185,7 +185,7 @@ public class GUIEncounterMediator : GUIBaseBattleMediator
             }
             else
             {
-                end.close();
+                dialogEncounterClosed();
             }
         };
         end.onRepeat += () =>
