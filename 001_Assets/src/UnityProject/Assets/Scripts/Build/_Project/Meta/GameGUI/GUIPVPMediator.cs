@@ -231,7 +231,7 @@ public class GUIPVPMediator : GUITimerBattleMediator
 		{
 			end.onClose -= dialogClosed;
 			end.close();
-			IoCUtility.instantiateWithDependencies<GUIPVPMediator>(TheGame.ioc, _tourId, _parameters, false);
+			IoCUtility.instantiateWithDependencies<GUIPVPMediator>(TheGame.ioc, _tourId, _userId, _tournamentIdent, _parameters);
 		};
 	}
 
