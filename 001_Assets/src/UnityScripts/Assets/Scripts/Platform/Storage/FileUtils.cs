@@ -107,7 +107,8 @@ namespace Platform.Storage
 
 		public static bool isPathRelativeTo(this string path, string basePath)
 		{
-			return path.StartsWith(basePath);
+			return path.StartsWith(basePath) && (basePath.Length == 0 || path.Length == basePath.Length
+				|| isSeparator(basePath[basePath.Length - 1]) || isSeparator(path[basePath.Length]));
 		}
 
 		public static string pathRelativeTo(this string path, string basePath)
@@ -115,7 +116,7 @@ namespace Platform.Storage
 			if (path.isPathRelativeTo(basePath) && basePath.Length > 0)
 			{
 				bool isBaseEndingWithSeparator = isSeparator(basePath[basePath.Length - 1]);
-				string result = path.Substring(basePath.Length + (isBaseEndingWithSeparator ? 0 : 1));
+				string result = path.Substring(Math.Min(path.Length, basePath.Length + (isBaseEndingWithSeparator ? 0 : 1)));
 				return result;
 			}
 
