@@ -1318,7 +1318,7 @@ namespace Game.Battle {
             float? defaultBattleDynamicDifficultyResult = null;
             if (_battleModel.isAutoBattle) {
                 float expectedAutoBattleValue = _battleModel.battleParameters.parameters.SuccessEVCoef1 * _battleModel.battleGenerator.attackProbability / _battleModel.battleParameters.parameters.SuccessEVCoef2 + _battleModel.battleParameters.parameters.SuccessEVCoef3;
-                float randomValue1 = UnityEngine.Random.Range(Mathf.Max(2f * _battleModel.battleParameters.parameters.SuccessEVCoef1, 0), 2 * Mathf.Min((1 - expectedAutoBattleValue), expectedAutoBattleValue) + Mathf.Max(2 * expectedAutoBattleValue - 1, 0));
+                float randomValue1 = UnityEngine.Random.Range(Mathf.Max(2 * expectedAutoBattleValue - 1, 0), 2 * Mathf.Min((1 - expectedAutoBattleValue), expectedAutoBattleValue) + Mathf.Max(2 * expectedAutoBattleValue - 1, 0));
                 float randomValue2 = UnityEngine.Random.Range(Mathf.Max(Mathf.Min(expectedAutoBattleValue - 0.25f, 0.5f), 0), Mathf.Max(Mathf.Min(expectedAutoBattleValue - 0.25f, 0.5f), 0) + 0.5f);
                 defaultBattleDynamicDifficultyResult = 0.5f * (randomValue1 + randomValue2);
             }

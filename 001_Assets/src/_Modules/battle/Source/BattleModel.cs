@@ -231,7 +231,7 @@ namespace Game.Battle
 			if (currentStep.ActionType == SequenceType.Defend)
 			{
 				var successEVal = battleParameters.parameters.SuccessEVCoef1 * battleGenerator.attackProbability / battleParameters.parameters.SuccessEVCoef2 + battleParameters.parameters.SuccessEVCoef3;
-				var sumA = UnityEngine.Random.Range(UnityEngine.Mathf.Max(2*battleParameters.parameters.SuccessEVCoef1, 0), 2f*UnityEngine.Mathf.Min(1f - successEVal, successEVal) + UnityEngine.Mathf.Max(2f*successEVal-1f, 0));
+				var sumA = UnityEngine.Random.Range(UnityEngine.Mathf.Max(2f*successEVal-1f, 0), 2f*UnityEngine.Mathf.Min(1f - successEVal, successEVal) + UnityEngine.Mathf.Max(2f*successEVal-1f, 0));
 				var sumB = UnityEngine.Random.Range(UnityEngine.Mathf.Max(UnityEngine.Mathf.Min(successEVal-0.25f, 0.5f), 0), UnityEngine.Mathf.Max(UnityEngine.Mathf.Min(successEVal-0.25f, 0.5f), 0) + 0.5f);
 				currentStep = generateNextBattleStepWithQTE(0.5f* (sumA+sumB));
 			}

@@ -384,7 +384,7 @@ namespace Game.Battle.Generator {
                 if (step.isSpecial == false) {
                     float probability = _battleModel.battleParameters.parameters.SuccessEVCoef1 * _battleModel.battleGenerator.attackProbability / _battleModel.battleParameters.parameters.SuccessEVCoef2 + _battleModel.battleParameters.parameters.SuccessEVCoef3;
                     float defProbability = UnityEngine.Random.Range(
-                        Mathf.Max(2 * _battleModel.battleParameters.parameters.SuccessEVCoef1, 0.0f),
+                        Mathf.Max(2 * probability - 1, 0.0f),
                         2 * Mathf.Min(1 - probability, probability) + Mathf.Max(2 * probability - 1, 0.0f));
                     float enemyProbability = UnityEngine.Random.Range(
                         Mathf.Max(Mathf.Min(probability - 0.25f, 0.5f), 0.0f),
