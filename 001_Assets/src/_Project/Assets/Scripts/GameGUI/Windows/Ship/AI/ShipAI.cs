@@ -57,7 +57,7 @@ public class ShipAI : MonoBehaviour
 		NavMeshPath navMeshPath = new NavMeshPath();
 		navMeshAgent.CalculatePath(position, navMeshPath);
 
-		return (navMeshPath.status != NavMeshPathStatus.PathPartial);
+		return (navMeshPath.status == NavMeshPathStatus.PathComplete);
 	}
 
 	public void setPosition(Vector3 position)
