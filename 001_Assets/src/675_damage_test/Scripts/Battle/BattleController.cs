@@ -1339,6 +1339,10 @@ namespace Game.Battle {
                 meta.positionChanged ? meta.gesturePosition : defaultMeta.gesturePosition,
                 meta.scaleChanged ? meta.gestureScale : defaultMeta.gestureScale,
                 isLast);
+			if (_gesture == null) {
+				gestureComplete(0);
+				return;
+			}
 			_gesture.setGestureTime(meta.durationChanged ? meta.gestureDuration : _gesture.getDefaultDuration);
 			_gesture.setMeta(meta);
 			_battleState.setupGesture(_gesture, new object[] { Array.FindAll(_battleModel.getHeroes(), hero => hero.Side == HeroSide.Enemy && hero.IsLive).Length, getHatedEnemies(), getEnemiesId(), getEnemiesHealth() });

@@ -248,6 +248,10 @@ namespace Game.Sequences
 					meta.positionChanged ? meta.gesturePosition : gestureMeta.gesturePosition,
 					meta.scaleChanged ? meta.gestureScale : gestureMeta.gestureScale,
 					isLast);
+				if(specialGesture == null)
+				{
+					return;
+				}
 				specialGesture.setGestureTime(
 					meta.durationChanged ? meta.gestureDuration : specialGesture.getDefaultDuration);
 				specialGesture.setMeta(meta);

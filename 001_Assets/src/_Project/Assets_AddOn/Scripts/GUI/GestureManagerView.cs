@@ -139,6 +139,7 @@ public class GestureManagerView : MonoBehaviour
 			if (newGesture == null)
 			{
 				newGesture = createGesture(gestureName);
+				if (newGesture == null) return null;
 			}
 
 			newGesture.resetGesture();
