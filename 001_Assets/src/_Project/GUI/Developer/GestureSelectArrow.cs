@@ -8,7 +8,8 @@ public class GestureSelectArrow : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetMouseButtonDown(0))
+		RaycastHit hit;
+		if (Input.GetMouseButtonDown(0) && Camera.main != null && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit) && hit.transform.IsChildOf(transform))
 		{
 			if (onClick != null)
 			{
