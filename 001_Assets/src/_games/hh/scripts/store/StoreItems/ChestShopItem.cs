@@ -163,9 +163,16 @@ namespace Game.Store
 
 			if (claimable)
 			{
-				_freeSplash = guiLoader.instance.loadWidget<OfferSplash>(_splashesRoot.transform);
-				_splashItms.Add(_freeSplash);
-				_freeSplash.init(data);
+				if (_freeSplash == null || !_splashItms.Contains(_freeSplash))
+				{
+					if (_freeSplash == null || _freeSplash.gameObject.activeSelf)
+					{
+						_freeSplash = guiLoader.instance.loadWidget<OfferSplash>(_splashesRoot.transform);
+					}
+					_freeSplash.gameObject.SetActive(true);
+					_splashItms.Add(_freeSplash);
+					_freeSplash.init(data);
+				}
 			}
 			else
 			{
