@@ -41,6 +41,7 @@ namespace GameGUI.Windows.Clan
 		bool _isShowWindow;
 		bool _searchInProgress;
 		bool _prevClanBoardNotComplete;
+		bool _searchRestartPending;
 
 		public ClanLadderPresenter(ILog log, IClanModel clanModel,IGUIManager guiManager, IGameEffects gameEffects,
 			Core.IEventDispatcher eventDispatcher, Game.IGameModel gameModel)
@@ -121,7 +122,11 @@ namespace GameGUI.Windows.Clan
 
 		void getClanBoard(int nextPageId)
 		{
-			if(_searchInProgress) return;
+			if(_searchInProgress)
+			{
+				if (nextPageId == 1) _searchRestartPending = true;
+				return;
+			}
 
 			_searchInProgress = true;
 
@@ -147,11 +152,20 @@ namespace GameGUI.Windows.Clan
 			_clanModel.onClanLadderReceived -= clanLadderReceived;
 			if (_ladderWindow == null || _ladderWindow.gameObject == null) return;
 
+			if (_searchRestartPending)
+			{
+				_searchRestartPending = false;
+				_searchInProgress = false;
+				_currentSearchId = 1;
+				getClanBoard(_currentSearchId);
+				return;
+			}
+
 			_currentSearchId++;
 			_clanList = clanList;
+			_prevClanBoardNotComplete = clanList.Count == MaxClanCount;
 			updateClanLadder();
 
-			_prevClanBoardNotComplete = clanList.Count == MaxClanCount;
 			_searchInProgress = false;
 		}
 
