@@ -243,7 +243,7 @@ namespace GameGUI.Notification
 
             foreach (var jsonKeyAndValue in after)
             {
-                if (_playerState.state.clan.events == null || _playerState.state.clan.events.Count <= 0 || _playerState.state.clan.events.ContainsKey(MergeObject.getFieldName(jsonKeyAndValue.Key)))
+                if (_playerState.state.clan.events != null && _playerState.state.clan.events.ContainsKey(MergeObject.getFieldName(jsonKeyAndValue.Key)))
                     continue;
 
                 var clanEvent = new Game.Clan.Event.ClanEventWrapper((jsonKeyAndValue.Value as Dictionary<string, object>)["ident"] as string);
