@@ -17,6 +17,8 @@ public class RequestHeroCompleteWindow : GameGUI.GUIDialog
     [SerializeField] Button _continueBtn;
     
     public event Action onShowDonators;
+
+    private string _labelCompleteFormat;
     
     public RequestHeroCompleteWindow() { }
     
@@ -42,7 +44,11 @@ public class RequestHeroCompleteWindow : GameGUI.GUIDialog
         {
             count += item.Value;
         }
-        _labelComplete.text = string.Format(_labelComplete.text, GUIUtils.formatNumber(count), GUIUtils.formatNumber(requestData.goal));
+        if (_labelCompleteFormat == null)
+        {
+            _labelCompleteFormat = _labelComplete.text;
+        }
+        _labelComplete.text = string.Format(_labelCompleteFormat, GUIUtils.formatNumber(count), GUIUtils.formatNumber(requestData.goal));
         
         show();
     }
