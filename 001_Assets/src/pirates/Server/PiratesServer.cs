@@ -420,9 +420,10 @@ namespace Server
 
                     if (_eventsRouter.TryGetValue(command, out messageTask))
                     {
+                        var routedTask = messageTask;
                         _homeThread.execute(_ =>
                         {
-                            messageTask.callback(new ServerAnswer(eventsList));
+                            routedTask.callback(new ServerAnswer(eventsList));
                         });
                         
                         _eventsRouter.Remove(command);
