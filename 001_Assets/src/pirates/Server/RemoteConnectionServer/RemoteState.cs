@@ -45,6 +45,11 @@ namespace Server
         public void shutdown()
         {
             active = false;
+            if (_pingTimer != null)
+            {
+                _pingTimer.suspend();
+                _pingTimer = null;
+            }
             _messageRouter.shutdown();
             _client.onClosed -= onClientClosedHandler;
             _client.onConnected -= onClientConnectedHandler;
