@@ -72,16 +72,17 @@ namespace Game.TechTree
 
 		private void updateUpgradeWindow(string buff_name, TechTreeBuffWrapper buff, UpgradeStatus status)
 		{
+			int nextLvl = buff.playerBuffData.current_lvl >= buff.playerBuffData.max_level ? buff.playerBuffData.current_lvl : buff.playerBuffData.current_lvl + 1;
 			if (buff.buffData.hasCardBonus())
 			{
 				var currentBonus = buff.buffData.getHeroExp(buff.playerBuffData.current_lvl);
-                var nextBonus  = buff.buffData.getHeroExp(buff.playerBuffData.current_lvl + 1);
+                var nextBonus  = buff.buffData.getHeroExp(nextLvl);
 				_shipUpgradeWindow.update(buff_name, buff.playerBuffData.current_lvl, currentBonus, nextBonus);
 			}
 			else
 			{
 				float current = buff.buffData.levels[buff.playerBuffData.current_lvl] * 100;
-				float next = buff.buffData.levels[buff.playerBuffData.current_lvl + 1] * 100;
+				float next = buff.buffData.levels[nextLvl] * 100;
 				_shipUpgradeWindow.update(buff_name, buff.playerBuffData.current_lvl, (int)current, (int)next);
 			}
 		}
