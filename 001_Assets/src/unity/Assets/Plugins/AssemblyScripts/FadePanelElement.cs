@@ -10,6 +10,7 @@ public class FadePanelElement : MonoBehaviour {
 	[SerializeField]
 	private RectTransform _iconMock;
 	private ICoroutineState _fadeCoroutine;
+	private int _fadeVersion;
 	private Material _faderMaterial;
 	private FadeSettings _currentFadeSetting;
 	private bool _useLoadIcon;
@@ -161,7 +162,12 @@ public class FadePanelElement : MonoBehaviour {
 			_useLoadIcon = useLoadIcon.Value;
 		}
 		
-		_scheduler.instance.schedule(100, x => _fadeCoroutine = _homeThreadHelper.instance.executeCoroutine(animateFade(time * 1000, isFadeIn ? _currentFadeSetting.fadeTo : _currentFadeSetting.fadeFrom), fadeComplete), null);
+		int version = ++_fadeVersion;
+		_scheduler.instance.schedule(100, x => {
+			if (version == _fadeVersion) {
+				_fadeCoroutine = _homeThreadHelper.instance.executeCoroutine(animateFade(time * 1000, isFadeIn ? _currentFadeSetting.fadeTo : _currentFadeSetting.fadeFrom), fadeComplete);
+			}
+		}, null);
 	}
 	
 	private IEnumerator animateFade(float time, float fadeTo) {
