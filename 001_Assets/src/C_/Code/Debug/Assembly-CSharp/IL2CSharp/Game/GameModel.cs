@@ -223,13 +223,13 @@ namespace Game
             }
 
             byte[] bytes = Convert.FromBase64String(text);
-            string text2 = Encoding.UTF8.GetString(bytes);
-            if (string.IsNullOrEmpty(text2))
+            string json = Encoding.UTF8.GetString(bytes);
+            if (string.IsNullOrEmpty(json))
             {
                 return (T)null;
             }
 
-            T val = _jsonToDictionary.parse(text2).asObject<T>();
+            T val = _jsonToDictionary.parse(json).asObject<T>();
             if (val == null)
             {
                 _log.LogError("GameModel", $"Can't parse object stored in '{key}'!");
@@ -425,23 +425,23 @@ namespace Game
 
         private void updateUser(Dictionary<string, object> user)
         {
-            Dictionary<string, GOMission> dictionary = (activeMissions != null) ? new Dictionary<string, GOMission>(activeMissions) : null;
+            Dictionary<string, GOMission> previousMissions = (activeMissions != null) ? new Dictionary<string, GOMission>(activeMissions) : null;
             saveHeroesStaminaBeforeUpdate();
             getPvPShipsBeforeUpdate();
             MergeObject.mergeObject(_player, user);
             MergeObject.mergeDictionary(_playerRaw, user);
             findUpdateHeroes(user);
-            Dictionary<string, GOMission> dictionary2 = activeMissions;
-            List<GOMission> list = substractFromDictionary(dictionary2, dictionary);
-            List<GOMission> missions = substractFromDictionary(dictionary, dictionary2);
-            if (list != null)
+            Dictionary<string, GOMission> currentMissions = activeMissions;
+            List<GOMission> startedMissions = substractFromDictionary(currentMissions, previousMissions);
+            List<GOMission> endedMissions = substractFromDictionary(previousMissions, currentMissions);
+            if (startedMissions != null)
             {
-                onMissionsStartedHandler(list);
+                onMissionsStartedHandler(startedMissions);
             }
 
-            if (missions != null)
+            if (endedMissions != null)
             {
-                onMissionsEndedHandler(missions);
+                onMissionsEndedHandler(endedMissions);
             }
 
             updatePvPShips();
@@ -864,13 +864,13 @@ namespace Game
             Dictionary<string, object> userMessage;
             updateUsers(message, out userMessage);
             object obj = userMessage.firstByPath("quests.current", true);
-            Dictionary<string, object> obj2 = obj as Dictionary<string, object>;
+            Dictionary<string, object> quests = obj as Dictionary<string, object>;
             Dictionary<string, GOPlayerQuest> dictionary = new Dictionary<string, GOPlayerQuest>();
-            foreach (KeyValuePair<string, object> item in obj2)
+            foreach (KeyValuePair<string, object> item in quests)
             {
-                GOPlayerQuest gOPlayerQuest = new GOPlayerQuest();
-                MergeObject.mergeObject(gOPlayerQuest, item.Value as Dictionary<string, object>);
-                dictionary.Add(MergeObject.getFieldName(item.Key), gOPlayerQuest);
+                GOPlayerQuest quest = new GOPlayerQuest();
+                MergeObject.mergeObject(quest, item.Value as Dictionary<string, object>);
+                dictionary.Add(MergeObject.getFieldName(item.Key), quest);
             }
 
             checkExecuteQuests(dictionary, true);
@@ -971,12 +971,12 @@ namespace Game
             Dictionary<string, GOPlayerQuest> dictionary = new Dictionary<string, GOPlayerQuest>();
             foreach (KeyValuePair<string, object> item in d)
             {
-                Dictionary<string, object> dictionary2 = item.Value as Dictionary<string, object>;
-                if (dictionary2 != null)
+                Dictionary<string, object> questData = item.Value as Dictionary<string, object>;
+                if (questData != null)
                 {
-                    GOPlayerQuest gOPlayerQuest = new GOPlayerQuest();
-                    MergeObject.mergeObject(gOPlayerQuest, dictionary2);
-                    dictionary.Add(MergeObject.getFieldName(item.Key), gOPlayerQuest);
+                    GOPlayerQuest quest = new GOPlayerQuest();
+                    MergeObject.mergeObject(quest, questData);
+                    dictionary.Add(MergeObject.getFieldName(item.Key), quest);
                 }
             }
 
@@ -1073,21 +1073,21 @@ namespace Game
             });
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.power_current, Stat.EventFieldType.ui32, delegate
             {
-                double num2 = 0.0;
+                double teamPower = 0.0;
                 List<string> team = player.heroes.team;
-                Dictionary<string, PlayerHero> by_id2 = player.heroes.by_id;
+                Dictionary<string, PlayerHero> heroesById = player.heroes.by_id;
                 if (team != null)
                 {
                     for (int i = 0; i < team.Count; i++)
                     {
-                        if (by_id2.ContainsKey(team[i]))
+                        if (heroesById.ContainsKey(team[i]))
                         {
-                            num2 += by_id2[team[i]].goHero.Weight;
+                            teamPower += heroesById[team[i]].goHero.Weight;
                         }
                     }
                 }
 
-                return (int)num2;
+                return (int)teamPower;
             });
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.pvp_rating, Stat.EventFieldType.ui32, () => player.pvp.rating);
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.daily_01, Stat.EventFieldType.pd, delegate
@@ -1301,15 +1301,15 @@ namespace Game
                 return list;
             }
 
-            List<string> list2 = findHeroes(userMessage, "heroes.by_id");
-            if (list2 == null || list2.Count == 0)
+            List<string> heroKeys = findHeroes(userMessage, "heroes.by_id");
+            if (heroKeys == null || heroKeys.Count == 0)
             {
                 return list;
             }
 
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < heroKeys.Count; i++)
             {
-                string fieldName = ObjectUtils.getFieldName(list2[i]);
+                string fieldName = ObjectUtils.getFieldName(heroKeys[i]);
                 list.Add(new PlayerHero
                 {
                     id = fieldName,
