@@ -310,9 +310,9 @@ namespace GameGUI
 
         public void showSpecialGear(List<GearWrapper> gems, List<GearWrapper> books, bool isEnemyCard = false, bool isHire = false)
         {
-            bool flag = false;
-            int num = 0;
-            int num2 = 0;
+            bool craftableBefore = false;
+            int gemsShown = 0;
+            int booksShown = 0;
             if (this._geamBook != null)
             {
                 this._geamBook.gameObject.SetActive(true);
@@ -325,46 +325,46 @@ namespace GameGUI
                 {
                     for (int j = 0; j < gems.Count; j++)
                     {
-                        int num3 = this._specialGear.Length - j - 1;
+                        int slot = this._specialGear.Length - j - 1;
                         if (gems[j].status == GearStatus.Equipped)
                         {
-                            this._specialGear[num3].update(gems[j], false, false);
-                            num++;
+                            this._specialGear[slot].update(gems[j], false, false);
+                            gemsShown++;
                         }
                         else if (this.isCollectionCard)
                         {
                             GearWrapper gearWrapper = gems.FirstOrDefault((GearWrapper x) => x.status != GearStatus.Equipped);
                             if (gearWrapper != null)
                             {
-                                this._specialGear[num3].update(gearWrapper, false, false);
-                                num++;
+                                this._specialGear[slot].update(gearWrapper, false, false);
+                                gemsShown++;
                             }
 
-                            if (flag)
+                            if (craftableBefore)
                             {
-                                this._specialGear[num3].inActiveCraftable();
+                                this._specialGear[slot].inActiveCraftable();
                             }
 
-                            flag = (gems[j].status == GearStatus.CraftableNow || gems[j].status == GearStatus.Obtained || flag);
+                            craftableBefore = (gems[j].status == GearStatus.CraftableNow || gems[j].status == GearStatus.Obtained || craftableBefore);
                         }
                     }
                 }
 
                 if (books != null)
                 {
-                    GearWrapper gearWrapper2 = books.FirstOrDefault<GearWrapper>();
-                    if (gearWrapper2 != null)
+                    GearWrapper book = books.FirstOrDefault<GearWrapper>();
+                    if (book != null)
                     {
-                        if (gearWrapper2.status == GearStatus.Equipped || this.isCollectionCard)
+                        if (book.status == GearStatus.Equipped || this.isCollectionCard)
                         {
-                            this._specialGear[0].update(gearWrapper2, false, false);
-                            num2++;
+                            this._specialGear[0].update(book, false, false);
+                            booksShown++;
                         }
                     }
                 }
             }
 
-            if (num == 0 && num2 == 0)
+            if (gemsShown == 0 && booksShown == 0)
             {
                 this._gearBackRibbon.gameObject.SetActive(false);
                 this._gear.ImageInfo.color = Color.black;
@@ -518,34 +518,34 @@ namespace GameGUI
 
         private void setMaterial(GOHeroRarity rarity)
         {
-            bool flag = rarity == GOHeroRarity.epic && !this.disableEpic;
-            MaterialRandomizer component = base.image.GetComponent<MaterialRandomizer>();
-            bool enabled = component.enabled;
-            if (this._portraitMaterial == null || enabled != flag)
+            bool isEpic = rarity == GOHeroRarity.epic && !this.disableEpic;
+            MaterialRandomizer randomizer = base.image.GetComponent<MaterialRandomizer>();
+            bool enabled = randomizer.enabled;
+            if (this._portraitMaterial == null || enabled != isEpic)
             {
-                base.image.material = ((!flag) ? GUIConstant.Materials.portrait : GUIConstant.Materials.portraitEpic);
+                base.image.material = ((!isEpic) ? GUIConstant.Materials.portrait : GUIConstant.Materials.portraitEpic);
                 this._portraitMaterial = null;
                 base.image.materialSingleCopy(ref this._portraitMaterial);
             }
 
-            if (flag)
+            if (isEpic)
             {
                 Texture texture = (!this._portraitMaterial.HasProperty(ShaderCachedProperties._MaskTex)) ? null : this._portraitMaterial.GetTexture(ShaderCachedProperties._MaskTex);
-                string text = (!(texture == null)) ? texture.name : null;
-                string text2 = base.image.sprite.name + "_highlight";
-                if (text != text2)
+                string maskName = (!(texture == null)) ? texture.name : null;
+                string highlightName = base.image.sprite.name + "_highlight";
+                if (maskName != highlightName)
                 {
                     string path = GUIConstant.spritePathBundles(new string[]
                     {
                         this.spritesFolder,
-                        text2
+                        highlightName
                     });
                     Texture resource = this._resourceManager.instance.getResource<Texture>(path);
                     this._portraitMaterial.SetTexture(ShaderCachedProperties._MaskTex, resource);
                 }
             }
 
-            component.enabled = flag;
+            randomizer.enabled = isEpic;
         }
 
         private void changeHeroToSaved()
