@@ -17,8 +17,8 @@ namespace Data.GameObjects
 		public static int calculatePlayerLevel(long exp, int maxLevel)
 		{
 			int result;
-			long num, num2;
-			calculatePlayerLevel(exp, maxLevel, out result, out num, out num2);
+			long currentLvlExp, nextLvlExp;
+			calculatePlayerLevel(exp, maxLevel, out result, out currentLvlExp, out nextLvlExp);
 			return result;
 		}
 

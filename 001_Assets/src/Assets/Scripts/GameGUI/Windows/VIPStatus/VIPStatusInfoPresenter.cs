@@ -107,7 +107,7 @@ namespace GameGUI.Windows.VIPStatus
             }
         }
 
-        private void onUpdateVipStatusHero(PlayerHero arg1, PlayerHero arg2)
+        private void onUpdateVipStatusHero(PlayerHero before, PlayerHero after)
         {
             updateView();
         }
