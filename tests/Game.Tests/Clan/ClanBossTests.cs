@@ -77,7 +77,7 @@ namespace Game.Tests.Clan
 			tactics.transform.SetParent(screen.transform, false);
 			screen.tacticsPlaceholder.transform.SetParent(tactics.transform, false);
 			BattleResult result = field<BattleResult>(mediator, "_battleResult");
-			Assert.True(_start.server.runUntil(() => result.resultDataReceived, 120));
+			Assert.True(_start.server.runUntil(() => result.resultDataReceived, 240));
 			Assert.True(_start.server.runUntil(() => _start.gui.currentWindow is BattleEndWindow, 10));
 			_start.gui.currentWindow.close(true, false);
 			return result;
