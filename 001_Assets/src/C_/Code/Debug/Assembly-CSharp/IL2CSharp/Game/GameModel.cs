@@ -216,13 +216,13 @@ namespace Game
 
         public T remoteLoad<T>(string key) where T : class, new()
         {
-            string text = remoteLoad(key);
-            if (string.IsNullOrEmpty(text))
+            string encoded = remoteLoad(key);
+            if (string.IsNullOrEmpty(encoded))
             {
                 return (T)null;
             }
 
-            byte[] bytes = Convert.FromBase64String(text);
+            byte[] bytes = Convert.FromBase64String(encoded);
             string json = Encoding.UTF8.GetString(bytes);
             if (string.IsNullOrEmpty(json))
             {
@@ -252,16 +252,16 @@ namespace Game
 
         public T loadObjectFromFile<T>(string fileName) where T : class, new()
         {
-            string text = null;
+            string json = null;
             try
             {
-                text = _storage.readText(fileName);
+                json = _storage.readText(fileName);
             }
             catch
             {
             }
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(json))
             {
                 _log.LogErrorFormat("GameModel", "Can't load data from the file {0}", fileName);
                 return (T)null;
@@ -270,7 +270,7 @@ namespace Game
             T val = (T)null;
             try
             {
-                val = _jsonToDictionary.parse(text).asObject<T>();
+                val = _jsonToDictionary.parse(json).asObject<T>();
             }
             catch
             {
@@ -278,7 +278,7 @@ namespace Game
 
             if (val == null)
             {
-                _log.LogErrorFormat("GameModel", "Can't parse object from the file '{0}'! Contents: '{1}'", fileName, text);
+                _log.LogErrorFormat("GameModel", "Can't parse object from the file '{0}'! Contents: '{1}'", fileName, json);
             }
 
             return val;
@@ -536,22 +536,22 @@ namespace Game
 
         private bool updateGOPlayerHeroes(List<string> heroesModifiedKeys, List<string> heroesAddedKeys, List<string> heroesRemovedKeys)
         {
-            bool flag = heroesModifiedKeys != null && heroesModifiedKeys.Count > 0;
-            flag = (flag || (heroesAddedKeys != null && heroesAddedKeys.Count > 0));
+            bool heroesChanged = heroesModifiedKeys != null && heroesModifiedKeys.Count > 0;
+            heroesChanged = (heroesChanged || (heroesAddedKeys != null && heroesAddedKeys.Count > 0));
             appendGOHero(heroesModifiedKeys);
             appendGOHero(heroesAddedKeys);
             if (_heroesWithStaminaBeforeUpdate != null)
             {
                 int recoveriedHeroesCount = getRecoveriedHeroesCount(this.player.heroes.by_id.Values.ToList());
-                int recoveriedHeroesCount2 = getRecoveriedHeroesCount(_heroesWithStaminaBeforeUpdate);
-                _log.LogFormat(LogLevels.Debug, "GameModel", "Heroes on recovery before update: {0}, after update: {1}", recoveriedHeroesCount2, recoveriedHeroesCount);
-                if (recoveriedHeroesCount != recoveriedHeroesCount2)
+                int recoveriedHeroesCountBefore = getRecoveriedHeroesCount(_heroesWithStaminaBeforeUpdate);
+                _log.LogFormat(LogLevels.Debug, "GameModel", "Heroes on recovery before update: {0}, after update: {1}", recoveriedHeroesCountBefore, recoveriedHeroesCount);
+                if (recoveriedHeroesCount != recoveriedHeroesCountBefore)
                 {
                     _eventDispatcher.executeEvent("heroes_recovery_changed", recoveriedHeroesCount);
                 }
             }
 
-            return flag;
+            return heroesChanged;
         }
 
         private void appendGOHero(List<string> heroes)
@@ -865,15 +865,15 @@ namespace Game
             updateUsers(message, out userMessage);
             object obj = userMessage.firstByPath("quests.current", true);
             Dictionary<string, object> quests = obj as Dictionary<string, object>;
-            Dictionary<string, GOPlayerQuest> dictionary = new Dictionary<string, GOPlayerQuest>();
+            Dictionary<string, GOPlayerQuest> currentQuests = new Dictionary<string, GOPlayerQuest>();
             foreach (KeyValuePair<string, object> item in quests)
             {
                 GOPlayerQuest quest = new GOPlayerQuest();
                 MergeObject.mergeObject(quest, item.Value as Dictionary<string, object>);
-                dictionary.Add(MergeObject.getFieldName(item.Key), quest);
+                currentQuests.Add(MergeObject.getFieldName(item.Key), quest);
             }
 
-            checkExecuteQuests(dictionary, true);
+            checkExecuteQuests(currentQuests, true);
         }
 
         [ServerMessageHandler("quest_complete")]
@@ -968,7 +968,7 @@ namespace Game
                 return;
             }
 
-            Dictionary<string, GOPlayerQuest> dictionary = new Dictionary<string, GOPlayerQuest>();
+            Dictionary<string, GOPlayerQuest> currentQuests = new Dictionary<string, GOPlayerQuest>();
             foreach (KeyValuePair<string, object> item in d)
             {
                 Dictionary<string, object> questData = item.Value as Dictionary<string, object>;
@@ -976,11 +976,11 @@ namespace Game
                 {
                     GOPlayerQuest quest = new GOPlayerQuest();
                     MergeObject.mergeObject(quest, questData);
-                    dictionary.Add(MergeObject.getFieldName(item.Key), quest);
+                    currentQuests.Add(MergeObject.getFieldName(item.Key), quest);
                 }
             }
 
-            checkExecuteQuests(dictionary, true);
+            checkExecuteQuests(currentQuests, true);
         }
 
         private void checkExecuteQuests(Dictionary<string, GOPlayerQuest> quests, bool sendStat = false)
