@@ -1048,11 +1048,9 @@ namespace Game
         {
             _eventDispatcher.addEventListener("game_start_received", gameStarted);
             _eventDispatcher.addEventListener("game_start_received", sendNotifications);
-            string env = "Editor";
-            env = "Android";
+            string env = "Android";
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.environment, Stat.EventFieldType.pd, () => env);
-            string device = "PC";
-            device = SystemInfo.deviceModel;
+            string device = SystemInfo.deviceModel;
             string os = SystemInfo.operatingSystem;
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.device, Stat.EventFieldType.pd16, () => device);
             _statDataAggregator.registerFieldValue(Stat.StatFieldsName.FieldGroups.Global, Stat.StatFieldsName.os_version, Stat.EventFieldType.pd16, () => os);
