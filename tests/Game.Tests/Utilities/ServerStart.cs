@@ -74,6 +74,9 @@ namespace Game.Tests.Utilities
 			Thread drain = new Thread(() => { while (_server.StandardOutput.ReadLine() != null) { } }) { IsBackground = true };
 			drain.Start();
 
+			// a new start has no warnings open: the static stack of the last start's warnings (never closed) goes
+			((System.Collections.Generic.Stack<GameGUI.Windows.SimpleWarningWindow>) typeof(GameGUI.Windows.SimpleWarningWindow)
+				.GetField("_messageStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 			Engine.start(typeof(TheGame).Assembly);
 			ioc = TheGame.ioc;
 			ioc.getClass<ISettings>().serverConfigurations.routerUrl = "http://127.0.0.1:" + port;
