@@ -169,19 +169,7 @@ namespace Game.Sequences
 		{
 			PhoneUtility.canSleep = true;
 
-			if(gestureManagerView != null)
-			{
-				gestureManagerView.onGestureComplete -= gestureComplete;
-				gestureManagerView.onGestureComplete -= hideGesture;
-			}
-			ShowGestureGlobal.onShowGesture -= showGesture;
-			HeroDamage.onHeroDamaged -= heroDamaged;
-			HeroChangeWeapon.onChangeWeapon -= changeWeapon;
-			ChangeWeaponVisible.onChangeWeaponVisible -= changeWeaponVisible;
-			ActivateParticle.onPlayParticle -= playParticle;
-			ActivateParticle.onStopParticle -= destroyParticles;
-			PlayAudio.onGetHeroSoundGroups -= getHeroSoundGroup;
-			sequenceController.onSequenceEnd -= sequenceEnd;
+			OnDisable();
 			sequenceController.onPrepareShot -= prepareShot;
 			sequenceController.onShotEnd -= shotEnd;
 			sequenceController.shutdown();
