@@ -103,7 +103,13 @@ namespace GraphEditor
         }
 
         public virtual object Clone() {
-            var node = new NodeSequenceModel() {documentName = documentName, documentType = documentType, version = version, initial_quest = initial_quest, nodes = new List<Node>(nodes), links = new List<Link>(links), linksMeta = new List<NodeLinkMeta>(linksMeta)};
+            var node = (NodeSequenceModel) MemberwiseClone();
+            node.nodes = nodes.ConvertAll(x => (Node) x.Clone());
+            node.linksMeta = linksMeta.ConvertAll(x => new NodeLinkMeta() {requirements = x.requirements});
+            node.rewards = rewards.ConvertAll(x => new Loot(x));
+            node.reqs = reqs.ConvertAll(x => new QuestRequirements(x));
+            node.start = start.ConvertAll(x => new QuestStartDateTime(x));
+            node.questTags = new List<string>(questTags);
             node.links = new List<Link>();
             foreach (var link in links) {
                 node.links.Add(((Link) link.Clone()));
