@@ -88,6 +88,7 @@ namespace Server.Auxiliary
 
 	    private void beginUIBlock(bool complexOperation)
 		{
+			_complexOperation |= complexOperation;
 			if (_uiTasks != null)
 			{
 				return;
@@ -95,7 +96,6 @@ namespace Server.Auxiliary
 			
 			_gameEffects.blockInput(true);
 			_uiTasks = new UITasks(_scheduler, updateActivityIcon);
-			_complexOperation |= complexOperation;
 		}
 		
 		private void endUIBlock(bool complexOperation)
