@@ -110,6 +110,10 @@ namespace Game.Tests.Store
 			SimpleWarningWindow warning = _gui.currentWindow as SimpleWarningWindow;
 			Assert.NotNull(warning);
 			Assert.Equal(SimpleWarningWindow.ResourceType.NoGold, warning.ErrorType);
+			// the same buy again while the warning is open leaves that warning shown
+			buyChest("captains_chest");
+			Assert.Same(warning, _gui.currentWindow);
+			Assert.True(warning.gameObject.activeSelf);
 			// (MessageBoxWindow.Awake stops headless before it hooks okButton: its OK handler is called as the button would)
 			_start.runUntil(() => false, 2); // the dialog's safe time against stray clicks
 			warning.okHandle();

@@ -78,12 +78,12 @@ namespace GameGUI.Windows
                 return null;
             }
 
-            hideStackMessages();
-
             if (isDuplicateMessageBox(errorType))
             {
                 return null;
             }
+
+            hideStackMessages();
             var guiManager = TheGame.ioc.getClass<IGUIManager>();
             var redirectDialog = guiManager.loadWindow<SimpleWarningWindow>();
 
