@@ -199,11 +199,11 @@ namespace Platform
 		private IEnumerator downloadAssetBundle(string bundlePath, string url, int version, int tryNum, Action<AssetBundle, string> callback, Action<float, bool> onProgress)
 		{
 			string bundleName = bundlePath.Substring(bundlePath.LastIndexOf("/", StringComparison.Ordinal) + 1);
-			string keyName = url + version;
+			string keyName = bundlePath;
 			bool isLocalBundle = url.StartsWith("file") || url.StartsWith("jar:file");
 
 			// cache, so we won't re-download here
-			if (_assetBundles.ContainsKey(keyName))
+			if (_assetBundles.ContainsKey(keyName) && _assetBundles[keyName].name == url)
 			{
 				var record = _assetBundles[keyName];
 				callback(record.assetBundle, String.Empty);
