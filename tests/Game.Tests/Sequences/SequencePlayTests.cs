@@ -44,6 +44,14 @@ namespace Game.Tests.Sequences
 			hideSail.transform.SetParent(shot.transform);
 			(hideSail.gameObjectName, hideSail.isEnabled, hideSail.Firetime) = ("sail", false, 1f);
 
+			// a sequence of two shots is said to be loaded once, when both are
+			SequenceLoader loader = new GameObject("loader", typeof(SequenceLoader)).GetComponent<SequenceLoader>();
+			List<int> loadedWhen = new List<int>();
+			loader.onLoadComplete += () => loadedWhen.Add(loader.getLoadedShots().Length);
+			loader.loadSequence(new CutsceneSequence { shots = { hit.shots[0], new SequenceShot { shotPath = hit.shots[0].shotPath + "_end" } } });
+			Assert.Equal(new[] { 2 }, loadedWhen);
+			Object.DestroyImmediate(loader.gameObject);
+
 			GameObject stage = new GameObject("stage", typeof(CutscenePlayer), typeof(SequenceLoader));
 			stage.GetComponent<CutscenePlayer>().cameraPrefab = new GameObject("camera", typeof(Camera));
 			SequenceController controller = new SequenceController(log, stage.GetComponent<SequenceLoader>(), new RandomWithChance(1));

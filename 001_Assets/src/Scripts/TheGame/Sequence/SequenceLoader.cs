@@ -21,6 +21,7 @@ namespace Game.Sequences
 
         private Dictionary<string, int>               _shotsToLoad = new Dictionary<string, int>();
         private Dictionary<string, LoadedShotInfo>    _loadedShots = new Dictionary<string, LoadedShotInfo>();
+        private bool                                  _loadingSequence;
         
         public event Action                                         onLoadComplete;
 
@@ -38,10 +39,13 @@ namespace Game.Sequences
         {
             List<SequenceShotBase> shots = sequence.shots;
 
+            _loadingSequence = true;
             for (int i = 0; i < shots.Count; i++) 
             {
                 loadShots(shots[i]);
             }
+            _loadingSequence = false;
+            shotLoaded(string.Empty);
         }
 
         private void loadShots(SequenceShotBase shot)
@@ -161,7 +165,7 @@ namespace Game.Sequences
         private void shotLoaded(string shotPath)
         {
             _shotsToLoad.Remove(shotPath);
-            if (_shotsToLoad.Count == 0 && onLoadComplete != null)
+            if (!_loadingSequence && _shotsToLoad.Count == 0 && onLoadComplete != null)
             {
                 onLoadComplete();
             }
